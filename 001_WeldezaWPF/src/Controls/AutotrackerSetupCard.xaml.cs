@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Weldeza.WPF.Controls
+{
+    public partial class AutotrackerSetupCard : UserControl
+    {
+        /// <summary>
+        /// Card with no code-behind beyond the markup.
+        /// </summary>
+        public AutotrackerSetupCard()
+        {
+            InitializeComponent();
+        }
+    }
+}

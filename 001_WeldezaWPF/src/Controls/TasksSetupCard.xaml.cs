@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Weldeza.WPF.Controls
+{
+    public partial class TasksSetupCard : UserControl
+    {
+        /// <summary>
+        /// This card has no code-behind logic, so its content is the same for every intent.
+        /// </summary>
+        public TasksSetupCard()
+        {
+            InitializeComponent();
+        }
+    }
+}

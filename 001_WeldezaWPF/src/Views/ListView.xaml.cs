@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
+using Weldeza.Core.Desktop.UI.ViewModels.Controls;
+using Weldeza.Core.Extensions;
+using Weldeza.Shared.Extensions;
+using Weldeza.WPF.Extensions;
+
+namespace Weldeza.WPF.Views
+{
+    public partial class ListView : ReactiveUserControl<ListViewModel>
+    {
+        public ListView()
+        {
+            InitializeComponent();
+
+            this.WhenActivated(onActivated);
+        }
+
+        void updateSetupAssistant(SetupAssistantViewModel viewModel)
+        {
+            SetupAssistant.ViewModel = viewModel;
+        }
+
+        private void setupOnboarding(CompositeDisposable disposable)
+        {
+            onboardingHintTimeEntryList.SkipStep = ViewModel.SkipTimeEntryListHint;
+            onboardingHintTimeEntryList.DismissFlow = ViewModel.DismissBasicOnboarding;
+
+            ViewModel.ShowTimeEntryListHint.BindTo(this, view => view.onboardingHintTimeEntryList.IsOpen)
+                .DisposeWith(disposable);
+
+            // Containers exist only after the generator reports a status change, so placement is
+            // retried on each change until basic onboarding completes.
+            timeEntriesItemControl.ItemContainerGenerator.Events().StatusChanged
+                .TakeUntil(ViewModel.IsBasicOnboardingCompleted.Where(CommonFunctions.IsTrue))
+                .ObserveOnMainThread()
+                .Subscribe(placeOnboardingHint)
+                .DisposeWith(disposable);
+        }
+
+        /// <summary>
+        /// Does nothing until both the goals container and the first time entry group container
+        /// have been generated.
+        /// </summary>
+        void placeOnboardingHint()
+        {
+            var items = timeEntriesItemControl.Items;
+            var firstGroup = items.OfType<GoalsViewModel>().FirstOrDefault();
+            var itemGenerator = timeEntriesItemControl.ItemContainerGenerator;
+
+            if (!(itemGenerator.ContainerFromItem(firstGroup) is FrameworkElement firstGroupElement))
+                return;
+            
+            var secondGroup = items.OfType<TimeEntryByPropertiesGroupViewModel>().FirstOrDefault();
+            if (!(itemGenerator.ContainerFromItem(secondGroup) is FrameworkElement secondGroupElement))
+                return;
+
+            // Bottom left corner of the goals section in its own coordinates, mapped into the
+            // list's space.
+            var firstGroupBottomLeftPoint = new Point(0, firstGroupElement.ActualHeight);
+            var screenBottomLeft = firstGroupElement
+                .TransformToAncestor(timeEntriesItemControl)
+                .Transform(firstGroupBottomLeftPoint);
+            // Subtracting the second group's height shifts the relative popup upward. For example,
+            // a 120 bottom and a 40 high group give an offset of 80.
+            var verticalOffset = screenBottomLeft.Y - secondGroupElement.ActualHeight;
+            
+            onboardingHintTimeEntryList.PopupPlacement = PlacementMode.Relative;
+            onboardingHintTimeEntryList.VerticalOffset = verticalOffset;
+        }
+
+        private void setFocusedItem(IGroupViewModel groupItem)
+        {
+            ViewModel.FocusedItem.Accept(groupItem);
+        }
+
+        /// <summary>
+        /// Any keyboard focus loss clears the focused item, whatever the event arguments hold.
+        /// </summary>
+        private void clearFocusedItem(KeyboardFocusChangedEventArgs e)
+        {
+            ViewModel.FocusedItem.Accept(null);
+        }
+    }
+}

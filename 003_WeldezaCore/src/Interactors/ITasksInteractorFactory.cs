@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+using Weldeza.Shared;
+using Weldeza.Shared.Models;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Core.Interactors
+{
+    public interface ITasksInteractorFactory
+    {
+        /// <summary>
+        /// Shared.Models.Task is spelled out because Task is aliased to the threading Task in this
+        /// file.
+        /// </summary>
+        IInteractor<Task<Shared.Models.Task>> GetById(long id, EntityIdType type = EntityIdType.Local);
+    }
+}

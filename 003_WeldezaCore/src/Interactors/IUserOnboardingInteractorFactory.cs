@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using Weldeza.Shared.Models.Onboarding;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Core.Interactors
+{
+    /// <summary>
+    /// Both calls name their target by an OnboardingStep value.
+    /// </summary>
+    public interface IUserOnboardingInteractorFactory
+    {
+        IInteractor<Task> SkipStep(OnboardingStep step);
+        IInteractor<Task> DismissFlowFor(OnboardingStep step);
+    }
+}

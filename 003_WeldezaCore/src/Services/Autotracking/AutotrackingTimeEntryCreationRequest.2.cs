@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using Weldeza.Shared;
+
+namespace Weldeza.Core.Services.Autotracking
+{
+    /// <summary>
+    /// Carries one rule's settings into an automatic time entry; a null Duration or ProjectId is
+    /// passed through unchanged.
+    /// </summary>
+    public record AutotrackingTimeEntryCreationRequest(
+        long RuleId,
+        AutotrackingRuleType RuleType,
+        string Description,
+        long? ProjectId,
+        long? TaskId,
+        IEnumerable<long> TagIds,
+        bool IsBillable,
+        TimeSpan? Duration,
+        bool SkipWhenTimerIsRunning,
+        bool StartWithoutConfirmation,
+        string Title
+    );
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using Weldeza.Shared;
+
+namespace Weldeza.Core.Services.Autotracking
+{
+    /// <summary>
+    /// Everything needed to start an entry from one rule; MatchedTrigger holds the rule's text
+    /// form.
+    /// </summary>
+    public record AutotrackingTimeEntryCreationRequest(
+        long RuleId,
+        AutotrackingRuleType RuleType,
+        string Description,
+        long? ProjectId,
+        long? TaskId,
+        IEnumerable<long> TagIds,
+        bool IsBillable,
+        TimeSpan? Duration,
+        bool SkipWhenTimerIsRunning,
+        bool StartWithoutConfirmation,
+        string MatchedTrigger);
+}

@@ -1,0 +1,12 @@
+namespace Weldeza.Core.Services
+{
+    /// <summary>
+    /// Names which part of the foreground window lookup failed.
+    /// </summary>
+    public enum ForegroundWindowInfoError
+    {
+        WindowHandle,
+        ProcessId,
+        Filename
+    }
+}

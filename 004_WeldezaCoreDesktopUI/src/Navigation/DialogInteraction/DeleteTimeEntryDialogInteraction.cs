@@ -1,0 +1,25 @@
+using Weldeza.Shared;
+
+namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
+{
+    /// <summary>
+    /// A count of exactly 1 uses the singular texts; any other count, including 0, uses the
+    /// formatted plural texts.
+    /// </summary>
+    public class DeleteTimeEntryDialogInteraction : ViewModelInteraction<SimpleDialogViewModel, int, bool?>
+    {
+        public DeleteTimeEntryDialogInteraction()
+            : base(
+                numberOfTimeEntries => new SimpleDialogViewModel(
+                    title: numberOfTimeEntries == 1
+                        ? Resources.DeleteTimeEntryQuestion
+                        : string.Format(Resources.DeleteMultipleTimeEntries, numberOfTimeEntries),
+                    message: Resources.DeletedTimeEntriesCannotBeRestored,
+                    actionButtonText: numberOfTimeEntries == 1
+                        ? Resources.DeleteEntry
+                        : string.Format(Resources.DeleteNTimeEntries, numberOfTimeEntries),
+                    dismissButtonText: Resources.Cancel))
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Weldeza.Shared.Models
+{
+    /// <summary>
+    /// The order of members sets their numbers, so only append new ones.
+    /// </summary>
+    public enum Plan
+    {
+        Free,
+        Starter,
+        Premium,
+        Enterprise
+    }
+}

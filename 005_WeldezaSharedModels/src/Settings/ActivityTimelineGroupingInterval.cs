@@ -1,0 +1,12 @@
+namespace Weldeza.Shared.Models.Settings
+{
+    /// <summary>
+    /// The order of members sets their numbers, so only append new ones.
+    /// </summary>
+    public enum ActivityTimelineGroupingInterval
+    {
+        FifteenMinutes,
+        ThirtyMinutes,
+        SixtyMinutes
+    }
+}

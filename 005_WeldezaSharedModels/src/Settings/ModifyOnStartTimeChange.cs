@@ -1,0 +1,10 @@
+namespace Weldeza.Shared.Models.Settings;
+
+/// <summary>
+/// The order of members sets their numbers, so only append new ones.
+/// </summary>
+public enum ModifyOnStartTimeChange
+{
+    Duration,
+    StopTime,
+}

@@ -1,0 +1,14 @@
+namespace Weldeza.Shared.Models
+{
+	/// <summary>
+	/// The order of members sets their numbers, so only append new ones.
+	/// </summary>
+	public enum TimeTrackingIntent
+	{
+		Personal,
+		Studying,
+		Freelancing,
+		Team,
+		Exploring
+	}
+}

@@ -1,0 +1,59 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace Weldeza.Storage.EntityFramework.Migrations
+{
+    [DbContext(typeof(WeldezaDatabase))]
+    [Migration("20240607103119_AddTimeEntrySharingSupport")]
+    public partial class AddTimeEntrySharingSupport : Migration
+    {
+        /// <summary>
+        /// Reverts the sharing schema: tables go first, then the added columns, leaving only the
+        /// pre-sharing shape of Workspaces and TimeEntries.
+        /// </summary>
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // Tables are dropped child-first so no foreign key still points at a table being
+            // removed; invitation tags and invitees precede SharedTimeEntryInvitations.
+            migrationBuilder.DropTable(
+                name: "SharedTimeEntryInvitationTags");
+
+            migrationBuilder.DropTable(
+                name: "SharedTimeEntryInvitees");
+
+            migrationBuilder.DropTable(
+                name: "TimeEntryInvitees");
+
+            migrationBuilder.DropTable(
+                name: "SharedTimeEntryInvitations");
+
+            // WorkspaceUsers goes last among the tables, after everything that could reference it.
+            migrationBuilder.DropTable(
+                name: "WorkspaceUsers");
+
+            // On SQLite, EF Core drops a column by rebuilding the table.
+            migrationBuilder.DropColumn(
+                name: "UsersLastFetchedAt",
+                table: "Workspaces");
+
+            migrationBuilder.DropColumn(
+                name: "ReferencesUnknownUsers",
+                table: "TimeEntries");
+
+            migrationBuilder.DropColumn(
+                name: "SharedWithServerUserIds",
+                table: "TimeEntries");
+
+            migrationBuilder.DropColumn(
+                name: "SharedWithServerUserIdsBackup",
+                table: "TimeEntries");
+
+            migrationBuilder.DropColumn(
+                name: "SharedWithServerUserIdsSyncStatus",
+                table: "TimeEntries");
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Reactive.Concurrency;
+using Weldeza.Shared.Logging;
+
+namespace Weldeza.Storage.EntityFramework.Queries
+{
+    /// <summary>
+    /// Bundles the context factory, the scheduler queries run on, and the log, so every query is
+    /// built the same way.
+    /// </summary>
+    public class DbQueryContext
+    {
+        public WeldezaDatabase.DbContextCreator CreateContext { get; }
+
+        public IScheduler Scheduler { get; }
+
+        public ILog Log { get; }
+
+        public DbQueryContext(WeldezaDatabase.DbContextCreator createContext, IScheduler scheduler, ILog log)
+        {
+            CreateContext = createContext;
+            Scheduler = scheduler;
+            Log = log;
+        }
+    }
+}

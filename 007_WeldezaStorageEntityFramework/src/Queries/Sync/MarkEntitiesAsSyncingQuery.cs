@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive;
+using Weldeza.Shared.Ensure;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models.Sync;
+using Weldeza.Storage.EntityFramework.Entities;
+using Weldeza.Storage.EntityFramework.Extensions;
+
+namespace Weldeza.Storage.EntityFramework.Queries.Sync
+{
+    /// <summary>
+    /// Marks each stored record named in a push request as syncing, in one save, so the local
+    /// changes can be matched up once the server replies.
+    /// </summary>
+    internal class MarkEntitiesAsSyncingQuery : DbQuery<Unit>
+    {
+        private readonly ISyncPushRequest request;
+
+        public MarkEntitiesAsSyncingQuery(DbQueryContext context, ISyncPushRequest request)
+            : base(context)
+        {
+            Argument.IsNotNull(context, nameof(context));
+            Argument.IsNotNull(request, nameof(request));
+
+            this.request = request;
+        }
+
+        protected override Unit ExecuteQuery()
+        {
+            using (var db = CreateDbContext())
+            {
+                // A null collection means that kind is not in this push and its records stay as
+                // they are.
+                if (request.Preferences != null)
+                    prepareSingletonForSyncing<Preferences>(db);
+
+                if (request.User != null)
+                    prepareSingletonForSyncing<User>(db);
+
+                if (request.Favorites != null)
+                    processFavorites(db, request.Favorites);
+
+                if (request.TimeEntries != null)
+                    processTimeEntries(db, request.TimeEntries);
+
+                if (request.Goals != null)
+                    processGoals(db, request.Goals);
+
+                if (request.Projects != null)
+                    processProjects(db, request.Projects);
+
+                if (request.ProjectPins != null)
+                    processProjects(db, request.ProjectPins);
+
+                // One save at the end, so nothing is written until every kind has been marked, and
+                // a throw earlier leaves the store unchanged.
+                db.SaveChanges();
+                return Unit.Default;
+            }
+        }
+
+        private void processFavorites(WeldezaDatabase db, IEnumerable<IPushAction> actions)
+        {
+            // Only delete actions mark favourites; other favourite actions leave stored rows
+            // untouched.
+            var modificationIds = actions
+                .Where(action => action.Type == ActionType.Delete)
+                .Select(action => action.Meta as ModificationMeta)
+                .Select(meta => meta.Id);
+            prepareForSyncing<Favorite>(db, modificationIds);
+        }
+
+        private void processTimeEntries(WeldezaDatabase db, IEnumerable<IPushAction> actions)
+        {
+            // Create actions are skipped; only updates and deletes mark stored time entries.
+            var modificationIds = actions
+                .Where(action => action.Type == ActionType.Update || action.Type == ActionType.Delete)
+                .Select(action => action.Meta as ModificationMeta)
+                .Select(meta => meta.Id);
+            prepareForSyncing<TimeEntry>(db, modificationIds);
+        }
+
+        private void processGoals(WeldezaDatabase db, IEnumerable<IPushAction> actions)
+        {
+            var modificationIds = actions
+                .Where(action => action.Type == ActionType.Update || action.Type == ActionType.Delete)
+                .Select(action => action.Meta as ModificationMeta)
+                .Select(meta => meta.Id);
+
+            prepareForSyncing<Goal>(db, modificationIds);
+        }
+
+        private void processProjects(WeldezaDatabase db, IEnumerable<IPushAction> actions)
+        {
+            var modificationIds = actions
+                .Where(action => action.Type == ActionType.Update || action.Type == ActionType.Delete)
+                .Select(action => action.Meta as ModificationMeta)
+                .Select(meta => meta.Id);
+
+            prepareForSyncing<Project>(db, modificationIds);
+        }
+
+        private static void prepareSingletonForSyncing<T>(WeldezaDatabase database)
+            where T : class, ISyncUpdatable
+           => database.Set<T>().Single().PrepareForSyncing();
+
+        private static void prepareForSyncing<T>(WeldezaDatabase database, IEnumerable<long> ids)
+           where T : class, ISyncUpdatable, IServerEntity
+           => database.Set<T>().WhereServerIdIn(ids).AsEnumerable().ForEach(entity => entity.PrepareForSyncing());
+    }
+}
