@@ -103,7 +103,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
         private AlertBannerType? convertUnsyncedTimeEntriesCountToAlert(int unsyncedTimeEntriesCount)
             => unsyncedTimeEntriesCount == 0
                 ? null
-                : AlertBannerType.UnsyncedTimeEntriesCountIncreased;
+                : AlertBannerType.UnsyncedTimeEntriesWarning;
 
         private string constructUnsyncedTimeEntriesErrorMessage(int unsyncedTimeEntriesCount)
         {

@@ -1,6 +1,7 @@
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Weldeza.Shared.Models;
+using Weldeza.Core.Desktop.UI.DropDowns.Shared;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.Tags;
 

@@ -132,6 +132,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
         private void updateDuration(string duration)
             => rule.Duration = duration.TryConvertToTimeSpan() ?? rule.Duration;
 
+        /// <summary>
+        /// A duration is valid when it parses and lasts longer than zero.
+        /// </summary>
+        private bool isDurationValid(string duration)
+            => duration.TryConvertToTimeSpan() is { } timeSpan && timeSpan > TimeSpan.Zero;
+
         private string formatDuration(string duration)
             => duration.TryConvertToTimeSpan()?.ToFormattedString() ?? duration;
 

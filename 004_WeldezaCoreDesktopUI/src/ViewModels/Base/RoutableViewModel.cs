@@ -34,7 +34,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Base
     /// <summary>
     /// For screens that take no input; Unit.Default satisfies the non-null input check.
     /// </summary>
-    public abstract class RoutableViewModel : RoutableViewModel<Unit>
+    public abstract class RoutableViewModel : RoutableViewModel<Unit>, ILoadableViewModel
     {
         protected RoutableViewModel(IRootViewModel rootViewModel, string urlPathSegment)
             : base(rootViewModel, urlPathSegment, Unit.Default)
