@@ -22,7 +22,7 @@ namespace Weldeza.WPF.Behaviors
                 "EditUiElement",
                 typeof(EditTimeEntryUiElement),
                 typeof(TimeEntryBlockOpenEditViewBehavior),
-                new PropertyMetadata(EditTimeEntryUiElement.Unknown));
+                new PropertyMetadata(EditTimeEntryUiElement.None));
 
         public static EditTimeEntryUiElement GetEditUiElement(UIElement target)
         {
@@ -102,7 +102,7 @@ namespace Weldeza.WPF.Behaviors
                 new[] { viewModel.TimeEntryId },
                 false,
                 uiElement,
-                EditTimeEntryDialogMode.EditingTimeEntry,
+                EditTimeEntryDialogMode.EditExistingTimeEntry,
                 true);
 
             // ExecuteIfNotExecuting keeps repeated clicks from opening more than one dialog while

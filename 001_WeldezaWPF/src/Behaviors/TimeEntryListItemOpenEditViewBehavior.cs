@@ -17,7 +17,7 @@ namespace Weldeza.WPF.Behaviors
                 "EditUiElement",
                 typeof(EditTimeEntryUiElement),
                 typeof(TimeEntryListItemOpenEditViewBehavior),
-                new PropertyMetadata(EditTimeEntryUiElement.Other));
+                new PropertyMetadata(EditTimeEntryUiElement.None));
 
         public static EditTimeEntryUiElement GetEditUiElement(UIElement target) =>
             (EditTimeEntryUiElement)target.GetValue(EditUiElementProperty);
@@ -52,8 +52,8 @@ namespace Weldeza.WPF.Behaviors
                 timeEntry.TimeEntry,
                 timeEntry.TimeEntryIds,
                 false,
-                EditTimeEntryUiElement.Other,
-                EditTimeEntryDialogMode.Editing,
+                EditTimeEntryUiElement.None,
+                EditTimeEntryDialogMode.EditExistingTimeEntry,
                 true,
                 timeEntry.SyncStatus,
                 false,
@@ -86,7 +86,7 @@ namespace Weldeza.WPF.Behaviors
                 timeEntry.TimeEntryIds,
                 false,
                 editUiElement,
-                EditTimeEntryDialogMode.Editing,
+                EditTimeEntryDialogMode.EditExistingTimeEntry,
                 true,
                 timeEntry.SyncStatus,
                 false,

@@ -172,7 +172,7 @@ namespace Weldeza.WPF.Views
                 case EditTimeEntryUiElement.Project:
                     this.RunDispatched(() => viewModel.ProjectDropDown.IsDropDownOpen.Accept(true));
                     break;
-                case EditTimeEntryUiElement.Tag:
+                case EditTimeEntryUiElement.Tags:
                     this.RunDispatched(() => viewModel.TagsDropDown.IsDropDownOpen.Accept(true));
                     break;
                 case EditTimeEntryUiElement.Billable:

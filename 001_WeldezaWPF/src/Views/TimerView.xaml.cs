@@ -433,7 +433,7 @@ namespace Weldeza.WPF.Views
                 // decision.
                 propertiesPanel.SetGridPosition(row: 0, column: 2, columnSpan: 1);
                 propertiesPanel.Margin = new Thickness(left: 6, top: 0, right: 4, bottom: 0);
-                ViewModel.ButtonsPositionRelay.Accept(TimerViewModel.ButtonsPosition.Inside);
+                ViewModel.ButtonsPositionRelay.Accept(TimerViewModel.ButtonsPosition.SameLine);
             }
             else
             {
@@ -441,7 +441,7 @@ namespace Weldeza.WPF.Views
                 // XAML) in the second row. The larger left margin is used only in this position.
                 propertiesPanel.SetGridPosition(row: 1, column: 0, columnSpan: timerGrid.ColumnDefinitions.Count);
                 propertiesPanel.Margin = new Thickness(left: 18, top: 12, right: 12, bottom: 0);
-                ViewModel.ButtonsPositionRelay.Accept(TimerViewModel.ButtonsPosition.Outside);
+                ViewModel.ButtonsPositionRelay.Accept(TimerViewModel.ButtonsPosition.Wrapped);
             }
         }
 

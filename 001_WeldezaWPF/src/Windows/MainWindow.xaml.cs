@@ -350,7 +350,7 @@ namespace Weldeza.WPF.Windows
             // treated as sized to content and follows the new minimum.
             var isWhenSizeToContent = ActualHeight == MinHeight;
             // Buttons on their own lines need 130 units, buttons beside the description need 94.
-            MinHeight = buttonsPosition == TimerViewModel.ButtonsPosition.InLineWithDescription
+            MinHeight = buttonsPosition == TimerViewModel.ButtonsPosition.SameLine
                 ? minHeightWhenTimerViewButtonsAreInLineWithDescription
                 : minHeightWhenTimerViewButtonsAreInMultipleLines;
 

@@ -430,12 +430,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var input = new EditTimeEntryDialogViewModelInput(
                 timeEntry,
                 Array.Empty<long>(),
-                focusEditView: false,
+                DeferUpdates: false,
                 EditTimeEntryUiElement.StartTime,
                 mode,
-                tracking: true,
-                forceRequiredFieldsWarning: forceRequiredFieldsWarning,
-                errorMessage: errorMessage
+                TrackScreenVisitedEvent: true,
+                ForceRequiredFieldsWarning: forceRequiredFieldsWarning,
+                AdditionalErrorMessage: errorMessage
             );
 
             // Subscription starts the interaction; the result is ignored, so any changes are

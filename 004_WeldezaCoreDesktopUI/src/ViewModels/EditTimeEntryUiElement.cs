@@ -9,6 +9,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         Project,
         Tags,
         Billable,
-        Duration
+        Duration,
+        StartTime,
+        Information,
+        None
     }
 }

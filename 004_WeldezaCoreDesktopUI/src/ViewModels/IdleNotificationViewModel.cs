@@ -109,8 +109,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     new[] { timeEntry.Id },
                     true,
                     EditTimeEntryUiElement.Description,
-                    dialogMode,
-                    suggestionsEnabled: true));
+                    dialogMode));
         }
 
         private async Task discardTimeAndStop()

@@ -42,7 +42,6 @@ using Weldeza.Storage.Settings;
 using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Networking;
 using Weldeza.Shared.Calendar;
-using Task = System.Threading.Tasks.Task;
 using Weldeza.Shared;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Misc;

@@ -362,13 +362,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // The editor opens focused on duration and in ongoing-entry mode, with a message
             // explaining why the timer can't be stopped yet.
             var timeEntryViewModel = new EditTimeEntryDialogViewModelInput(
-                timeEntry: timeEntry,
-                dateHeaders: Array.Empty<long>(),
-                alreadyInConfirmationPhase: false,
-                startingFocusTarget: EditTimeEntryUiElement.Duration,
-                editTimeEntryDialogMode: EditTimeEntryDialogMode.OngoingTimeEntryEditing,
-                canRemoveRunningTimeEntry: true,
-                preventEditingCauseString: Resources.TimerCantBeStopped
+                TimeEntryToEdit: timeEntry,
+                TimeEntryIds: Array.Empty<long>(),
+                DeferUpdates: false,
+                ClickSource: EditTimeEntryUiElement.Duration,
+                DialogMode: EditTimeEntryDialogMode.EditExistingTimeEntry,
+                ForceRequiredFieldsWarning: true,
+                AdditionalErrorMessage: Resources.TimerCantBeStopped
             );
             OpenEditTimeEntryDialog.Handle(timeEntryViewModel)
                 .Subscribe();

@@ -1,9 +1,9 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using ReactiveUI;
-using Weldeza.Core.Models.Interfaces;
 using Weldeza.Core.Services.Onboarding;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Onboarding;
@@ -36,7 +36,36 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         public ReactiveCommand<Unit, Unit> SkipTimeEntrySharingPlusHint { get; }
         public ReactiveCommand<Unit, Unit> DismissTimeEntrySharingOnboarding { get; }
 
-        public Subject<bool> BillableButtonIsPressed { get; }
+        public Subject<bool> BillableButtonIsPressed { get; } = new Subject<bool>();
+
+        public TimerOnboardingViewModel(IOnboardingService onboardingService)
+        {
+            this.onboardingService = onboardingService;
+
+            var basicOnboarding = onboardingService.BasicOnboarding;
+            ShowDescriptionHint = basicOnboarding.ShowDescriptionHint;
+            ShowStartButtonHint = basicOnboarding.ShowStartButtonHint;
+            ShowProjectButtonHint = basicOnboarding.ShowProjectButtonHint;
+            ShowTagsButtonHint = basicOnboarding.ShowTagsButtonHint;
+            ShowBillableButtonHint = basicOnboarding.ShowBillableButtonHint;
+            ShowStopButtonHint = basicOnboarding.ShowStopButtonHint;
+            ShowTimeEntrySharingPlusShortcutHint = onboardingService.TimeEntrySharingOnboarding.ShowPlusShortcutHint;
+
+            SkipDescriptionHint = createSkipHintCommand(OnboardingElement.Description);
+            SkipStartHint = createSkipHintCommand(OnboardingElement.StartButton);
+            SkipStopHint = createSkipHintCommand(OnboardingElement.StopButton);
+            SkipProjectHint = createSkipHintCommand(OnboardingElement.Project);
+            SkipTagHint = createSkipHintCommand(OnboardingElement.Tags);
+            SkipBillableHint = createSkipHintCommand(OnboardingElement.Billable);
+            SkipTimeEntrySharingPlusHint = createSkipHintCommand(OnboardingElement.SharePlusButton);
+            DismissBasicOnboarding = ReactiveCommand.CreateFromTask(dismissBasicOnboarding);
+            DismissTimeEntrySharingOnboarding = ReactiveCommand.CreateFromTask(dismissTimeEntrySharingOnboarding);
+
+            // Pressing the billable button completes the billable step of the basic flow.
+            BillableButtonIsPressed
+                .Where(isPressed => isPressed)
+                .Subscribe(_ => basicOnboarding.ReportBillableButtonClicked());
+        }
 
         /// <summary>
         /// Every skip command acts on the basic onboarding flow, including the one for the time

@@ -9,11 +9,8 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
-using Weldeza.Core.Desktop.UI.DropDowns.Task;
-using Weldeza.Core.Desktop.UI.Helper;
 using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
-using Weldeza.Core.Desktop.UI.Suggestions;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Exceptions;
 using Weldeza.Core.Extensions;
@@ -29,7 +26,6 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
 using Weldeza.Shared.Models.Settings;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
@@ -39,25 +35,22 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             None,
             Description,
-            Duration
+            Duration,
+            Control
         }
 
         public TimerViewModel(
-            Subject<Unit> resetStartStopButton,
-            BehaviorSubject<bool> isRunning,
-            BehaviorSubject<TimeEntry> runningTimeEntry,
-            BehaviorSubject<bool> isPomodoroTimerRunning,
-            IObservable<long> defaultWorkspaceId,
             IRootViewModel rootViewModel,
-            IOnboardingService onboardingService,
-            ITimeService timeService,
-            IPomodoroTimerService pomodoroTimerService,
-            NonRunningTimerViewModel nonRunningTimerViewModel,
-            EditableTimeEntryViewModel editableRunningTimeEntry,
+            Relay<ButtonsPosition> buttonsPosition,
             IInteractorFactory interactorFactory,
-            IInteractorHandler interactorHandler,
+            ILocalSettings localSettings,
+            ITimeService timeService,
             ISchedulerProvider schedulerProvider,
-            IShutdownDetectionService shutdownDetectionService)
+            IShutdownDetectionService shutdownDetectionService,
+            IOnboardingService onboardingService,
+            IPomodoroTimerService pomodoroTimerService,
+            Relay<VisualMode> lastInteractionVisualMode,
+            Input input)
         {
             this.rootViewModel = rootViewModel;
             this.onboardingService = onboardingService;
@@ -65,13 +58,18 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             this.pomodoroTimerService = pomodoroTimerService;
             this.interactorFactory = interactorFactory;
 
-            this.resetStartStopButton = resetStartStopButton;
-            this.isRunning = isRunning;
-            this.runningTimeEntry = runningTimeEntry;
-            this.nonRunningTimer = nonRunningTimerViewModel;
-            this.editableRunningTimeEntry = editableRunningTimeEntry;
-            this.defaultWorkspaceId = defaultWorkspaceId;
-            this.isPomodoroTimerRunning = isPomodoroTimerRunning;
+            Mode = input.Mode;
+            LastInteractionTimerViewContainer = lastInteractionVisualMode;
+
+            resetStartStopButton = new Subject<Unit>();
+            isRunning = new BehaviorSubject<bool>(false);
+            runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            isPomodoroTimerRunning = new BehaviorSubject<bool>(false);
+            defaultWorkspaceId = interactorFactory.Workspaces.ObserveDefaultWorkspaceId().Execute();
+            nonRunningTimer = rootViewModel.Load<NonRunningTimerViewModel, NonRunningTimerViewModel.Input>(
+                new NonRunningTimerViewModel.Input(EntityCreationOrigin.Timer));
+            editableRunningTimeEntry = rootViewModel.Load<EditableTimeEntryViewModel, EditableTimeEntryViewModel.Input>(
+                new EditableTimeEntryViewModel.Input(EntityCreationOrigin.Timer));
 
             focusOnProperty = new Subject<FocusedProperty>();
             areFavoritesAvailable = new Subject<bool>();
@@ -100,11 +98,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             OpenEditTimeEntryDialog =
                 new ViewModelInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(
-                    timeEntry => getEditRunningTimeEntryViewModel(timeEntry.DataObject));
+                    dialogInput => rootViewModel.Load<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(dialogInput));
 
             OpenSplitDialog =
                 new ViewModelInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(
-                    (input) => rootViewModel.Load<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(input));
+                    (dialogInput) => rootViewModel.Load<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(dialogInput));
 
             // Start and stop are allowed when the editor has no state or a valid one;
             // StartWith(false) keeps them disabled until the first state arrives.
@@ -129,31 +127,33 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     new[] { this.runningTimeEntry.Value.Id },
                     false,
                     EditTimeEntryUiElement.Description,
-                    EditTimeEntryDialogMode.EditExistingTimeEntry,
-                    shouldAutoSave: true)));
+                    EditTimeEntryDialogMode.EditExistingTimeEntry)));
             ManualAddEntryCommand = ReactiveCommand.CreateFromTask(manualAddEntry);
 
-            // Mode is not yet assigned inside the constructor, so it holds its default, Normal,
-            // here and this takes the fixed SameLine branch.
+            // A mini timer wraps its buttons while an entry runs; the normal timer shares the
+            // position the view reports with every other normal timer.
             ButtonsPositionRelay = Mode == VisualMode.Mini ? isRunning
                 .Select(running => running ? ButtonsPosition.Wrapped : ButtonsPosition.SameLine)
                 .AsDriver(ButtonsPosition.SameLine, schedulerProvider)
-                : BehaviorRelay.Default(ButtonsPosition.SameLine);
+                : buttonsPosition;
+
+            SkipRunningPomodoroSession = ReactiveCommand.CreateFromTask(pomodoroTimerService.SkipRunningSession);
+
+            // The duration editor edits the running entry; with nothing running it gets no view
+            // model.
+            EditRunningTimeEntry = runningTimeEntry
+                .DistinctUntilChanged(te => te?.Id)
+                .Select(getEditRunningTimeEntryViewModel)
+                .ObserveOn(schedulerProvider.MainScheduler);
+
+            PomodoroProgressTime = pomodoroTimerService.ProgressTime
+                .Select(time => time.ToFormattedString(DurationFormat.Improved));
 
             PinAsFavoriteCommand = ReactiveCommand.CreateFromTask(pinAsFavorite);
 
             SplitTimeEntryCommand = ReactiveCommand.CreateFromTask(splitTimeEntry);
 
-            // Failures fetching the default workspace are tracked under this message.
-            var defaultWorkspace = interactorFactory.GetDefaultWorkspace().TrackException<Exception, Workspace>("TimerViewModel.ctor : Failed to fetch default workspace")
-                .Execute();
-
-            TimerOnboardingViewModel = new TimerOnboardingViewModel(
-                onboardingService,
-                defaultWorkspace.WorkspaceId(),
-                interactorHandler,
-                rootViewModel
-            );
+            TimerOnboardingViewModel = new TimerOnboardingViewModel(onboardingService);
 
             FavoriteMissingDescriptionAndProjectDialog =
                 new FavoriteMissingDescriptionAndProjectDialogInteraction();
@@ -173,6 +173,19 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 // Each activation starts from the non-running editor until a running entry
                 // arrives.
                 updateEditableTimeEntryViewModel(null);
+
+                // The running entry drives both the running flag and the editor shown.
+                interactorFactory.TimeEntries
+                    .ObserveRunningTimeEntry()
+                    .Execute()
+                    .Subscribe(runningTimeEntry.OnNext)
+                    .DisposeWith(disposables);
+
+                runningTimeEntry
+                    .Select(te => te != null)
+                    .DistinctUntilChanged()
+                    .Subscribe(isRunning.OnNext)
+                    .DisposeWith(disposables);
 
                 var currentWorkspace = interactorFactory
                     .Workspaces

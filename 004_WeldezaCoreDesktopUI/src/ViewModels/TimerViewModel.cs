@@ -19,7 +19,6 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Core.Analytics;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
@@ -145,8 +144,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 Array.Empty<long>(),
                 false,
                 EditTimeEntryUiElement.Description,
-                EditTimeEntryDialogMode.AddNewTimeEntry,
-                shouldAutoSave: true
+                EditTimeEntryDialogMode.AddNewTimeEntry
             );
 
             // The interaction is cold until subscribed, so Subscribe is what opens the dialog; the

@@ -118,9 +118,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                 var timeEntry = getTimeEntryForManualMode();
 
                 var input = new EditTimeEntryDialogViewModelInput(
-                    timeEntry: timeEntry,
-                    focusedElement: EditTimeEntryUiElement.Description,
-                    dialogMode: EditTimeEntryDialogMode.AddNewTimeEntry);
+                    TimeEntryToEdit: timeEntry,
+                    TimeEntryIds: Array.Empty<long>(),
+                    ClickSource: EditTimeEntryUiElement.Description,
+                    DialogMode: EditTimeEntryDialogMode.AddNewTimeEntry);
 
                 // Subscribe is fire-and-forget, so the command finishes without waiting for the
                 // dialog to close.
