@@ -28,25 +28,25 @@ namespace Weldeza.Core.Desktop.UI.Timer
             {
                 case ProjectItemViewModel vm:
                     return new TimeEntryUpdate(
-                        workspaceId: vm.WorkspaceId,
-                        isBillable: vm.IsBillable.GetValueOrDefault(),
-                        projectAndTask: vm.ToProjectUpdate(),
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Project);
+                        WorkspaceId: vm.WorkspaceId,
+                        IsBillable: vm.IsBillable.GetValueOrDefault(),
+                        ProjectAndTask: vm.ToProjectUpdate(),
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Project);
 
                 case TaskItemViewModel vm:
                     return new TimeEntryUpdate(
-                        workspaceId: vm.WorkspaceId,
-                        isBillable: vm.Project.IsBillable.GetValueOrDefault(),
-                        projectAndTask: vm.ToProjectUpdate(),
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Project);
+                        WorkspaceId: vm.WorkspaceId,
+                        IsBillable: vm.Project.IsBillable.GetValueOrDefault(),
+                        ProjectAndTask: vm.ToProjectUpdate(),
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Project);
 
                 // Choosing "no project" always clears the billable flag.
                 case NoProjectItemViewModel vm:
                     return new TimeEntryUpdate(
-                        workspaceId: vm.WorkspaceId,
-                        isBillable: false,
-                        projectAndTask: vm.ToProjectUpdate(),
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Project);
+                        WorkspaceId: vm.WorkspaceId,
+                        IsBillable: false,
+                        ProjectAndTask: vm.ToProjectUpdate(),
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Project);
 
                 default:
                     // Any other item type is a programming error, so it throws instead of
@@ -68,19 +68,18 @@ namespace Weldeza.Core.Desktop.UI.Timer
                 // flag in one update.
                 case SuggestionsModeTimeEntryViewModel vm:
                     return new TimeEntryUpdate(
-                        workspaceId: vm.WorkspaceId,
-                        description: vm.Description,
-                        isBillable: vm.IsBillable,
-                        projectAndTask: new TimeEntryUpdate.ProjectUpdate(
+                        WorkspaceId: vm.WorkspaceId,
+                        Description: vm.Description,
+                        IsBillable: vm.IsBillable,
+                        ProjectAndTask: new TimeEntryUpdate.ProjectUpdate(
                             vm.ProjectId,
                             vm.ProjectName,
                             vm.ProjectColor,
                             vm.ClientName,
                             vm.ProjectIsBillable,
                             new TimeEntryUpdate.TaskUpdate(vm.TaskId, vm.TaskName)),
-                        tags: new TimeEntryUpdate.TagsUpdate(vm.Tags),
-                        suggestion: true,
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        Tags: new TimeEntryUpdate.TagsUpdate(vm.Tags),
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
 
                 case SuggestionsModeProjectViewModel vm:
                 {
@@ -88,80 +87,77 @@ namespace Weldeza.Core.Desktop.UI.Timer
                     // string, so any typed text is cleared.
                     const string emptyDescription = "";
                     return new TimeEntryUpdate(
-                        workspaceId: vm.WorkspaceId,
-                        description: emptyDescription,
-                        isBillable: vm.IsBillable,
-                        projectAndTask: new TimeEntryUpdate.ProjectUpdate(
+                        WorkspaceId: vm.WorkspaceId,
+                        Description: emptyDescription,
+                        IsBillable: vm.IsBillable,
+                        ProjectAndTask: new TimeEntryUpdate.ProjectUpdate(
                             vm.Id,
                             vm.ProjectName,
                             vm.ProjectColor,
                             vm.ClientName,
                             vm.IsBillable,
                             TimeEntryUpdate.TaskUpdate.NoTask),
-                        suggestion: true,
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
                 }
 
                 case SuggestionsModeTaskViewModel vm:
                     const string emptyName = "";
                     return new TimeEntryUpdate(
-                        workspaceId: vm.WorkspaceId,
-                        description: emptyName,
-                        isBillable: vm.IsBillable,
-                        projectAndTask: new TimeEntryUpdate.ProjectUpdate(
+                        WorkspaceId: vm.WorkspaceId,
+                        Description: emptyName,
+                        IsBillable: vm.IsBillable,
+                        ProjectAndTask: new TimeEntryUpdate.ProjectUpdate(
                             vm.ProjectId,
                             vm.ProjectName,
                             vm.ProjectColor,
                             vm.ClientName,
                             vm.ProjectIsBillable,
                             new TimeEntryUpdate.TaskUpdate(vm.Id, vm.TaskName)),
-                        suggestion: true,
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
 
                 // In projects mode only the project and task are set, so the description, billable
                 // flag and tags stay as they are.
                 case ProjectsModeProjectViewModel vm:
                     return new TimeEntryUpdate(
                         vm.WorkspaceId,
-                        projectAndTask: new TimeEntryUpdate.ProjectUpdate(
+                        ProjectAndTask: new TimeEntryUpdate.ProjectUpdate(
                             vm.Id,
                             vm.Name,
                             vm.Color,
                             vm.ClientName,
                             vm.IsBillable,
                             TimeEntryUpdate.TaskUpdate.NoTask),
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
 
                 // No workspace is given here, so the entry keeps its current workspace when the
                 // project is cleared.
                 case ProjectsModeNoProjectViewModel _:
                     var noProjectUpdate = TimeEntryUpdate.ProjectUpdate.NoProject;
                     return new TimeEntryUpdate(
-                        isBillable: false,
-                        projectAndTask: noProjectUpdate,
-                        suggestion: false,
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        IsBillable: false,
+                        ProjectAndTask: noProjectUpdate,
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
 
                 case ProjectsModeTaskViewModel vm:
                     return new TimeEntryUpdate(
                         vm.WorkspaceId,
-                        projectAndTask: new TimeEntryUpdate.ProjectUpdate(
+                        ProjectAndTask: new TimeEntryUpdate.ProjectUpdate(
                             vm.ProjectId,
                             vm.ProjectName,
                             vm.ProjectColor,
                             vm.ClientName,
                             vm.ProjectIsBillable,
                             new TimeEntryUpdate.TaskUpdate(vm.Id, vm.Name)),
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
 
                 // A tag selected from the description dropdown becomes a single-tag update, which
                 // toggles that tag on the entry.
                 case TagsModeTagViewModel vm:
                     return new TimeEntryUpdate(
                         vm.WorkspaceId,
-                        tags: new TimeEntryUpdate.TagUpdate(vm.Id, vm.Name)
+                        Tags: new TimeEntryUpdate.TagUpdate(vm.Id, vm.Name)
                             .ToTagsUpdate(),
-                        sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
 
                 default:
                     throw new InvalidOperationException("Invalid selected item.");
@@ -177,23 +173,23 @@ namespace Weldeza.Core.Desktop.UI.Timer
             {
                 case ProjectItemViewModel vm:
                     return new TimeEntryUpdate.ProjectUpdate(
-                        id: vm.Id,
-                        name: vm.Name,
-                        color: vm.Color,
-                        clientName: vm.ClientName,
-                        isProjectBillable: vm.IsBillable,
-                        task: TimeEntryUpdate.TaskUpdate.NoTask,
-                        workspaceId: vm.WorkspaceId);
+                        Id: vm.Id,
+                        Name: vm.Name,
+                        Color: vm.Color,
+                        ClientName: vm.ClientName,
+                        IsBillable: vm.IsBillable,
+                        Task: TimeEntryUpdate.TaskUpdate.NoTask,
+                        WorkspaceId: vm.WorkspaceId);
 
                 case TaskItemViewModel vm:
                     return new TimeEntryUpdate.ProjectUpdate(
-                        id: vm.Project.Id,
-                        name: vm.Project.Name,
-                        color: vm.Project.Color,
-                        clientName: vm.Project.ClientName,
-                        isProjectBillable: vm.Project.IsBillable,
-                        task: new TimeEntryUpdate.TaskUpdate(vm.Id, vm.Name),
-                        workspaceId: vm.Project.WorkspaceId);
+                        Id: vm.Project.Id,
+                        Name: vm.Project.Name,
+                        Color: vm.Project.Color,
+                        ClientName: vm.Project.ClientName,
+                        IsBillable: vm.Project.IsBillable,
+                        Task: new TimeEntryUpdate.TaskUpdate(vm.Id, vm.Name),
+                        WorkspaceId: vm.Project.WorkspaceId);
 
                 case NoProjectItemViewModel _:
                     // NoProject carries the entry's "no project" state; its task is also empty.
@@ -214,8 +210,8 @@ namespace Weldeza.Core.Desktop.UI.Timer
             var tags = new TimeEntryUpdate.TagUpdate(tagItem.Id, tagItem.Name).ToTagsUpdate();
 
             return new TimeEntryUpdate(
-                tags: tags,
-                sourceElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Tags);
+                Tags: tags,
+                ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Tags);
         }
 
         /// <summary>

@@ -1135,15 +1135,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 var newDuration = getDuration(firstEnd, lastEnd);
                 updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
                     new TimeEntryUpdate(
-                        startTime: firstEnd,
-                        duration: newDuration),
+                        StartTime: firstEnd,
+                        Duration: newDuration),
                     last.TimeEntry);
             }
             else
             {
                 updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
                     new TimeEntryUpdate(
-                        startTime: firstEnd),
+                        StartTime: firstEnd),
                     last.TimeEntry);
             }
             updateTimeEntry(updateDto, TimeEntryChangeElement.CalendarBlockStart);
@@ -1163,7 +1163,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // at 10:00 and 10:45 give 2700 seconds; fractional seconds are truncated.
             var duration = (long)(last.Start - first.Start).TotalSeconds;
             var updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                new TimeEntryUpdate(duration: (long?)duration),
+                new TimeEntryUpdate(Duration: (long?)duration),
                 first.TimeEntry);
             updateTimeEntry(updateDto, TimeEntryChangeElement.CalendarBlockStop);
         }

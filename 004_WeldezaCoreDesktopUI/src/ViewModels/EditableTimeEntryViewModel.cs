@@ -354,8 +354,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             {
                 var newStartAdjustedForDaylightSavingTime = newStartTime.Subtract(TimeSpan.FromDays(1));
                 return new TimeEntryUpdate(
-                    start: newStartAdjustedForDaylightSavingTime,
-                    changeElement: TimeEntryChangeElement.DateTime);
+                    StartTime: newStartAdjustedForDaylightSavingTime,
+                    ChangeElement: TimeEntryChangeElement.DateTime);
             }
 
             // Only with ModifyDuration and a stop time at or after the new start is the stop kept
@@ -369,14 +369,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 adjustStopDateForStartTime(newStartTime);
 
                 return new TimeEntryUpdate(
-                    start: newStartTime,
-                    duration: (long?)(StopTime.Value - newStartTime).TotalSeconds,
-                    changeElement: TimeEntryChangeElement.DateTime);
+                    StartTime: newStartTime,
+                    Duration: (long?)(StopTime.Value - newStartTime).TotalSeconds,
+                    ChangeElement: TimeEntryChangeElement.DateTime);
             }
 
             return new TimeEntryUpdate(
-                start: newStartTime,
-                changeElement: TimeEntryChangeElement.DateTime);
+                StartTime: newStartTime,
+                ChangeElement: TimeEntryChangeElement.DateTime);
         }
 
         private void adjustStopDateForStartTime(DateTimeOffset startTime)
@@ -417,8 +417,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Only the duration is sent; the stop time follows from start plus duration.
             var duration = (long)(newStopTime - StartTime).TotalSeconds;
             return new TimeEntryUpdate(
-                duration: duration,
-                changeElement: TimeEntryChangeElement.StopTime);
+                Duration: duration,
+                ChangeElement: TimeEntryChangeElement.StopTime);
         }
 
         private TimeEntryUpdate calculateStartDateUpdate(DateTime newStartDateInput)
@@ -430,8 +430,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return null;
 
             return new TimeEntryUpdate(
-                start: newStartTime,
-                changeElement: TimeEntryChangeElement.DateTime);
+                StartTime: newStartTime,
+                ChangeElement: TimeEntryChangeElement.DateTime);
         }
 
         private void adjustForDaylightSavingTime(DateTime newStartDateInput)
@@ -688,7 +688,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (stopRequest is var (_, description, startTime) && stopRequest.IsEditing)
             {
                 var updateTimeEntryDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                    new TimeEntryUpdate(description: description, start: startTime), timeEntry.Value);
+                    new TimeEntryUpdate(Description: description, StartTime: startTime), timeEntry.Value);
                 if (updateTimeEntryDto != null)
                 {
                     await interactorFactory.TimeEntries

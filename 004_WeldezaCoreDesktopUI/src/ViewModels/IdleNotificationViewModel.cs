@@ -134,7 +134,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // duration must first become long? before it can be wrapped.
             var option = (Option<long?>)(long?)duration;
             var timeEntryUpdate = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                new TimeEntryUpdate(duration: option), RunningEntry);
+                new TimeEntryUpdate(Duration: option), RunningEntry);
 
             await interactorFactory.TimeEntries
                 .Update(

@@ -326,7 +326,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing
             // state is recomputed instead of only the clicked one.
             updateIsCheckedStatusForViewModels(selectedUsersServerIds);
 
-            var update = new TimeEntryUpdate(inviteesUpdate: new TimeEntryUpdate.InviteesUpdate(selectedUsersServerIds));
+            var update = new TimeEntryUpdate(Sharing: new TimeEntryUpdate.InviteesUpdate(selectedUsersServerIds));
             inviteesSelectionChanged.OnNext(update);
 
             focusedIndex.OnNext(viewModel.Index);
