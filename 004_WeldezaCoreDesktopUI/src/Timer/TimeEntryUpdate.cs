@@ -16,7 +16,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
         Option<DateTimeOffset> StartTime = default,
         Option<long?> Duration = default,
         bool StartTimeEntryIfNotRunning = false,
-        TimeEntryChangeElement ChangeElement = TimeEntryChangeElement.Unknown)
+        TimeEntryChangeElement ChangeElement = TimeEntryChangeElement.Unspecified)
     {
         /// <summary>
         /// Values from other win wherever other has them, and anything other leaves unset keeps

@@ -79,7 +79,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                             vm.ProjectIsBillable,
                             new TimeEntryUpdate.TaskUpdate(vm.TaskId, vm.TaskName)),
                         Tags: new TimeEntryUpdate.TagsUpdate(vm.Tags),
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
 
                 case SuggestionsModeProjectViewModel vm:
                 {
@@ -97,7 +97,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                             vm.ClientName,
                             vm.IsBillable,
                             TimeEntryUpdate.TaskUpdate.NoTask),
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
                 }
 
                 case SuggestionsModeTaskViewModel vm:
@@ -113,7 +113,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                             vm.ClientName,
                             vm.ProjectIsBillable,
                             new TimeEntryUpdate.TaskUpdate(vm.Id, vm.TaskName)),
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
 
                 // In projects mode only the project and task are set, so the description, billable
                 // flag and tags stay as they are.
@@ -127,7 +127,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                             vm.ClientName,
                             vm.IsBillable,
                             TimeEntryUpdate.TaskUpdate.NoTask),
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
 
                 // No workspace is given here, so the entry keeps its current workspace when the
                 // project is cleared.
@@ -136,7 +136,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                     return new TimeEntryUpdate(
                         IsBillable: false,
                         ProjectAndTask: noProjectUpdate,
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
 
                 case ProjectsModeTaskViewModel vm:
                     return new TimeEntryUpdate(
@@ -148,7 +148,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                             vm.ClientName,
                             vm.ProjectIsBillable,
                             new TimeEntryUpdate.TaskUpdate(vm.Id, vm.Name)),
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
 
                 // A tag selected from the description dropdown becomes a single-tag update, which
                 // toggles that tag on the entry.
@@ -157,7 +157,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
                         vm.WorkspaceId,
                         Tags: new TimeEntryUpdate.TagUpdate(vm.Id, vm.Name)
                             .ToTagsUpdate(),
-                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Autocomplete);
+                        ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.DescriptionDropdown);
 
                 default:
                     throw new InvalidOperationException("Invalid selected item.");
@@ -211,7 +211,7 @@ namespace Weldeza.Core.Desktop.UI.Timer
 
             return new TimeEntryUpdate(
                 Tags: tags,
-                ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Tags);
+                ChangeElement: Weldeza.Core.Analytics.TimeEntryChangeElement.Tag);
         }
 
         /// <summary>

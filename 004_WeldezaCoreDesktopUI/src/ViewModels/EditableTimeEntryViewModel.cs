@@ -355,7 +355,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 var newStartAdjustedForDaylightSavingTime = newStartTime.Subtract(TimeSpan.FromDays(1));
                 return new TimeEntryUpdate(
                     StartTime: newStartAdjustedForDaylightSavingTime,
-                    ChangeElement: TimeEntryChangeElement.DateTime);
+                    ChangeElement: TimeEntryChangeElement.StartTime);
             }
 
             // Only with ModifyDuration and a stop time at or after the new start is the stop kept
@@ -371,12 +371,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return new TimeEntryUpdate(
                     StartTime: newStartTime,
                     Duration: (long?)(StopTime.Value - newStartTime).TotalSeconds,
-                    ChangeElement: TimeEntryChangeElement.DateTime);
+                    ChangeElement: TimeEntryChangeElement.StartTime);
             }
 
             return new TimeEntryUpdate(
                 StartTime: newStartTime,
-                ChangeElement: TimeEntryChangeElement.DateTime);
+                ChangeElement: TimeEntryChangeElement.StartTime);
         }
 
         private void adjustStopDateForStartTime(DateTimeOffset startTime)
@@ -431,7 +431,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             return new TimeEntryUpdate(
                 StartTime: newStartTime,
-                ChangeElement: TimeEntryChangeElement.DateTime);
+                ChangeElement: TimeEntryChangeElement.StartTime);
         }
 
         private void adjustForDaylightSavingTime(DateTime newStartDateInput)
