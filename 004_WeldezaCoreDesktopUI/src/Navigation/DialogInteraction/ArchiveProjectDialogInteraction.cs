@@ -13,7 +13,7 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
                 Resources.ArchiveProject,
                 Resources.ConfirmArchiveProjectMessage,
                 Resources.Archive,
-                secondaryActionButtonText: Resources.No))
+                SecondaryButtonText: Resources.No))
         {
         }
     }

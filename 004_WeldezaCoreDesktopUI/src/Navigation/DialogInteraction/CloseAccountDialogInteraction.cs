@@ -14,7 +14,7 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
                 Resources.AreYouSure,
                 Resources.CloseAccountConfirmation,
                 Resources.CloseAccount,
-                secondaryActionButtonText: Resources.Cancel))
+                SecondaryButtonText: Resources.Cancel))
         {
         }
     }

@@ -13,7 +13,7 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
                 Resources.AreYouSure,
                 Resources.DeleteAllTimelineDataConfirmation,
                 Resources.DeleteAllTimelineData,
-                secondaryActionButtonText: Resources.Cancel))
+                SecondaryButtonText: Resources.Cancel))
         {
         }
     }

@@ -18,9 +18,9 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
                 result.Select(
                     success => Resources.DeleteAllTimelineDataSuccess,
                     failure => Resources.DeleteAllTimelineDataFailure),
-                actionButtonText: null,
-                dismissButtonText: null,
-                secondaryActionButtonText: Resources.Ok)
+                PrimaryButtonText: null,
+                CloseButtonText: null,
+                SecondaryButtonText: Resources.Ok)
         ){ }
     }
 }

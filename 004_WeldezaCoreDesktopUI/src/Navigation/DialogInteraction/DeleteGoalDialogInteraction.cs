@@ -13,7 +13,7 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
                 Resources.DeleteGoalTitle,
                 Resources.DeleteGoalMessage,
                 Resources.Delete,
-                secondaryActionButtonText: Resources.Cancel))
+                SecondaryButtonText: Resources.Cancel))
         {
         }
     }

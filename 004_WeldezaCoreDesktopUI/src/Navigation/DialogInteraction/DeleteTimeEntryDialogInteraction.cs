@@ -11,14 +11,14 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
         public DeleteTimeEntryDialogInteraction()
             : base(
                 numberOfTimeEntries => new SimpleDialogViewModel(
-                    title: numberOfTimeEntries == 1
+                    Title: numberOfTimeEntries == 1
                         ? Resources.DeleteTimeEntryQuestion
                         : string.Format(Resources.DeleteMultipleTimeEntries, numberOfTimeEntries),
-                    message: Resources.DeletedTimeEntriesCannotBeRestored,
-                    actionButtonText: numberOfTimeEntries == 1
+                    ContentText: Resources.DeletedTimeEntriesCannotBeRestored,
+                    PrimaryButtonText: numberOfTimeEntries == 1
                         ? Resources.DeleteEntry
                         : string.Format(Resources.DeleteNTimeEntries, numberOfTimeEntries),
-                    dismissButtonText: Resources.Cancel))
+                    CloseButtonText: Resources.Cancel))
         {
         }
     }

@@ -10,9 +10,10 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
     {
         public DiscardUnsavedChangesDialogInteraction()
             : base(_ => new SimpleDialogViewModel(
-                            message: Resources.DiscardEditingChanges,
-                            actionButtonText: Resources.Discard,
-                            dismissButtonText: Resources.Back))
+                            Title: null,
+                            ContentText: Resources.DiscardEditingChanges,
+                            PrimaryButtonText: Resources.Discard,
+                            CloseButtonText: Resources.Back))
         {
         }
     }

@@ -23,7 +23,7 @@ namespace Weldeza.Core.Desktop.UI.Navigation.DialogInteraction
                 getUnsyncedEntitiesMessage(unsyncedEntities) + "\n\n" +
                 Resources.LogOutConfirmationMessage,
                 Resources.NoTrySyncing,
-                secondaryActionButtonText: Resources.LogMeOut);
+                SecondaryButtonText: Resources.LogMeOut);
         }
 
         /// <summary>

@@ -7,8 +7,8 @@ public record SimpleDialogViewModel(
     string? Title,
     string ContentText,
     string PrimaryButtonText,
-    string? CloseButtonText,
-    string? SecondaryButtonText
+    string? CloseButtonText = null,
+    string? SecondaryButtonText = null
 )
     : IOutputViewModel<bool?>
 {
