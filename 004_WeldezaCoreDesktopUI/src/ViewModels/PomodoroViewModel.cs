@@ -15,11 +15,12 @@ using Weldeza.Core.Interactors;
 using Weldeza.Core.Services;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
+using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.DTO;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
-    public class PomodoroViewModel : ReactiveObject, ITabViewModel
+    public class PomodoroViewModel : ReactiveObject, ITabViewModel, ILoadableViewModel, IActivatableViewModel
     {
         private readonly RootViewModel rootViewModel;
         private readonly IPomodoroTimerService pomodoroTimerService;
@@ -49,6 +50,45 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         [Reactive]
         public bool IsHidden { get; private set; }
+
+        public PomodoroViewModel(
+            RootViewModel rootViewModel,
+            IPomodoroTimerService pomodoroTimerService,
+            IInteractorFactory interactorFactory,
+            ISchedulerProvider schedulerProvider,
+            IAnalyticsService analyticsService)
+        {
+            this.rootViewModel = rootViewModel;
+            this.pomodoroTimerService = pomodoroTimerService;
+            this.interactorFactory = interactorFactory;
+            this.analyticsService = analyticsService;
+
+            isTimeEntryRunning = new BehaviorSubject<bool>(false);
+            preferences = interactorFactory.Preferences.ObserveChanges().Execute().ShareReplay(1);
+
+            Activator = new ViewModelActivator();
+            PomodoroStartNewSessionConfirmationDialog = new PomodoroStartNewSessionConfirmationDialogInteraction();
+
+            CurrentState = pomodoroTimerService.CurrentState.ObserveOn(schedulerProvider.MainScheduler);
+            ProgressTime = pomodoroTimerService.ProgressTime.ObserveOn(schedulerProvider.MainScheduler);
+            ProgressPercentage = pomodoroTimerService.ProgressPercentage.ObserveOn(schedulerProvider.MainScheduler);
+
+            StartFocus = ReactiveCommand.CreateFromTask(startFocus);
+            StopFocus = ReactiveCommand.CreateFromTask(pomodoroTimerService.StopFocusOrStartBreak);
+            StartBreak = ReactiveCommand.Create(pomodoroTimerService.StartBreak);
+            SkipBreak = ReactiveCommand.CreateFromTask(pomodoroTimerService.StopBreakOrStartFocus);
+            StopSession = ReactiveCommand.CreateFromTask(() => pomodoroTimerService.StopSession());
+            OpenPreferences = ReactiveCommand.Create(openPreferences);
+
+            // The tab is shown only while the pomodoro feature is turned on.
+            preferences
+                .Select(p => !p.PomodoroSettings.IsEnabled)
+                .DistinctUntilChanged()
+                .ObserveOn(schedulerProvider.MainScheduler)
+                .Subscribe(isHidden => IsHidden = isHidden);
+
+            this.WhenActivated(onActivated);
+        }
 
         private void onActivated(CompositeDisposable disposables)
         {
