@@ -21,7 +21,6 @@ using Weldeza.Core.Desktop.UI.DropDowns.Tags;
 using Weldeza.Core.Desktop.UI.Extensions;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.Services.Autotracking;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;

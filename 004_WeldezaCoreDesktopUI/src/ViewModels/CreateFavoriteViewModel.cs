@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Desktop.Models;
 using Weldeza.Core.Desktop.UI.Extensions;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
+using static Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Interactors;

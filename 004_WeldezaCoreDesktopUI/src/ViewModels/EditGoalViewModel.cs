@@ -16,7 +16,7 @@ using ReactiveUI.Validation.Contexts;
 using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Desktop.UI.Core.Dependency;
 using Weldeza.Core.Desktop.UI.DropDowns.Project;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
+using static Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Core.Desktop.UI.DropDowns.Tags;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Helper;
@@ -33,7 +33,7 @@ using ShareResources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
-    public class EditGoalViewModel : ReactiveObject, ILoadableViewModel<EditGoalViewModelInput>, IValidatableViewModel, ITagSelectionProvider
+    public class EditGoalViewModel : ReactiveObject, ILoadableViewModel<EditGoalViewModelInput>, IValidatableViewModel, ITagSelectionProvider, IActivatableViewModel
     {
         public record ComparisonViewModel(GoalComparison Comparison)
         {
@@ -103,6 +103,49 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         public ReactiveCommand<Unit, long?> SaveGoal { get; }
         public MultiProjectDropDownViewModel ProjectsDropDown { get; }
+
+        public EditGoalViewModel(
+            IRootViewModel rootViewModel,
+            IInteractorFactory interactorFactory,
+            ISchedulerProvider schedulerProvider,
+            IAnalyticsService analyticsService,
+            EditGoalViewModelInput input)
+        {
+            this.interactorFactory = interactorFactory;
+            this.schedulerProvider = schedulerProvider;
+            this.analyticsService = analyticsService;
+
+            goalToEdit = input.GoalToEdit;
+            currentWorkspaceId = new BehaviorSubject<long>(input.WorkspaceId);
+            selectedProjects = new BehaviorSubject<ImmutableList<ProjectUpdate>>(ImmutableList<ProjectUpdate>.Empty);
+
+            CancelDialog = new RelayCommand(triggerCloseDialog);
+            CloseDialog = closeDialog.AsObservable();
+
+            Icons = Enum.GetValues<GoalIcon>();
+            Comparisons = new[] { GoalComparison.AtLeast, GoalComparison.AtMost }
+                .Select(comparison => new ComparisonViewModel(comparison)).ToArray();
+            Recurrences = new[] { GoalRecurrence.Daily, GoalRecurrence.DailyWorkDays, GoalRecurrence.Weekly }
+                .Select(recurrence => new RecurrenceViewModel(recurrence)).ToArray();
+
+            // A new goal starts as a daily "at least" goal without an end date.
+            Icon = Icons.First();
+            Comparison = GoalComparison.AtLeast;
+            Recurrence = GoalRecurrence.Daily;
+            NoEndDate = true;
+            Tags = ImmutableDictionary<long, string>.Empty;
+
+            TagsDropDown = rootViewModel.Load<TagsDropDownViewModel, TagsDropDownViewModel.Input>(
+                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.GoalCreate));
+            ProjectsDropDown = rootViewModel.Load<MultiProjectDropDownViewModel, MultiProjectDropDownViewModelInput>(
+                getProjectDropdownInput());
+
+            SaveGoal = ReactiveCommand.CreateFromTask(saveGoal, canSaveGoal);
+
+            populateProperties();
+
+            this.WhenActivated(onActivated);
+        }
 
         private MultiProjectDropDownViewModelInput getProjectDropdownInput()
         {

@@ -39,7 +39,6 @@ using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.DesktopShortcuts;
 using Weldeza.Storage.Settings;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Networking;
 using Weldeza.Shared.Calendar;
 using Weldeza.Shared;

@@ -4,7 +4,7 @@ using System.Linq;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Weldeza.Core.Desktop.UI;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
+using static Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.AutoComplete;
