@@ -152,6 +152,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (input.ProjectId is { } projectId)
                 _ = loadProject(projectId);
 
+            analyticsService.Track(new ScreenVisitedEvent(AppScreen.CreateProject));
             focusOnName.OnNext(Unit.Default);
         }
 

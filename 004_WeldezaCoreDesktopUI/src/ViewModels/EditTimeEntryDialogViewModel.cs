@@ -1,13 +1,18 @@
 using System;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using ReactiveUI;
+using Weldeza.Core.Analytics;
+using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Shared;
+using Weldeza.Shared.Analytics;
+using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.Extensions;
 using TimeEntry = Weldeza.Shared.Models.TimeEntry;
 
@@ -45,6 +50,61 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         public DateTime DisplayDateEnd { get; }
         public RelayCommand CancelDialog { get; }
         public IObservable<bool> HideStartAndEndTimes { get; }
+
+        public EditTimeEntryDialogViewModel(
+            IRootViewModel rootViewModel,
+            IAnalyticsService analyticsService,
+            EditTimeEntryDialogViewModelInput input)
+        {
+            ClickSource = input.ClickSource;
+            IsAddNewTimeEntryMode = input.DialogMode == EditTimeEntryDialogMode.AddNewTimeEntry;
+
+            EditableTimeEntry = rootViewModel.Load<EditableTimeEntryViewModel, EditableTimeEntryViewModel.Input>(
+                new EditableTimeEntryViewModel.Input(EntityCreationOrigin.EditView));
+            // A new entry exists only once saved, so its edits are always collected until then.
+            EditableTimeEntry.DeferUpdates = input.DeferUpdates || IsAddNewTimeEntryMode;
+            EditableTimeEntry.SetIdsForGroupEditing(input.TimeEntryIds);
+            var timeEntryBinding = EditableTimeEntry.BindToTimeEntry(input.TimeEntryToEdit);
+
+            DurationComboBox = rootViewModel.Load<DurationComboBoxViewModel>();
+            DiscardUnsavedChangesDialog = new DiscardUnsavedChangesDialogInteraction();
+            HideStartAndEndTimes = EditableTimeEntry.HideStartAndEndTimes;
+
+            Title = getTitle(input);
+            SaveButtonText = IsAddNewTimeEntryMode ? Resources.Create : Resources.Save;
+            ErrorMessage = getErrorMessage(input);
+
+            // A running entry cannot be moved to a future day.
+            DisplayDateStart = DateTime.MinValue;
+            DisplayDateEnd = input.TimeEntryToEdit.IsRunning ? DateTime.Today : DateTime.MaxValue;
+
+            CancelDialog = new RelayCommand(() => closeDialog.OnNext(Unit.Default));
+            CloseDialog = closeDialog.Merge(EditableTimeEntry.TimeEntryWasDeleted);
+            Save = ReactiveCommand.CreateFromTask(save);
+
+            this.WhenActivated(disposables =>
+            {
+                if (input.TrackScreenVisitedEvent)
+                    analyticsService.Track(new ScreenVisitedEvent(AppScreen.EditTimeEntry));
+
+                Disposable.Create(timeEntryBinding.Dispose).DisposeWith(disposables);
+            });
+        }
+
+        /// <summary>
+        /// Creates the new entry or saves the collected changes, then closes without asking about
+        /// unsaved changes.
+        /// </summary>
+        private async Task save()
+        {
+            if (IsAddNewTimeEntryMode)
+                await EditableTimeEntry.CreateNewTimeEntry();
+            else
+                await EditableTimeEntry.SaveDeferredUpdate();
+
+            isClosingConfirmed = true;
+            closeDialog.OnNext(Unit.Default);
+        }
 
         /// <summary>
         /// Returns true when closing may proceed. Once the user confirms discarding, later calls
