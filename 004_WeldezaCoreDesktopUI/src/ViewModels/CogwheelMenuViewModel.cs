@@ -92,6 +92,119 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private TimerViewModel timerViewModel;
 
+        public CogwheelMenuViewModel(
+            RootViewModel rootViewModel,
+            IInteractorFactory interactorFactory,
+            ITimeService timeService,
+            IPomodoroTimerService pomodoroTimerService,
+            ISchedulerProvider schedulerProvider,
+            IAnalyticsService analyticsService,
+            ILocalSettings localSettings,
+            ISyncManager syncManager,
+            bool isLoggedIn)
+        {
+            this.rootViewModel = rootViewModel;
+            this.interactorFactory = interactorFactory;
+            this.timeService = timeService;
+            this.pomodoroTimerService = pomodoroTimerService;
+            this.analyticsService = analyticsService;
+            this.localSettings = localSettings;
+            this.syncManager = syncManager;
+            this.isLoggedIn = isLoggedIn;
+
+            defaultWorkspaceId = new ReplaySubject<long>(1);
+            runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            lastTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            lastStoppedTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            isTimeEntryRunning = new BehaviorSubject<bool>(false);
+            isPomodoroRunning = new BehaviorSubject<bool>(false);
+            isTimeEntryOrPomodoroRunning = new BehaviorSubject<bool>(false);
+
+            // Everything that reads or writes the user's data needs a signed-in user.
+            var canUseUserData = Observable.Return(isLoggedIn);
+
+            OpenPreferences = ReactiveCommand.Create<bool, PreferencesWindowViewModel>(openPreferences);
+            CheckForUpdates = ReactiveCommand.Create(checkForUpdates);
+            OpenFeedback = ReactiveCommand.Create(openFeedback, canUseUserData);
+            LogOut = ReactiveCommand.CreateFromTask(logOut, canUseUserData);
+            OpenExportImport = ReactiveCommand.Create(openExportImport, canUseUserData);
+            OpenReports = ReactiveCommand.CreateFromTask(openReports, canUseUserData);
+            OpenWebApp = ReactiveCommand.CreateFromTask(openWebApp, canUseUserData);
+            OpenMobileApps = ReactiveCommand.Create(openMobileApps);
+            OpenPlanApp = ReactiveCommand.Create(openPlanApp);
+            New = ReactiveCommand.CreateFromTask<TimeEntryStartOrigin>(createTimeEntry, canUseUserData);
+            Start = ReactiveCommand.CreateFromTask<TimeEntryStartOrigin>(startTimeEntry, canUseUserData);
+            Continue = ReactiveCommand.CreateFromTask<ContinueTimeEntryMode>(continueTimeEntry, canUseUserData);
+            Stop = ReactiveCommand.CreateFromTask<TimeEntryStopOrigin>(stopTimeEntry, canUseUserData);
+            StopContinue = ReactiveCommand.CreateFromTask(stopContinueTimeEntry, canUseUserData);
+            StopStart = ReactiveCommand.CreateFromTask(stopStartTimeEntry, canUseUserData);
+            SwitchMiniTimerMode = ReactiveCommand.CreateFromTask(switchMiniTimerMode, canUseUserData);
+            SwitchMode = ReactiveCommand.Create<bool>(switchTimeEntryCreationMode, canUseUserData);
+            ForceSync = ReactiveCommand.CreateFromObservable<ManualForceSyncOrigin, Unit>(forceSync, canUseUserData);
+            OpenEditTimeEntryDialog = rootViewModel.CreateInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>();
+
+            MiniTimerViewModel = this.WhenAnyValue(vm => vm.IsMiniTimerUsed)
+                .DistinctUntilChanged()
+                .Select(getMiniTimerViewModel);
+
+            // Following any link of the apps menu marks the menu as visited.
+            Observable.Merge(OpenWebApp.SelectUnit(), OpenMobileApps.SelectUnit(), OpenPlanApp.SelectUnit())
+                .Subscribe(_ => saveAppsMenuHasBeenVisitedSetting())
+                .DisposeWith(disposable);
+
+            interactorFactory.LocalSettings.ObserveAppsMenuHasBeenVisitedSettings().Execute()
+                .ObserveOn(schedulerProvider.MainScheduler)
+                .Subscribe(updateAppsMenuHasBeenVisited)
+                .DisposeWith(disposable);
+
+            if (!isLoggedIn)
+                return;
+
+            interactorFactory.Workspaces.ObserveDefaultWorkspaceId().Execute()
+                .Subscribe(defaultWorkspaceId.OnNext)
+                .DisposeWith(disposable);
+
+            interactorFactory.TimeEntries.ObserveRunningTimeEntry().Execute()
+                .Subscribe(runningTimeEntry.OnNext)
+                .DisposeWith(disposable);
+
+            runningTimeEntry
+                .Select(te => te != null)
+                .Subscribe(isTimeEntryRunning.OnNext)
+                .DisposeWith(disposable);
+
+            pomodoroTimerService.IsRunning
+                .Subscribe(isPomodoroRunning.OnNext)
+                .DisposeWith(disposable);
+
+            isTimeEntryRunning
+                .CombineLatest(isPomodoroRunning, (isEntryRunning, isPomodoro) => isEntryRunning || isPomodoro)
+                .Subscribe(isTimeEntryOrPomodoroRunning.OnNext)
+                .DisposeWith(disposable);
+
+            var timeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Publish();
+            timeEntries.Select(lastTimeEntryFrom).Subscribe(lastTimeEntry.OnNext).DisposeWith(disposable);
+            timeEntries.Select(lastStoppedTimeEntryFrom).Subscribe(lastStoppedTimeEntry.OnNext).DisposeWith(disposable);
+            timeEntries.Connect().DisposeWith(disposable);
+
+            var preferences = interactorFactory.Preferences.ObserveChanges().Execute()
+                .ObserveOn(schedulerProvider.MainScheduler);
+            preferences
+                .Select(p => p.TimeEntryStartStopInputMode)
+                .Subscribe(updateInputMode)
+                .DisposeWith(disposable);
+            preferences
+                .Select(p => p.UseMiniTimer)
+                .Subscribe(updateMiniTimerUsed)
+                .DisposeWith(disposable);
+
+            interactorFactory.User.ObserveChanges().Execute()
+                .Select(user => user?.Email.ToString())
+                .ObserveOn(schedulerProvider.MainScheduler)
+                .ToPropertyEx(this, vm => vm.Email)
+                .DisposeWith(disposable);
+        }
+
         /// <summary>
         /// Clears the timer reference before disposing subscriptions so no later callback reaches a
         /// stale timer view model.
