@@ -8,7 +8,7 @@
 //     <WeaverFiles Include="$(MSBuildThisFileDirectory)../stubs/ReactiveUI.Fody.Weaver/bin/$(Configuration)/netstandard2.0/ReactiveUIStub.Fody.dll" />
 //   </ItemGroup>
 // and a FodyWeavers.xml beside the csproj:
-//   <Weavers xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance"><ReactiveUIStub /></Weavers>
+//   <Weavers GenerateXsd="false"><ReactiveUIStub /></Weavers>
 using System;
 
 namespace ReactiveUI.Fody.Helpers
