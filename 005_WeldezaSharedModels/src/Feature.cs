@@ -16,4 +16,8 @@ public enum Feature
     CreatePublicProjects,
     CreateTags,
     UpdateProjectPrivacy,
+    Calendar,
+    RemindersReport,
+    DurationInput,
+    Reports,
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Weldeza.Shared.Extensions;
 
 namespace Weldeza.Shared.Models
@@ -47,5 +48,17 @@ namespace Weldeza.Shared.Models
         /// </summary>
         public static AppData From<T>(AppDataKey key, T value)
             => AppData.From(key.ToString(), value);
+
+        /// <summary>
+        /// Writes what the As* readers parse: a DateTimeOffset as Unix milliseconds, anything else
+        /// as invariant text, null as null.
+        /// </summary>
+        public static AppData From<T>(string key, T value)
+            => new(key, value switch
+            {
+                null => null,
+                DateTimeOffset date => date.ToUnixTimeMilliseconds().ToString(CultureInfo.InvariantCulture),
+                _ => Convert.ToString(value, CultureInfo.InvariantCulture)
+            });
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using Weldeza.Shared.Ensure;
+using static Weldeza.Shared.Ensure;
 using static Weldeza.Shared.Resources;
 
 namespace Weldeza.Shared.Models

@@ -48,7 +48,7 @@ namespace Weldeza.Shared.Models
         public bool? Accepted => Status switch
         {
             SharedTimeEntryInvitationStatus.Accepted => true,
-            SharedTimeEntryInvitationStatus.NotAccepted => false,
+            SharedTimeEntryInvitationStatus.Rejected => false,
             SharedTimeEntryInvitationStatus.Pending => null,
             _ => throw new InvalidOperationException()
         };

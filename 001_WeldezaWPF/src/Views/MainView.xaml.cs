@@ -10,7 +10,7 @@ using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Autotracking;
-using Weldeza.Shared.Ensure;
+using static Weldeza.Shared.Ensure;
 using Weldeza.Shared.Extensions;
 using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Services;

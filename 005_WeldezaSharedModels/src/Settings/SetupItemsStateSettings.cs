@@ -87,7 +87,7 @@ namespace Weldeza.Shared.Models.Settings
             foreach (var state in itemStates.Values)
             {
                 // New or Forgotten Permission
-                if (state.Status is SetupAssistantItemStatus.New or SetupAssistantItemStatus.PermissionMissing)
+                if (state.Status is SetupAssistantItemStatus.Pending or SetupAssistantItemStatus.Active)
                     return true;
 
                 // Completed and Skipped items withing threshold.

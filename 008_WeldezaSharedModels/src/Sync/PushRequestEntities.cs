@@ -1,7 +1,5 @@
 using System.Collections.Immutable;
 using Weldeza.Shared.Models;
-using Weldeza.Shared.Models.Preferences;
-using Weldeza.Shared.Models.Users;
 
 #nullable disable
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Immutable;
-using Weldeza.Shared.Models.Tags;
-using Weldeza.Shared.Models.Users;
 
 namespace Weldeza.Shared.Models.TimeEntrySuggestions;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using Weldeza.Shared.Models.Tags;
-using Weldeza.Shared.Models.Users;
 
 namespace Weldeza.Shared.Models.TimeEntrySuggestions;
 

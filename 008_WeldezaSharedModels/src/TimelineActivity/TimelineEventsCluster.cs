@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Immutable;
 using Weldeza.Shared.Models.Settings;
-using Weldeza.Shared.Models.TimeEntries;
-using Weldeza.Shared.Models.Users;
 
 namespace Weldeza.Shared.Models.TimelineActivity;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
-using Weldeza.Shared.Ensure;
+using static Weldeza.Shared.Ensure;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Storage.EntityFramework.Entities;

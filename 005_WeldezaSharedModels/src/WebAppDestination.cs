@@ -1,0 +1,14 @@
+namespace Weldeza.Shared.Models
+{
+    /// <summary>
+    /// Pages of the web app the desktop app links to.
+    /// </summary>
+    public enum WebAppDestination
+    {
+        Account,
+        CalendarSettings,
+        Projects,
+        Reports,
+        Timer
+    }
+}

@@ -1,0 +1,7 @@
+namespace Weldeza.Shared.Analytics.Sync
+{
+    public enum SyncJobType
+    {
+        WebSocket
+    }
+}

@@ -1,0 +1,9 @@
+namespace Weldeza.Shared.Analytics
+{
+    public enum Weldeza20NudgeLink
+    {
+        HookDesktopApp,
+        DetailsMobileApp,
+        DetailsBrowserExtension
+    }
+}

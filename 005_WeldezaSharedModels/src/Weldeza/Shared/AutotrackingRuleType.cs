@@ -1,0 +1,8 @@
+namespace Weldeza.Shared
+{
+    public enum AutotrackingRuleType
+    {
+        AppTitleKeyword,
+        AtSpecificTime
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Weldeza.Shared
+{
+    public delegate DateTimeOffset CurrentTimeProvider();
+}

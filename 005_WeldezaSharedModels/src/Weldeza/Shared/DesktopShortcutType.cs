@@ -1,0 +1,10 @@
+namespace Weldeza.Shared
+{
+    public enum DesktopShortcutType
+    {
+        EmptyTimeEntry,
+        ContinueLatestTimeEntry,
+        StopTimeEntry,
+        Session
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Weldeza.Shared.Extensions
+{
+    public static class EnumerableExtensions
+    {
+        public static bool None<T>(this IEnumerable<T> items) => !items.Any();
+
+        public static bool None<T>(this IEnumerable<T> items, Func<T, bool> predicate) => !items.Any(predicate);
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+
+        public static bool SetEquals<T>(this IEnumerable<T> items, IEnumerable<T> other)
+            => new HashSet<T>(items ?? Enumerable.Empty<T>()).SetEquals(other ?? Enumerable.Empty<T>());
+
+        public static IEnumerable<T> WhereNot<T>(this IEnumerable<T> items, Func<T, bool> predicate)
+            => items.Where(item => !predicate(item));
+
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) => items.Where(item => item != null);
+
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct
+            => items.Where(item => item.HasValue).Select(item => item.Value);
+
+        public static string Join<T>(this IEnumerable<T> items, string separator) => string.Join(separator, items);
+
+        /// <summary>
+        /// Uses lastSeparator before the last item: "a, b and c".
+        /// </summary>
+        public static string Join<T>(this IEnumerable<T> items, string separator, string lastSeparator)
+        {
+            var texts = items.Select(item => $"{item}").ToList();
+            return texts.Count < 2
+                ? string.Join(separator, texts)
+                : string.Join(separator, texts.Take(texts.Count - 1)) + lastSeparator + texts[^1];
+        }
+
+        public static IEnumerable<string> SortIgnoringCase(this IEnumerable<string> items)
+            => items.OrderBy(item => item, StringComparer.OrdinalIgnoreCase);
+
+        public static IEnumerable<T> Ordered<T>(this IEnumerable<T> items) => items.OrderBy(item => item);
+
+        /// <summary>
+        /// Generic pipe: value.Apply(f) is f(value).
+        /// </summary>
+        public static TOut Apply<TIn, TOut>(this TIn value, Func<TIn, TOut> function) => function(value);
+    }
+}

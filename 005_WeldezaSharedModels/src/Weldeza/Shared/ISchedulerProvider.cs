@@ -1,0 +1,11 @@
+using System.Reactive.Concurrency;
+
+namespace Weldeza.Shared
+{
+    public interface ISchedulerProvider
+    {
+        IScheduler MainScheduler { get; }
+        IScheduler BackgroundScheduler { get; }
+        IScheduler DefaultScheduler { get; }
+    }
+}
