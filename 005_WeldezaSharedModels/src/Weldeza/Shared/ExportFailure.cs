@@ -1,0 +1,7 @@
+namespace Weldeza.Shared
+{
+    public enum ExportFailure
+    {
+        UnknownError
+    }
+}
