@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Interactors
 {

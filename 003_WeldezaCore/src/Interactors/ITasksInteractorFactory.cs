@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Interactors
 {

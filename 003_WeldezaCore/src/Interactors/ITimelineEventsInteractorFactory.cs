@@ -6,7 +6,6 @@ using System.Reactive.Concurrency;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Interactors
 {

@@ -5,7 +5,6 @@ using Weldeza.Core.Analytics;
 using Weldeza.Core.Interactors.UserAccess;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Interactors
 {

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Weldeza.Shared.Models.Onboarding;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Interactors
 {

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Interactors
 {

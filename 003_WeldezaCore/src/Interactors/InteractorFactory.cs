@@ -58,7 +58,6 @@ using Project = Weldeza.Shared.Models.Project;
 using Feature = Weldeza.Shared.Models.Feature;
 using UserAgent = Weldeza.Networking.Network.UserAgent;
 using PullResponse = Weldeza.Networking.Sync.Pull.ResponseBuilder;
-using Task = System.Threading.Tasks.Task;
 using Weldeza.Shared.Analytics.Sync;
 
 namespace Weldeza.Core.Interactors

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http;
+using System.Reactive.Linq;
 using System.Net.Security;
 using System.Security.Authentication;
 using Weldeza.Core.Login;
@@ -9,11 +10,30 @@ using Weldeza.Networking.Network.Proxy;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Models.Settings;
+using Weldeza.Storage.Settings;
 
 namespace Weldeza.Core.Services
 {
     public class HttpClientProvider : RelayObservableValue<HttpClient>
     {
+        /// <summary>
+        /// A new client is built from the current proxy settings at once and again whenever they
+        /// change, so later requests go through the new proxy.
+        /// </summary>
+        public HttpClientProvider(
+            IUserAccessManager userAccessManager,
+            IAnalyticsService analyticsService,
+            ISettingsStorage<ProxySettings> proxySettings,
+            UserAgent userAgent)
+            : base(
+                createHttpClient(userAccessManager, analyticsService, proxySettings.CurrentValue, userAgent),
+                proxySettings.ValueObservable()
+                    .DistinctUntilChanged()
+                    .Skip(1)
+                    .Select(settings => createHttpClient(userAccessManager, analyticsService, settings, userAgent)))
+        {
+        }
+
         private static HttpClient createHttpClient(
             IUserAccessManager userAccessManager,
             IAnalyticsService analyticsService,

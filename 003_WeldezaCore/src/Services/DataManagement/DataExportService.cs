@@ -7,7 +7,6 @@ using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
 using Weldeza.Storage.Queries;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Services.DataManagement
 {

@@ -9,7 +9,6 @@ using Weldeza.Shared.Models.Autotracking;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Storage.Queries;
 using Weldeza.Storage.Settings;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Services.DataManagement
 {
