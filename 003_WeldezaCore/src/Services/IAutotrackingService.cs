@@ -9,7 +9,7 @@ using Weldeza.Shared.Models.Autotracking;
 
 namespace Weldeza.Core.Services
 {
-    public interface IAutotrackingService : IDisposable
+    public partial interface IAutotrackingService : IDisposable
     {
         /// <summary>
         /// IsInitialized emits Unit, so it signals an event but carries no value.
@@ -21,7 +21,6 @@ namespace Weldeza.Core.Services
         /// cannot be edited.
         /// </summary>
         ImmutableList<AutotrackingRule> Rules { get; }
-        void UpdateRules(IEnumerable<AutotrackingRule> rules);
         Task RefreshAutotrackingRules();
         
         IObservable<AutotrackingTimeEntryCreationConfirmationContext> AskForConfirmation { get; }

@@ -66,9 +66,10 @@ public sealed partial class AppTitleKeywordRuleModule : AutotrackingModule<AppTi
             rule.TaskId,
             rule.TagsIds,
             rule.IsBillable,
-            skipWhenTimerIsRunning: rule.SkipWhenTimerIsRunning,
-            startWithoutConfirmation: rule.StartWithoutConfirmation,
-            ruleString: rule.ToString());
+            Duration: null,
+            SkipWhenTimerIsRunning: rule.SkipWhenTimerIsRunning,
+            StartWithoutConfirmation: rule.StartWithoutConfirmation,
+            Title: rule.ToString());
 
     private AutotrackingRule firstSatisfyingRule(WindowInfo window)
     {

@@ -1,5 +1,4 @@
 using System;
-using Weldeza.Core.UI.ViewModels;
 
 namespace Weldeza.Core.Services.Autotracking
 {

@@ -8,17 +8,7 @@ namespace Weldeza.Core.Services.Autotracking
     /// Carries one rule's settings into an automatic time entry; a null Duration or ProjectId is
     /// passed through unchanged.
     /// </summary>
-    public record AutotrackingTimeEntryCreationRequest(
-        long RuleId,
-        AutotrackingRuleType RuleType,
-        string Description,
-        long? ProjectId,
-        long? TaskId,
-        IEnumerable<long> TagIds,
-        bool IsBillable,
-        TimeSpan? Duration,
-        bool SkipWhenTimerIsRunning,
-        bool StartWithoutConfirmation,
-        string Title
-    );
+    public partial record AutotrackingTimeEntryCreationRequest
+    {
+    }
 }

@@ -5,10 +5,9 @@ using Weldeza.Shared;
 namespace Weldeza.Core.Services.Autotracking
 {
     /// <summary>
-    /// Everything needed to start an entry from one rule; MatchedTrigger holds the rule's text
-    /// form.
+    /// Everything needed to start an entry from one rule; Title holds the rule's text form.
     /// </summary>
-    public record AutotrackingTimeEntryCreationRequest(
+    public partial record AutotrackingTimeEntryCreationRequest(
         long RuleId,
         AutotrackingRuleType RuleType,
         string Description,
@@ -19,5 +18,5 @@ namespace Weldeza.Core.Services.Autotracking
         TimeSpan? Duration,
         bool SkipWhenTimerIsRunning,
         bool StartWithoutConfirmation,
-        string MatchedTrigger);
+        string Title);
 }

@@ -3,10 +3,8 @@ using Weldeza.Shared.Extensions.Reactive;
 
 namespace Weldeza.Core.Services.Autotracking
 {
-    public interface IAutotrackingRuleTriggerReceiver
+    public partial interface IAutotrackingRuleTriggerReceiver
     {
-        Relay<AutotrackingTimeEntryCreationRequest> RuleTriggered { get; }
-
         /// <summary>
         /// NoRuleMatched carries only Unit; RuleTriggered carries the creation request.
         /// </summary>

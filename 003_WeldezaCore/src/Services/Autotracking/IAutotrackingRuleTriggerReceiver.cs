@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Reactive;
-using Weldeza.Core.UI.ViewModels;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Extensions.Reactive;
@@ -15,9 +14,8 @@ namespace Weldeza.Core.Services.Autotracking
     /// What a rule module reports to: a matched rule to start, or a signal that no rule currently
     /// matches.
     /// </summary>
-    public interface IAutotrackingRuleTriggerReceiver
+    public partial interface IAutotrackingRuleTriggerReceiver
     {
         Relay<AutotrackingTimeEntryCreationRequest> RuleTriggered { get; }
-        Relay<Unit> NoRuleMatched { get; }
     }
 }

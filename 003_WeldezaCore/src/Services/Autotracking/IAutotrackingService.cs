@@ -7,21 +7,15 @@ using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Autotracking;
 using Weldeza.Shared.Extensions.Reactive;
-using Weldeza.Shared.Extensions.Models;
 
-namespace Weldeza.Core.Services.Autotracking
+namespace Weldeza.Core.Services
 {
     /// <summary>
     /// Owns the autotracking rules and asks the UI to confirm starts; Initialize must finish before
     /// triggers are processed.
     /// </summary>
-    public interface IAutotrackingService : IDisposable
+    public partial interface IAutotrackingService
     {
-        ImmutableList<AutotrackingRule> Rules { get; }
-        IObservable<AutotrackingTimeEntryCreationConfirmationContext> AskForConfirmation { get; }
-        IObservable<Unit> IsInitialized { get; }
-        Task Initialize();
-        Task RefreshAutotrackingRules();
         /// <summary>
         /// Replaces the rule list in memory and rebuilds the modules; it does not save to storage.
         /// </summary>
