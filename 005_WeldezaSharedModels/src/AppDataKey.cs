@@ -101,5 +101,9 @@ public enum AppDataKey
     UsersWhoCompletedOnboarding,
     TimeTrackingIntent,
     SetupItemsStateStorage,
-    IsSetupAssistantActive
+    IsSetupAssistantActive,
+    /// <summary>
+    /// Server time of the last pull; the next pull asks for what changed since then.
+    /// </summary>
+    LastAccountSync
 }

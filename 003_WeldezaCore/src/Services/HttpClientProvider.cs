@@ -25,12 +25,9 @@ namespace Weldeza.Core.Services
             IAnalyticsService analyticsService,
             ISettingsStorage<ProxySettings> proxySettings,
             UserAgent userAgent)
-            : base(
-                createHttpClient(userAccessManager, analyticsService, proxySettings.CurrentValue, userAgent),
-                proxySettings.ValueObservable()
-                    .DistinctUntilChanged()
-                    .Skip(1)
-                    .Select(settings => createHttpClient(userAccessManager, analyticsService, settings, userAgent)))
+            : base(proxySettings.ValueObservable()
+                .DistinctUntilChanged()
+                .Select(settings => createHttpClient(userAccessManager, analyticsService, settings, userAgent)))
         {
         }
 

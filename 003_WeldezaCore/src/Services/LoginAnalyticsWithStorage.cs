@@ -22,13 +22,13 @@ namespace Weldeza.Core.Services
             this.storage = SettingsStorageFactory.Create(
                 appDataSource,
                 LoginAnalyticsData.Default,
-                AppDataKey.LoginAnalyticsLastLoginEmail,
+                AppDataKey.LastEmailUsed,
                 data => data.LastLoginEmail,
                 data => data.Value,
-                AppDataKey.LoginAnalyticsTotalLoginCount,
+                AppDataKey.TotalLoginCount,
                 data => data.TotalLoginCount,
                 data => data.AsInt(),
-                AppDataKey.LoginAnalyticsCurrentUserLoginCount,
+                AppDataKey.CurrentUserLoginCount,
                 data => data.CurrentUserLoginCount,
                 data => data.AsInt(),
                 (email, total, current) => new LoginAnalyticsData(email, total, current));

@@ -60,7 +60,7 @@ namespace Weldeza.Core.Sync
                 // manager as the exception, which reports it through its progress and errors.
                 syncState.OnNext(Sync.SyncState.Sleep);
                 syncState.OnCompleted();
-                analyticsService.Track(new SyncJobPerformanceEvent { Duration = stopwatch.Elapsed, Name = nameof(RegularSyncJob) });
+                analyticsService.Track(new SyncJobPerformanceEvent { Duration = stopwatch.Elapsed });
             }
         }
 

@@ -36,7 +36,7 @@ namespace Weldeza.Core.Interactors.Sync
         {
             var activeAccountFlagObservable =
                 appDataSource
-                .Observe(AppDataKey.ActiveAccountFlag)
+                .Observe(AppDataKey.IsInitialSyncCompleted)
                 .Select(appData => appData?.AsBool() == true);
 
             // CombineLatest emits only after both sources have emitted. DistinctUntilChanged hides

@@ -77,7 +77,7 @@ namespace Weldeza.Core.Interactors.Sync
 
             // Stored only after the result is saved, so a failed save pulls the same span again.
             appDataSource.Set(AppDataKey.LastAccountSync, response.ServerTime.ToString());
-            appDataSource.Set(AppDataKey.ActiveAccountFlag, true.ToString());
+            appDataSource.Set(AppDataKey.IsInitialSyncCompleted, true.ToString());
 
             var workspaces = await databaseQueryFactory.Workspaces.Get(onlyAccessible: true).Execute();
             if (workspaces.Count == 0)

@@ -112,9 +112,9 @@ namespace Weldeza.Core.Interactors.Sync
         }
 
         private Guid? getRequestId()
-            => appDataSource.Get(AppDataKey.PushRequestId)?.AsNullableGuid();
+            => appDataSource.Get(AppDataKey.PushRequestIdentifier)?.AsNullableGuid();
 
         private void setRequestId(Guid? guid)
-            => appDataSource.Set(AppData.From(AppDataKey.PushRequestId, guid));
+            => appDataSource.Set(AppData.From(AppDataKey.PushRequestIdentifier, guid));
     }
 }

@@ -103,9 +103,9 @@ namespace Weldeza.Core.Interactors.Sync
         }
 
         private Guid? getRequestId()
-            => appDataSource.Get(AppDataKey.OutstandingPushRequestId)?.AsNullableGuid();
+            => appDataSource.Get(AppDataKey.PushRequestIdentifier)?.AsNullableGuid();
 
         private void clearRequestId()
-            => appDataSource.Set(AppDataKey.OutstandingPushRequestId, (string)null);
+            => appDataSource.Set(AppDataKey.PushRequestIdentifier, (string)null);
     }
 }

@@ -136,6 +136,6 @@ namespace Weldeza.Core.Interactors.Sync
         }
 
         private Guid? getRequestId()
-            => appDataSource.Get(AppDataKey.OutstandingPushRequestId)?.AsNullableGuid();
+            => appDataSource.Get(AppDataKey.PushRequestIdentifier)?.AsNullableGuid();
     }
 }

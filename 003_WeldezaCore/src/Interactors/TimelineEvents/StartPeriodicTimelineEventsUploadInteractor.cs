@@ -73,7 +73,7 @@ namespace Weldeza.Core.Interactors.TimelineEvents
         private async Task<DateTimeOffset?> uploadActivities(DateTimeOffset now)
         {
             // With no stored value everything up to now is sent.
-            var from = appDataSource.Get(AppDataKey.LastUploadedTimelineEventsPeriodEnd)
+            var from = appDataSource.Get(AppDataKey.TimelineEventsSince)
                 ?.AsNullableDateTimeOffset() ?? DateTimeOffset.MinValue;
 
             if (from >= now) return null;
@@ -102,7 +102,7 @@ namespace Weldeza.Core.Interactors.TimelineEvents
         
         private void updateSinceAfterSuccessfulUpload(DateTimeOffset since)
         {
-            appDataSource.Set(AppData.From(AppDataKey.LastUploadedTimelineEventsPeriodEnd, since));
+            appDataSource.Set(AppData.From(AppDataKey.TimelineEventsSince, since));
         }
     }
 }

@@ -2,6 +2,7 @@ namespace Weldeza.Shared.Analytics.Sync
 {
     public enum SyncJobType
     {
-        WebSocket
+        WebSocket,
+        Regular
     }
 }

@@ -2,6 +2,10 @@ namespace Weldeza.Shared.Analytics.Sync
 {
     public enum SyncStep
     {
-        Local
+        Local,
+        OutstandingPush,
+        Pull,
+        Push,
+        CleanUp
     }
 }
