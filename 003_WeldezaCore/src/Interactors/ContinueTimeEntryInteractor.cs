@@ -13,7 +13,6 @@ using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Logging;
 using Weldeza.Shared.Models.Analytics;
-using Weldeza.Shared.Models.Analytics.Events;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Storage;
 using Weldeza.Storage.Queries;

@@ -8,7 +8,6 @@ using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Logging;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
-using Weldeza.Shared.Models.Analytics.Events;
 using Weldeza.Shared.Models.Extensions;
 using Weldeza.Storage.Queries;
 
