@@ -29,7 +29,7 @@ namespace Weldeza.Core.Interactors
         {
             await databaseQueryFactory.Projects.Archive(projectId).Execute();
 
-            syncManager.ForceFullSync(SyncRequestOrigin.User);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Weldeza.Core.Interactors
                 
                 // Sync and analytics happen only after the entry has been stored, and the entry is
                 // reported as starting.
-                syncManager.ForceFullSync(SyncRequestOrigin.User);
+                syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
                 ReportAnalyticsEvents(timeEntry, isStarting: true);
 
                 return timeEntry;

@@ -73,7 +73,7 @@ namespace Weldeza.Core.Interactors
 
             // Sync is forced before analytics so the new entry is queued for upload even if
             // tracking throws.
-            syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             ReportAnalyticsEvents(timeEntry, isContinue: true);
             return timeEntry;
         }

@@ -60,7 +60,7 @@ namespace Weldeza.Core.Interactors
                     return null;
 
                 ReportAnalyticsEvents(timeEntry, false);
-                syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+                syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
                 return timeEntry;
             }
             catch (Exception ex) when (ex.InnerException is TimeEntryProjectWorkspaceMismatchException)

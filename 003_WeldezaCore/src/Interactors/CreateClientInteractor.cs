@@ -42,7 +42,7 @@ namespace Weldeza.Core.Interactors
             analyticsService.Track(new ClientCreatedEvent(clientDto.EntityCreationOrigin, clientDto.EntityCreationAction));
             // A full sync is requested instead of waiting, so the new client reaches the server on
             // this user action.
-            syncManager.ForceFullSync(SyncRequestOrigin.UserAction);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
 
             return client;
         }

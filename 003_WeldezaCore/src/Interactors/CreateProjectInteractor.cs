@@ -52,7 +52,7 @@ namespace Weldeza.Core.Interactors
             // unchanged.
             if (project.IsSuccess)
             {
-                syncManager.ForceFullSync(SyncRequestOrigin.User);
+                syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             }
 
             return project;

@@ -11,7 +11,7 @@ public interface IClientsInteractorFactory
     /// <summary>
     /// type says which id space the id belongs to; General applies when it is left out.
     /// </summary>
-    IInteractor<Task<Client>> GetById(long id, EntityIdType type = EntityIdType.General);
-    IInteractor<Task<ImmutableList<Client>>> GetAllInWorkspace(long workspaceId, EntityIdType type = EntityIdType.General);
+    IInteractor<Task<Client>> GetById(long id, EntityIdType type = EntityIdType.Local);
+    IInteractor<Task<ImmutableList<Client>>> GetAllInWorkspace(long workspaceId, EntityIdType type = EntityIdType.Local);
     IInteractor<Task<Client>> Create(CreateClientDto clientDto);
 }

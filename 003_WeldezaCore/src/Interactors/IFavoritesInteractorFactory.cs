@@ -13,7 +13,7 @@ public interface IFavoritesInteractorFactory
     /// <summary>
     /// Deletes several ids in one call; idType says which id space all of them are in.
     /// </summary>
-    IInteractor<Task> Delete(long[] ids, EntityIdType idType = EntityIdType.General);
+    IInteractor<Task> Delete(long[] ids, EntityIdType idType = EntityIdType.Local);
     /// <summary>
     /// Failure to create is returned in the Result.
     /// </summary>

@@ -15,7 +15,7 @@ public interface IGoalsInteractorFactory
     /// <summary>
     /// Deletes a batch of ids, using the General id type unless another is passed.
     /// </summary>
-    IInteractor<Task> Delete(long[] ids, EntityIdType idType = EntityIdType.General);
+    IInteractor<Task> Delete(long[] ids, EntityIdType idType = EntityIdType.Local);
     /// <summary>
     /// Acknowledges a single goal, by an id given with no id type.
     /// </summary>

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Threading.Tasks;
 using Weldeza.Core.Analytics;
-using Weldeza.Core.Autocomplete.Filters;
-using Weldeza.Core.Autocomplete.Suggestions;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
-using Weldeza.Shared.Models.Reports;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Interfaces;
 

@@ -52,7 +52,7 @@ namespace Weldeza.Core.Interactors
             // Analytics and sync happen only after a real stop, so a no-op stop is never tracked.
             reportAnalyticsEvents();
 
-            syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
 
             return stoppedEntry;
         }

@@ -39,7 +39,7 @@ namespace Weldeza.Core.Interactors
             // The returned preferences are the stored result, not the dto passed in.
             var preferences = await databaseQueryFactory.Preferences.Update(preferencesDto).Execute();
 
-            syncManager.ForceFullSync(SyncRequestOrigin.User);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
 
             return preferences;
         }

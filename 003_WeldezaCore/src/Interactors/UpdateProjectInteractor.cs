@@ -46,7 +46,7 @@ namespace Weldeza.Core.Interactors
             // failed updates too.
             if (result.IsSuccess)
             {
-                syncManager.ForceFullSync(SyncRequestOrigin.User);
+                syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             }
 
             // Workaround for the display of the project name on the run screen when it's changed from the start screen

@@ -54,7 +54,7 @@ namespace Weldeza.Core.Interactors
             // when the returned list is empty.
             reportAnalyticsEvents();
 
-            syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
 
             return timeEntries;
         }

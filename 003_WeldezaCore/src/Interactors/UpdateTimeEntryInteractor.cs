@@ -68,7 +68,7 @@ namespace Weldeza.Core.Interactors
                 setupAssistantService.ReportTimeEntryWasManuallyEdited();
 
             if (forceSync)
-                syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+                syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
 
             return timeEntry;
         }

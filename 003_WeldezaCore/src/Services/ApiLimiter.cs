@@ -44,9 +44,9 @@ namespace Weldeza.Core.Services
             // At Normal level, any cooldown left over from an earlier level is ignored.
             if (serviceLevel == ServiceLevel.Normal) return true;
 
-            // Push-originated requests first ask for a fresh level, and the cooldown check below
+            // Requests made to push local changes first ask for a fresh level, and the cooldown check below
             // runs only after that request finishes.
-            if (syncOrigin == Shared.Models.Sync.SyncRequestOrigin.Push)
+            if (syncOrigin == Shared.Models.Sync.SyncRequestOrigin.DataChange)
                 await apiServiceLevelProvider.RequestServiceLevelUpdate();
 
             return isSyncAllowed();

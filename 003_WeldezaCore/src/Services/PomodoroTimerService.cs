@@ -22,7 +22,6 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Timers;
 using static Weldeza.Shared.PomodoroBreakTimeEntrySettings;
-using Weldeza.Core.Models.Interfaces;
 using System.IO.Abstractions;
 using Timer = System.Timers.Timer;
 

@@ -9,9 +9,9 @@ namespace Weldeza.Core.Sync
         int Version { get; }
 
         /// <summary>
-        /// Origin defaults to App when the caller does not name one.
+        /// Origin defaults to Scheduled (a sync the app starts itself) when the caller does not name one.
         /// </summary>
-        IObservable<SyncState> ForceFullSync(SyncRequestOrigin syncOrigin = SyncRequestOrigin.App);
+        IObservable<SyncState> ForceFullSync(SyncRequestOrigin syncOrigin = SyncRequestOrigin.Scheduled);
 
         IObservable<Unit> ForceStopSync();
 

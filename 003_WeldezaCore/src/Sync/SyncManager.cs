@@ -9,7 +9,6 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Weldeza.Core.Interactors;
-using Weldeza.Core.Models.Interfaces;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
 using Weldeza.Core.Services;
@@ -119,7 +118,7 @@ namespace Weldeza.Core.Sync
         /// observable, and SelectMany flattens it. While the limiter refuses, progress shows
         /// ApiLimiterActive and the returned stream completes empty.
         /// </summary>
-        public IObservable<SyncState> ForceFullSync(SyncRequestOrigin syncOrigin = SyncRequestOrigin.Application)
+        public IObservable<SyncState> ForceFullSync(SyncRequestOrigin syncOrigin = SyncRequestOrigin.Scheduled)
             => apiLimiter.IsFullSyncAllowedFor(syncOrigin)
                 .Select(enqueueJobIfAllowedOrUpdateProgressToApiLimiterActive)
                 .ToObservable()

@@ -1,3 +1,4 @@
+using System;
 using Weldeza.Shared.Analytics;
 
 namespace Weldeza.Core.Analytics.Events;

@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Weldeza.Core.Analytics.PostHog;
+using Weldeza.Core.Extensions;
 using Weldeza.Networking.ApiClients.Interfaces;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics.PostHog;

@@ -53,7 +53,7 @@ public sealed class ImportInteractor : InteractorBase<Task<Result<Unit, ImportFa
 
             // A full sync runs only after a successful import, so imported records get sent to the
             // server.
-            syncManager.ForceFullSync(SyncRequestOrigin.ModificationOfLocalData);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             analyticsService.Track(new ImportCompletedEvent(importFormat));
             return result;
         }

@@ -48,7 +48,7 @@ namespace Weldeza.Core.Interactors.Entities
             // Deleting comes first; if it throws, neither analytics nor the sync request runs.
             await databaseQueryFactory.Entities.DeleteByIds<T>(ids, idType).Execute();
             reportAnalyticsEvents();
-            syncManager.ForceFullSync(SyncRequestOrigin.ModificationOfLocalData);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
         }
 
         private void reportAnalyticsEvents()

@@ -42,7 +42,7 @@ namespace Weldeza.Core.Interactors.Sync
             // Runs once straight away, then on each interval tick on the given scheduler.
             Observable.Interval(backgroundFetchInterval, scheduler)
                 .StartImmediately()
-                .Subscribe(_ => syncManager.ForceFullSync(SyncRequestOrigin.Periodic))
+                .Subscribe(_ => syncManager.ForceFullSync(SyncRequestOrigin.Scheduled))
                 .DisposedBy(syncingDisposeBag);
 
             // When sync becomes frozen, the whole bag is disposed. That stops the timer and this

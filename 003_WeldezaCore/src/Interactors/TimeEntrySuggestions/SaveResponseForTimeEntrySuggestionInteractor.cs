@@ -44,7 +44,7 @@ namespace Weldeza.Core.Interactors.TimeEntrySuggestions
                 await databaseQueryFactory.TimeEntrySuggestions
                     .ResolveSharedTimeEntryInvitation(sharedSuggestion.InvitationId, isAccepted)
                     .Execute();
-                syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+                syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             }
             else
             {

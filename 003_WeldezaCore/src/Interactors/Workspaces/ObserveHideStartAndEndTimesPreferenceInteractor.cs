@@ -52,6 +52,6 @@ namespace Weldeza.Core.Interactors.Workspaces
         }
 
         private IObservable<Workspace> getWorkspace(long id)
-            => databaseQueryFactory.Entities.GetById<Workspace>(id, EntityIdType.Endpoint).Execute().ToObservable();
+            => databaseQueryFactory.Entities.GetById<Workspace>(id, EntityIdType.Local).Execute().ToObservable();
     }
 }

@@ -1,4 +1,3 @@
-using Weldeza.Shared.Models.GrowthBook;
 
 namespace Weldeza.Core.Services.AbTesting
 {

@@ -18,7 +18,6 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.Autotracking;
-using Weldeza.Shared.Extensions.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Storage.Queries;
 using Weldeza.Shared.Models;

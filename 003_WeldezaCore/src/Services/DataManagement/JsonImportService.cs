@@ -206,7 +206,7 @@ public class JsonImportService : IImportService
         var projects = await databaseQueryFactory.Entities
             .GetEntitiesForWorkspace<Shared.Models.Project>(
                 workspaceLocalId,
-                EntityIdType.LocalId,
+                EntityIdType.Local,
                 true)
             .Execute();
 
@@ -220,7 +220,7 @@ public class JsonImportService : IImportService
             var tasks = await databaseQueryFactory.Entities
                 .GetEntitiesForWorkspace<Shared.Models.Task>(
                     workspaceLocalId,
-                    EntityIdType.LocalId,
+                    EntityIdType.Local,
                     true)
                 .Execute();
 

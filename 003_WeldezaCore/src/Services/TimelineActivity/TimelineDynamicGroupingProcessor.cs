@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using Weldeza.Core.Models.Interfaces;
 using Weldeza.Core.Services;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.Threading.Tasks;
-using Weldeza.Core.Models.Interfaces;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.TimelineActivity;
