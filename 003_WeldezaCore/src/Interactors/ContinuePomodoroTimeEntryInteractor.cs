@@ -26,7 +26,7 @@ namespace Weldeza.Core.Interactors
             IAnalyticsService analyticsService,
             IPomodoroTimerService pomodoroTimerService,
             ContinuePomodoroTimeEntryDto timeEntryDto,
-            ContinueTimeEntryMode continueMode) : base(log, analyticsService, databaseQueryFactory, pomodoroTimerService, continueMode)
+            ContinueTimeEntryMode continueMode) : base(log, analyticsService, databaseQueryFactory, pomodoroTimerService, (TimeEntryStartOrigin)continueMode)
         {
             this.syncManager = syncManager;
             this.timeEntryDto = timeEntryDto;
@@ -56,7 +56,7 @@ namespace Weldeza.Core.Interactors
                 // Sync and analytics happen only after the entry has been stored, and the entry is
                 // reported as starting.
                 syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
-                ReportAnalyticsEvents(timeEntry, isStarting: true);
+                ReportAnalyticsEvents(timeEntry, isContinue: true);
 
                 return timeEntry;
             }

@@ -39,7 +39,7 @@ namespace Weldeza.Core.Interactors
             IPomodoroTimerService pomodoroTimerService,
             long? timeEntryId,
             ContinueTimeEntryMode continueMode)
-            : base(log, analyticsService, databaseQueryFactory, pomodoroTimerService, continueMode)
+            : base(log, analyticsService, databaseQueryFactory, pomodoroTimerService, (TimeEntryStartOrigin)continueMode)
         {
             this.shouldContinueWithoutArchivedProjectDialog = shouldContinueWithoutArchivedProjectDialog;
             this.databaseQueryFactory = databaseQueryFactory;

@@ -76,7 +76,7 @@ namespace Weldeza.Core.Interactors
             // The last argument is passed as true to skip the default-project check, so the second
             // part keeps the original's project rather than a default one.
             await timeEntriesInteractorFactory.Create(
-                    secondPartTimeEntry, TimeEntryStartOrigin.Split, true)
+                    secondPartTimeEntry, TimeEntryStartOrigin.SplitView, true)
                 .Execute();
 
             analyticsService.Track(new SplitTimeEntryEvent(splitDto.Origin));

@@ -52,9 +52,8 @@ namespace Weldeza.Core.Interactors
                 if (!isConfirmed)
                     return false;
 
-                // The session is stopped without its own analytics event so the interruption is
-                // not counted twice alongside the start event.
-                await pomodoroTimerService.StopSession(analyticsEvent: false);
+                // The user has just confirmed, so the session is stopped without asking again.
+                await pomodoroTimerService.StopSession(askForConfirmation: false);
             }
 
             return true;
@@ -67,7 +66,7 @@ namespace Weldeza.Core.Interactors
         {
             AnalyticsService.Track(StartTimeEntryEvent.From(Origin, timeEntry));
 
-            if (Origin == TimeEntryStartOrigin.Keyboard)
+            if (Origin is TimeEntryStartOrigin.KeyboardShortcutNew or TimeEntryStartOrigin.KeyboardShortcutContinueMostRecent)
             {
                 var shortcut = isContinue
                     ? KeyboardShortcut.ContinueTimeEntry

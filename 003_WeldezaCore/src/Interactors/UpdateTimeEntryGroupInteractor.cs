@@ -69,7 +69,8 @@ namespace Weldeza.Core.Interactors
                 origin,
                 element,
                 mappedTimeEntryMode,
-                isGrouped: true);
+                IsGroup: true,
+                SharedWithCount: null);
 
             analyticsService.Track(analyticsEvent);
         }

@@ -164,7 +164,7 @@ namespace Weldeza.Core.Services
                 .DisposedBy(disposable);
 
             interactorFactory.TimeEntries
-                .ObserveAllTimeEntriesVisibleToUser(includeRunningTimeEntry: true)
+                .ObserveAllTimeEntriesVisibleToUser(includeContext: true)
                 .Execute()
                 .Select(getLastFocusTimeEntry)
                 .Subscribe(lastFocusTimeEntry)
@@ -190,7 +190,7 @@ namespace Weldeza.Core.Services
         {
             if (timeEntry == null)
             {
-                timeEntry = await databaseQueryFactory.TimeEntries.GetRunningTimeEntry(readOnly: true).Execute();
+                timeEntry = await databaseQueryFactory.TimeEntries.GetRunningTimeEntry(includeContext: true).Execute();
                 if (!timeEntry.IsPomodoroTimeEntry()) return;
             }
 
@@ -254,7 +254,7 @@ namespace Weldeza.Core.Services
             // FocusIdle leaves the choice to the user.
             if (nextState == PomodoroState.Focus && lastFocusTimeEntry.Value is not null)
             {
-                timeEntryToContinue = ContinuePomodoroTimeEntryDto.From(lastFocusTimeEntry.Value, ContinueTimeEntryMode.CompletedTimer);
+                timeEntryToContinue = ContinuePomodoroTimeEntryDto.From(lastFocusTimeEntry.Value, ContinueTimeEntryMode.LastPomodoroFocusContinued);
             }
         }
 
@@ -439,7 +439,7 @@ namespace Weldeza.Core.Services
         {
             await startTimeEntry();
 
-            var runningTimeEntry = await databaseQueryFactory.TimeEntries.GetRunningTimeEntry(readOnly: false).Execute();
+            var runningTimeEntry = await databaseQueryFactory.TimeEntries.GetRunningTimeEntry(includeContext: false).Execute();
             if (runningTimeEntry is null) return;
 
             var context = new PomodoroContext(PomodoroSessionType.Focus);
@@ -470,12 +470,12 @@ namespace Weldeza.Core.Services
                 new PomodoroContext(PomodoroSessionType.Break)
             );
 
-            await interactorFactory.TimeEntries.Create(breakTimeEntry, TimeEntryStartOrigin.Pomodoro, isUserOnFreeWorkspace: true).Execute();
+            await interactorFactory.TimeEntries.Create(breakTimeEntry, TimeEntryStartOrigin.PomodoroService, skipDefaultProjectCheck: true).Execute();
         }
 
         private async Task stopTimeEntry()
         {
-            var stoppedTimeEntry = await interactorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Pomodoro, isUserOnFreeWorkspace: true).Execute();
+            var stoppedTimeEntry = await interactorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Pomodoro, includeContext: true).Execute();
 
             await updateTimeEntryDurationToExpectedIntervalIfNeeded(stoppedTimeEntry);
         }
@@ -487,7 +487,7 @@ namespace Weldeza.Core.Services
             var duration = getSessionDuration(timeEntry);
             var timeEntryToUpdate = timeEntry.ToUpdateTimeEntryDtoWithDuration(duration);
 
-            await interactorFactory.TimeEntries.Update(timeEntryToUpdate, TimeEntryChangeOrigin.Pomodoro, TimeEntryChangeElement.Duration, TimeEntryMode.Stopped, isUserOnFreeWorkspace: true).Execute();
+            await interactorFactory.TimeEntries.Update(timeEntryToUpdate, TimeEntryChangeOrigin.Pomodoro, TimeEntryChangeElement.Duration, TimeEntryMode.Stopped, forceSync: true).Execute();
         }
 
         private TimeSpan getSessionDuration(TimeEntry timeEntry)
@@ -536,7 +536,7 @@ namespace Weldeza.Core.Services
 
         private void showSessionEndNotification(PomodoroState state)
         {
-            var resumeTimeEntryDto = ContinuePomodoroTimeEntryDto.From(lastFocusTimeEntry.Value, ContinueTimeEntryMode.CompletedTimer);
+            var resumeTimeEntryDto = ContinuePomodoroTimeEntryDto.From(lastFocusTimeEntry.Value, ContinueTimeEntryMode.PomodoroSessionEndedNotification);
 
             var (intervalInMinutes, sessionType) = state switch
             {

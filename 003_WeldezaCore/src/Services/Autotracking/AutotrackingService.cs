@@ -102,7 +102,7 @@ namespace Weldeza.Core.Services.Autotracking
 
             runningTimeEntry = interactorFactory
                 .TimeEntries
-                .ObserveRunningTimeEntry(includeAutotrackingContext: true)
+                .ObserveRunningTimeEntry(includeContext: true)
                 .Execute()
                 .ShareReplay(1);
             
@@ -177,7 +177,7 @@ namespace Weldeza.Core.Services.Autotracking
             
             await interactorFactory
                 .TimeEntries
-                .StopRunningTimeEntry(TimeEntryStopOrigin.Autotracking, stoppedByAutotracker: true)
+                .StopRunningTimeEntry(TimeEntryStopOrigin.Autotracking, includeContext: true)
                 .Execute();
         }
         
@@ -229,7 +229,7 @@ namespace Weldeza.Core.Services.Autotracking
 
             await interactorFactory
                 .TimeEntries
-                .Create(dto, TimeEntryStartOrigin.AutoTracker, true)
+                .Create(dto, TimeEntryStartOrigin.Autotracking, true)
                 .Execute();
         }
 

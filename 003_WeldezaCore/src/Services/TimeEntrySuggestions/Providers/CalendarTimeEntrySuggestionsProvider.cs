@@ -78,7 +78,7 @@ namespace Weldeza.Core.Services.TimeEntrySuggestions.Providers
 
             var timeEntries = interactorFactory
                 .TimeEntries
-                .ObserveAllTimeEntriesVisibleToUser(includeCurrentlyRunningTimeEntry: false)
+                .ObserveAllTimeEntriesVisibleToUser(includeContext: false)
                 .Execute();
 
             var externalCalendarEvents = interactorFactory
