@@ -101,5 +101,6 @@ public enum AppDataKey
     UsersWhoCompletedOnboarding,
     TimeTrackingIntent,
     SetupItemsStateStorage,
-    IsSetupAssistantActive
+    IsSetupAssistantActive,
+    TimelineEventsLastDeletionTime
 }

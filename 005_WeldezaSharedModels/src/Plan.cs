@@ -8,6 +8,7 @@ namespace Weldeza.Shared.Models
         Free,
         Starter,
         Premium,
-        Enterprise
+        Enterprise,
+        Team
     }
 }
