@@ -13,7 +13,7 @@ namespace Weldeza.Shared
 
         private static readonly string[] timeFormats =
         {
-            "H:mm", "HH:mm", "H.mm", "H", "HH", "HHmm", "h:mm tt", "h:mmtt", "h tt", "htt", "hh:mm tt"
+            "H:mm", "HH:mm", "H.mm", "%H", "HH", "HHmm", "h:mm tt", "h:mmtt", "h tt", "htt", "hh:mm tt"
         };
 
         public static TimeOfDayPeriod Default { get; } = new(TimeSpan.FromHours(9), TimeSpan.FromHours(17));
