@@ -102,5 +102,8 @@ public enum AppDataKey
     TimeTrackingIntent,
     SetupItemsStateStorage,
     IsSetupAssistantActive,
-    TimelineEventsLastDeletionTime
+    /// <summary>
+    /// Server time of the last pull; the next pull asks for what changed since then.
+    /// </summary>
+    LastAccountSync
 }

@@ -10,6 +10,6 @@ namespace Weldeza.Shared.Models
 		Freelancing,
 		Team,
 		Exploring,
-		NotSet
+		Unknown
 	}
 }

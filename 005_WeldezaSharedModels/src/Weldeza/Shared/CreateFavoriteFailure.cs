@@ -1,15 +1,15 @@
 namespace Weldeza.Shared
 {
     /// <summary>
-    /// Why a favorite could not be created.
+    /// Why a favorite was not created.
     /// </summary>
     public enum CreateFavoriteFailure
     {
-        MissingDescriptionAndProject,
-        AlreadyExists,
-        FavoriteRequiresPublicProject,
-        ExceededMaximumAmountOfPersonalFavorites,
-        ExceededMaximumAmountOfPublicFavorites,
+        EmptyFavorite,
+        PublicFavoriteWithPrivateProject,
+        ExceededMaxNumberOfAllowedPersonalFavorites,
+        ExceededMaxNumberOfAllowedFavorites,
+        FavoriteAlreadyExists,
         FeatureNotAvailableOnFreePlan
     }
 }
