@@ -9,6 +9,7 @@ namespace Weldeza.Shared.Models
 		Studying,
 		Freelancing,
 		Team,
-		Exploring
+		Exploring,
+		Unknown
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Immutable;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 

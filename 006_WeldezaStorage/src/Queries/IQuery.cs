@@ -7,4 +7,11 @@ namespace Weldeza.Storage.Queries
     {
         T Execute();
     }
+
+    /// <summary>
+    /// A query that hands back only the task of its completion.
+    /// </summary>
+    public interface IQuery : IQuery<System.Threading.Tasks.Task>
+    {
+    }
 }

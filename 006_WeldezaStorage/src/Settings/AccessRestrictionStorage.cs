@@ -22,14 +22,14 @@ namespace Weldeza.Storage.Settings
         {
             this.appDataSource = appDataSource;
 
-            clientOutdated = createBooleanStorage(AppDataKey.ClientIsOutdated);
-            apiOutdated = createBooleanStorage(AppDataKey.ApiIsOutdated);
+            clientOutdated = createBooleanStorage(AppDataKey.OutdatedClient);
+            apiOutdated = createBooleanStorage(AppDataKey.OutdatedApi);
             // Token storage defaults to null and maps a missing entry to null through the
             // null-conditional, so no token matches until one is saved.
             unauthorizedAccess = SettingsStorageFactory.Create<string>(
                 appDataSource,
                 null,
-                AppDataKey.Token,
+                AppDataKey.UnauthorizedApiToken,
                 appData => appData?.Value);
         }
 

@@ -97,7 +97,7 @@ namespace Weldeza.Storage.Settings
                 AppDataKey.ProxyPassword,
                 proxy => proxy.Credentials.Password,
                 appData => appData.Value ?? "",
-                AppDataKey.ProxyIgnoreSSLErrors,
+                AppDataKey.IgnoreSSL,
                 proxy => proxy.IgnoreSSL,
                 appData => appData.AsBool(),
                 (method, host, port, userName, password, ignoreSSL)
@@ -113,7 +113,7 @@ namespace Weldeza.Storage.Settings
             => SettingsStorageFactory.Create(
                 appDataSource,
                 0,
-                AppDataKey.LastOpenedTab,
+                AppDataKey.LastOpenedTabIndex,
                 appData => appData.AsInt());
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Weldeza.Storage.Settings
             => SettingsStorageFactory.Create(
                 appDataSource,
                 WindowStateSettings.Default,
-                AppDataKey.MiniTimerWindowState,
+                AppDataKey.MiniTimerPosition,
                 data => new WindowStateSettings(data.Value));
 
         private ISettingsStorage<WindowStateSettings> createMainWindowStateStorage()
@@ -155,7 +155,7 @@ namespace Weldeza.Storage.Settings
             => SettingsStorageFactory.Create(
                 appDataSource,
                 0,
-                AppDataKey.UptimeDurationInHours,
+                AppDataKey.UptimeDuration,
                 appData => appData.AsInt());
 
         private ISettingsStorage<WindowStateSettings> createIdleNotificationStateStorage()
@@ -247,7 +247,7 @@ namespace Weldeza.Storage.Settings
             => SettingsStorageFactory.Create(
                 appDataSource,
                 SetupItemsStateSettings.Initial,
-                AppDataKey.SetupItemsStateSettings,
+                AppDataKey.SetupItemsStateStorage,
                 appData => new SetupItemsStateSettings(appData.Value));
     }
 }

@@ -15,7 +15,7 @@ namespace Weldeza.Storage.Settings
         {
             // The false argument is the value used when no flag is stored, so a user with no saved
             // flag counts as not new.
-            storage = SettingsStorageFactory.Create(appDataSource, false, AppDataKey.OnboardingIsNewUser, appData => appData.AsBool());
+            storage = SettingsStorageFactory.Create(appDataSource, false, AppDataKey.IsNewUser, appData => appData.AsBool());
             IsNewUser = storage.ValueObservable();
         }
 

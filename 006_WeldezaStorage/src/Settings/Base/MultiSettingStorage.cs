@@ -22,6 +22,8 @@ namespace Weldeza.Storage.Settings.Base
 
         public T CurrentValue => settingsSubject.Value;
 
+        public IObservable<T> ValueObservable() => settingsSubject.AsObservable();
+
         public MultiSettingStorage(
             IAppDataSource appDataSource,
             T defaultValue,

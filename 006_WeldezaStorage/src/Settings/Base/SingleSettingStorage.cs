@@ -42,6 +42,9 @@ namespace Weldeza.Storage.Settings.Base
             setValue = setter;
         }
 
+        public IObservable<T> ValueObservable()
+            => Observable.Defer(() => ValueChanged.StartWith(CurrentValue));
+
         public void Save(T settings) =>
             setValue(settings);
     }
