@@ -53,7 +53,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
         {
             SyncStatus = SyncStatus.Syncing;
 
-            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.Dirty, toStatus: PropertySyncStatus.Syncing);
+            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.SyncNeeded, toStatus: PropertySyncStatus.Syncing);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
             LastSyncErrorMessage = errorMessage;
             SyncStatus = SyncStatus.SyncFailed;
 
-            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.Syncing, toStatus: PropertySyncStatus.Dirty);
+            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.Syncing, toStatus: PropertySyncStatus.SyncNeeded);
         }
 
         public void SaveSyncResult(INetworkingFavorite entity, SyncTransientEntitiesCache syncCache)
@@ -168,7 +168,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
         /// IsDeleted is the only property on a favorite tracked per property.
         /// </summary>
         private bool hasAtLeastOneDirtyProperty =>
-            IsDeletedSyncStatus == PropertySyncStatus.Dirty;
+            IsDeletedSyncStatus == PropertySyncStatus.SyncNeeded;
 
         // Co-relations
         public Workspace Workspace { get; set; } = null!;

@@ -216,7 +216,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
         {
             SyncStatus = SyncStatus.Syncing;
 
-            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.Dirty, toStatus: PropertySyncStatus.Syncing);
+            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.SyncNeeded, toStatus: PropertySyncStatus.Syncing);
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
             LastSyncErrorMessage = errorMessage;
             SyncStatus = SyncStatus.SyncFailed;
 
-            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.Syncing, toStatus: PropertySyncStatus.Dirty);
+            changePropertiesSyncStatus(fromStatus: PropertySyncStatus.Syncing, toStatus: PropertySyncStatus.SyncNeeded);
         }
 
         public void UpdateSucceeded()
@@ -352,12 +352,12 @@ namespace Weldeza.Storage.EntityFramework.Entities
         /// added here and in changePropertiesSyncStatus.
         /// </summary>
         private bool hasAtLeastOneDirtyProperty =>
-            NameSyncStatus is PropertySyncStatus.Dirty ||
-            IconSyncStatus is PropertySyncStatus.Dirty ||
-            TargetSyncStatus is PropertySyncStatus.Dirty ||
-            ComparisonSyncStatus is PropertySyncStatus.Dirty ||
-            EndDateSyncStatus is PropertySyncStatus.Dirty ||
-            LastNotifiedAtSyncStatus is PropertySyncStatus.Dirty ||
-            IsDeletedSyncStatus is PropertySyncStatus.Dirty;
+            NameSyncStatus is PropertySyncStatus.SyncNeeded ||
+            IconSyncStatus is PropertySyncStatus.SyncNeeded ||
+            TargetSyncStatus is PropertySyncStatus.SyncNeeded ||
+            ComparisonSyncStatus is PropertySyncStatus.SyncNeeded ||
+            EndDateSyncStatus is PropertySyncStatus.SyncNeeded ||
+            LastNotifiedAtSyncStatus is PropertySyncStatus.SyncNeeded ||
+            IsDeletedSyncStatus is PropertySyncStatus.SyncNeeded;
     }
 }

@@ -60,7 +60,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
         public void PrepareForSyncing()
         {
             SyncStatus = SyncStatus.Syncing;
-            changePropertiesSyncStatus(PropertySyncStatus.Pending, PropertySyncStatus.Syncing);
+            changePropertiesSyncStatus(PropertySyncStatus.SyncNeeded, PropertySyncStatus.Syncing);
         }
 
         public void PushFailed(string errorMessage)
@@ -68,7 +68,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
             LastSyncErrorMessage = errorMessage;
             SyncStatus = SyncStatus.SyncFailed;
             // Fields in flight go back to Pending so the next push sends them again.
-            changePropertiesSyncStatus(PropertySyncStatus.Syncing, PropertySyncStatus.Pending);
+            changePropertiesSyncStatus(PropertySyncStatus.Syncing, PropertySyncStatus.SyncNeeded);
         }
 
         public void SaveSyncResult(INetworkingUser entity, SyncTransientEntitiesCache syncCache)
@@ -147,8 +147,8 @@ namespace Weldeza.Storage.EntityFramework.Entities
 
             LastSyncErrorMessage = null;
 
-            var stillPending = DefaultWorkspaceIdSyncStatus == PropertySyncStatus.Pending
-                || BeginningOfWeekSyncStatus == PropertySyncStatus.Pending;
+            var stillPending = DefaultWorkspaceIdSyncStatus == PropertySyncStatus.SyncNeeded
+                || BeginningOfWeekSyncStatus == PropertySyncStatus.SyncNeeded;
             // Stays SyncNeeded only if it was already and a tracked field is still Pending after
             // the merge.
             SyncStatus = neededSync && stillPending ? SyncStatus.SyncNeeded : SyncStatus.InSync;
@@ -162,13 +162,13 @@ namespace Weldeza.Storage.EntityFramework.Entities
         {
             if (DefaultWorkspaceIdSyncStatus is PropertySyncStatus.InSync or PropertySyncStatus.Syncing)
             {
-                DefaultWorkspaceIdSyncStatus = PropertySyncStatus.Pending;
+                DefaultWorkspaceIdSyncStatus = PropertySyncStatus.SyncNeeded;
                 DefaultWorkspaceIdBackup = DefaultWorkspaceId;
             }
 
             if (BeginningOfWeekSyncStatus is PropertySyncStatus.InSync or PropertySyncStatus.Syncing)
             {
-                BeginningOfWeekSyncStatus = PropertySyncStatus.Pending;
+                BeginningOfWeekSyncStatus = PropertySyncStatus.SyncNeeded;
                 BeginningOfWeekBackup = BeginningOfWeek;
             }
 

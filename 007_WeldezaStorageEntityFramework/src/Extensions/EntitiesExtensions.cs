@@ -22,10 +22,10 @@ namespace Weldeza.Storage.EntityFramework.Extensions
         /// </summary>
         public static TimeEntry StopTimeEntry(this TimeEntry entry, DateTimeOffset stopTime)
         {
-            if (entry.DurationSyncStatus is PropertySyncStatus.NotSynced or PropertySyncStatus.Conflict)
+            if (entry.DurationSyncStatus is PropertySyncStatus.InSync or PropertySyncStatus.Syncing)
             {
                 entry.DurationBackup = entry.Duration;
-                entry.DurationSyncStatus = PropertySyncStatus.BeingSynced;
+                entry.DurationSyncStatus = PropertySyncStatus.SyncNeeded;
             }
             // Example: start 10:00:00 and stop 10:00:59.9 gives 59 seconds, because the cast
             // truncates; a stop time before the start becomes 0.

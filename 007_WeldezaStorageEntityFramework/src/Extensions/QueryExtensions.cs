@@ -1,4 +1,3 @@
-using Weldeza.Storage.Extensions;
 
 namespace Weldeza.Storage.EntityFramework.Extensions
 {

@@ -67,7 +67,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
 
                 // Every continued entry is marked as a work session, whatever context the source
                 // entry had.
-                timeEntry.ApplyTimeEntryContext(new PomodoroContext(PomodoroSessionType.Work));
+                timeEntry.ApplyTimeEntryContext(new PomodoroContext(PomodoroSessionType.Focus));
                 db.TimeEntries.Add(timeEntry);
                 db.SaveChanges();
 

@@ -19,11 +19,8 @@ using Weldeza.Shared.Models.Interfaces;
 using Weldeza.Shared.Models.Networking;
 using Weldeza.Shared.Models.Services;
 using Weldeza.Shared.Models.Settings;
-using Weldeza.Shared.Models.SingleViewMode;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
-using Weldeza.Shared.Models.Timeline;
-using Weldeza.Shared.Services;
 using Weldeza.Storage.EntityFramework.Queries.Analytics;
 using Weldeza.Storage.EntityFramework.Utilities;
 using Weldeza.Storage.Queries;
@@ -248,7 +245,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
             => new GetUnsyncedEntitiesQuery(createContext());
 
         IQuery<Task<EntitiesCount>> IEntitiesDatabaseQueryFactory.GetEntitiesCount()
-            => new Weldeza.Storage.EntityFramework.Queries.Entities.GetEntitiesCountQuery(createContext());
+            => new GetEntitiesCountQuery(createContext());
 
         /// <summary>
         /// The import targets a workspace by local id and gets the time provider.
@@ -256,7 +253,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
         IQuery<Task<Unit>> IEntitiesDatabaseQueryFactory.Import(
                 long workspaceLocalId,
                 IEnumerable<ImportedTimeEntryDto> importEntities)
-            => new Weldeza.Storage.EntityFramework.Queries.Entities.ImportEntitiesQuery(
+            => new ImportEntitiesQuery(
                 createContext(), currentTimeProvider,
                 workspaceLocalId, importEntities);
 

@@ -59,21 +59,21 @@ namespace Weldeza.Storage.EntityFramework.Queries
             // pre-delete value.
             if (timeEntry.IsDeletedSyncStatus != PropertySyncStatus.InSync) return;
             timeEntry.IsDeletedBackup = timeEntry.IsDeleted;
-            timeEntry.IsDeletedSyncStatus = PropertySyncStatus.OutOfSync;
+            timeEntry.IsDeletedSyncStatus = PropertySyncStatus.SyncNeeded;
         }
 
         private void backupFavorite(DatabaseFavorite favorite)
         {
             if (favorite.IsDeletedSyncStatus != PropertySyncStatus.InSync) return;
             favorite.IsDeletedBackup = favorite.IsDeleted;
-            favorite.IsDeletedSyncStatus = PropertySyncStatus.OutOfSync;
+            favorite.IsDeletedSyncStatus = PropertySyncStatus.SyncNeeded;
         }
 
         private void backupGoal(DatabaseGoal goal)
         {
             // Goals keep no IsDeleted backup; only the property sync status is flipped.
             if (goal.IsDeletedSyncStatus != PropertySyncStatus.InSync) return;
-            goal.IsDeletedSyncStatus = PropertySyncStatus.OutOfSync;
+            goal.IsDeletedSyncStatus = PropertySyncStatus.SyncNeeded;
         }
 
         private Unit deleteEntities<TDbEntity, TModel>(Action<TDbEntity> backupAction = null)
@@ -85,8 +85,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
             // Only one filter applies, chosen by idType; a row whose ServerId is null never
             // matches server ids. Ids with no matching row are skipped without error.
             dbContext.Set<TDbEntity>()
-                .ConditionalWhere(entity => ids.Contains(entity.Id), idType == EntityIdType.ClientGenerated)
-                .ConditionalWhere(entity => entity.ServerId != null && ids.Contains(entity.ServerId.Value), idType == EntityIdType.ServerGenerated)
+                .ConditionalWhere(entity => ids.Contains(entity.Id), idType == EntityIdType.Local)
+                .ConditionalWhere(entity => entity.ServerId != null && ids.Contains(entity.ServerId.Value), idType == EntityIdType.Server)
                 .ToList()
                 .ForEach(e =>
                 {

@@ -74,8 +74,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
             var isWorkspaceRelatedEntity = typeof(TDbEntity).ImplementsOrDerivesFrom(typeof(IWorkspaceRelatedEntity));
 
             return dbContext.Set<TDbEntity>()
-                .ConditionalWhere(entity => ids.Contains(entity.Id), idType == EntityIdType.ClientGenerated)
-                .ConditionalWhere(entity => entity.ServerId != null && ids.Contains(entity.ServerId.Value), idType == EntityIdType.ServerGenerated)
+                .ConditionalWhere(entity => ids.Contains(entity.Id), idType == EntityIdType.Local)
+                .ConditionalWhere(entity => entity.ServerId != null && ids.Contains(entity.ServerId.Value), idType == EntityIdType.Server)
                 .ConditionalInclude(nameof(DatabaseTimeEntry.Workspace), isWorkspaceRelatedEntity)
                 .AsNoTracking()
                 .ProjectTo<TDbEntity, TModel>()

@@ -31,7 +31,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
 
             // A server id is turned into the local workspace id first, since DefaultWorkspaceId
             // holds the local key.
-            user.DefaultWorkspaceId = idType == EntityIdType.ServerId
+            user.DefaultWorkspaceId = idType == EntityIdType.Server
                 ? db.Workspaces.GetLocalIdFromServerId(workspaceId)
                 : workspaceId;
             // Marked as needing sync so that the changed default workspace is pushed to the

@@ -42,7 +42,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 // The duplicate check runs before any change, so a refused save leaves the tracked
                 // entity untouched.
                 if (projectAlreadyExists(db))
-                    return ProjectSaveFailure.ProjectAlreadyExists;
+                    return ProjectSaveFailure.AlreadyExists;
 
                 update(dbProject);
 
@@ -65,28 +65,28 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 // status.
                 dbProject.NameBackup = dbProject.Name;
                 dbProject.Name = projectDto.Name;
-                dbProject.NameSyncStatus = PropertySyncStatus.Pending;
+                dbProject.NameSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbProject.IsPrivate != projectDto.IsPrivate)
             {
                 dbProject.IsPrivateBackup = dbProject.IsPrivate;
                 dbProject.IsPrivate = projectDto.IsPrivate;
-                dbProject.IsPrivateSyncStatus = PropertySyncStatus.Pending;
+                dbProject.IsPrivateSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbProject.Color != projectDto.Color)
             {
                 dbProject.ColorBackup = dbProject.Color;
                 dbProject.Color = projectDto.Color;
-                dbProject.ColorSyncStatus = PropertySyncStatus.Pending;
+                dbProject.ColorSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbProject.ClientId != projectDto.ClientId)
             {
                 dbProject.ClientIdBackup = dbProject.ClientId;
                 dbProject.ClientId = projectDto.ClientId;
-                dbProject.ClientIdSyncStatus = PropertySyncStatus.Pending;
+                dbProject.ClientIdSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             // The timestamp and sync flag are set even when no property differed.

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared.Models.Calendar;
 using Weldeza.Shared;
-using Weldeza.Storage.EntityFramework.Context;
 using Weldeza.Storage.EntityFramework.Mappings;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Calendar;

@@ -2,7 +2,6 @@ using System.Reactive;
 using System.Collections.Immutable;
 using Weldeza.Shared.Models.Calendar;
 using Weldeza.Shared;
-using Weldeza.Storage.EntityFramework.Context;
 using Weldeza.Storage.EntityFramework.Mappings;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Calendar;

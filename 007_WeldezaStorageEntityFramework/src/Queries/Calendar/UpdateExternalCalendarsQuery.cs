@@ -1,6 +1,5 @@
 using System.Reactive;
 using System.Collections.Generic;
-using Weldeza.Storage.EntityFramework.Context;
 using Weldeza.Shared.Extensions;
 using Weldeza.Storage.EntityFramework.Entities.Calendar;
 using Weldeza.Storage.EntityFramework.Mappings;

@@ -1,7 +1,7 @@
 using System.Linq;
 using Weldeza.Shared.Models.Sync;
 
-namespace Weldeza.Storage.EntityFramework.Queries.Entities;
+namespace Weldeza.Storage.EntityFramework.Queries;
 
 /// <summary>
 /// Counts every stored row of each type, including deleted or inaccessible ones, since no filter is

@@ -9,7 +9,7 @@ using Weldeza.Storage.EntityFramework.Entities;
 using System.Reactive;
 using Microsoft.EntityFrameworkCore;
 
-namespace Weldeza.Storage.EntityFramework.Queries.Entities
+namespace Weldeza.Storage.EntityFramework.Queries
 {
     internal sealed class ImportEntitiesQuery : DbQuery<Unit>
     {

@@ -9,7 +9,6 @@ using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Storage.EntityFramework.Mappings;
 using Weldeza.Storage.EntityFramework.Models;
-using Weldeza.Storage.EntityFramework.QueryObjects;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Favorites;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared.Models;
 using Weldeza.Storage.EntityFramework.Mappings;
-using Weldeza.Storage.EntityFramework.QueryObjects;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Favorites;
 

@@ -29,7 +29,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
                 // Acknowledging means the last completed recurrence end becomes the last notified
                 // point.
                 goalInDb.LastNotifiedAt = goalInDb.LastCompletedRecurrenceEndDate;
-                goalInDb.LastNotifiedAtSyncStatus = PropertySyncStatus.InSync;
+                goalInDb.LastNotifiedAtSyncStatus = PropertySyncStatus.SyncNeeded;
 
                 // The goal is stamped with the current time and flagged for upload.
                 goalInDb.At = getCurrentTime();

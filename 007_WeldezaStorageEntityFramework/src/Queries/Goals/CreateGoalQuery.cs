@@ -48,9 +48,9 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
                 IsActive = true,
                 StartDate = getCurrentTime(),
                 EndDate = goalDto.EndDate,
-                Status = goalDto.Comparison == GoalModels.GoalComparison.EqualOrMore
-                    ? GoalModels.GoalStatus.NoStatus
-                    : GoalModels.GoalStatus.UnderTarget,
+                Status = goalDto.Comparison == GoalModels.GoalComparison.MoreThan
+                    ? GoalModels.GoalStatus.KeepGoing
+                    : GoalModels.GoalStatus.OnTrack,
                 WorkspaceId = goalDto.WorkspaceId,
                 UserServerId = userServerId.Value,
                 At = getCurrentTime(),
@@ -91,7 +91,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
         private TimeSpan getTargetDuration()
         {
             var minimumAllowed = TimeSpan.FromHours(0.1);
-            var maximumAllowed = goalDto.Recurrence is GoalModels.GoalRecurrence.Monthly or GoalModels.GoalRecurrence.Quarterly
+            var maximumAllowed = goalDto.Recurrence is GoalModels.GoalRecurrence.Daily or GoalModels.GoalRecurrence.DailyWorkdays
                 ? TimeSpan.FromHours(24)
                 : TimeSpan.FromHours(168);
 

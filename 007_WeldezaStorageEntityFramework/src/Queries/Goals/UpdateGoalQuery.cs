@@ -63,14 +63,14 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
             {
                 dbGoal.NameBackup = dbGoal.Name;
                 dbGoal.Name = goalDto.Name;
-                dbGoal.NameSyncStatus = PropertySyncStatus.InSync;
+                dbGoal.NameSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbGoal.Icon != goalDto.Icon)
             {
                 dbGoal.IconBackup = dbGoal.Icon;
                 dbGoal.Icon = goalDto.Icon;
-                dbGoal.IconSyncStatus = PropertySyncStatus.InSync;
+                dbGoal.IconSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             // The stored value is the clamped one, so it can differ from the requested target. The
@@ -79,21 +79,21 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
             {
                 dbGoal.TargetBackup = dbGoal.Target;
                 dbGoal.Target = getTargetDuration(dbGoal.Recurrence);
-                dbGoal.TargetSyncStatus = PropertySyncStatus.InSync;
+                dbGoal.TargetSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbGoal.Comparison != goalDto.Comparison)
             {
                 dbGoal.ComparisonBackup = dbGoal.Comparison;
                 dbGoal.Comparison = goalDto.Comparison;
-                dbGoal.ComparisonSyncStatus = PropertySyncStatus.InSync;
+                dbGoal.ComparisonSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbGoal.EndDate != goalDto.EndDate)
             {
                 dbGoal.EndDateBackup = dbGoal.EndDate;
                 dbGoal.EndDate = goalDto.EndDate;
-                dbGoal.EndDateSyncStatus = PropertySyncStatus.InSync;
+                dbGoal.EndDateSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             // The goal is always stamped and marked for upload, even when no field changed.
@@ -104,8 +104,8 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
         private TimeSpan getTargetDuration(GoalModels.GoalRecurrence recurrence)
         {
             var minimumAllowed = TimeSpan.FromHours(0.1);
-            // Example: a Monthly goal with a 30 h target is stored as 24 h.
-            var maximumAllowed = recurrence is GoalModels.GoalRecurrence.Monthly or GoalModels.GoalRecurrence.Quarterly
+            // Example: a Daily goal with a 30 h target is stored as 24 h.
+            var maximumAllowed = recurrence is GoalModels.GoalRecurrence.Daily or GoalModels.GoalRecurrence.DailyWorkdays
                 ? TimeSpan.FromHours(24)
                 : TimeSpan.FromHours(168);
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Linq.Expressions;
-using Weldeza.Shared.Models;
+using Weldeza.Shared;
+using Weldeza.Shared.Models.TimeEntriesSharing;
 using Weldeza.Storage.EntityFramework.Entities;
 using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
 
@@ -31,11 +32,11 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         /// local-only case is gated on an accessible workspace.
         /// </summary>
         public static IQueryable<Project> WhereLocalOrDirty(this IQueryable<Project> query)
-            => query.Where(p => p.NameSyncStatus == SyncStatus.SyncNeeded
-                    || p.IsPrivateSyncStatus == SyncStatus.SyncNeeded
-                    || p.IsActiveSyncStatus == SyncStatus.SyncNeeded
-                    || p.ColorSyncStatus == SyncStatus.SyncNeeded
-                    || p.ClientIdSyncStatus == SyncStatus.SyncNeeded
+            => query.Where(p => p.NameSyncStatus == PropertySyncStatus.SyncNeeded
+                    || p.IsPrivateSyncStatus == PropertySyncStatus.SyncNeeded
+                    || p.IsActiveSyncStatus == PropertySyncStatus.SyncNeeded
+                    || p.ColorSyncStatus == PropertySyncStatus.SyncNeeded
+                    || p.ClientIdSyncStatus == PropertySyncStatus.SyncNeeded
                     || (p.ServerId == null && !p.Workspace.IsInaccessible));
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         /// </summary>
         public static IQueryable<Project> WherePinDirty(this IQueryable<Project> query)
             => query.Where(p =>
-                p.IsPinnedSyncStatus == SyncStatus.SyncNeeded
+                p.IsPinnedSyncStatus == PropertySyncStatus.SyncNeeded
                 && p.ServerId.HasValue
                 && !p.Workspace.IsInaccessible);
 
@@ -58,7 +59,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         /// Declined invitations are left out even when marked as needing sync.
         /// </summary>
         public static IQueryable<SharedTimeEntryInvitation> WhereDirty(this IQueryable<SharedTimeEntryInvitation> query)
-            => query.Where(e => e.SyncStatus == SyncStatus.SyncNeeded && e.Status != InvitationStatus.Declined);
+            => query.Where(e => e.SyncStatus == SyncStatus.SyncNeeded && e.Status != SharedTimeEntryInvitationStatus.Rejected);
 
         /// <summary>
         /// Drops rows that were created and then deleted locally; rows with a ServerId stay so

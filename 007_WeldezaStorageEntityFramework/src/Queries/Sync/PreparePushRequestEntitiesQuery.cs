@@ -254,7 +254,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         private static ImmutableList<AutotrackingRulePushRequest>? getAutotrackingRules(
             WeldezaDatabase db, PropertySyncStatus? syncStatus)
         {
-            if (syncStatus != PropertySyncStatus.Dirty)
+            if (syncStatus != PropertySyncStatus.SyncNeeded)
                 return null;
 
             // The whole rule set is sent, not only changed rules, so the server receives the

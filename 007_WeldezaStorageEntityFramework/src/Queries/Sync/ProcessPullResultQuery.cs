@@ -1,6 +1,5 @@
 using Weldeza.Shared;
 using Weldeza.Shared.Models.Sync;
-using Weldeza.Storage.EntityFramework.Sync;
 using Unit = System.Reactive.Unit;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Sync

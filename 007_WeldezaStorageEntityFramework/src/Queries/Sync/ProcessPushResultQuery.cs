@@ -10,7 +10,6 @@ using Weldeza.Shared.Models.Networking;
 using Weldeza.Shared.Models.Networking.TimeEntriesSharing;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Storage.EntityFramework.Entities;
-using Weldeza.Storage.EntityFramework.EntityMapping;
 using Weldeza.Storage.EntityFramework.Extensions;
 
 using EntityPreferences = Weldeza.Storage.EntityFramework.Entities.Preferences;
@@ -183,7 +182,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
                 {
                     // This error code is skipped without marking the entity failed, so it stays
                     // pending for the next push.
-                    if (errorResult.ErrorMessage.Code == ErrorCode.NotAllowedToCreateBillableEntities)
+                    if (errorResult.ErrorMessage.Code == ErrorCode.Skipped)
                     {
                         continue;
                     }
@@ -238,7 +237,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 
                 if (invitationAction.Result is ErrorResult<INetworkingSharedTimeEntryInvitation> error)
                 {
-                    if (error.ErrorMessage.Code == ErrorCode.NotAllowedToCreateBillableEntities)
+                    if (error.ErrorMessage.Code == ErrorCode.Skipped)
                     {
                         continue;
                     }

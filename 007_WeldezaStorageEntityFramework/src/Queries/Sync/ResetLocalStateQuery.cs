@@ -41,7 +41,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
                 pruneInSyncEntities(db);
 
                 var transientCache = new SyncTransientEntitiesCache(db);
-                var pullResponseProcessor = new PullResponseProcessor(db, transientCache, getCurrentTime, Origin.Api);
+                var pullResponseProcessor = new PullResponseProcessor(db, transientCache, getCurrentTime, Origin.SyncApiAll);
                 pullResponseProcessor.Process(response);
 
                 return Unit.Default;

@@ -45,10 +45,10 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         }
 
         /// <summary>
-        /// An absent, empty or whitespace LastAccountSync value counts as an initial sync.
+        /// An absent, empty or whitespace IsInitialSyncCompleted value counts as an initial sync.
         /// </summary>
         public bool IsInitialSync
-            => string.IsNullOrWhiteSpace(db.AppData.WithKey(AppDataKey.LastAccountSync)?.Value);
+            => string.IsNullOrWhiteSpace(db.AppData.WithKey(AppDataKey.IsInitialSyncCompleted)?.Value);
 
         public long GetOrganizationLocalId(long serverId)
             => getEntityLocalId(serverId, organizations, db.Organizations, "Organization");

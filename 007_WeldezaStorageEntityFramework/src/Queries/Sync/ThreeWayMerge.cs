@@ -78,13 +78,13 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 			long? backup,
 			long server)
 		{
-			// A Synced property has no pending edit, so local itself serves as the original.
+			// An InSync property has no pending edit, so local itself serves as the original.
 			// Otherwise the backup holds the value last agreed with the server.
-			long? sourceValue = propertyStatus == PropertySyncStatus.Synced ? local : backup;
+			long? sourceValue = propertyStatus == PropertySyncStatus.InSync ? local : backup;
 			long value = Merge(sourceValue, local, server);
-			// InSync means the merged value still differs from the server and must be uploaded.
-			// Example: backup 5, local 7, server 5 gives 7 and InSync.
-			var syncStatus = server == value ? PropertySyncStatus.Synced : PropertySyncStatus.InSync;
+			// SyncNeeded means the merged value still differs from the server and must be uploaded.
+			// Example: backup 5, local 7, server 5 gives 7 and SyncNeeded.
+			var syncStatus = server == value ? PropertySyncStatus.InSync : PropertySyncStatus.SyncNeeded;
 			return (syncStatus, value);
 		}
 
@@ -94,9 +94,9 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 			long? backup,
 			long? server)
 		{
-			long? sourceValue = propertyStatus == PropertySyncStatus.Synced ? local : backup;
+			long? sourceValue = propertyStatus == PropertySyncStatus.InSync ? local : backup;
 			long? value = Merge(sourceValue, local, server);
-			var syncStatus = server == value ? PropertySyncStatus.Synced : PropertySyncStatus.InSync;
+			var syncStatus = server == value ? PropertySyncStatus.InSync : PropertySyncStatus.SyncNeeded;
 			return (syncStatus, value);
 		}
 
@@ -110,9 +110,9 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 			backup ??= Array.Empty<long>();
 			server ??= Array.Empty<long>();
 
-			var sourceValue = propertyStatus == PropertySyncStatus.Synced ? local : backup;
+			var sourceValue = propertyStatus == PropertySyncStatus.InSync ? local : backup;
 			var value = Merge(sourceValue, local, server);
-			var syncStatus = server.SetEquals(value) ? PropertySyncStatus.Synced : PropertySyncStatus.InSync;
+			var syncStatus = server.SetEquals(value) ? PropertySyncStatus.InSync : PropertySyncStatus.SyncNeeded;
 			return (syncStatus, value);
 		}
 
@@ -126,9 +126,9 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 			backup ??= new HashSet<long>();
 			server ??= new HashSet<long>();
 
-			var sourceValue = propertyStatus == PropertySyncStatus.Synced ? local : backup;
+			var sourceValue = propertyStatus == PropertySyncStatus.InSync ? local : backup;
 			var value = Merge(sourceValue, local, server);
-			var syncStatus = server.SetEquals(value) ? PropertySyncStatus.Synced : PropertySyncStatus.InSync;
+			var syncStatus = server.SetEquals(value) ? PropertySyncStatus.InSync : PropertySyncStatus.SyncNeeded;
 			return (syncStatus, value);
 		}
 
@@ -137,38 +137,38 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 		/// types throw InvalidCastException.
 		/// </summary>
 		public static (PropertySyncStatus, T) ResolveEnum<T>(
-			PropertySyncStatus propertyStatus, T local, T backup, T server)
+			PropertySyncStatus currentSyncStatus, T currentLocalValue, T backupValue, T serverValue)
 			where T : Enum
 		{
 			(PropertySyncStatus propSyncStatus, int value) =
-				Resolve(propertyStatus, (int)(object)local, (int)(object)backup, (int)(object)server);
+				Resolve(currentSyncStatus, (int)(object)currentLocalValue, (int)(object)backupValue, (int)(object)serverValue);
 
 			return (propSyncStatus, (T)(object)value);
 		}
 
 		public static (PropertySyncStatus, T) Resolve<T>(
-			PropertySyncStatus propertyStatus, T local, T backup, T server)
+			PropertySyncStatus currentSyncStatus, T currentLocalValue, T backupValue, T serverValue)
 			where T : IEquatable<T>
 		{
-			T sourceValue = propertyStatus == PropertySyncStatus.Synced ? local : backup;
-			T value = Merge(sourceValue, local, server);
+			T sourceValue = currentSyncStatus == PropertySyncStatus.InSync ? currentLocalValue : backupValue;
+			T value = Merge(sourceValue, currentLocalValue, serverValue);
 			// A null server counts as equal only to a null result.
-			var syncStatus = (server == null ? value == null : server.Equals(value))
-				? PropertySyncStatus.Synced
-				: PropertySyncStatus.InSync;
+			var syncStatus = (serverValue == null ? value == null : serverValue.Equals(value))
+				? PropertySyncStatus.InSync
+				: PropertySyncStatus.SyncNeeded;
 			return (syncStatus, value);
 		}
 
 		public static (PropertySyncStatus, T?) Resolve<T>(
-			PropertySyncStatus propertyStatus, T? local, T? backup, T? server)
+			PropertySyncStatus currentSyncStatus, T? currentLocalValue, T? backupValue, T? serverValue)
 			where T : struct, IEquatable<T>
 		{
-			T? sourceValue = propertyStatus == PropertySyncStatus.Synced ? local : backup;
-			T? value = Merge(sourceValue, local, server);
+			T? sourceValue = currentSyncStatus == PropertySyncStatus.InSync ? currentLocalValue : backupValue;
+			T? value = Merge(sourceValue, currentLocalValue, serverValue);
 			// A server without a value counts as equal only to a result without a value.
-			var syncStatus = (server?.Equals(value) ?? !value.HasValue)
-				? PropertySyncStatus.Synced
-				: PropertySyncStatus.InSync;
+			var syncStatus = (serverValue?.Equals(value) ?? !value.HasValue)
+				? PropertySyncStatus.InSync
+				: PropertySyncStatus.SyncNeeded;
 			return (syncStatus, value);
 		}
     }

@@ -35,7 +35,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Tags
             using var db = CreateDbContext();
             return
                 db.Tags
-                    .ConditionalWhere(t => t.ServerId.HasValue, idType == EntityIdType.ServerId)
+                    .ConditionalWhere(t => t.ServerId.HasValue, idType == EntityIdType.Server)
                     .Include(t => t.Workspace)
                     .Where(t => t.Workspace.ServerId == workspaceServerId)
                     .Where(t => names.Contains(t.Name))

@@ -42,7 +42,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.TimeEntriesSharing
             invitation.SyncStatus = SyncStatus.SyncNeeded;
             invitation.Status = isAccepted
                 ? SharedTimeEntryInvitationStatus.Accepted
-                : SharedTimeEntryInvitationStatus.Declined;
+                : SharedTimeEntryInvitationStatus.Rejected;
 
             db.SaveChanges();
         }

@@ -26,7 +26,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.TimelineEvents
         {
             using var db = CreateDbContext();
 
-            var lastDeletionDate = db.AppData.WithKey(AppDataKey.TimelineEventsLastDeletionTime)?.ProjectTo<AppData>().AsNullableDateTimeOffset();
+            var lastDeletionDate = db.AppData.WithKey(AppDataKey.TimelineEventsSince)?.ProjectTo<AppData>().AsNullableDateTimeOffset();
 
             // Events starting before the last deletion date are cleared, with the cutoff
             // kept between 90 days ago and 10 days ago; without a usable last deletion
