@@ -13,7 +13,6 @@ using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Logging;
 using Weldeza.Shared.Models.Analytics;
-using Weldeza.Shared.Models.Analytics.Events;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Storage;
 using Weldeza.Storage.Queries;
@@ -40,7 +39,7 @@ namespace Weldeza.Core.Interactors
             IPomodoroTimerService pomodoroTimerService,
             long? timeEntryId,
             ContinueTimeEntryMode continueMode)
-            : base(log, analyticsService, databaseQueryFactory, pomodoroTimerService, continueMode)
+            : base(log, analyticsService, databaseQueryFactory, pomodoroTimerService, (TimeEntryStartOrigin)continueMode)
         {
             this.shouldContinueWithoutArchivedProjectDialog = shouldContinueWithoutArchivedProjectDialog;
             this.databaseQueryFactory = databaseQueryFactory;
@@ -74,7 +73,7 @@ namespace Weldeza.Core.Interactors
 
             // Sync is forced before analytics so the new entry is queued for upload even if
             // tracking throws.
-            syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             ReportAnalyticsEvents(timeEntry, isContinue: true);
             return timeEntry;
         }

@@ -54,7 +54,7 @@ namespace Weldeza.Core.Interactors
             // when the returned list is empty.
             reportAnalyticsEvents();
 
-            syncManager.ForceFullSync(SyncRequestOrigin.FeatureUsage);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
 
             return timeEntries;
         }
@@ -69,7 +69,8 @@ namespace Weldeza.Core.Interactors
                 origin,
                 element,
                 mappedTimeEntryMode,
-                isGrouped: true);
+                IsGroup: true,
+                SharedWithCount: null);
 
             analyticsService.Track(analyticsEvent);
         }
