@@ -1,8 +1,13 @@
 using System;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
+using Weldeza.Core.Analytics;
+using Weldeza.Core.Analytics.Events;
+using Weldeza.Core.Interactors;
+using Weldeza.Core.Login;
 using Weldeza.Core.Desktop.UI.Services;
 using Weldeza.Core.Exceptions;
 using Weldeza.Core.Selection;
@@ -33,6 +38,57 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         public IObservable<Unit> BringAppToForeground { get; }
         public IObservable<UiMode> Theme { get; }
 
+        public LoginViewModel(
+            IRootViewModel rootViewModel,
+            IOnboardingNavigation onboardingNavigation,
+            IUserAccessManager userAccessManager,
+            IAccountsApi accountsApi,
+            IInteractorFactory interactorFactory,
+            IAnalyticsService analyticsService,
+            ISchedulerProvider schedulerProvider,
+            string installationId)
+            : base(rootViewModel, onboardingNavigation, accountsApi, analyticsService, schedulerProvider,
+                userAccessManager.Login, installationId, "login")
+        {
+            this.accountsApi = accountsApi;
+
+            Activator = new ViewModelActivator();
+
+            Login = ReactiveCommand.Create(login);
+            SignUp = ReactiveCommand.Create(() => openAccounts(accountsApi.GetSignUpUri));
+            SsoLogin = ReactiveCommand.Create(() => openAccounts(loginWith(LoginProvider.Sso)));
+            GoogleLogin = ReactiveCommand.Create(() => openAccounts(loginWith(LoginProvider.Google)));
+            AppleLogin = ReactiveCommand.Create(() => openAccounts(loginWith(LoginProvider.Apple)));
+
+            // The browser hands the sign-in back through a deep link; the window comes to the
+            // front once the exchange starts.
+            BringAppToForeground = IsLoggingIn
+                .Where(isLoggingIn => isLoggingIn)
+                .SelectUnit()
+                .Merge(bringAppToForeground);
+
+            // The theme chosen before signing out stays; without stored preferences the default
+            // theme is used.
+            Theme = Observable.FromAsync(() => interactorFactory.Preferences.Get().Execute())
+                .Select(preferences => preferences?.Theme ?? UiMode.Default)
+                .Catch(Observable.Return(UiMode.Default))
+                .ObserveOn(schedulerProvider.MainScheduler);
+
+            accountsClicked.Subscribe(clearErrorMessage);
+
+            this.WhenActivated((CompositeDisposable _) =>
+                analyticsService.Track(new ScreenVisitedEvent(AppScreen.Login)));
+        }
+
+        private void openAccounts(Func<string, string, Uri, Uri> getUri)
+        {
+            accountsClicked.OnNext(Unit.Default);
+            OpenAccounts(getUri);
+        }
+
+        private Func<string, string, Uri, Uri> loginWith(LoginProvider provider)
+            => (state, codeChallenge, redirectUri) => accountsApi.GetLoginUri(state, codeChallenge, redirectUri, provider: provider);
+
         /// <summary>
         /// The sign-in page is requested with the resetPassword and email options on, so the
         /// account page offers both. OpenAccounts supplies the state, the code challenge and the
@@ -40,6 +96,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private void login()
         {
+            accountsClicked.OnNext(Unit.Default);
             OpenAccounts((state, codeChallenge, redirectUri)
                 => accountsApi.GetLoginUri(state, codeChallenge, redirectUri, resetPassword: true, email: true));
         }
