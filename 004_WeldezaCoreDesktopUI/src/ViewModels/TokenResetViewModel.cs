@@ -9,7 +9,9 @@ using ReactiveUI.Fody.Helpers;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
+using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Interactors;
+using Weldeza.Core.Login;
 using Weldeza.Networking.ApiClients;
 using Weldeza.Shared;
 
@@ -36,6 +38,34 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         public ViewModelActivator Activator { get; } = new ViewModelActivator();
         public ReactiveCommand<Unit, Unit> LogOut { get; }
         public ReactiveCommand<Unit, Unit> LogIn { get; }
+
+        public TokenResetViewModel(
+            IRootViewModel rootViewModel,
+            IOnboardingNavigation onboardingNavigation,
+            IInteractorFactory interactorFactory,
+            IUserAccessManager userAccessManager,
+            IAccountsApi accountsApi,
+            IAnalyticsService analyticsService,
+            ISchedulerProvider schedulerProvider,
+            string installationId)
+            : base(rootViewModel, onboardingNavigation, accountsApi, analyticsService, schedulerProvider,
+                userAccessManager.Login, installationId, "token-reset")
+        {
+            this.rootViewModel = rootViewModel;
+            this.interactorFactory = interactorFactory;
+            this.accountsApi = accountsApi;
+
+            LogOut = ReactiveCommand.CreateFromTask(logOut);
+            LogIn = ReactiveCommand.Create(logIn);
+
+            logInClicked.Subscribe(onLogInClicked);
+
+            this.WhenActivated(disposables =>
+            {
+                onActivated(disposables);
+                analyticsService.Track(new ScreenVisitedEvent(AppScreen.TokenReset));
+            });
+        }
 
         private void onActivated(CompositeDisposable disposables)
         {
