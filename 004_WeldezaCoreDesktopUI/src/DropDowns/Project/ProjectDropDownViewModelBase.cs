@@ -12,6 +12,7 @@ using Weldeza.Core.Desktop.UI.Extensions;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.Timer;
+using Weldeza.Core.Analytics;
 using Weldeza.Core.Interactors;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
@@ -43,6 +44,53 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
         public BehaviorRelay<bool> IsCreateNewProjectButtonVisible { get; }
 
         public ViewModelInteraction<CreateProjectViewModel, CreateProjectViewModel.Input, TimeEntryUpdate> CreateProjectDialog { get; }
+
+        protected ProjectDropDownViewModelBase(
+            IInteractorFactory interactorFactory,
+            ISchedulerProvider schedulerProvider,
+            IAnalyticsService analyticsService)
+        {
+            Activator = new ViewModelActivator();
+            results = new BehaviorSubject<ImmutableList<IGroupViewModel>>(ImmutableList<IGroupViewModel>.Empty);
+            expandedProjectIds = new BehaviorSubject<HashSet<long>>(new HashSet<long>());
+            focusedIndex = new BehaviorSubject<int?>(null);
+            expandProject = new RelayCommand<long>(projectId => expandedProjectIds.OnNext(toggleExpandedProjects(projectId)));
+
+            Results = results.AsObservable();
+            IsDropDownOpen = new BehaviorRelay<bool>(false);
+            IsDropDownOpened = IsDropDownOpen.DistinctUntilChanged().Where(isOpen => isOpen).SelectUnit();
+            FocusedIndex = focusedIndex.Where(index => index.HasValue).Select(index => index.Value);
+            KeyPressed = new BehaviorRelay<DropDownKeyboardOperation>(DropDownKeyboardOperation.None);
+            IsCreateNewProjectButtonVisible = new BehaviorRelay<bool>(true);
+
+            CreateProjectDialog = new ViewModelInteraction<CreateProjectViewModel, CreateProjectViewModel.Input, TimeEntryUpdate>(
+                input => new CreateProjectViewModel(schedulerProvider, interactorFactory, analyticsService, input));
+
+            // Up and down move the focus over the rows that can take it.
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Up || op == DropDownKeyboardOperation.Down)
+                .Subscribe(op => focusedIndex.OnNext(results.Value.FocusNextItemIfPossible(focusedIndex.Value, op)));
+
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Select)
+                .Select(_ => focusedIndex.Value is { } index ? getFocusableItem(index) : null)
+                .WhereNotNull()
+                .Subscribe(item => selectItem.Execute(item));
+
+            // Right expands and left collapses the focused project's tasks.
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Left || op == DropDownKeyboardOperation.Right)
+                .Subscribe(op =>
+                {
+                    var project = getFocusedProjectItem(results.Value, focusedIndex.Value);
+                    if (project != null && project.IsExpanded != (op == DropDownKeyboardOperation.Right))
+                        expandedProjectIds.OnNext(toggleExpandedProjects(project.Id));
+                });
+
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Close)
+                .Subscribe(_ => IsDropDownOpen.Accept(false));
+        }
 
         /// <summary>
         /// Returns null both past the end of the list and for rows that cannot take focus, so
