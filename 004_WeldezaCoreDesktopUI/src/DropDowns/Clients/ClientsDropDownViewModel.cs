@@ -159,7 +159,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Where(op => op == Select || op == ControlSelect)
                 .Where(op => canCreateClientFromPartialMatch(results.Value))
                 .SelectUnit()
-                .Select(_ => EntityCreationAction.Enter)
+                .Select(_ => EntityCreationAction.Keyboard)
                 .InvokeCommand(CreateNewClient);
         }
 

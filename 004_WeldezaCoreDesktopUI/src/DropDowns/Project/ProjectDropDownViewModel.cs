@@ -151,12 +151,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
                 .Where(op => op == DropDownKeyboardOperation.Select)
                 .WhereLatestFrom(results, doesNotContainProjectItemOrNoProjectsItem)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .Subscribe(op => createProject(EntityCreationAction.ControlSpaceKey));
+                .Subscribe(op => createProject(EntityCreationAction.Keyboard));
 
             KeyPressed
                 .Where(op => op == DropDownKeyboardOperation.ControlSelect)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .Subscribe(op => createProject(EntityCreationAction.ControlSpaceKey));
+                .Subscribe(op => createProject(EntityCreationAction.Keyboard));
 
             // Any selection closes the drop-down.
             SelectedProject

@@ -75,7 +75,113 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Tags
             ImmutableList<IDropDownItemViewModel> Items
         );
 
+        private readonly Subject<Unit> closedAfterMadeChanges = new Subject<Unit>();
 
+        public TagsDropDownViewModel(
+            ISchedulerProvider schedulerProvider,
+            IInteractorFactory interactorFactory,
+            IAnalyticsService analyticsService,
+            Input input)
+        {
+            this.interactorFactory = interactorFactory;
+            this.analyticsService = analyticsService;
+            isTagSelected = input.IsTagSelected;
+            entityCreationOrigin = input.EntityCreationOrigin;
+
+            madeChanges = new BehaviorSubject<bool>(false);
+            results = new BehaviorSubject<ImmutableList<IDropDownItemViewModel>>(ImmutableList<IDropDownItemViewModel>.Empty);
+            focusedIndex = new BehaviorSubject<int?>(null);
+            tagToggled = new Subject<TagItemViewModel>();
+            hasTagCreationPermission = new BehaviorSubject<bool>(false);
+
+            SearchTerm = "";
+            IsDropDownOpen = new BehaviorRelay<bool>(false);
+            KeyPressed = new BehaviorRelay<DropDownKeyboardOperation>(DropDownKeyboardOperation.None);
+            WorkspaceId = new BehaviorRelay<long?>(null);
+            IsCreateNewTagButtonVisible = new BehaviorRelay<bool>(true);
+
+            var isOpen = IsDropDownOpen.DistinctUntilChanged();
+            IsDropDownOpened = isOpen.Where(open => open).SelectUnit();
+            ClosedAfterMadeChanges = closedAfterMadeChanges.AsObservable();
+            Results = results.AsObservable();
+            FocusedIndex = focusedIndex.Where(index => index.HasValue).Select(index => index.Value);
+            ResetScrollToTop = this.WhenAnyValue(vm => vm.SearchTerm).SelectUnit();
+            TagSelection = tagToggled.AsObservable();
+            HasTagCreationPermission = hasTagCreationPermission.AsObservable();
+            CreateNewTag = ReactiveCommand.CreateFromTask<EntityCreationAction>(createTag);
+            IsCreateNewTagButtonEnabled = results.Select(canCreateTagFromPartialMatch)
+                .CombineLatest(hasTagCreationPermission, isCreateTagEnabled);
+
+            // A session of the open drop-down reports on closing whether anything was toggled or
+            // created in it.
+            isOpen.Subscribe(open =>
+            {
+                if (!open && madeChanges.Value)
+                    closedAfterMadeChanges.OnNext(Unit.Default);
+                madeChanges.OnNext(false);
+            });
+
+            WorkspaceId
+                .WhereNotNull()
+                .Select(id => canWorkspaceCreateTags(id.Value))
+                .Switch()
+                .Subscribe(canCreate =>
+                {
+                    hasTagCreationPermission.OnNext(canCreate);
+                    IsCreateNewTagButtonVisible.Accept(canCreate);
+                });
+
+            // The list is loaded while the drop-down is open, so the checked rows match the
+            // selection at the time it opens.
+            this.WhenAnyValue(vm => vm.SearchTerm)
+                .CombineLatest(WorkspaceId, isOpen, createUpdateInfo)
+                .WhereNotNull()
+                .Where(info => info.IsDropDownOpen)
+                .DistinctUntilChanged()
+                .Select(info => getItems(info).ToObservable())
+                .Switch()
+                .ObserveOn(schedulerProvider.MainScheduler)
+                .Subscribe(items =>
+                {
+                    focusedIndex.OnNext(null);
+                    results.OnNext(items);
+                    focusFirstTagIfPossible(items, IsDropDownOpen.Value);
+                });
+
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Up || op == DropDownKeyboardOperation.Down)
+                .Where(_ => IsDropDownOpen.Value)
+                .Select(op => new KeyboardNavigationEvent(
+                    focusedIndex.Value is null ? DropDownKeyboardOperation.Down : op,
+                    focusedIndex.Value ?? results.Value.Count - 1,
+                    results.Value))
+                .Subscribe(focusNextItem);
+
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Down && !IsDropDownOpen.Value)
+                .Subscribe(_ => IsDropDownOpen.Accept(true));
+
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Close)
+                .Subscribe(_ => IsDropDownOpen.Accept(false));
+
+            // Enter toggles the focused tag; with no tag to toggle it creates one from the search.
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.Select)
+                .Subscribe(_ =>
+                {
+                    if (!isEmptyState(results.Value) && focusedIndex.Value is { } index && results.Value[index] is TagItemViewModel tag)
+                        selectItem(tag);
+                    else if (canCreateTagFromPartialMatch(results.Value))
+                        CreateNewTag.Execute(EntityCreationAction.Keyboard).Subscribe();
+                });
+
+            KeyPressed
+                .Where(op => op == DropDownKeyboardOperation.ControlSelect)
+                .Where(_ => canCreateTagFromPartialMatch(results.Value))
+                .Select(_ => EntityCreationAction.Keyboard)
+                .InvokeCommand(CreateNewTag);
+        }
 
         private bool isEmptyState(ImmutableList<IDropDownItemViewModel> items)
         {

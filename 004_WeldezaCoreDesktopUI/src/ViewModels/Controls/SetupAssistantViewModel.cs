@@ -499,7 +499,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                 "",
                 workspaces,
                 EntityCreationOrigin.Setup,
-                EntityCreationAction.Create
+                EntityCreationAction.ButtonClick
             );
 
             var createdProject = await CreateProjectDialog.Handle(projectInput);
