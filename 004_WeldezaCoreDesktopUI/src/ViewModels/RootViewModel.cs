@@ -382,17 +382,16 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             if (type == typeof(CalendarViewModel))
                 return new CalendarViewModel(
-                    this,
                     dependencyContainer.InteractorFactory,
-                    dependencyContainer.SchedulerProvider,
                     dependencyContainer.TimeService,
-                    dependencyContainer.AnalyticsService,
-                    dependencyContainer.DesktopShortcutsService,
-                    dependencyContainer.ExternalCalendarErrorHandlingService,
-                    dependencyContainer.PomodoroTimerService,
                     dependencyContainer.OnboardingService,
-                    dependencyContainer.TimeEntrySuggestionsService,
-                    dependencyContainer.SetupAssistantService
+                    dependencyContainer.DesktopShortcutsService,
+                    dependencyContainer.PomodoroTimerService,
+                    this,
+                    dependencyContainer.SchedulerProvider,
+                    dependencyContainer.AnalyticsService,
+                    dependencyContainer.SetupAssistantService,
+                    dependencyContainer.TimeEntrySuggestionsService
                 );
 
             if (type == typeof(EditTimeEntryDialogViewModel))
