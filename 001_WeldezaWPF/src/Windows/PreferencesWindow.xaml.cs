@@ -717,11 +717,11 @@ namespace Weldeza.WPF.Windows
             var control = type switch
             {
                 FocusablePreferencesPropertyType.ProxyHost => proxyHostTextBox,
-                FocusablePreferencesPropertyType.ReminderFrom => reminderStartTimeTextBox,
-                FocusablePreferencesPropertyType.ReminderTo => reminderEndTimeTextBox,
-                FocusablePreferencesPropertyType.StopContinueDesktopHotKey => stopContinueGlobalHotKeyBox.HotKeyTextBox,
-                FocusablePreferencesPropertyType.ShowHideDesktopHotKey => showHideGlobalHotKeyBox.HotKeyTextBox,
-                FocusablePreferencesPropertyType.StopStartDesktopHotKey => stopStartGlobalHotKeyBox.HotKeyTextBox,
+                FocusablePreferencesPropertyType.ReminderFromTime => reminderStartTimeTextBox,
+                FocusablePreferencesPropertyType.ReminderToTime => reminderEndTimeTextBox,
+                FocusablePreferencesPropertyType.StopContinueGlobalHotKey => stopContinueGlobalHotKeyBox.HotKeyTextBox,
+                FocusablePreferencesPropertyType.ShowHideGlobalHotKey => showHideGlobalHotKeyBox.HotKeyTextBox,
+                FocusablePreferencesPropertyType.StopStartGlobalHotKey => stopStartGlobalHotKeyBox.HotKeyTextBox,
                 _ => (Control)null
             };
 
@@ -772,7 +772,7 @@ namespace Weldeza.WPF.Windows
         /// </summary>
         private void updateLatestVersionForeground(DownloadStatus status)
         {
-            var brushKey = status == DownloadStatus.Done
+            var brushKey = status == DownloadStatus.Completed
                 ? "Brush.Success"
                 : "Brush.Accent";
 
@@ -812,7 +812,7 @@ namespace Weldeza.WPF.Windows
         /// </summary>
         private void scrollToSection(PreferencesWindowViewModel.Section section)
         {
-            if (section != PreferencesWindowViewModel.Section.SyncCalendarsConnection)
+            if (section != PreferencesWindowViewModel.Section.CalendarIntegration)
                 return;
 
             if (CalendarAndTimelineTabItem.Visibility != Visibility.Visible)

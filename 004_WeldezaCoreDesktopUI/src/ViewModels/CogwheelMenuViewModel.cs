@@ -290,12 +290,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             }
 
             return rootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(
-                    new PreferencesWindowViewModel.Input(isLoggedIn, PreferencesWindowViewModel.InitialState.General));
+                    new PreferencesWindowViewModel.Input(isLoggedIn, (int)PreferencesWindowViewModel.InitialState.General));
         }
 
         private PreferencesWindowViewModel checkForUpdates()
             => rootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(
-                new PreferencesWindowViewModel.Input(isLoggedIn, PreferencesWindowViewModel.InitialState.CheckForUpdate));
+                new PreferencesWindowViewModel.Input(isLoggedIn, (int)PreferencesWindowViewModel.InitialState.CheckForUpdate));
 
         private FeedbackWindowViewModel openFeedback() => rootViewModel.Load<FeedbackWindowViewModel>();
 

@@ -50,9 +50,22 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 {
     public class PreferencesWindowViewModel : ReactiveObject, ILoadableViewModel<PreferencesWindowViewModel.Input>, IValidatableViewModel, IActivatableViewModel, IDisposable
     {
+        /// <summary>
+        /// A section's value is the index of the tab that holds it.
+        /// </summary>
         public enum Section
         {
-            CalendarIntegration,
+            CalendarIntegration = 2,
+            Keyboard = 3,
+        }
+
+        /// <summary>
+        /// The tab the window opens on; opening on the updates tab also checks for an update.
+        /// </summary>
+        public enum InitialState
+        {
+            General = 0,
+            CheckForUpdate = 7,
         }
 
         public record Input(bool IsSignedIn, int SelectedTabIndex = 0, Section? ScrollToSection = null);
@@ -353,6 +366,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             takenHotKeys = HotKeyManager.ReservedHotKeys.ToDictionary();
 
             SelectedTabIndex = input.SelectedTabIndex;
+            if (input.SelectedTabIndex == (int)InitialState.CheckForUpdate) updateService.CheckForUpdates();
             PathProvider = pathProvider;
             PreferencesWindowState = localSettings.PreferencesWindowState;
 

@@ -518,7 +518,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
             // The window is always opened in welcome mode with the given tab index. The optional
             // section is the part of that tab to scroll to.
             var preferences = rootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(
-                new PreferencesWindowViewModel.Input(welcome: true, selectedTabIndex, scrollToSection)
+                new PreferencesWindowViewModel.Input(IsSignedIn: true, selectedTabIndex, scrollToSection)
             );
             openPreferencesRelay.Accept(preferences);
         }
