@@ -84,10 +84,10 @@ public partial class TagsDropDown
         // reached.
         return key switch
         {
-            Key.Up => DropDownKeyboardOperation.MoveUp,
-            Key.Down => DropDownKeyboardOperation.MoveDown,
+            Key.Up => DropDownKeyboardOperation.Up,
+            Key.Down => DropDownKeyboardOperation.Down,
             Key.Escape => DropDownKeyboardOperation.Close,
-            Key.Enter when isControlDown => DropDownKeyboardOperation.Create,
+            Key.Enter when isControlDown => DropDownKeyboardOperation.ControlSelect,
             Key.Enter => DropDownKeyboardOperation.Select,
             Key.Tab => DropDownKeyboardOperation.Close,
             _ => DropDownKeyboardOperation.None

@@ -30,14 +30,14 @@ namespace Weldeza.WPF.Extensions
             // tried in order.
             return key switch
             {
-                Key.Up => DropDownKeyboardOperation.GoUp,
-                Key.Down => DropDownKeyboardOperation.GoDown,
-                Key.Left => DropDownKeyboardOperation.GoLeft,
-                Key.Right => DropDownKeyboardOperation.GoRight,
-                Key.Escape => DropDownKeyboardOperation.Cancel,
-                Key.Enter when vIsPressed => DropDownKeyboardOperation.AcceptWithCtrl,
-                Key.Enter => DropDownKeyboardOperation.Accept,
-                _ => DropDownKeyboardOperation.Nothing
+                Key.Up => DropDownKeyboardOperation.Up,
+                Key.Down => DropDownKeyboardOperation.Down,
+                Key.Left => DropDownKeyboardOperation.Left,
+                Key.Right => DropDownKeyboardOperation.Right,
+                Key.Escape => DropDownKeyboardOperation.Close,
+                Key.Enter when vIsPressed => DropDownKeyboardOperation.ControlSelect,
+                Key.Enter => DropDownKeyboardOperation.Select,
+                _ => DropDownKeyboardOperation.None
             };
         }
 

@@ -117,11 +117,11 @@ public partial class CreateProjectDialog : ContentDialogViewBase<CreateProjectVi
 
         return key switch
         {
-            Key.Up => DropDownKeyboardOperation.SelectPrevious,
-            Key.Down => DropDownKeyboardOperation.SelectNext,
+            Key.Up => DropDownKeyboardOperation.Up,
+            Key.Down => DropDownKeyboardOperation.Down,
             Key.Escape => DropDownKeyboardOperation.Close,
-            Key.Enter when controlIsDown => DropDownKeyboardOperation.CreateNew,
-            Key.Enter => DropDownKeyboardOperation.SelectCurrent,
+            Key.Enter when controlIsDown => DropDownKeyboardOperation.ControlSelect,
+            Key.Enter => DropDownKeyboardOperation.Select,
             _ => DropDownKeyboardOperation.None
         };
     }
