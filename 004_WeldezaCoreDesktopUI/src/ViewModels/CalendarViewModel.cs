@@ -275,12 +275,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Subscribe(durationFormat)
                 .DisposeWith(disposeBag);
 
-            OpenEditDialog = new ViewModelInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(rootViewModel);
-            DeleteTimeEntryDialog = new DeleteTimeEntryDialogInteraction(rootViewModel);
-            FavoriteAlreadyExistsDialog = new FavoriteAlreadyExistsDialogInteraction(rootViewModel);
-            FavoriteMissingDescriptionAndProjectDialog = new FavoriteMissingDescriptionAndProjectDialogInteraction(rootViewModel);
-            OpenSplitDialog = new ViewModelInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(rootViewModel);
-            SplitTimeEntryRestrictionDialog = new SplitTimeEntryRestrictionDialogInteraction(rootViewModel);
+            OpenEditDialog = rootViewModel.CreateInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>();
+            DeleteTimeEntryDialog = new DeleteTimeEntryDialogInteraction();
+            FavoriteAlreadyExistsDialog = new FavoriteAlreadyExistsDialogInteraction();
+            FavoriteMissingDescriptionAndProjectDialog = new FavoriteMissingDescriptionAndProjectDialogInteraction();
+            OpenSplitDialog = rootViewModel.CreateInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>();
+            SplitTimeEntryRestrictionDialog = new SplitTimeEntryRestrictionDialogInteraction();
 
             TimelineItems = timelineItems.AsObservable();
             TotalTimeTrackedSelectedDay = totalTimeTrackedSelectedDay.AsObservable();

@@ -25,7 +25,7 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DropDowns;
 using Weldeza.Shared.Models.DTO;
 
-using static Weldeza.Core.Desktop.UI.DropDowns.Clients.DropDownKeyboardOperation;
+using static Weldeza.Core.Desktop.UI.DropDowns.DropDownKeyboardOperation;
 using Resources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
