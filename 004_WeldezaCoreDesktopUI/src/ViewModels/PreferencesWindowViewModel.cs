@@ -28,7 +28,6 @@ using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;
 using Weldeza.Core.Sync;
 using Weldeza.Core.Services;
-using Weldeza.Core.UI.ViewModels;
 using EntityCreationOrigin = Weldeza.Shared.Models.Analytics.EntityCreationOrigin;
 using Resources = Weldeza.Shared.Resources;
 using Weldeza.Shared.Analytics;
@@ -44,7 +43,6 @@ using Weldeza.Shared.Calendar;
 using Weldeza.Shared;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Misc;
-using Weldeza.Core.Desktop.UI.ViewModels.Calendar;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
