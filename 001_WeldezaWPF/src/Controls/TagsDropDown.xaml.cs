@@ -124,13 +124,13 @@ public partial class TagsDropDown
           .BindTo(createNewTagTextBlock, textBlock => textBlock.Text)
           .DisposeWith(d);
 
-        vm.Items
+        vm.Results
           .Subscribe(items => results.ItemsSource = items)
           .DisposeWith(d);
 
         // Selecting all of the filter text after a tag is picked lets the next typed name replace
         // it.
-        vm.SelectedItemObservable
+        vm.TagSelection
           .OfType<TagItemViewModel>()
           .Subscribe(_ => filterTextBox.SelectAll())
           .DisposeWith(d);

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.UI.ViewModels.Reports;
@@ -22,6 +23,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         public ViewModelActivator Activator { get; } = new ViewModelActivator();
 
+        /// <summary>
+        /// Opens the edit dialog for the running entry on the clicked part.
+        /// </summary>
+        public ReactiveCommand<EditTimeEntryUiElement, Unit> OpenEditTimeEntryDialogCommand { get; }
+
         public MiniTimerViewModel(
             IRootViewModel rootViewModel,
             ISettingsStorage<WindowStateSettings> miniTimerWindowState)
@@ -30,6 +36,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // shows the compact layout of the shared timer view model.
             TimerViewModel = rootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Mini));
             MiniTimerWindowState = miniTimerWindowState;
+            OpenEditTimeEntryDialogCommand = ReactiveCommand.CreateFromObservable<EditTimeEntryUiElement, Unit>(element =>
+                TimerViewModel.EditableTimeEntry is EditableTimeEntryViewModel { TimeEntry: { } timeEntry }
+                    ? TimerViewModel.OpenEditTimeEntryDialog.Handle(
+                        new EditTimeEntryDialogViewModelInput(timeEntry, new[] { timeEntry.Id }, false, element))
+                    : Observable.Return(Unit.Default));
         }
     }
 }

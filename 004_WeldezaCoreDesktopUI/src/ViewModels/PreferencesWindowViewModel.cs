@@ -998,6 +998,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             return stopSession;
         }
 
+        /// <summary>
+        /// Reports each group of settings a save changed.
+        /// </summary>
+        public void ReportAnalyticsOnSave(List<SettingsGroup> settingsChanges)
+            => settingsChanges.ForEach(group => analyticsService.Track(new SettingsChangedEvent(group)));
+
         public async Task<List<SettingsGroup>> Save()
         {
             // On failure nothing is saved and an empty list is returned, the same result as a save

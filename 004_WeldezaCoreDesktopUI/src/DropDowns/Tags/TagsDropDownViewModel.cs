@@ -65,6 +65,16 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Tags
 
         public IObservable<bool> HasTagCreationPermission { get; }
 
+        /// <summary>
+        /// Emits when creating a tag from the search becomes possible.
+        /// </summary>
+        public IObservable<Unit> OpenCreateStateObservable { get; }
+
+        /// <summary>
+        /// The name a new tag would get while creating one is possible.
+        /// </summary>
+        public IObservable<string> UseCreateStateObservable { get; }
+
         public record Input(Func<Tag, bool> IsTagSelected, EntityCreationOrigin EntityCreationOrigin);
 
         private record TagsListUpdateInfo(string SearchTerm, long WorkspaceId, bool IsDropDownOpen);
@@ -111,6 +121,8 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Tags
             CreateNewTag = ReactiveCommand.CreateFromTask<EntityCreationAction>(createTag);
             IsCreateNewTagButtonEnabled = results.Select(canCreateTagFromPartialMatch)
                 .CombineLatest(hasTagCreationPermission, isCreateTagEnabled);
+            OpenCreateStateObservable = IsCreateNewTagButtonEnabled.DistinctUntilChanged().Where(canCreate => canCreate).SelectUnit();
+            UseCreateStateObservable = IsCreateNewTagButtonEnabled.Where(canCreate => canCreate).Select(_ => SearchTerm);
 
             // A session of the open drop-down reports on closing whether anything was toggled or
             // created in it.

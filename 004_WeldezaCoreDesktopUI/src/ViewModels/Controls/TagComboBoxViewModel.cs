@@ -32,6 +32,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
 
         public ViewModelActivator Activator { get; } = new ViewModelActivator();
 
+        /// <summary>
+        /// Whether the tags drop-down is open.
+        /// </summary>
+        public IObservable<Option<bool>> IsOpen => TagsDropdownViewModel.IsDropDownOpen.Select(isOpen => (Option<bool>)isOpen);
+
         [Reactive]
         public ImmutableDictionary<long, string> Tags { get; private set; } = ImmutableDictionary<long, string>.Empty;
 
