@@ -525,10 +525,10 @@ namespace Weldeza.Core.Services
         {
             var breakTag = await interactorFactory.Tags.GetOrCreate(
                 new CreateTagDto(
-                    name: TagName,
-                    workspaceId: workspaceId,
-                    creationOrigin: EntityCreationOrigin.Pomodoro,
-                    EntityCreationAction.Creation
+                    Name: TagName,
+                    WorkspaceLocalId: workspaceId,
+                    EntityCreationOrigin: EntityCreationOrigin.Pomodoro,
+                    EntityCreationAction.Service
                 )
             ).Execute();
             return breakTag.Id;

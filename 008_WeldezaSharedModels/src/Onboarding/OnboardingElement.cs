@@ -19,6 +19,7 @@ namespace Weldeza.Shared.Models.Onboarding
         CalendarSettingsForExternalCalendar,
         CalendarSettingsForTimelineActivity,
         Shortcuts,
-        AutoTrackButton
+        AutoTrackButton,
+        SharePlusButton
     }
 }

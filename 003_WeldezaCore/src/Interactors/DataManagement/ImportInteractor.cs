@@ -9,6 +9,7 @@ using Weldeza.Core.Sync;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Logging;
+using Weldeza.Shared.Models.Sync;
 using ImportFailure = Weldeza.Shared.ImportFailure;
 
 namespace Weldeza.Core.Interactors.DataManagement;

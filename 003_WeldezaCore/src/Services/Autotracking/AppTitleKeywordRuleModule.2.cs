@@ -9,8 +9,8 @@ public sealed partial class AppTitleKeywordRuleModule
     private static readonly char[] wordSeparators = { ' ', '\t' };
 
     /// <summary>
-    /// Contains matches the keyword as written; CaseInsensitive ignores letter case; AllWords
-    /// needs every word of the keyword somewhere in the title, in any order and letter case.
+    /// Contains matches the keyword anywhere in the title; AllWords needs every word of the
+    /// keyword somewhere in the title, in any order. Letter case is ignored.
     /// </summary>
     private bool isRuleMatching(string windowTitle, AutotrackingRule rule)
     {
@@ -23,8 +23,7 @@ public sealed partial class AppTitleKeywordRuleModule
             AutotrackingKeywordMode.AllWords => keyword
                 .Split(wordSeparators, StringSplitOptions.RemoveEmptyEntries)
                 .All(word => windowTitle.Contains(word, StringComparison.OrdinalIgnoreCase)),
-            AutotrackingKeywordMode.CaseInsensitive => windowTitle.Contains(keyword, StringComparison.OrdinalIgnoreCase),
-            _ => windowTitle.Contains(keyword, StringComparison.Ordinal)
+            _ => windowTitle.Contains(keyword, StringComparison.OrdinalIgnoreCase)
         };
     }
 }

@@ -51,15 +51,15 @@ namespace Weldeza.Core.Services.DataManagement
                 var entities =
                     await csv.GetRecordsAsync<ImportedTimeEntryDto>().ToListAsync();
                 // Blank rows, such as trailing empty lines, are dropped before the emptiness
-                // check, so a file holding only a header fails as FileContainedNoData.
+                // check, so a file holding only a header fails as ZeroRecordsFound.
                 entities = entities.Where(entity => entity.HasAnyData).ToList();
 
                 if (entities.None())
-                    return ImportFailure.FileContainedNoData;
+                    return ImportFailure.ZeroRecordsFound;
 
                 // The task permission is checked only after a non-empty file is found.
                 var areTasksAvailable =
-                    await workspacesInteractorFactory.IsFeaturePermissionAvailable(workspaceLocalId, Feature.TasksAccess).Execute();
+                    await workspacesInteractorFactory.IsFeaturePermissionAvailable(workspaceLocalId, Feature.Tasks).Execute();
 
                 var containsTasks =
                     entities.Any(entity => !string.IsNullOrWhiteSpace(entity.TaskName));
@@ -67,7 +67,7 @@ namespace Weldeza.Core.Services.DataManagement
                 // The whole file is rejected when any single row names a task and the workspace
                 // lacks task access; no partial import happens.
                 if (containsTasks && !areTasksAvailable)
-                    return ImportFailure.TasksNotSupported;
+                    return ImportFailure.FreePlanTasksNotSupported;
 
                 // Nothing is written until every check above has passed.
                 await databaseQueryFactory

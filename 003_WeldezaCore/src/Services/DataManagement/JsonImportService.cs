@@ -97,7 +97,7 @@ public class JsonImportService : IImportService
         var containsTasks = importedTimeEntries.Any((entity) => !string.IsNullOrWhiteSpace(entity.TaskName));
 
         if (containsTasks && !areTasksAvailable)
-            return ImportFailure.NoProAccess;
+            return ImportFailure.FreePlanTasksNotSupported;
 
         // Entries are saved before settings and rules; a failure later on does not roll them back.
         await databaseQueryFactory.Entities.Import(workspaceLocalId, importedTimeEntries).Execute();

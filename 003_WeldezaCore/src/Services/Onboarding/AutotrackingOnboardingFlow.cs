@@ -24,7 +24,7 @@ namespace Weldeza.Core.Services.Onboarding
             interactorFactory,
             analyticsService,
             databaseQueryFactory,
-            OnboardingFlowType.AutoTrack,
+            OnboardingFlowType.Autotracker,
             onboardingService,
             timeService,
             schedulerProvider)
@@ -39,7 +39,7 @@ namespace Weldeza.Core.Services.Onboarding
         {
             // Reports arriving when the current step is another element, or when there is no step,
             // are ignored.
-            if (CurrentStep.Value?.Element != OnboardingElement.AutoTrackDialogOpen)
+            if (CurrentStep.Value?.Element != OnboardingElement.AutoTrackButton)
                 return;
 
             await MarkStepAsCompletedAndAdvanceToNext(CurrentStep.Value);
@@ -50,7 +50,7 @@ namespace Weldeza.Core.Services.Onboarding
         /// </summary>
         private bool shouldShowHint(OnboardingStep step, OnboardingFlowState previousFlowState)
             => step is not null &&
-               step.Element == OnboardingElement.AutoTrackDialogOpen &&
+               step.Element == OnboardingElement.AutoTrackButton &&
                previousFlowState == OnboardingFlowState.Completed;
     }
 }

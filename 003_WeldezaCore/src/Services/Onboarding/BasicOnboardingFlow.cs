@@ -60,19 +60,19 @@ namespace Weldeza.Core.Services.Onboarding
                 .Execute()
                 .Subscribe(runningTimeEntry);
 
-            ShowDescriptionHint = CurrentStep.Select(s => s?.Element == OnboardingElement.Description);
+            ShowDescriptionHint = CurrentStep.Select(s => s?.Element == OnboardingElement.TimerDescriptionField);
             // CombineLatest waits for both sources, which is why runningTimeEntry needs its null
             // seed.
             ShowStartButtonHint = CurrentStep.CombineLatest(
                 runningTimeEntry,
                 startButtonHintConditions);
-            ShowProjectButtonHint = CurrentStep.Select(s => s?.Element == OnboardingElement.Project);
-            ShowTagsButtonHint = CurrentStep.Select(s => s?.Element == OnboardingElement.Tags);
-            ShowBillableButtonHint = CurrentStep.Select(s => s?.Element == OnboardingElement.Billable);
+            ShowProjectButtonHint = CurrentStep.Select(s => s?.Element == OnboardingElement.TimerProjectButton);
+            ShowTagsButtonHint = CurrentStep.Select(s => s?.Element == OnboardingElement.TimerTagButton);
+            ShowBillableButtonHint = CurrentStep.Select(s => s?.Element == OnboardingElement.TimerBillableButton);
             ShowStopButtonHint = CurrentStep.CombineLatest(
                 runningTimeEntry,
                 stopButtonHintConditions);
-            ShowListViewHint = CurrentStep.Select(s => s?.Element == OnboardingElement.ListView);
+            ShowListViewHint = CurrentStep.Select(s => s?.Element == OnboardingElement.ListViewEntry);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Weldeza.Core.Services.Onboarding
         /// </summary>
         private bool startButtonHintConditions(OnboardingStep step, TimeEntry runningTimeEntry)
             => step != null
-               && step.Element == OnboardingElement.StartButton
+               && step.Element == OnboardingElement.TimerStartButton
                && runningTimeEntry == null;
 
         /// <summary>
@@ -88,12 +88,12 @@ namespace Weldeza.Core.Services.Onboarding
         /// </summary>
         private bool stopButtonHintConditions(OnboardingStep step, TimeEntry runningTimeEntry)
             => step != null
-               && step.Element == OnboardingElement.StopButton
+               && step.Element == OnboardingElement.TimerStopButton
                && runningTimeEntry != null;
 
         public async Task ReportDescriptionEntered()
         {
-            if (CurrentStep.Value?.Element != OnboardingElement.Description)
+            if (CurrentStep.Value?.Element != OnboardingElement.TimerDescriptionField)
                 return;
 
             // With an entry already running the start step has no purpose, so the step after the
@@ -110,22 +110,22 @@ namespace Weldeza.Core.Services.Onboarding
         }
 
         public async Task ReportTimeEntryStarted()
-            => await stepFinishedForElement(OnboardingElement.StartButton);
+            => await stepFinishedForElement(OnboardingElement.TimerStartButton);
 
         public async Task ReportProjectSelected()
-            => await stepFinishedForElement(OnboardingElement.Project);
+            => await stepFinishedForElement(OnboardingElement.TimerProjectButton);
 
         public async Task ReportTagsDropdownClosed()
-            => await stepFinishedForElement(OnboardingElement.Tags);
+            => await stepFinishedForElement(OnboardingElement.TimerTagButton);
 
         public async Task ReportBillableButtonClicked()
-            => await stepFinishedForElement(OnboardingElement.Billable);
+            => await stepFinishedForElement(OnboardingElement.TimerBillableButton);
 
         public async Task ReportStopButtonClicked()
-            => await stepFinishedForElement(OnboardingElement.StopButton);
+            => await stepFinishedForElement(OnboardingElement.TimerStopButton);
 
         public async Task ReportTimeEntryEditDialogOpened()
-            => await stepFinishedForElement(OnboardingElement.ListView);
+            => await stepFinishedForElement(OnboardingElement.ListViewEntry);
 
         /// <summary>
         /// Reports for any element other than the current step are ignored, so late or repeated

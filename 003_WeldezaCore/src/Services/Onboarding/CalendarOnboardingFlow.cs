@@ -14,7 +14,7 @@ using Weldeza.Storage.Queries;
 namespace Weldeza.Core.Services.Onboarding
 {
     /// <summary>
-    /// Drives the calendar tour; it only begins once the basic flow reaches Complete and the
+    /// Drives the calendar tour; it only begins once the basic flow reaches the calendar tab step and the
     /// pomodoro tour has completed.
     /// </summary>
     public class CalendarOnboardingFlow : OnboardingFlow, ICalendarOnboardingFlow
@@ -49,7 +49,7 @@ namespace Weldeza.Core.Services.Onboarding
                 interactorFactory,
                 analyticsService,
                 databaseQueryFactory,
-                OnboardingFlowType.Calendar,
+                OnboardingFlowType.CalendarView,
                 onboardingService,
                 timeService,
                 schedulerProvider)
@@ -75,12 +75,12 @@ namespace Weldeza.Core.Services.Onboarding
                 .Subscribe(showExternalCalendarHint);
             // Every time ExternalCalendar becomes current, a fresh five-minute timer starts.
             CurrentStep
-                .Where(step => step?.Element == OnboardingElement.ExternalCalendar)
+                .Where(step => step?.Element == OnboardingElement.CalendarSettingsForExternalCalendar)
                 .Subscribe(startTimerForExternalCalendarConnectionHint);
 
             ShowTimelineActivityHint = showTimelineActivityHint;
             CurrentStep
-                .Select(step => step?.Element == OnboardingElement.TimelineActivity)
+                .Select(step => step?.Element == OnboardingElement.CalendarSettingsForTimelineActivity)
                 .Subscribe(showTimelineActivityHint);
             
             // Opening settings hides the hint that points at them.
@@ -103,7 +103,7 @@ namespace Weldeza.Core.Services.Onboarding
             OnboardingFlowState pomodoroFlowState,
             bool enoughTimeHasPassed,
             bool dialogIsClosed)
-            => step?.Element == OnboardingElement.Complete
+            => step?.Element == OnboardingElement.CalendarViewTab
                && pomodoroFlowState == OnboardingFlowState.Completed
                && dialogIsClosed
                && enoughTimeHasPassed;
@@ -112,7 +112,7 @@ namespace Weldeza.Core.Services.Onboarding
             OnboardingStep step,
             bool enoughTimeHasPassed,
             bool settingsOpened)
-            => step?.Element == OnboardingElement.ExternalCalendar
+            => step?.Element == OnboardingElement.CalendarSettingsForExternalCalendar
                && enoughTimeHasPassed
                && !settingsOpened;
 
@@ -143,7 +143,7 @@ namespace Weldeza.Core.Services.Onboarding
 
         public async Task ReportCalendarTabOpened()
         {
-            if (CurrentStep.Value?.Element != OnboardingElement.Complete)
+            if (CurrentStep.Value?.Element != OnboardingElement.CalendarViewTab)
                 return;
 
             await MarkStepAsCompletedAndAdvanceToNext(CurrentStep.Value);
@@ -171,10 +171,10 @@ namespace Weldeza.Core.Services.Onboarding
         /// </summary>
         private void hideHint()
         {
-            if (CurrentStep.Value?.Element == OnboardingElement.ExternalCalendar)
+            if (CurrentStep.Value?.Element == OnboardingElement.CalendarSettingsForExternalCalendar)
                 showExternalCalendarHint.OnNext(false);
             
-            if (CurrentStep.Value?.Element == OnboardingElement.TimelineActivity)
+            if (CurrentStep.Value?.Element == OnboardingElement.CalendarSettingsForTimelineActivity)
                 showTimelineActivityHint.OnNext(false);
         }
 

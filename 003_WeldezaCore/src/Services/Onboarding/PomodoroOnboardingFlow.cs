@@ -37,7 +37,7 @@ namespace Weldeza.Core.Services.Onboarding
                 interactorFactory,
                 analyticsService,
                 databaseQueryFactory,
-                OnboardingFlowType.Pomodoro,
+                OnboardingFlowType.PomodoroView,
                 onboardingService,
                 timeService,
                 schedulerProvider)
@@ -63,7 +63,7 @@ namespace Weldeza.Core.Services.Onboarding
                 .Where(state => state == OnboardingFlowState.Completed)
                 .Take(1)
                 .WithLatestFrom(preferencesChanges, (_, p) => p.PomodoroSettings.IsEnabled)
-                .DoIf(IsFalse, async _ => await stepFinishedForElement(OnboardingElement.StartPomodoroButton))
+                .DoIf(IsFalse, async _ => await stepFinishedForElement(OnboardingElement.PomodoroViewTab))
                 .Subscribe();
         }
 
@@ -73,14 +73,14 @@ namespace Weldeza.Core.Services.Onboarding
             bool editorDialogIsClosed,
             Preferences preferences)
             => step != null
-               && step.Element == OnboardingElement.StartPomodoroButton
+               && step.Element == OnboardingElement.PomodoroViewTab
                && basicFlowState == OnboardingFlowState.Completed
                && editorDialogIsClosed
                && preferences.PomodoroSettings.IsEnabled;
 
         public async Task ReportPomodoroViewTabOpened()
         {
-            await stepFinishedForElement(OnboardingElement.StartPomodoroButton);
+            await stepFinishedForElement(OnboardingElement.PomodoroViewTab);
         }
 
         public void ReportTimeEntryEditDialogOpened()

@@ -70,7 +70,7 @@ namespace Weldeza.Core.Services.Onboarding
             bool enoughTimePassed,
             System.Collections.Generic.IEnumerable<TimeEntry> timeEnties)
             => step != null
-               && step.Element == OnboardingElement.ContinueButtonFromTheShortcutsExploration
+               && step.Element == OnboardingElement.Shortcuts
                && basicFlowState == OnboardingFlowState.Completed
                && enoughTimePassed
                && timeEnties.Count() >= requiredTimeEntiesToShowShortcutsOnboarding;
@@ -104,7 +104,7 @@ namespace Weldeza.Core.Services.Onboarding
         /// </summary>
         public async Task ReportShortcutsOnboardingClosed()
         {
-            if (CurrentStep.Value?.Element == OnboardingElement.ContinueButtonFromTheShortcutsExploration)
+            if (CurrentStep.Value?.Element == OnboardingElement.Shortcuts)
             {
                 await MarkStepAsCompletedAndAdvanceToNext(CurrentStep.Value);
             }

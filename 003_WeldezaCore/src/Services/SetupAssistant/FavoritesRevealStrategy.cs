@@ -39,7 +39,7 @@ public class FavoritesRevealStrategy : ISetupItemRevealStrategy
             .Select(entries => 
                 entries
                     .Where(te => te.Duration != null)
-                    .GroupBy(te => te, EqualityComparers.TimeEntryWithoutTimeComponentsEqualityComparer.Instance)
+                    .GroupBy(te => te, Shared.Models.EqualityComparers.TimeEntryWithoutTimeComponentsEqualityComparer.Instance)
                     .Any(group => group.Count() >= minimumIdenticalTimeEntriesToRevealFavorites)
             );
 
@@ -59,5 +59,5 @@ public class FavoritesRevealStrategy : ISetupItemRevealStrategy
         => observable
             .Scan(false, (wasRevealed, current) => wasRevealed || current)
             .DistinctUntilChanged()
-            .ShareReplay(replayCount: 1);
+            .ShareReplay(bufferSize: 1);
 }

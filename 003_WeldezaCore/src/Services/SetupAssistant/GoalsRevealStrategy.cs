@@ -53,5 +53,5 @@ public class GoalsRevealStrategy : ISetupItemRevealStrategy
         => observable
             .Scan(false, (wasRevealed, current) => wasRevealed || current)
             .DistinctUntilChanged()
-            .ShareReplay(replayCount: 1);
+            .ShareReplay(bufferSize: 1);
 }

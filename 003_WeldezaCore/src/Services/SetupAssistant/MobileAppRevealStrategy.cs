@@ -13,7 +13,7 @@ public class MobileAppRevealStrategy : ISetupItemRevealStrategy
 {
     private const int minimumEntriesForMobileApp = 5;
 
-    public SetupAssistantItemType ItemType => SetupAssistantItemType.Mobile;
+    public SetupAssistantItemType ItemType => SetupAssistantItemType.MobileApp;
 
     public IObservable<bool> CanReveal { get; }
 

@@ -16,7 +16,7 @@ namespace Weldeza.Core.Services.SetupAssistant
         private const double pomodoroMinSeconds = 1200;
         private const double pomodoroMaxSeconds = 1800;
 
-        public SetupAssistantItemType ItemType => SetupAssistantItemType.ControllingPomodoro;
+        public SetupAssistantItemType ItemType => SetupAssistantItemType.PomodoroMode;
 
         public IObservable<bool> CanReveal { get; }
 

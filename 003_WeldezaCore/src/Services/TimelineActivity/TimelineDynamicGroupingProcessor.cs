@@ -188,10 +188,10 @@ public static class TimelineDynamicGroupingProcessor
         return timelineData
             .Where(e => e.EndTime > dayStart && e.StartTime < dayEnd)
             .Select(e => new TimelineEvent(
-                startTime: e.StartTime.Max(dayStart),
-                endTime: e.EndTime.Min(dayEnd),
-                filename: e.Filename,
-                title: e.Title,
+                StartTime: e.StartTime.Max(dayStart),
+                EndTime: e.EndTime.Min(dayEnd),
+                Filename: e.Filename,
+                Title: e.Title,
                 e.Idle))
             .ToList();
     }
