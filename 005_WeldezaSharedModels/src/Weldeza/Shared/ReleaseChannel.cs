@@ -1,8 +1,5 @@
 namespace Weldeza.Shared
 {
-    /// <summary>
-    /// The channel an installation takes updates and news from.
-    /// </summary>
     public enum ReleaseChannel
     {
         Stable
