@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Weldeza.Shared.Models;
+using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Networking.ApiClients
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Weldeza.Networking.Network;
 using Weldeza.Shared.Models;
+using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Networking.ApiClients
 {

@@ -13,6 +13,7 @@ using Weldeza.Networking.Exceptions;
 using Weldeza.Networking.Network;
 using Weldeza.Networking.Sync.Pull;
 using Weldeza.Shared.Analytics.Sync;
+using WebSocketError = Weldeza.Shared.Analytics.Sync.WebSocketError;
 
 namespace Weldeza.Networking.ApiClients
 {

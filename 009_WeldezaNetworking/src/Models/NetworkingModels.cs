@@ -274,12 +274,12 @@ namespace Weldeza.Networking.Models
         public string NextPageToken { get; set; }
     }
 
-    internal class FetchedCalendars : IFetchedCalendars
+    internal class FetchedCalendarsCount : IFetchedCalendars
     {
         public long FetchedCalendars { get; set; }
     }
 
-    internal class FetchedEvents : IFetchedEvents
+    internal class FetchedEventsCount : IFetchedEvents
     {
         public long FetchedEvents { get; set; }
     }

@@ -39,13 +39,13 @@ namespace Weldeza.Networking.Network
             [typeof(INetworkingUserAccount)] = typeof(UserAccount),
             [typeof(INetworkingUserGroup)] = typeof(UserGroup),
             [typeof(INetworkingUserGroupUser)] = typeof(UserGroupUser),
-            [typeof(IExternalCalendarIntegration)] = typeof(ExternalCalendarIntegration),
-            [typeof(IExternalCalendar)] = typeof(ExternalCalendar),
+            [typeof(IExternalCalendarIntegration)] = typeof(Weldeza.Networking.Models.ExternalCalendarIntegration),
+            [typeof(IExternalCalendar)] = typeof(Weldeza.Networking.Models.ExternalCalendar),
             [typeof(IExternalCalendarsPage)] = typeof(ExternalCalendarsPage),
-            [typeof(IExternalCalendarEvent)] = typeof(ExternalCalendarEvent),
+            [typeof(IExternalCalendarEvent)] = typeof(Weldeza.Networking.Models.ExternalCalendarEvent),
             [typeof(IExternalCalendarEventsPage)] = typeof(ExternalCalendarEventsPage),
-            [typeof(IFetchedCalendars)] = typeof(FetchedCalendars),
-            [typeof(IFetchedEvents)] = typeof(FetchedEvents),
+            [typeof(IFetchedCalendars)] = typeof(FetchedCalendarsCount),
+            [typeof(IFetchedEvents)] = typeof(FetchedEventsCount),
         };
 
         public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings

@@ -151,8 +151,7 @@ namespace Weldeza.Networking.Sync
 
         public static JObject User(User u)
         {
-            var json = entity(u, null);
-            json.Remove("server_deleted_at");
+            var json = new JObject { ["id"] = u.ServerId, ["at"] = v(u.At) };
             json["api_token"] = u.ApiToken;
             json["email"] = v(u.Email);
             json["fullname"] = u.FullName;

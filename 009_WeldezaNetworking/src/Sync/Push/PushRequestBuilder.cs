@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Sync;
 using Task = Weldeza.Shared.Models.Task;
