@@ -23,7 +23,7 @@ namespace Weldeza.Networking.ApiClients
         }
 
         public async Task<ISyncPullResponse> Pull(long? since = null)
-            => (await client.Send(HttpMethod.Get, since == null ? "sync/pull" : $"sync/pull?since={since}")).ToObject<PullResponse>();
+            => (await client.Send(HttpMethod.Get, since == null ? "sync/pull" : $"sync/pull?since={since}")).As<PullResponse>();
 
         public async Task<ISyncPushResponse> Push(Guid requestId, Request request)
             => parse(await client.Send(HttpMethod.Post, $"sync/push/{requestId}", json(request.ToJson())));
@@ -78,7 +78,7 @@ namespace Weldeza.Networking.ApiClients
                 });
             }
 
-            return payload["result"] is JObject entity ? new SuccessPayloadResult<T>(entity.ToObject<T>()) : new SuccessResult<T>();
+            return payload["result"] is JObject entity ? new SuccessPayloadResult<T>(entity.As<T>()) : new SuccessResult<T>();
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Weldeza.Networking.Network
         public Uri Url(string path) => new Uri(Configuration.Root, path);
 
         public async Task<T> Send<T>(HttpMethod method, string path, object body = null)
-            => (await Send(method, path, body == null ? null : json(body))).ToObject<T>();
+            => (await Send(method, path, body == null ? null : json(body))).As<T>();
 
         public Task<JToken> Send(HttpMethod method, string path, JToken body) => Send(method, path, json(body));
 

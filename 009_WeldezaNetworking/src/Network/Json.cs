@@ -64,7 +64,7 @@ namespace Weldeza.Networking.Network
 
         public static JToken ToToken(object value) => value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
 
-        public static T ToObject<T>(this JToken token) => token == null || token.Type == JTokenType.Null ? default : token.ToObject<T>(Serializer);
+        public static T As<T>(this JToken token) => token == null || token.Type == JTokenType.Null ? default : token.ToObject<T>(Serializer);
 
         /// <summary>
         /// Reads the interfaces of the shared models as this project's classes.

@@ -96,7 +96,7 @@ internal sealed class Store
             ["timezone"] = "UTC", ["at"] = Stamp, ["authorization_updated_at"] = Stamp
         };
         Users[id(user)] = user;
-        Preferences[id(user)] = new JsonObject { ["at"] = Stamp };
+        Preferences[id(user)] = newPreferences();
         member(workspaceId.Value).Add(id(user));
         return user;
     }
@@ -363,6 +363,22 @@ internal sealed class Store
         workspace["permissions"] = new JsonArray(ownerWorkspacePermissions.Select(p => (JsonNode)p).ToArray());
         return workspace;
     }
+
+    /// <summary>
+    /// The preferences a new account starts with; what is not listed starts as false, 0 or the
+    /// first choice.
+    /// </summary>
+    private static JsonObject newPreferences() => new()
+    {
+        ["time_of_day_format"] = "H:mm", ["date_format"] = "MM/dd/yyyy", ["duration_format"] = "improved",
+        ["collapse_time_entries"] = true, ["reminder_interval_in_minutes"] = 60, ["reminder_period"] = "09:00-17:00",
+        ["reminder_days"] = "Monday,Tuesday,Wednesday,Thursday,Friday", ["idle_detection_enabled"] = true,
+        ["idle_detection_interval_in_minutes"] = 5, ["stop_continue_keyboard_shortcut"] = "", ["stop_start_keyboard_shortcut"] = "",
+        ["show_hide_weldeza_keyboard_shortcut"] = "", ["pomodoro_focus_interval_in_minutes"] = 25,
+        ["pomodoro_break_interval_in_minutes"] = 5, ["pomodoro_countdown_timer"] = true, ["pomodoro_show_notifications"] = true,
+        ["pomodoro_global_sound_enabled"] = true, ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
+        ["at"] = Stamp
+    };
 
     private HashSet<long> member(long workspaceId)
         => Members.TryGetValue(workspaceId, out var users) ? users : Members[workspaceId] = new HashSet<long>();

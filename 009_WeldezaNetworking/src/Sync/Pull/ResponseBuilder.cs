@@ -30,9 +30,9 @@ namespace Weldeza.Networking.Sync.Pull
             this.data = data ?? new JObject();
         }
 
-        public INetworkingUser User => data["user"].ToObject<INetworkingUser>();
+        public INetworkingUser User => data["user"].As<INetworkingUser>();
 
-        public INetworkingPreferences Preferences => data["preferences"].ToObject<INetworkingPreferences>();
+        public INetworkingPreferences Preferences => data["preferences"].As<INetworkingPreferences>();
 
         public IEnumerable<INetworkingWorkspace> Workspaces => list<INetworkingWorkspace>("workspaces");
 
@@ -65,10 +65,10 @@ namespace Weldeza.Networking.Sync.Pull
         public void SetMissingPropertiesForProjects(ImmutableList<Shared.Models.Project> projects)
             => fill("projects", projects, p => p.ServerId, Wire.Project);
 
-        public ISyncPullResponse Build() => data.ToObject<PullResponse>();
+        public ISyncPullResponse Build() => data.As<PullResponse>();
 
         private IEnumerable<T> list<T>(string key)
-            => (data[key] as JArray ?? new JArray()).Select(item => item.ToObject<T>()).ToList();
+            => (data[key] as JArray ?? new JArray()).Select(item => item.As<T>()).ToList();
 
         private void fill(string key, JObject local)
         {
