@@ -8,18 +8,16 @@ using Weldeza.Storage.Settings;
 namespace Weldeza.Core.Login
 {
     /// <summary>
-    /// Builds the Weldeza API for a set of credentials. Every API shares the app's HTTP client
-    /// (with its proxy and token refresh); the web socket, which bypasses that client, gets the
-    /// proxy settings and the installation's identity itself.
+    /// Builds the Weldeza API for a set of credentials. Every API sends its requests through the
+    /// app's HTTP client, which carries the proxy settings and renews a rejected token. The
+    /// Networking API takes no proxy, installation or platform values of its own, so those
+    /// constructor arguments are not kept.
     /// </summary>
     public sealed class ApiFactory : IApiFactory
     {
         private readonly ApiEnvironment environment;
         private readonly UserAgent userAgent;
         private readonly HttpClientProvider httpClientProvider;
-        private readonly ISettingsStorage<ProxySettings> proxySettings;
-        private readonly string installationId;
-        private readonly IPlatformInfo platformInfo;
 
         public ApiFactory(
             ApiEnvironment environment,
@@ -32,19 +30,13 @@ namespace Weldeza.Core.Login
             this.environment = environment;
             this.userAgent = userAgent;
             this.httpClientProvider = httpClientProvider;
-            this.proxySettings = proxySettings;
-            this.installationId = installationId;
-            this.platformInfo = platformInfo;
         }
 
+        /// <summary>
+        /// The log and the clock are the caller's; the API reports through its own exceptions and
+        /// reads no time, so neither is passed on.
+        /// </summary>
         public IWeldezaApi CreateApiWith(Credentials credentials, ILog log, ITimeService timeService)
-            => WeldezaApiFactory.With(
-                new ApiConfiguration(environment, credentials, userAgent),
-                httpClientProvider,
-                () => proxySettings.CurrentValue,
-                installationId,
-                platformInfo.OperatingSystem,
-                log,
-                () => timeService.CurrentDateTime);
+            => WeldezaApiFactory.With(new ApiConfiguration(environment, credentials, userAgent), httpClientProvider);
     }
 }

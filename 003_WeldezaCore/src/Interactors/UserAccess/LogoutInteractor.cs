@@ -65,7 +65,7 @@ namespace Weldeza.Core.Interactors.UserAccess
             else
                 await syncManager.Freeze();
 
-            webSocketApi.Disconnect();
+            await webSocketApi.Disconnect();
 
             try
             {
