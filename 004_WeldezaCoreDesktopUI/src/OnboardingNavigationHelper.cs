@@ -6,7 +6,6 @@ using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Services;
-using Weldeza.Core.Util;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Settings;

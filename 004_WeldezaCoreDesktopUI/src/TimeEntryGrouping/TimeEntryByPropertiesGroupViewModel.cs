@@ -14,7 +14,6 @@ using ReactiveUI;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
 
 using static Weldeza.Core.Desktop.UI.Transformations.TimeEntryExtensions;
-using Weldeza.Core.Desktop.UI.Parameters;
 using Weldeza.Core.Desktop.UI.ViewModels;
 
 namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping

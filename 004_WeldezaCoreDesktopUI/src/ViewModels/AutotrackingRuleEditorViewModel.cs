@@ -24,7 +24,6 @@ using Weldeza.Core.Desktop.UI.Services.Autotracking;
 using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
-using Weldeza.Core.Desktop.UI.Extensions.Reactive;
 using Weldeza.Core.Exceptions;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;

@@ -9,7 +9,6 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
-using Weldeza.Core.Desktop.Models;
 using Weldeza.Core.Desktop.UI.Extensions;
 using static Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;

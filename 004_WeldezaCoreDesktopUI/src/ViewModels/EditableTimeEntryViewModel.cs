@@ -21,7 +21,6 @@ using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
 using Weldeza.Core.Interactors;
-using Weldeza.Core.Models;
 using Weldeza.Core.Sync;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;

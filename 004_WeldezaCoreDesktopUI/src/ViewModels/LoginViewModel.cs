@@ -10,14 +10,11 @@ using Weldeza.Core.Interactors;
 using Weldeza.Core.Login;
 using Weldeza.Core.Desktop.UI.Services;
 using Weldeza.Core.Exceptions;
-using Weldeza.Core.Selection;
 using Weldeza.Core.Services;
-using Weldeza.Core.UI.Helper;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Networking.ApiClients;
-using Weldeza.Networking.ApiClients.Endpoints.Base;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {

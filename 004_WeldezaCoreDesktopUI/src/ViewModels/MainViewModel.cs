@@ -25,7 +25,6 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Networking.Exceptions;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.Services.Win32;
-using Weldeza.Core.Desktop.UI.v2022.Services;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Shared.Models;

@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
-using Weldeza.Core.UI.ViewModels.Reports;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;

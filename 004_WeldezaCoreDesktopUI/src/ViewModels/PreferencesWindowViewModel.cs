@@ -39,10 +39,8 @@ using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.DesktopShortcuts;
 using Weldeza.Storage.Settings;
 using Weldeza.Networking;
-using Weldeza.Shared.Calendar;
 using Weldeza.Shared;
 using Weldeza.Shared.Models.Sync;
-using Weldeza.Core.Misc;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {

@@ -18,7 +18,6 @@ using Weldeza.Core.Interactors;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;
 using Weldeza.Shared;
-using Weldeza.Shared.DTOs;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;

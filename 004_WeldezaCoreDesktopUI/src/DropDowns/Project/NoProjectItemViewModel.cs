@@ -1,7 +1,5 @@
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using Weldeza.Core.UI.ViewModels;
-using Weldeza.Core.UI.ViewModels.Selectable;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.Project
 {

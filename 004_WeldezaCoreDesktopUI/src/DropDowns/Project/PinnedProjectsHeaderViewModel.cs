@@ -1,4 +1,3 @@
-using Weldeza.Core.UI.ViewModels;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.Project
 {

@@ -24,7 +24,6 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.AutoComplete;
-using Weldeza.Shared.Models.TimeEntryGrouping;
 using Weldeza.Shared.Models.DropDowns;
 
 using static Weldeza.Shared.Extensions.CommonFunctions;

@@ -5,7 +5,6 @@ using Weldeza.Core.Desktop.UI;
 using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Desktop.UI.DropDowns.Shared;
 using Weldeza.Shared.Extensions;
-using Weldeza.Shared.Models.Notifications;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 

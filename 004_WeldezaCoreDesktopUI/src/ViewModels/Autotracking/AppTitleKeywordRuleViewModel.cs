@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using Weldeza.Core.Autotracker;
 using Weldeza.Core.Desktop.UI.ControlHelpers;
 using Weldeza.Shared;
 using Weldeza.Shared.Models.Autotracking;

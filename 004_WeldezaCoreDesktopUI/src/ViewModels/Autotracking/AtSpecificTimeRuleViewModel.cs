@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using Weldeza.Core.Autotracker;
 using Weldeza.Core.Conversions;
 using Weldeza.Core.Desktop.UI.ControlHelpers;
 using Weldeza.Shared;

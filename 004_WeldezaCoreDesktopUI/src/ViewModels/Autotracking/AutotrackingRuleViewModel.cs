@@ -13,8 +13,6 @@ using Weldeza.Core.Desktop.UI.ControlHelpers;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Autotracking;
-using static Weldeza.Core.Desktop.UI.ControlHelpers.RichTextExtensions;
-using static Weldeza.Shared.Extensions.VisitorExtensions;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
 {

@@ -14,7 +14,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
-using Weldeza.Core.Models.Interfaces;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
 {

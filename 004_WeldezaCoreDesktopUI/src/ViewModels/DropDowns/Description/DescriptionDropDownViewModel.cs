@@ -14,7 +14,6 @@ using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;
-using Weldeza.Core.UI.Collections;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Extensions.Reactive;
