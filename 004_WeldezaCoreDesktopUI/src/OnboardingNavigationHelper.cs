@@ -56,7 +56,7 @@ namespace Weldeza.Core.Desktop.UI
         {
             // A missing entry gives a null value, which is passed straight to
             // UsersServerIdsWhoCompletedWelcomeOnboarding.
-            var storedSetting = appDataSource.Get(AppDataKey.UsersServerIdsWhoCompletedWelcomeOnboarding)?.Value;
+            var storedSetting = appDataSource.Get(AppDataKey.UsersWhoCompletedOnboarding)?.Value;
             var userCompletedOnboarding = new UsersServerIdsWhoCompletedWelcomeOnboarding(storedSetting);
             return userCompletedOnboarding.Contains(user.ServerId);
         }

@@ -105,5 +105,6 @@ public enum AppDataKey
     /// <summary>
     /// Server time of the last pull; the next pull asks for what changed since then.
     /// </summary>
-    LastAccountSync
+    LastAccountSync,
+    InstallationId
 }

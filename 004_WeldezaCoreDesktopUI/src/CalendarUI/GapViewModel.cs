@@ -47,7 +47,7 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
 
         private async Task createTimeEntryAndEdit()
         {
-            var timeEntry = await CreateTimeEntry(start, duration, TimeEntryStartOrigin.EditGap);
+            var timeEntry = await CreateTimeEntry(start, duration, TimeEntryStartOrigin.CalendarFillGap);
             // A null result means creation did not happen, so no dialog is opened.
             if (timeEntry == null) return;
 

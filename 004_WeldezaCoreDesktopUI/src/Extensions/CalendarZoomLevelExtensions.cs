@@ -18,8 +18,8 @@ public static class CalendarZoomLevelExtensions
         zoomLevel switch
         {
             CalendarZoomLevel.Hour => hoursInDay,
-            CalendarZoomLevel.HalfHour => hoursInDay * 2,
-            CalendarZoomLevel.QuarterHour => hoursInDay * 4,
+            CalendarZoomLevel.HalfOfHour => hoursInDay * 2,
+            CalendarZoomLevel.QuarterOfHour => hoursInDay * 4,
             _ => throw new NotSupportedException()
         };
 
@@ -31,8 +31,8 @@ public static class CalendarZoomLevelExtensions
         zoomLevel switch
         {
             CalendarZoomLevel.Hour => minutesInHour,
-            CalendarZoomLevel.HalfHour => defaultTimelineItemHeight,
-            CalendarZoomLevel.QuarterHour => minutesInHour / 4,
+            CalendarZoomLevel.HalfOfHour => defaultTimelineItemHeight,
+            CalendarZoomLevel.QuarterOfHour => minutesInHour / 4,
             _ => throw new NotSupportedException()
         };
 
@@ -43,8 +43,8 @@ public static class CalendarZoomLevelExtensions
         zoomLevel switch
         {
             CalendarZoomLevel.Hour => defaultTimelineItemHeight,
-            CalendarZoomLevel.HalfHour => minutesInHour,
-            CalendarZoomLevel.QuarterHour => minutesInHour,
+            CalendarZoomLevel.HalfOfHour => minutesInHour,
+            CalendarZoomLevel.QuarterOfHour => minutesInHour,
             _ => throw new NotSupportedException()
         };
 
@@ -58,8 +58,8 @@ public static class CalendarZoomLevelExtensions
         return zoomLevel switch
         {
             CalendarZoomLevel.Hour => timelineItemHeight,
-            CalendarZoomLevel.HalfHour => timelineItemHeight * 2,
-            CalendarZoomLevel.QuarterHour => timelineItemHeight * 4,
+            CalendarZoomLevel.HalfOfHour => timelineItemHeight * 2,
+            CalendarZoomLevel.QuarterOfHour => timelineItemHeight * 4,
             _ => throw new NotSupportedException()
         };
     }
@@ -71,9 +71,9 @@ public static class CalendarZoomLevelExtensions
     public static CalendarZoomLevel ZoomIn(this CalendarZoomLevel zoomLevel)
         => zoomLevel switch
             {
-                CalendarZoomLevel.Hour => CalendarZoomLevel.HalfHour,
-                CalendarZoomLevel.HalfHour => CalendarZoomLevel.QuarterHour,
-                _ => CalendarZoomLevel.QuarterHour
+                CalendarZoomLevel.Hour => CalendarZoomLevel.HalfOfHour,
+                CalendarZoomLevel.HalfOfHour => CalendarZoomLevel.QuarterOfHour,
+                _ => CalendarZoomLevel.QuarterOfHour
             };
     
     /// <summary>
@@ -82,8 +82,8 @@ public static class CalendarZoomLevelExtensions
     public static CalendarZoomLevel ZoomOut(this CalendarZoomLevel zoomLevel)
         => zoomLevel switch
         {
-            CalendarZoomLevel.QuarterHour => CalendarZoomLevel.HalfHour,
-            CalendarZoomLevel.HalfHour => CalendarZoomLevel.Hour,
+            CalendarZoomLevel.QuarterOfHour => CalendarZoomLevel.HalfOfHour,
+            CalendarZoomLevel.HalfOfHour => CalendarZoomLevel.Hour,
             _ => CalendarZoomLevel.Hour,
         };
 }

@@ -72,12 +72,12 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
             // Null is stored as an empty string so Equals and GetHashCode compare plain strings.
             LastSyncErrorMessage = goal.LastSyncErrorMessage ?? "";
             // A goal without a ServerId can always be edited, whatever its permission list holds.
-            IsEditingAllowed = goal.Permissions.Contains(GoalPermission.Edit) || goal.ServerId is null;
+            IsEditingAllowed = goal.Permissions.Contains(GoalPermission.Update) || goal.ServerId is null;
             EditGoalDialog = new ViewModelInteraction<EditGoalViewModel>(() => rootViewModel.Load<EditGoalViewModel, EditGoalViewModelInput>(EditGoalViewModelInput.Edit(goal)));
             EditGoal = ReactiveCommand.CreateFromTask(editGoal);
             
             // Same rule as editing: a goal without a ServerId can always be deleted.
-            IsDeletionAllowed = goal.Permissions.Contains(GoalPermission.Delete) || goal.ServerId is null;
+            IsDeletionAllowed = goal.Permissions.Contains(GoalPermission.Remove) || goal.ServerId is null;
             DeleteGoal = ReactiveCommand.CreateFromTask(deleteGoal);
 
             ViewReports = ReactiveCommand.Create(viewReports);
@@ -117,7 +117,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
         /// projects and tags without a ServerId are dropped from the link.
         /// </summary>
         private string viewReports()
-            => interactorFactory.Misc.GetDetailedReportsLink(ExternalLinkElement.Goals,
+            => interactorFactory.Misc.GetDetailedReportsLink(ExternalLinkElement.GoalReports,
                     goal.Workspace.ServerId.Value,
                     goal.CurrentRecurrenceStartDate?.Date ?? DateTime.Today,
                     goal.CurrentRecurrenceEndDate?.Date ?? DateTime.Today,

@@ -147,7 +147,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             List<TimelineEventsCluster> clusters;
             // Item4 is the activity timeline settings from the combined tuple. Adaptive grouping
             // clusters around the day's time entries; any other method uses fixed intervals.
-            if (tuple.Item4.GroupingMethod == ActivityTimelineGroupingMethod.Adaptive)
+            if (tuple.Item4.GroupingMethod == ActivityTimelineGroupingMethod.Dynamic)
                 clusters = await getDynamicClusters(tuple.date, timelineData, tuple.entries);
             else
                 clusters = await getFixedIntervalClusters(tuple.date, timelineData, tuple.Item4.GroupingInterval);
@@ -241,7 +241,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     false,
                     chunkDuration: chunk.TotalDuration
                 ),
-                TimeEntryStartOrigin.WebTimelineCopy
+                TimeEntryStartOrigin.TimelineActivityPopup
             ).Execute();
 
             var openEditDialogCommandInput = new EditTimeEntryDialogViewModelInput(

@@ -87,7 +87,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             if (string.IsNullOrEmpty(code) || string.IsNullOrEmpty(incomingState))
             {
-                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.AuthorizationCodeMissing));
+                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.MalformedResponse));
                 return;
             }
 
@@ -96,7 +96,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // response when OpenAccounts has not run yet and state is still null.
             if (state != incomingState)
             {
-                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.InvalidStateParameter));
+                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.InvalidState));
                 return;
             }
 

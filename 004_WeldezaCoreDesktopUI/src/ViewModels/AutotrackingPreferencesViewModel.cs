@@ -221,7 +221,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 updateDto.AutoTrackerStopOnNoRuleMatchEnabled = IsStopOnNoRuleMatchEnabled;
 
             // Reached only when at least one value differs from the loaded state.
-            settingChanges.Add(SettingsGroup.AutoTracker);
+            settingChanges.Add(SettingsGroup.AutotrackingRules);
         }
 
         private bool rulesNotEqual(AutotrackingRule rule1, AutotrackingRule rule2)

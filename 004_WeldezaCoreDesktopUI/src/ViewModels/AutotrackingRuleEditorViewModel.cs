@@ -115,12 +115,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             ProjectComboBoxViewModel = rootViewModel
                 .Load<ProjectComboBoxViewModel, ProjectComboBoxViewModel.Input>(
                     new ProjectComboBoxViewModel.Input(
-                        EntityCreationOrigin.TimeEntries,
+                        EntityCreationOrigin.AutotrackingRuleEditor,
                         ProjectDropDownViewModel.ShowNoProjectItemIn.AllWorkspaces)
                 );
 
             TagsDropDown = rootViewModel.Load<TagsDropDownViewModel, TagsDropDownViewModel.Input>(
-                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.TimeEntries)
+                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.AutotrackingRuleEditor)
             );
 
             IsCompactMode = !string.IsNullOrWhiteSpace(input.Keyword);
@@ -136,7 +136,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // kind. This only matters when no existing rule was cloned.
             var ruleType = IsCompactMode
                 ? AutotrackingRuleType.AppTitleKeyword
-                : AutotrackingRuleType.OverAppTitleOrWebsiteUsage;
+                : AutotrackingRuleType.AtSpecificTime;
             RuleViewModel = viewModel ?? ruleViewModelFactory.CreateEmptyViewModel(ruleType);
 
             Description = Rule.Description;
@@ -338,7 +338,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private IObservable<bool> getIsBillableAvailableForWorkspace(long id)
             => interactorFactory
-                .Workspaces.IsFeaturePermissionAvailable(id, Feature.FreeBillable)
+                .Workspaces.IsFeaturePermissionAvailable(id, Feature.Billable)
                 .Execute()
                 .ToObservable()
                 .Catch((MissingEntityException e) => Observable.Return(false));

@@ -77,8 +77,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// Seeded from the default zoom level, so layout streams that combine hourHeight can emit
         /// before preferences load.
         /// </summary>
-        private readonly BehaviorSubject<double> hourHeight = new BehaviorSubject<double>((double)CalendarZoomLevel.Default.ToHourHeight());
-        private readonly BehaviorSubject<CalendarZoomLevel> zoomLevel = new BehaviorSubject<CalendarZoomLevel>(CalendarZoomLevel.Default);
+        private readonly BehaviorSubject<double> hourHeight = new BehaviorSubject<double>((double)CalendarZoomLevel.Hour.ToHourHeight());
+        private readonly BehaviorSubject<CalendarZoomLevel> zoomLevel = new BehaviorSubject<CalendarZoomLevel>(CalendarZoomLevel.Hour);
         private readonly BehaviorSubject<bool> isPomodoroRunning = new BehaviorSubject<bool>(false);
         private readonly BehaviorSubject<TimeEntry> runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
         private readonly BehaviorSubject<bool> isManualMode = new BehaviorSubject<bool>(false);
@@ -334,13 +334,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 new RelayCommand<ExternalCalendarEventBlockViewModel>(
                     vm => createTimeEntryFromExternalCalendarEvent(
                         vm,
-                        TimeEntryStartOrigin.CalendarEvent));
+                        TimeEntryStartOrigin.CalendarContextMenuCopyExternalCalendarEvent));
 
             DropCalendarEventCommand =
                 new RelayCommand<ExternalCalendarEventBlockViewModel>(
                     vm => createTimeEntryFromExternalCalendarEvent(
                         vm,
-                        TimeEntryStartOrigin.CalendarEventDrop));
+                        TimeEntryStartOrigin.CalendarCreateTimeEntryByDragDropExternalCalendarEvent));
 
             AcceptTimeEntrySuggestionCommand = new RelayCommand<TimeEntryBlockViewModel>(acceptTimeEntrySuggestion);
             DismissTimeEntrySuggestionCommand = new RelayCommand<TimeEntryBlockViewModel>(dismissTimeEntrySuggestion);
@@ -894,7 +894,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // An update that carries a duration is sent in Duration mode; otherwise it is sent in
             // Timer mode.
-            var mode = updateDto.Duration.HasValue ? TimeEntryMode.Duration : TimeEntryMode.Timer;
+            var mode = updateDto.Duration.HasValue ? TimeEntryMode.Stopped : TimeEntryMode.Running;
             await interactorFactory
                 .TimeEntries
                 .Update(updateDto, TimeEntryChangeOrigin.Calendar, element, mode, true)
@@ -918,7 +918,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             var description = block.Event.Title;
             var startTime = timeService.CurrentDateTime;
-            await createTimeEntry(description, startTime, TimeEntryStartOrigin.CalendarEventStart);
+            await createTimeEntry(description, startTime, TimeEntryStartOrigin.CalendarContextMenuStartFromExternalCalendarEvent);
         }
 
         private async Task createTimeEntry(string description, DateTimeOffset start, TimeEntryStartOrigin startOrigin, TimeSpan? duration = null)
@@ -999,7 +999,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 var duration = (long)block.Duration.Value.TotalSeconds;
                 interactorFactory
                     .TimeEntries
-                    .Delete(idsToBeDeleted, TimeEntryDeleteOrigin.Calendar, duration)
+                    .Delete(idsToBeDeleted, TimeEntryDeleteOrigin.CalendarContext, duration)
                     .Execute();
             }
         }
@@ -1011,7 +1011,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             interactorFactory
                 .TimeEntries
-                .Continue(block.TimeEntryId, ContinueTimeEntryMode.Calendar)
+                .Continue(block.TimeEntryId, ContinueTimeEntryMode.CalendarContextMenuContinue)
                 .Execute();
         }
 
@@ -1065,14 +1065,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             }
             else
             {
-                var input = new SplitTimeEntryDialogViewModelInput(block.TimeEntry, SplitTimeEntryOrigin.Calendar);
+                var input = new SplitTimeEntryDialogViewModelInput(block.TimeEntry, SplitTimeEntryOrigin.CalendarBlockMenu);
                 OpenSplitDialog.Handle(input).Subscribe();
             }
         }
         
         private async Task pinAsFavorite(TimeEntryBlockViewModel block)
         {
-            var favoriteDto = CreateFavoriteDto.FromTimeEntry(block.TimeEntry, FavoriteCreationOrigin.Calendar);
+            var favoriteDto = CreateFavoriteDto.FromTimeEntry(block.TimeEntry, FavoriteCreationOrigin.PinAsFavoriteCalendar);
             var result = await interactorFactory.Favorites.Create(favoriteDto).Execute();
             if (result.IsSuccess)
                 return;
@@ -1087,8 +1087,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // nothing.
             return error switch
             {
-                CreateFavoriteFailure.NoDescriptionAndNoProject => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
-                CreateFavoriteFailure.AlreadyExists => await FavoriteAlreadyExistsDialog.Handle(),
+                CreateFavoriteFailure.EmptyFavorite => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
+                CreateFavoriteFailure.FavoriteAlreadyExists => await FavoriteAlreadyExistsDialog.Handle(),
                 _ => null
             };
         }
@@ -1109,7 +1109,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                         description: "",
                         start: startTime,
                         duration: duration),
-                    TimeEntryStartOrigin.CalendarFromEnd,
+                    TimeEntryStartOrigin.CalendarContextMenuFromBlockEnd,
                     false
                 ).Execute();
         }
@@ -1146,7 +1146,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                         StartTime: firstEnd),
                     last.TimeEntry);
             }
-            updateTimeEntry(updateDto, TimeEntryChangeElement.CalendarBlockStart);
+            updateTimeEntry(updateDto, TimeEntryChangeElement.StartTime);
         }
         
         private void changeFirstTimeEntryStop(TimeEntryBlockViewModel block, TimeEntryBlocksForDateCollection collection)
@@ -1165,7 +1165,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
                 new TimeEntryUpdate(Duration: (long?)duration),
                 first.TimeEntry);
-            updateTimeEntry(updateDto, TimeEntryChangeElement.CalendarBlockStop);
+            updateTimeEntry(updateDto, TimeEntryChangeElement.StopTime);
         }
 
         private static OverlappingPair getOverlappingPair(
@@ -1220,10 +1220,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             ((IOnboardingFlow)onboardingService.CalendarOnboarding).SkipStep(element);
 
         private Task skipExternalCalendarHint() =>
-            skipOnboardingStep(OnboardingElement.ExternalCalendarHint);
+            skipOnboardingStep(OnboardingElement.CalendarSettingsForExternalCalendar);
 
         private Task skipTimelineActivityHint() =>
-            skipOnboardingStep(OnboardingElement.TimelineActivityHint);
+            skipOnboardingStep(OnboardingElement.CalendarSettingsForTimelineActivity);
 
         private Task<Unit> dismissCalendarOnboarding() =>
             ((IOnboardingFlow)onboardingService.CalendarOnboarding).DismissFlow();

@@ -246,7 +246,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private async Task<string> openWebApp()
         {
-            return await interactorFactory.Misc.GetAuthenticatedTimerLink(ExternalLinkElement.CogwheelMenuWebApp).Execute();
+            return await interactorFactory.Misc.GetAuthenticatedTimerLink(ExternalLinkElement.CogwheelAppsMenuWebapp).Execute();
         }
 
         /// <summary>
@@ -254,13 +254,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private string openMobileApps()
         {
-            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.AvailableOnMobileAppsMenu));
+            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.CogwheelAppsMenuMobile));
             return "https://vendor.example/track/mobile-time-tracking-app/";
         }
 
         private string openPlanApp()
         {
-            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.TryTogglePlan));
+            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.CogwheelAppsMenuPlan));
             return "https://vendor.example/plan/?utm_source=tracker&utm_medium=referral&utm_campaign=windows+app&utm_content=cogwheel+apps+menu";
         }
 
@@ -268,13 +268,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (originatesFromKeyboardShortcut)
             {
-                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.CogwheelManualAutomatic));
+                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.SwitchTimeEntryCreationMode));
             }
 
             // The mode flips locally first, so the UI updates before the preference update runs;
             // that update is not awaited here.
             IsManualMode = !IsManualMode;
-            var inputMode = IsManualMode ? Manual : Automatic;
+            var inputMode = IsManualMode ? Manual : Timer;
             interactorFactory.Preferences.Update(new EditPreferencesDto
                 {
                     TimeEntryStartStopInputMode = inputMode,
@@ -286,7 +286,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (originatesFromKeyboardShortcut)
             {
-                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.CogwheelPreferences));
+                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.OpenPreferences));
             }
 
             return rootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(
@@ -337,7 +337,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 case true:
                     // Syncs without logging out afterwards; the user stays signed in once the sync
                     // settles.
-                    await forceSync(ForceLogout);
+                    await forceSync(LogoutConfirmation);
                     break;
 
                 case false:
@@ -349,7 +349,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private async Task logoutAndNavigateToLogin(bool forceLogout = false)
         {
             await interactorFactory.User
-                .Logout(LogoutSource.Cogwheel, forceLogout)
+                .Logout(LogoutSource.CogwheelMenu, forceLogout)
                 .Execute();
             // Navigation happens only after the logout interactor completes; if it throws, the
             // user stays on the current view.
@@ -408,7 +408,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // With the start shortcut mode set to None, nothing is created and the running entry
             // is left untouched.
-            if (preferences.StartShortcutMode != StartShortcutMode.None)
+            if (preferences.StartShortcutMode != StartShortcutMode.DoNothing)
             {
                 // Waits for the first workspace id the replay subject holds; if none was ever
                 // published this await does not complete.
@@ -438,7 +438,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (pomodoroTimerService.IsVisible.Value)
             {
                 pomodoroTimerService.ShowDisabledFeaturesDisclaimerIfNeeded();
-                var timeEntryToContinue = ContinuePomodoroTimeEntryDto.From(lastTimeEntry.Value, CogwheelMono);
+                var timeEntryToContinue = ContinuePomodoroTimeEntryDto.From(lastTimeEntry.Value, CogwheelMenu);
                 pomodoroTimerService.ContinueFocus(timeEntryToContinue);
                 return;
             }
@@ -481,7 +481,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return;
             }
 
-            await continueTimeEntry(ContinueTimeEntryMode.Keyboard);
+            await continueTimeEntry(ContinueTimeEntryMode.KeyboardShortcutContinue);
         }
 
         private async Task stopStartTimeEntry()
@@ -494,16 +494,16 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return;
             }
 
-            await createTimeEntry(TimeEntryStartOrigin.Keyboard);
+            await createTimeEntry(TimeEntryStartOrigin.KeyboardShortcutNew);
         }
 
         private IObservable<Unit> forceSync(ManualForceSyncOrigin manualForceSyncOrigin)
         {
-            // Completes on the first Idle or Offline progress value, which ends the sync
+            // Completes on the first synced, offline or failed progress value, which ends the sync
             // observable below so callers awaiting it never wait past the point the sync manager
             // settles, even when offline.
             var iddleState = syncManager.ProgressObservable
-                .Where(p => p is Idle or Offline)
+                .Where(p => p is Synced or OfflineModeDetected or Failed)
                 .SelectValue(Unit.Default)
                 .Take(1);
 
@@ -518,12 +518,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             analyticsService.Track(new ManualForceSyncTriggeredEvent(manualForceSyncOrigin));
 
-            // Only the Cog and Background origins count as keyboard shortcuts; every other origin
+            // Only the F5 and Ctrl+R origins count as keyboard shortcuts; every other origin
             // records the force-sync event alone.
             var keyboardShortcut = manualForceSyncOrigin switch
             {
-                Cog => KeyboardShortcut.CogwheelFetchChanges,
-                Background => KeyboardShortcut.BackgroundFetchChanges,
+                F5Shortcut => KeyboardShortcut.SyncF5,
+                CtrlRShortcut => KeyboardShortcut.SyncCtrlR,
                 _ => (KeyboardShortcut?)null
             };
 

@@ -91,9 +91,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             CloseDialog = closeDialog.AsObservable().Share();
 
             ProjectComboBoxViewModel = rootViewModel.Load<ProjectComboBoxViewModel,
-                ProjectComboBoxViewModel.Input>(new ProjectComboBoxViewModel.Input(EntityCreationOrigin.Favorites, ProjectDropDownViewModel.ShowNoProjectItemIn.AllWorkspaces));
+                ProjectComboBoxViewModel.Input>(new ProjectComboBoxViewModel.Input(EntityCreationOrigin.FavoriteView, ProjectDropDownViewModel.ShowNoProjectItemIn.AllWorkspaces));
             TagComboBoxViewModel = rootViewModel.Load<TagComboBoxViewModel, TagComboBoxViewModel.Input>(
-                new TagComboBoxViewModel.Input(EntityCreationOrigin.Favorites)
+                new TagComboBoxViewModel.Input(EntityCreationOrigin.FavoriteView)
                 );
 
             CreateFavorite = ReactiveCommand.CreateFromTask(createFavorite, canCreateFavorite);
@@ -224,7 +224,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // The plan check runs against the workspace current at execution time, not the one
             // current when the dialog opened.
             var areFavoritesAvailable = await interactorFactory.Workspaces
-                .IsFeaturePermissionAvailable(currentWorkspaceId.Value, Feature.CreateClientsAndProjectsOnTimer)
+                .IsFeaturePermissionAvailable(currentWorkspaceId.Value, Feature.Favorites)
                 .Execute();
 
             if (!areFavoritesAvailable)
@@ -244,7 +244,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 projectId,
                 taskId,
                 tagsIds,
-                FavoriteCreationOrigin.Manually);
+                FavoriteCreationOrigin.AddFavoriteView);
 
             var result = await interactorFactory.Favorites.Create(favoriteDto).Execute();
             // On error, the failure goes into the validation stream, which then reports the dialog
@@ -259,13 +259,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         }
 
         private Task<Project> getProject(long id) =>
-            interactorFactory.Projects.GetById(id, EntityIdType.Database).Execute();
+            interactorFactory.Projects.GetById(id, EntityIdType.Local).Execute();
         
         private void updateTagsWorkspaceId(long workspaceId) => TagComboBoxViewModel.TagsDropdownViewModel.WorkspaceId.Accept(workspaceId);
 
         private IObservable<bool> canCreatePublicFavoritesForWorkspace(long id)
             => interactorFactory.Workspaces
-                .IsFeaturePermissionAvailable(id, Feature.PublicFavorites)
+                .IsFeaturePermissionAvailable(id, Feature.SetFavoritesAsPublic)
                 .Execute()
                 .ToObservable();
 
@@ -274,11 +274,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // A null or unlisted failure gives an empty message.
             return failure switch
             {
-                CreateFavoriteFailure.FavoriteRequiresPublicProject => Shared.Resources.FavoritePublicRequiresPublicProject,
-                CreateFavoriteFailure.FavoriteExists => Shared.Resources.FavoriteAlreadyExists,
-                CreateFavoriteFailure.ExceededMaximumAmountOfPersonalFavorites => string.Format(
+                CreateFavoriteFailure.PublicFavoriteWithPrivateProject => Shared.Resources.FavoritePublicRequiresPublicProject,
+                CreateFavoriteFailure.FavoriteAlreadyExists => Shared.Resources.FavoriteAlreadyExists,
+                CreateFavoriteFailure.ExceededMaxNumberOfAllowedPersonalFavorites => string.Format(
                     Shared.Resources.FavoritePersonalExceedMaximumAmount, 10),
-                CreateFavoriteFailure.ExceededMaximumAmountOfPublicFavorites => string.Format(Shared.Resources
+                CreateFavoriteFailure.ExceededMaxNumberOfAllowedFavorites => string.Format(Shared.Resources
                     .FavoritePublicExceedMaximumAmount, 10),
                 CreateFavoriteFailure.FeatureNotAvailableOnFreePlan => Shared.Resources.FavoriteRequiresPaidWorkspace,
                 _ => ""

@@ -101,7 +101,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private async Task createTimeEntryAndEdit(DragActionTimeBlock timeBlock)
         {
-            var timeEntry = await createTimeEntry(timeBlock.Start, timeBlock.Duration, TimeEntryStartOrigin.Manual);
+            var timeEntry = await createTimeEntry(timeBlock.Start, timeBlock.Duration, TimeEntryStartOrigin.CalendarDragToCreate);
             // A null entry means nothing was created, so no edit dialog is opened.
             if (timeEntry == null) return;
             var editTimeEntryInput = new EditTimeEntryDialogViewModelInput(
@@ -141,7 +141,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private static double snapVerticalOffset(double offset, SnapTime snapTime, double hourHeight)
         {
-            if (snapTime == SnapTime.NoSnap) return offset;
+            if (snapTime == SnapTime.NoSnapping) return offset;
 
             var snapMinutes = snapTime.ToMinutes();
             var nonSnappedTime = TimeSpan.FromHours(offset / hourHeight);

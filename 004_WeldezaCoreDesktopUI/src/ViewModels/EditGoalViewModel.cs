@@ -40,8 +40,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             /// </summary>
             public string Text => Comparison switch
             {
-                GoalComparison.AtLeast => ShareResources.AtLeast,
-                GoalComparison.AtMost => ShareResources.LessThan,
+                GoalComparison.MoreThan => ShareResources.AtLeast,
+                GoalComparison.LessThan => ShareResources.LessThan,
                 _ => throw new NotSupportedException(nameof(Comparison)),
             };
         }
@@ -54,7 +54,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             public string Text => Recurrence switch
             {
                 GoalRecurrence.Daily => ShareResources.Daily,
-                GoalRecurrence.DailyWorkDays => ShareResources.DailyWorkDays,
+                GoalRecurrence.DailyWorkdays => ShareResources.DailyWorkDays,
                 GoalRecurrence.Weekly => ShareResources.Weekly,
                 _ => throw new NotSupportedException(nameof(Recurrence)),
             };
@@ -121,20 +121,20 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             CloseDialog = closeDialog.AsObservable();
 
             Icons = Enum.GetValues<GoalIcon>();
-            Comparisons = new[] { GoalComparison.AtLeast, GoalComparison.AtMost }
+            Comparisons = new[] { GoalComparison.MoreThan, GoalComparison.LessThan }
                 .Select(comparison => new ComparisonViewModel(comparison)).ToArray();
-            Recurrences = new[] { GoalRecurrence.Daily, GoalRecurrence.DailyWorkDays, GoalRecurrence.Weekly }
+            Recurrences = new[] { GoalRecurrence.Daily, GoalRecurrence.DailyWorkdays, GoalRecurrence.Weekly }
                 .Select(recurrence => new RecurrenceViewModel(recurrence)).ToArray();
 
             // A new goal starts as a daily "at least" goal without an end date.
             Icon = Icons.First();
-            Comparison = GoalComparison.AtLeast;
+            Comparison = GoalComparison.MoreThan;
             Recurrence = GoalRecurrence.Daily;
             NoEndDate = true;
             Tags = ImmutableDictionary<long, string>.Empty;
 
             TagsDropDown = rootViewModel.Load<TagsDropDownViewModel, TagsDropDownViewModel.Input>(
-                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.GoalCreate));
+                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.EditGoalView));
             ProjectsDropDown = rootViewModel.Load<MultiProjectDropDownViewModel, MultiProjectDropDownViewModelInput>(
                 getProjectDropdownInput());
 
@@ -148,7 +148,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private MultiProjectDropDownViewModelInput getProjectDropdownInput()
         {
             if (goalToEdit is null)
-                return MultiProjectDropDownViewModelInput.Empty(EntityCreationOrigin.GoalCreate);
+                return MultiProjectDropDownViewModelInput.Empty(EntityCreationOrigin.EditGoalView);
             
             // Projects that are referenced only through one of the goal's tasks are added here as
             // well, so the dropdown shows the parent project of every selected task as selected.
@@ -160,7 +160,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var alreadySelectedTaskIdsHash = ImmutableHashSet.Create(goalToEdit.TaskIds.ToArray());
 
             return new MultiProjectDropDownViewModelInput(
-                EntityCreationOrigin.GoalCreate,
+                EntityCreationOrigin.EditGoalView,
                 alreadySelectedProjectIdsHash,
                 alreadySelectedTaskIdsHash
             );
@@ -244,7 +244,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Subscribe(updateMaxDurationInHours)
                 .DisposeWith(disposable);
             
-            analyticsService.Track(new ScreenVisitedEvent(AppScreen.GoalEdit));
+            analyticsService.Track(new ScreenVisitedEvent(AppScreen.EditGoal));
         }
 
         private void updateBillableTooltip(bool isBillableAvailable)
@@ -341,7 +341,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // hours (24 × 7) for weekly ones.
             MaxDurationInHours = recurrence switch
             {
-                GoalRecurrence.Daily or GoalRecurrence.DailyWorkDays => 24,
+                GoalRecurrence.Daily or GoalRecurrence.DailyWorkdays => 24,
                 _ => 24 * 7
             };
         }
@@ -377,7 +377,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         }
 
         private IObservable<bool> getIsBillableAvailableForWorkspace(long id)
-            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.Pro).Execute().ToObservable();
+            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.Billable).Execute().ToObservable();
 
         private DateTimeOffset? getEndDate()
         {

@@ -300,6 +300,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 ? new TimeEntryUpdate(Duration: (long)duration.TotalSeconds, ChangeElement: TimeEntryChangeElement.Duration)
                 : new TimeEntryUpdate(StartTime: timeService.CurrentDateTime - duration, ChangeElement: TimeEntryChangeElement.Duration);
 
+        private TimeEntryMode currentTimeEntryMode
+            => timeEntry.Value?.IsRunning == true ? TimeEntryMode.Running : TimeEntryMode.Stopped;
+
         private T currentTimeEntryValue<T>(Func<TimeEntry, T> selector)
             => timeEntry.Value == null ? default : selector(timeEntry.Value);
     }

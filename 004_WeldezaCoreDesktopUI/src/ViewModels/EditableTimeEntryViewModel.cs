@@ -212,7 +212,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             DeleteTimeEntryCommand = ReactiveCommand.CreateFromTask(tryDeleteTimeEntry);
             TimeEntryWasDeleted = timeEntryWasDeleted.ObserveOn(schedulerProvider.MainScheduler);
-            ForceSync = ReactiveCommand.CreateFromObservable(() => syncManager.ForceFullSync(SyncRequestOrigin.User));
+            ForceSync = ReactiveCommand.CreateFromObservable(() => syncManager.ForceFullSync(SyncRequestOrigin.Manual));
             UpdateTimeEntry = ReactiveCommand.CreateFromTask<bool>(updateTimeEntry);
 
             setupInternalPropertyDependencySubscriptions();
@@ -268,7 +268,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (!DeferUpdates) return;
             if (!HasAnyDeferredUpdatesToSave()) return;
 
-            await performTimeEntryUpdateImpl(deferredTimeEntryUpdate.Value, TimeEntryChangeOrigin.TimeEntriesList, TimeEntryMode.List);
+            await performTimeEntryUpdateImpl(deferredTimeEntryUpdate.Value, TimeEntryChangeOrigin.SingleTimeEntryEditor, TimeEntryMode.List);
         }
 
         public async Task CreateNewTimeEntry()
@@ -281,14 +281,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 createTimeEntryDto = setStartTimeToMidnight(createTimeEntryDto);
             }
 
-            await interactorFactory.TimeEntries.Create(createTimeEntryDto, TimeEntryStartOrigin.TimeEntriesList)
+            await interactorFactory.TimeEntries.Create(createTimeEntryDto, TimeEntryStartOrigin.ManualModeAddButton)
                 .Execute();
         }
 
         private async Task updateTimeEntry(bool forceSync)
         {
             var timeEntryUpdate = deferredTimeEntryUpdate.Value;
-            await performSingleTimeEntryUpdate(timeEntryUpdate, TimeEntryChangeOrigin.TimeEntriesList, TimeEntryMode.Normal, forceSync);
+            await performSingleTimeEntryUpdate(timeEntryUpdate, TimeEntryChangeOrigin.SingleTimeEntryEditor, TimeEntryMode.Normal, forceSync);
         }
 
         private void setupOtherSubscriptions(CompositeDisposable disposable)
@@ -360,7 +360,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Only with ModifyDuration and a stop time at or after the new start is the stop kept
             // and the duration recomputed; otherwise the update carries only the start and the
             // duration is left as it was.
-            if (modifyOnStartTimeChange == ModifyOnStartTimeChange.ModifyDuration
+            if (modifyOnStartTimeChange == ModifyOnStartTimeChange.Duration
                 && StopTime is { } stopTimeValue && stopTimeValue >= newStartTime)
             {
                 // Must run before the duration is computed below, because it can move StopTime
@@ -626,7 +626,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private IObservable<Unit> performTimeEntryUpdate(TimeEntryUpdate timeEntryUpdate)
         {
-            return Observable.FromAsync(() => performTimeEntryUpdateImpl(timeEntryUpdate, TimeEntryChangeOrigin.TimeEntryView, TimeEntryMode.Normal));
+            return Observable.FromAsync(() => performTimeEntryUpdateImpl(timeEntryUpdate, TimeEntryChangeOrigin.Timer, TimeEntryMode.Normal));
         }
 
         private Task performTimeEntryUpdateImpl(
@@ -647,7 +647,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // A null DTO means there is nothing to change, so no request is made.
             if (updateTimeEntryGroupDto == null)
                 return;
-            var updatedTimeEntryGroup = await interactorFactory.TimeEntries.UpdateGroup(updateTimeEntryGroupDto, TimeEntryChangeOrigin.Grouped, timeEntryUpdate.ChangeElement)
+            var updatedTimeEntryGroup = await interactorFactory.TimeEntries.UpdateGroup(updateTimeEntryGroupDto, TimeEntryChangeOrigin.TimeEntryGroupEditor, timeEntryUpdate.ChangeElement)
                 .Execute();
             // The shown entry is replaced only if it is still part of the returned group.
             var updatedTimeEntry = updatedTimeEntryGroup.FirstOrDefault(te => te.Id == timeEntry.Value.Id);
@@ -691,7 +691,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 if (updateTimeEntryDto != null)
                 {
                     await interactorFactory.TimeEntries
-                        .Update(updateTimeEntryDto, TimeEntryChangeOrigin.Grouped, TimeEntryChangeElement.StopTime)
+                        .Update(updateTimeEntryDto, TimeEntryChangeOrigin.TimeEntryGroupEditor, TimeEntryChangeElement.StopTime)
                         .Execute();
                 }
             }
@@ -714,7 +714,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // A dismissed dialog returns null, which counts as no.
             if ((shouldDelete ?? false))
             {
-                var timeEntryOrigin = IsTimeEntryGroup ? TimeEntryDeleteOrigin.Group : TimeEntryDeleteOrigin.Single;
+                var timeEntryOrigin = IsTimeEntryGroup ? TimeEntryDeleteOrigin.EditViewGroup : TimeEntryDeleteOrigin.EditViewSingle;
                 // The tracked time is measured up to the stop, or up to now for a running entry.
                 var now = StopTime ?? timeService.CurrentDateTime;
                 var trackedTimeInSeconds = (long)(now - StartTime).TotalSeconds;

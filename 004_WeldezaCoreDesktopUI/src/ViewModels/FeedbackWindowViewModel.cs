@@ -12,6 +12,7 @@ using ReactiveUI.Validation.Contexts;
 using ReactiveUI.Validation.Extensions;
 using ReactiveUI.Validation.Helpers;
 using Weldeza.Core.Analytics;
+using Weldeza.Shared.Analytics;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Interactors;

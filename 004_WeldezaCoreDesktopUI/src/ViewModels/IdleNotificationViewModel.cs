@@ -139,9 +139,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             await interactorFactory.TimeEntries
                 .Update(
                     timeEntryUpdate,
-                    changeOrigin: TimeEntryChangeOrigin.Desktop,
-                    trackablePropertyType: TimeEntryChangeElement.LocalNotification,
-                    timeEntryMode: TimeEntryMode.LocalNotification, saveSelectedTimeEntry: true
+                    changeOrigin: TimeEntryChangeOrigin.IdleNotification,
+                    trackablePropertyType: TimeEntryChangeElement.Duration,
+                    timeEntryMode: TimeEntryMode.Running, saveSelectedTimeEntry: true
                 ).Execute();
         }
 
@@ -153,7 +153,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             await interactorFactory
                 .TimeEntries
-                .Continue(RunningEntry.Id, ContinueTimeEntryMode.NotificationDiscardContinue).Execute();
+                .Continue(RunningEntry.Id, ContinueTimeEntryMode.IdleNotificationDiscardAndContinue).Execute();
         }
 
         private async Task<TimeEntry> addAsNewEntry()
@@ -169,7 +169,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             return await interactorFactory
                 .TimeEntries
-                .Create(createTimeEntryDto, origin: TimeEntryStartOrigin.NotificationDiscardAndContinue).Execute();
+                .Create(createTimeEntryDto, origin: TimeEntryStartOrigin.IdleNotification).Execute();
         }
     }
 }

@@ -4,7 +4,8 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
-using Weldeza.Core.Analytics;
+using Weldeza.Core.Desktop.UI.ViewModels.Base;
+using Weldeza.Shared.Analytics;
 using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Interactors;
 using Weldeza.Core.Login;
@@ -52,10 +53,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             Activator = new ViewModelActivator();
 
             Login = ReactiveCommand.Create(login);
-            SignUp = ReactiveCommand.Create(() => openAccounts(accountsApi.GetSignUpUri));
-            SsoLogin = ReactiveCommand.Create(() => openAccounts(loginWith(LoginProvider.Sso)));
-            GoogleLogin = ReactiveCommand.Create(() => openAccounts(loginWith(LoginProvider.Google)));
-            AppleLogin = ReactiveCommand.Create(() => openAccounts(loginWith(LoginProvider.Apple)));
+            SignUp = ReactiveCommand.Create(() => openAccounts((state, codeChallenge, redirectUri)
+                => accountsApi.GetLoginUri(state, codeChallenge, redirectUri, signUp: true)));
+            SsoLogin = ReactiveCommand.Create(() => openAccounts(loginWith("sso")));
+            GoogleLogin = ReactiveCommand.Create(() => openAccounts(loginWith("google")));
+            AppleLogin = ReactiveCommand.Create(() => openAccounts(loginWith("apple")));
 
             // The browser hands the sign-in back through a deep link; the window comes to the
             // front once the exchange starts.
@@ -83,7 +85,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             OpenAccounts(getUri);
         }
 
-        private Func<string, string, Uri, Uri> loginWith(LoginProvider provider)
+        private Func<string, string, Uri, Uri> loginWith(string provider)
             => (state, codeChallenge, redirectUri) => accountsApi.GetLoginUri(state, codeChallenge, redirectUri, provider: provider);
 
         /// <summary>

@@ -17,23 +17,23 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private void setupCalendarOnboarding(ISchedulerProvider schedulerProvider, IOnboardingService onboardingService, CompositeDisposable disposable)
         {
-            SkipCalendarViewTabHint = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.CalendarOnboarding.SkipStep(OnboardingElement.CalendarTabHint));
+            SkipCalendarViewTabHint = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.CalendarOnboarding.SkipStep(OnboardingElement.CalendarViewTab));
             DismissCalendarOnboarding = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.CalendarOnboarding.DismissFlow());
             // The hint is visible exactly while the calendar flow's current step is the tab hint.
             // Skipping or dismissing moves the step and hides it.
             ShowCalendarViewTabHint = onboardingService.CalendarOnboarding.CurrentOnboardingStep
-                .Select(step => step == OnboardingElement.CalendarTabHint)
+                .Select(step => step == OnboardingElement.CalendarViewTab)
                 .ObserveOn(schedulerProvider.MainScheduler);
         }
 
         private void setupPomodoroOnboarding(ISchedulerProvider schedulerProvider, IOnboardingService onboardingService, CompositeDisposable disposable)
         {
-            SkipPomodoroViewTabHint = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.PomodoroOnboarding.SkipStep(OnboardingElement.PomodoroTabHint));
+            SkipPomodoroViewTabHint = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.PomodoroOnboarding.SkipStep(OnboardingElement.PomodoroViewTab));
             DismissPomodoroOnboarding = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.PomodoroOnboarding.DismissFlow());
             // The hint follows the same rule as the calendar hint, using the focus-timer
             // onboarding flow.
             ShowPomodoroViewTabHint = onboardingService.PomodoroOnboarding.CurrentOnboardingStep
-                .Select(step => step == OnboardingElement.PomodoroTabHint)
+                .Select(step => step == OnboardingElement.PomodoroViewTab)
                 .ObserveOn(schedulerProvider.MainScheduler);
         }
 

@@ -466,7 +466,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             switch (syncProgress)
             {
-                case SyncProgress.NoWifiConnection:
+                case SyncProgress.OfflineModeDetected:
                     return Resources.NoConnectionOnMainViewNotification;
                 case SyncProgress.ApiLimiterActive:
                     return Resources.ApiLimiterActiveOnMainViewNotification;
@@ -481,7 +481,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             {
                 case SyncProgress.Syncing:
                     return $"{Resources.AppTitle} ({Resources.Syncing})";
-                case SyncProgress.NoWifiConnection:
+                case SyncProgress.OfflineModeDetected:
                     return $"{Resources.AppTitle} ({Resources.Offline})";
                 default:
                     return "";

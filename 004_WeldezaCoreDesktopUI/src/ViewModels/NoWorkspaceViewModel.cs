@@ -140,8 +140,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             refreshFoundNothingSubject.OnNext(false);
             // Waits for the forced sync to reach Finished, so the workspace query below reads data
             // from this sync.
-            await syncManager.ForceFullSync(SyncRequestOrigin.ManualWorkspaceRefresh)
-                .Where(state => state == SyncState.Finished)
+            await syncManager.ForceFullSync(SyncRequestOrigin.Manual)
+                .Where(state => state == SyncState.Sleep)
                 .GetAwaiter();
 
             var workspaces = await interactorFactory.Workspaces.Get(true).Execute();
@@ -161,7 +161,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // The logout is awaited before navigating so the login screen does not appear while
             // the session is still being cleared.
-            await interactorFactory.User.Logout(LogoutSource.NoWorkspace, false).Execute();
+            await interactorFactory.User.Logout(LogoutSource.NoWorkspaceView, false).Execute();
             await RootViewModel.Navigate<LoginViewModel>();
         }
     }

@@ -452,7 +452,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
                 ProjectComboBoxViewModel = rootViewModel.Load<ProjectComboBoxViewModel, ProjectComboBoxViewModel.Input>(
                     new ProjectComboBoxViewModel.Input(
-                        EntityCreationOrigin.Preferences,
+                        EntityCreationOrigin.PreferencesWindow,
                         ProjectDropDownViewModel.ShowNoProjectItemIn.NoWorkspace
                     )
                 );
@@ -746,7 +746,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (result.Value)
             {
                 // Force sync immediate
-                await forceSync(ManualForceSyncOrigin.Logout);
+                await forceSync(ManualForceSyncOrigin.LogoutConfirmation);
             }
             else
             {
@@ -761,7 +761,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private async Task signoutAndNavigateToSignin(bool forceSignout = false)
         {
-            await interactorFactory.User.Logout(source: Weldeza.Core.Analytics.LogoutSource.Settings_Logout, forceSignout: forceSignout).Execute();
+            await interactorFactory.User.Logout(source: Weldeza.Core.Analytics.LogoutSource.Preferences, forceSignout: forceSignout).Execute();
             rootViewModel.Navigate<LoginViewModel>();
         }
 
@@ -1031,7 +1031,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             setLocalSettings(
                 (settings) => settings.InstallUpdatesAutomatically,
-                SettingsGroup.UpdateSettings,
+                SettingsGroup.InstallUpdatesAutomatically,
                 InstallUpdatesAutomatically,
                 ref settingsChanges
             );
@@ -1054,7 +1054,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             update(() => UiMode != p.Theme,
                    () => updateDto.Theme = UiMode,
-                   SettingsGroup.Appearance);
+                   SettingsGroup.UiMode);
 
             update(() => DefaultProject?.Id != p.DefaultProjectSettings.ProjectId
                          || DefaultTask?.Id != p.DefaultProjectSettings.TaskId,
@@ -1083,15 +1083,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             update(() => IsSummaryTotalViewVisible != p.IsSummaryTotalViewVisible,
                 () => updateDto.IsSummaryTotalViewVisible = IsSummaryTotalViewVisible,
-                SettingsGroup.SummaryTotalView);
+                SettingsGroup.ShowSummaryTotal);
 
             update(() => IsGoalsViewVisible != p.IsGoalsViewVisible,
                 () => updateDto.IsGoalsViewVisible = IsGoalsViewVisible,
-                SettingsGroup.GoalsView);
+                SettingsGroup.IsGoalsViewVisible);
             
             update(() => ModifyOnStartTimeChange != p.ModifyOnStartTimeChange,
                 () => updateDto.ModifyOnStartTimeChange = ModifyOnStartTimeChange,
-                SettingsGroup.ModifyOnStartTimeChange);
+                SettingsGroup.StartTimeChangeAction);
 
             update(() => TimeEntryStartStopInputMode != p.TimeEntryStartStopInputMode,
                 () => updateDto.TimeEntryStartStopInputMode = TimeEntryStartStopInputMode,
@@ -1099,22 +1099,22 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             update(() => ReminderEnabled != p.ReminderSettings.Enabled,
                    () => updateDto.ReminderEnabled = ReminderEnabled,
-                   SettingsGroup.Notifications);
+                   SettingsGroup.Reminder);
 
             update(() => ReminderInterval != p.ReminderSettings.Interval,
                    () => updateDto.ReminderIntervalInMinutes = ReminderInterval,
-                   SettingsGroup.Notifications);
+                   SettingsGroup.Reminder);
 
             // The period is rebuilt from the raw From/To text, so a change in formatting alone can
             // register as a Notifications change.
             var updatedReminderPeriod = new TimeOfDayPeriod(ReminderFrom, ReminderTo);
             update(() => updatedReminderPeriod != p.ReminderSettings.Period,
                    () => updateDto.ReminderPeriod = updatedReminderPeriod,
-                   SettingsGroup.Notifications);
+                   SettingsGroup.Reminder);
 
             update(() => ReminderDays != p.ReminderSettings.Days,
                    () => updateDto.ReminderDays = ReminderDays,
-                   SettingsGroup.Notifications);
+                   SettingsGroup.Reminder);
 
             update(() => IdleDetectionEnabled != p.IdleDetectionSettings.Enabled,
                 () => updateDto.IdleDetectionEnabled = IdleDetectionEnabled,
@@ -1128,27 +1128,27 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // made through that subject from the view are what get compared here.
             update(() => recordActivity.Value != p.RecordTimeline,
                 () => updateDto.RecordTimeline = recordActivity.Value,
-                SettingsGroup.ActivityTimeline);
+                SettingsGroup.TimelineRecording);
 
             update(() => SyncActivityTimelineEvents != p.ActivityTimelineSettings.SyncEvents,
                 () => updateDto.ActivityTimelineSyncEvents = SyncActivityTimelineEvents,
-                SettingsGroup.ActivityTimeline);
+                SettingsGroup.TimelineRecording);
 
             update(() => ActivityTimelineGroupingMethod != p.ActivityTimelineSettings.GroupingMethod,
                 () => updateDto.ActivityTimelineGroupingMethod = ActivityTimelineGroupingMethod,
-                SettingsGroup.ActivityTimeline);
+                SettingsGroup.TimelineRecording);
 
             update(() => ActivityTimelineGroupingInterval != p.ActivityTimelineSettings.GroupingInterval,
                 () => updateDto.ActivityTimelineGroupingInterval = ActivityTimelineGroupingInterval,
-                 SettingsGroup.ActivityTimeline);
+                 SettingsGroup.TimelineRecording);
 
             update(() => SnapInitialLocation != p.CalendarSnapInitialLocation,
                 () => updateDto.CalendarSnapInitialLocation = SnapInitialLocation,
-                SettingsGroup.CalendarSnapInitialLocation);
+                SettingsGroup.SnapInitialLocation);
 
             update(() => SnapDuration != p.CalendarSnapDuration,
                 () => updateDto.CalendarSnapDuration = SnapDuration,
-                SettingsGroup.CalendarSnapDuration);
+                SettingsGroup.SnapDuration);
             
             update(() => TimeEntrySuggestionsEnabled != p.TimeEntryGhostSuggestionsEnabled,
                 () => updateDto.TimeEntryGhostSuggestionsEnabled = TimeEntrySuggestionsEnabled,
@@ -1156,15 +1156,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             update(() => ShowHideGlobalHotKey != p.ShowHideWeldezaKeyboardShortcut,
                 () => updateDto.ShowHideWeldezaKeyboardShortcut = ShowHideGlobalHotKey,
-                SettingsGroup.ShowHideShortcut);
+                SettingsGroup.ShowHideGlobalHotKey);
 
             update(() => StopContinueGlobalHotKey != p.StopContinueKeyboardShortcut,
                 () => updateDto.StopContinueKeyboardShortcut = StopContinueGlobalHotKey,
-                SettingsGroup.StopContinueShortcut);
+                SettingsGroup.StopContinueGlobalHotKey);
 
             update(() => StopStartGlobalHotKey != p.StopStartKeyboardShortcut,
                 () => updateDto.StopStartKeyboardShortcut = StopStartGlobalHotKey,
-                SettingsGroup.StopStartShortcut);
+                SettingsGroup.StopStartGlobalHotKey);
 
             update(() => StartShortcutMode != p.StartShortcutMode,
                 () => updateDto.StartShortcutMode = StartShortcutMode,
@@ -1172,15 +1172,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             update(() => ProjectShortcutEnabled != p.ProjectShortcutEnabled,
                 () => updateDto.ProjectShortcutEnabled = ProjectShortcutEnabled,
-                SettingsGroup.ProjectShortcut);
+                SettingsGroup.ProjectShortcutEnabled);
             
             update(() => TagsShortcutEnabled != p.TagsShortcutEnabled,
                 () => updateDto.TagsShortcutEnabled = TagsShortcutEnabled,
-                SettingsGroup.TagsShortcut);
+                SettingsGroup.TagsShortcutEnabled);
             
             update(() => SharingShortcutEnabled != p.SharingShortcutEnabled,
                 () => updateDto.SharingShortcutEnabled = SharingShortcutEnabled,
-                SettingsGroup.SharingShortcut);
+                SettingsGroup.SharingShortcutEnabled);
             
             update(() => PomodoroEnabled != p.PomodoroSettings.IsEnabled,
                 () => updateDto.PomodoroEnabled = PomodoroEnabled,

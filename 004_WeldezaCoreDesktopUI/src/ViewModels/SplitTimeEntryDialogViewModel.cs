@@ -88,7 +88,7 @@ public class SplitTimeEntryDialogViewModel : ReactiveObject, ILoadableViewModel<
         // Splitting is a reactive command so the view can bind it and observe when it runs.
         Split = ReactiveCommand.CreateFromTask(splitTimeEntry);
 
-        analyticsService.Track(new ScreenVisitedEvent(AppScreen.SplitTimeEntryDialog));
+        analyticsService.Track(new ScreenVisitedEvent(AppScreen.SplitTimeEntry));
 
         this.WhenActivated(onActivated);
     }

@@ -293,7 +293,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             
             await interactorFactory
                 .TimeEntries
-                .StopRunningTimeEntry(TimeEntryStopOrigin.Taskbar)
+                .StopRunningTimeEntry(TimeEntryStopOrigin.TaskbarButton)
                 .Execute();
         }
 
@@ -305,7 +305,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             await interactorFactory
                 .TimeEntries
-                .Continue(lastTimeEntry.Value.Id, ContinueTimeEntryMode.Taskbar)
+                .Continue(lastTimeEntry.Value.Id, ContinueTimeEntryMode.TaskbarContinue)
                 .Execute();
         }
 
@@ -318,7 +318,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // In CreateNew mode, pressing New while a timer runs does nothing. In other modes it
             // goes on to the checks below.
-            if (isRunning.Value && preferences.StartShortcutMode == StartShortcutMode.CreateNew)
+            if (isRunning.Value && preferences.StartShortcutMode == StartShortcutMode.StopRunningTimerAndStartNewOne)
                 return;
 
             // The comparison with true also covers a null running entry, which counts as having
@@ -339,7 +339,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 timeService.CurrentDateTime);
 
             await interactorFactory.TimeEntries
-                .Create(timeEntryDto, TimeEntryStartOrigin.Taskbar)
+                .Create(timeEntryDto, TimeEntryStartOrigin.TaskbarNew)
                 .Execute();
         }
 

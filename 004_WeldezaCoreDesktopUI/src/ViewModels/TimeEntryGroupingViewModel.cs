@@ -101,8 +101,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // A group of several entries is continued from its first id and tagged as coming from
             // the list, not from a single row.
             var continueMode = te.TimeEntriesCount > 1
-                ? ContinueTimeEntryMode.FromTimeEntriesList
-                : ContinueTimeEntryMode.FromHomeScreen;
+                ? ContinueTimeEntryMode.TimeEntriesGroupContinueButton
+                : ContinueTimeEntryMode.SingleTimeEntryContinueButton;
             interactorFactory.TimeEntries.Continue(te.TimeEntryIds.First(), continueMode).Execute();
         }
 
@@ -150,7 +150,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return;
             }
             
-            var input = new SplitTimeEntryDialogViewModelInput(viewModel.TimeEntry, SplitTimeEntryOrigin.LogFeed);
+            var input = new SplitTimeEntryDialogViewModelInput(viewModel.TimeEntry, SplitTimeEntryOrigin.ListItemMenu);
             // The dialog's result is not awaited, so this method returns as soon as the dialog
             // opens.
             OpenSplitDialog.Handle(input).Subscribe();
@@ -172,14 +172,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 if (isKeyboardAction)
                 {
                     origin = te.IsTimeEntryGroup
-                        ? TimeEntryDeleteOrigin.GroupMenu
-                        : TimeEntryDeleteOrigin.Menu;
+                        ? TimeEntryDeleteOrigin.KeyboardShortcutGroup
+                        : TimeEntryDeleteOrigin.KeyboardShortcutSingle;
                 }
                 else
                 {
                     origin = te.IsTimeEntryGroup
-                        ? TimeEntryDeleteOrigin.GroupSwipe
-                        : TimeEntryDeleteOrigin.Swipe;
+                        ? TimeEntryDeleteOrigin.ListContextMenuGroup
+                        : TimeEntryDeleteOrigin.ListContextMenuSingle;
                 }
 
                 interactorFactory.TimeEntries.Delete(te.TimeEntryIds, origin, te.Duration).Execute();
@@ -189,7 +189,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             var favoriteDto = CreateFavoriteDto.FromTimeEntry(
                 viewModel.TimeEntry,
-                FavoriteCreationOrigin.LogFeedContextMenu);
+                FavoriteCreationOrigin.PinAsFavoriteList);
 
             var result = await interactorFactory.Favorites.Create(favoriteDto).Execute();
 
@@ -203,10 +203,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             switch (result.Error)
             {
-                case CreateFavoriteFailure.MissingDescriptionAndProject:
+                case CreateFavoriteFailure.EmptyFavorite:
                     return await FavoriteMissingDescriptionAndProjectDialog.Handle();
 
-                case CreateFavoriteFailure.AlreadyExists:
+                case CreateFavoriteFailure.FavoriteAlreadyExists:
                     return await FavoriteAlreadyExistsDialog.Handle();
 
                 default:

@@ -62,7 +62,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             Start = start;
             // Totals grouping shows the whole slot length; any other grouping shows only the
             // active duration.
-            TotalDuration = groupingMethod == ActivityTimelineGroupingMethod.Totals
+            TotalDuration = groupingMethod == ActivityTimelineGroupingMethod.Dynamic
                 ? totalDuration
                 : duration;
             GroupingMethod = groupingMethod;
@@ -78,7 +78,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // Only Chunks grouping shades the block by its activity share; every other grouping
             // draws it at full intensity.
-            Intensity = groupingMethod == ActivityTimelineGroupingMethod.Chunks
+            Intensity = groupingMethod == ActivityTimelineGroupingMethod.Fixed
                 ? activeTime
                 : 1;
 

@@ -51,12 +51,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             ShowStopButtonHint = basicOnboarding.ShowStopButtonHint;
             ShowTimeEntrySharingPlusShortcutHint = onboardingService.TimeEntrySharingOnboarding.ShowPlusShortcutHint;
 
-            SkipDescriptionHint = createSkipHintCommand(OnboardingElement.Description);
-            SkipStartHint = createSkipHintCommand(OnboardingElement.StartButton);
-            SkipStopHint = createSkipHintCommand(OnboardingElement.StopButton);
-            SkipProjectHint = createSkipHintCommand(OnboardingElement.Project);
-            SkipTagHint = createSkipHintCommand(OnboardingElement.Tags);
-            SkipBillableHint = createSkipHintCommand(OnboardingElement.Billable);
+            SkipDescriptionHint = createSkipHintCommand(OnboardingElement.TimerDescriptionField);
+            SkipStartHint = createSkipHintCommand(OnboardingElement.TimerStartButton);
+            SkipStopHint = createSkipHintCommand(OnboardingElement.TimerStopButton);
+            SkipProjectHint = createSkipHintCommand(OnboardingElement.TimerProjectButton);
+            SkipTagHint = createSkipHintCommand(OnboardingElement.TimerTagButton);
+            SkipBillableHint = createSkipHintCommand(OnboardingElement.TimerBillableButton);
             SkipTimeEntrySharingPlusHint = createSkipHintCommand(OnboardingElement.SharePlusButton);
             DismissBasicOnboarding = ReactiveCommand.CreateFromTask(dismissBasicOnboarding);
             DismissTimeEntrySharingOnboarding = ReactiveCommand.CreateFromTask(dismissTimeEntrySharingOnboarding);

@@ -25,6 +25,7 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
 using Weldeza.Shared.Models.Settings;
+using Weldeza.Storage.Settings;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
@@ -289,7 +290,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private async Task pinAsFavorite()
         {
-            var favoriteDto = CreateFavoriteDto.FromTimeEntry(runningTimeEntry.Value, FavoriteCreationOrigin.RunningEntry);
+            var favoriteDto = CreateFavoriteDto.FromTimeEntry(runningTimeEntry.Value, FavoriteCreationOrigin.TimerMenu);
             var result = await interactorFactory.Favorites.Create(favoriteDto).Execute();
             if (result.IsSuccess) return;
             await handleFavoriteCreationError(result);
@@ -300,17 +301,17 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var failure = result.Error;
             return failure switch
             {
-                CreateFavoriteFailure.NullOrWhiteSpacesOnly => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
-                CreateFavoriteFailure.TimeEntryAlreadyFavorited => await FavoriteAlreadyExistsDialog.Handle(),
+                CreateFavoriteFailure.EmptyFavorite => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
+                CreateFavoriteFailure.FavoriteAlreadyExists => await FavoriteAlreadyExistsDialog.Handle(),
                 _ => null
             };
         }
         private IObservable<bool> getAreFavoritesAvailableForWorkspace(long id)
-            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.FavoriteTimeEntries).Execute().ToObservable()
+            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.Favorites).Execute().ToObservable()
                 .Catch<bool, MissingEntityException>(_ => Observable.Return<bool>(false));
 
         private IObservable<bool> getIsSplitTimeEntryAvailableForWorkspace(long id)
-            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.SplitTimeEntries).Execute().ToObservable()
+            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.SplitTimeEntry).Execute().ToObservable()
                 .Catch<bool, MissingEntityException>(_ => Observable.Return<bool>(false));
 
         private async Task deleteTimeEntry()
@@ -332,7 +333,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .TimeEntries
                 .Delete(
                     new[] { timeEntryId },
-                    TimeEntryDeleteOrigin.DesktopApp,
+                    TimeEntryDeleteOrigin.TimerMenu,
                     duration,
                     EntityIdType.Server
                 ).Execute();
@@ -351,7 +352,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             
             var splitTimeEntryViewModelInput = new SplitTimeEntryDialogViewModelInput(
                 runningTimeEntry.Value,
-                SplitTimeEntryOrigin.ExistingTimeEntryRunning);
+                SplitTimeEntryOrigin.TimerMenu);
 
             OpenSplitDialog.Handle(splitTimeEntryViewModelInput)
                 .Subscribe();

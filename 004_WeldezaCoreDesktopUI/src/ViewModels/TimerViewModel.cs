@@ -174,7 +174,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             Task.Run(() =>
             {
                 interactorFactory.TimeEntries
-                    .StopRunningTimeEntry(TimeEntryStopOrigin.DesktopAppBackgrounded, false).Execute();
+                    .StopRunningTimeEntry(TimeEntryStopOrigin.SystemShutdown, false).Execute();
             });
         }
 
@@ -243,7 +243,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // Only the running button counts toward basic onboarding; other stop origins are not
             // reported.
-            if (stopOrigin == TimeEntryStopOrigin.RunningButton)
+            if (stopOrigin == TimeEntryStopOrigin.TimerStopButton)
                 onboardingService.BasicOnboarding.ReportStopButtonClicked();
 
             return Observable.Return(Unit.Default);
@@ -268,11 +268,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private IObservable<Unit> startStop()
         {
             if (isRunning.Value)
-                return stop(TimeEntryStopOrigin.RunningButton);
+                return stop(TimeEntryStopOrigin.TimerStopButton);
 
             var startOrigin = Mode == VisualMode.Mini
-                ? TimeEntryStartOrigin.MiniMode
-                : TimeEntryStartOrigin.RunningButton;
+                ? TimeEntryStartOrigin.MiniTimerPlayButton
+                : TimeEntryStartOrigin.TimerPlayButton;
             return start(startOrigin);
         }
 

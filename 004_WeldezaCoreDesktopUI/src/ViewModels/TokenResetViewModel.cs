@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Weldeza.Core.Analytics;
+using Weldeza.Shared.Analytics;
 using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Analytics.Events;
@@ -81,7 +82,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // The logout must finish before navigating, otherwise the login screen could appear
             // while user data still exists.
-            await interactorFactory.User.Logout(LogoutSource.DesktopApp, false).Execute();
+            await interactorFactory.User.Logout(LogoutSource.TokenReset, false).Execute();
             rootViewModel.Navigate<LoginViewModel>();
         }
         

@@ -215,7 +215,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private void cancelOnboarding()
         {
             // Cancelling clears any intent chosen earlier, so a skipped wizard reports NotSet.
-            localSettings.TimeTrackingIntent.Save(TimeTrackingIntent.NotSet);
+            localSettings.TimeTrackingIntent.Save(TimeTrackingIntent.Unknown);
             finishOnboarding(new WelcomeOnboardingCancelledEvent());
         }
 
@@ -227,13 +227,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Users without a server id are not recorded, and the stored list stays as it is.
             if (userApiIdOrNull.HasValue == false) return;
             // A missing entry gives null here, which is passed on as the starting list.
-            var usersServerIdsWhoCompletedWelcomeOnboardingAsString = appDataSource.Get(AppDataKey.UsersServerIdsWhoCompletedWelcomeOnboarding)?.Value;
+            var usersServerIdsWhoCompletedWelcomeOnboardingAsString = appDataSource.Get(AppDataKey.UsersWhoCompletedOnboarding)?.Value;
             var usersServerIdsWhoCompletedWelcomeOnboarding = new UsersServerIdsWhoCompletedWelcomeOnboarding(usersServerIdsWhoCompletedWelcomeOnboardingAsString);
             // AddIfMissing keeps the stored list free of duplicate ids when the wizard runs again
             // for the same user.
             usersServerIdsWhoCompletedWelcomeOnboarding.AddIfMissing(userApiIdOrNull.Value);
             var updated = usersServerIdsWhoCompletedWelcomeOnboarding.ToString();
-            appDataSource.Set(AppDataKey.UsersServerIdsWhoCompletedWelcomeOnboarding, updated);
+            appDataSource.Set(AppDataKey.UsersWhoCompletedOnboarding, updated);
         }
 
         private async Task saveSettings()
@@ -254,7 +254,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 updateAction();
             }
 
-            addIfChanged(() => Theme != p.Theme, () => updateDto.Theme = Theme, SettingsGroup.Theme);
+            addIfChanged(() => Theme != p.Theme, () => updateDto.Theme = Theme, SettingsGroup.UiMode);
 
             // The update is sent even when no field was changed on the DTO.
             await interactorFactory.Preferences.Update(updateDto).Execute();
@@ -275,7 +275,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // happen before the session ends.
             cancelOnboarding();
 
-            await interactorFactory.User.Logout(LogoutSource.WelcomeOnboardingView, true).Execute();
+            await interactorFactory.User.Logout(LogoutSource.WelcomeWindow, true).Execute();
             // Navigation waits until logout has finished.
             rootViewModel.Navigate<LoginViewModel>();
         }

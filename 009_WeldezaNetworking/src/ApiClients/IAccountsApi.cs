@@ -18,7 +18,11 @@ namespace Weldeza.Networking.ApiClients
 
         Uri GetSuccessRedirectUri(string customUriScheme);
 
-        Uri GetLoginUri(string state, string codeChallenge, Uri redirectUri, bool resetPassword = false, bool email = false, bool manual = true);
+        /// <summary>
+        /// signUp opens the sign-up page; provider names a single sign-on provider ("sso",
+        /// "google", "apple") to sign in with.
+        /// </summary>
+        Uri GetLoginUri(string state, string codeChallenge, Uri redirectUri, bool resetPassword = false, bool email = false, bool manual = true, bool signUp = false, string provider = null);
 
         Task<INetworkingOAuthToken> GetAccessToken(string code, string codeVerifier, Uri redirectUri);
 

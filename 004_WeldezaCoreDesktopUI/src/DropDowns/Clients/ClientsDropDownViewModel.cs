@@ -376,7 +376,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
         private IObservable<bool> canWorkspaceCreateClients(long workspaceId) =>
             interactorFactory
                 .Workspaces
-                .IsFeaturePermissionAvailable(workspaceId, Feature.Client)
+                .IsFeaturePermissionAvailable(workspaceId, Feature.CreateClients)
                 .Execute()
                 .ToObservable();
     }

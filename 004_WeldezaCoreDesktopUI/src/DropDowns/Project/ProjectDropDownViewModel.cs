@@ -506,7 +506,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
         }
 
         private async Task<string> openProjects()
-            => await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.ProjectsDropDown).Execute();
+            => await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.ProjectsDropdownManageProjects).Execute();
 
         private record ProjectAndTaskIds(long? ProjectId, long? TaskId)
         {

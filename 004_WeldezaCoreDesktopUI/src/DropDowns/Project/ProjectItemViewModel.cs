@@ -76,16 +76,16 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
             // A project without a server id is treated as local and editable regardless of its
             // permissions.
             IsEditingAllowed =
-                project.Permissions.Contains(ProjectPermission.Update)
+                project.Permissions.Contains(ProjectPermission.UpdateProject)
                 || !project.ServerId.HasValue;
 
             // Same local-project rule as editing: no server id means archiving is allowed.
             IsArchivingAllowed =
-                project.Permissions.Contains(ProjectPermission.Archive)
+                project.Permissions.Contains(ProjectPermission.ArchiveProject)
                 || !project.ServerId.HasValue;
 
             IsPinningAllowed =
-                project.Workspace.Permissions.Contains(WorkspacePermission.CanSetPinnedProjects);
+                project.Workspace.Permissions.Contains(WorkspacePermission.PinProjects);
         }
 
         /// <summary>

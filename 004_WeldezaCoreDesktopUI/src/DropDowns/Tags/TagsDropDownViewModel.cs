@@ -378,7 +378,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Tags
             => hasPartialNameMatchOnly && hasCreatePermission;
 
         private IObservable<bool> canWorkspaceCreateTags(long workspaceId)
-            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(workspaceId, Feature.CanCreateTags)
+            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(workspaceId, Feature.CreateTags)
                 .Execute().ToObservable();
     }
 }

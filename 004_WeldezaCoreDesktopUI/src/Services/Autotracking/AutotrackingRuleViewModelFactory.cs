@@ -90,7 +90,7 @@ namespace Weldeza.Core.Desktop.UI.Services.Autotracking
         private AutotrackingRule createRule(AutotrackingRuleType rule) => rule switch
         {
             AutotrackingRuleType.AtSpecificTime => new AtSpecificTimeRule(nextId, TimeSpan.FromHours(8), WeekDaysCollection.Default),
-            AutotrackingRuleType.AppTitleKeyword => new AppTitleKeywordRule(nextId, "", AutotrackingKeywordMode.CaseInsensitive),
+            AutotrackingRuleType.AppTitleKeyword => new AppTitleKeywordRule(nextId, "", AutotrackingKeywordMode.Contains),
             _ => throw new InvalidOperationException("Invalid rule type"),
         };
 

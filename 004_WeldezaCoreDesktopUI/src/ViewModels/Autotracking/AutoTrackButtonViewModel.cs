@@ -129,7 +129,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
 
         private async Task skipAutotrackingHint()
         {
-            await onboardingService.AutotrackingOnboarding.SkipStep(OnboardingElement.AutoTrackButtonHint);
+            await onboardingService.AutotrackingOnboarding.SkipStep(OnboardingElement.AutoTrackButton);
         }
     }
 }

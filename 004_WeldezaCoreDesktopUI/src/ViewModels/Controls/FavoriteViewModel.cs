@@ -57,7 +57,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
             IsPublic = favorite.IsPublic;
             // A private favourite can always be removed by its owner. A public one needs an
             // explicit delete permission.
-            CanRemove = !IsPublic || favorite.Permissions.Contains(FavoritePermission.CanDelete);
+            CanRemove = !IsPublic || favorite.Permissions.Contains(FavoritePermission.Remove);
 
             RemoveFavorite = ReactiveCommand.CreateFromTask(removeFavorite);
             Start = ReactiveCommand.CreateFromTask<TimeEntryStartOrigin>(start);

@@ -264,8 +264,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                 // status at all, keeps the item out of both lists.
                 var state = settings.GetState(item.Type)?.Status;
 
-                if (state == SetupAssistantItemStatus.NotStarted
-                    || state == SetupAssistantItemStatus.Viewed
+                if (state == SetupAssistantItemStatus.Pending
+                    || state == SetupAssistantItemStatus.Active
                     || state == SetupAssistantItemStatus.Skipped)
                 {
                     items.Add(item);
@@ -281,8 +281,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
             // default case, so an unrecognised intent gets only the common items appended below.
             switch (intent)
             {
-                case TimeTrackingIntent.TrackAutomatically:
-                case TimeTrackingIntent.TrackAndShareWithOthers:
+                case TimeTrackingIntent.Exploring:
+                case TimeTrackingIntent.Studying:
                     include(SetupAssistantItem.ProjectsGeneric);
                     include(SetupAssistantItem.ManualModeGeneric);
                     include(SetupAssistantItem.CalendarIntegrationGeneric);
@@ -294,7 +294,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                     include(SetupAssistantItem.ReportsGeneric);
                     break;
 
-                case TimeTrackingIntent.FocusOnMyOwnTime:
+                case TimeTrackingIntent.Personal:
                     include(SetupAssistantItem.ProjectsGeneric);
                     include(SetupAssistantItem.CalendarIntegrationGeneric);
                     include(SetupAssistantItem.GoalsGeneric);
@@ -306,7 +306,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                     include(SetupAssistantItem.ReportsGeneric);
                     break;
 
-                case TimeTrackingIntent.ManageMyTeam:
+                case TimeTrackingIntent.Team:
                     include(SetupAssistantItem.ProjectsGeneric);
                     include(SetupAssistantItem.CalendarIntegrationGeneric);
                     includeConditional(SetupAssistantItem.BillableHoursGeneric, featurePermissions.CanAccessBillable);
@@ -319,7 +319,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                     include(SetupAssistantItem.ReportsGeneric);
                     break;
 
-                case TimeTrackingIntent.BillableHours:
+                case TimeTrackingIntent.Freelancing:
                     include(SetupAssistantItem.ProjectsTeam);
                     include(SetupAssistantItem.CalendarIntegrationTeam);
                     include(SetupAssistantItem.TimelineTeam);
@@ -369,67 +369,67 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
 
             switch (selectedItem.Type)
             {
-                case SetupAssistantItemType.ProjectsGeneric:
+                case SetupAssistantItemType.Projects:
                     await createProject();
                     break;
-                case SetupAssistantItemType.ManualModeGeneric:
+                case SetupAssistantItemType.ManualMode:
                     // Completion is recorded before the awaited action runs. The card counts as
                     // done even if the preference update or dialog fails or is dismissed. Cards
                     // without a markCompleted call here stay in their current state.
                     markCompleted(selectedItem);
                     await enableManualMode();
                     break;
-                case SetupAssistantItemType.CalendarIntegrationGeneric:
+                case SetupAssistantItemType.CalendarIntegration:
                     // The numeric arguments are preference tab indices. Reordering the preference
                     // tabs changes which tab each card opens.
                     openPreferences(2, PreferencesWindowViewModel.Section.CalendarIntegration);
                     break;
-                case SetupAssistantItemType.TagsGeneric:
+                case SetupAssistantItemType.Tags:
                     await openTagsDropdown();
                     break;
-                case SetupAssistantItemType.TasksGeneric:
+                case SetupAssistantItemType.Tasks:
                     openPreferences(2);
                     break;
-                case SetupAssistantItemType.GoalsGeneric:
+                case SetupAssistantItemType.Goals:
                     await createGoal();
                     break;
-                case SetupAssistantItemType.ReportsGeneric:
+                case SetupAssistantItemType.Reports:
                     markCompleted(selectedItem);
                     await openReports();
                     break;
-                case SetupAssistantItemType.TimelineGeneric:
+                case SetupAssistantItemType.Timeline:
                     openPreferences(1);
                     break;
-                case SetupAssistantItemType.PomodoroModeGeneric:
+                case SetupAssistantItemType.PomodoroMode:
                     markCompleted(selectedItem);
                     // The preferences window is opened before the pomodoro tab switch is awaited.
                     // The switch only affects the main view, not the window.
                     openPreferences(4);
                     await switchToPomodoroTabIfEnabled();
                     break;
-                case SetupAssistantItemType.ShortcutsGeneric:
+                case SetupAssistantItemType.Shortcuts:
                     openPreferences(6);
                     break;
-                case SetupAssistantItemType.MinitimerGeneric:
+                case SetupAssistantItemType.Minitimer:
                     markCompleted(selectedItem);
                     await enableMinitimer();
                     break;
-                case SetupAssistantItemType.RemindersGeneric:
+                case SetupAssistantItemType.Reminders:
                     openPreferences(3);
                     break;
-                case SetupAssistantItemType.IdleDetectionGeneric:
+                case SetupAssistantItemType.IdleDetection:
                     markCompleted(selectedItem);
                     openPreferences(1);
                     break;
-                case SetupAssistantItemType.FavoritesGeneric:
+                case SetupAssistantItemType.Favorites:
                     await createFavorite();
                     break;
-                case SetupAssistantItemType.BillableHoursGeneric:
+                case SetupAssistantItemType.BillableHours:
                     markCompleted(selectedItem);
                     await openTasks();
                     break;
-                case SetupAssistantItemType.AutotrackerGeneric:
-                case SetupAssistantItemType.MobileAppGeneric:
+                case SetupAssistantItemType.Autotracker:
+                case SetupAssistantItemType.MobileApp:
                     markCompleted(selectedItem);
                     break;
             }
@@ -477,7 +477,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
         {
             await interactorFactory.Preferences.Update(new EditPreferencesDto
             {
-                TimeEntryStartStopInputMode = TimeEntryStartStopInputMode.TimerFreeInput
+                TimeEntryStartStopInputMode = TimeEntryStartStopInputMode.Timer
             }).Execute();
         }
 
@@ -498,7 +498,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
                 currentWorkspaceId.Value,
                 "",
                 workspaces,
-                EntityCreationOrigin.Setup,
+                EntityCreationOrigin.SetupAssistant,
                 EntityCreationAction.ButtonClick
             );
 
@@ -525,13 +525,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
 
         private async Task openReports()
         {
-            var reportsUrl = await interactorFactory.Misc.GetAuthenticatedReportsLink(ExternalLinkElement.SetupFeatureReports).Execute();
+            var reportsUrl = await interactorFactory.Misc.GetAuthenticatedReportsLink(ExternalLinkElement.SetupAssistantShowReports).Execute();
             openUrl.Accept(reportsUrl);
         }
 
         private async Task openTasks()
         {
-            var projectsUrl = await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.SetupFeatureBillable).Execute();
+            var projectsUrl = await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.SetupAssistantManageProjects).Execute();
             openUrl.Accept(projectsUrl);
         }
 

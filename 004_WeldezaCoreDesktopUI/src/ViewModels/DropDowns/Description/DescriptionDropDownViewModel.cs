@@ -186,14 +186,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
             DropDownMode = searchResults
                 .Select(results => results.Item1)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .StartWith(DescriptionDropDownMode.Suggestions);
+                .StartWith(DescriptionDropDownMode.TimeEntry);
 
             CreateNewButtonCaption = DropDownMode
                 .Select(mode =>
                 {
                     switch (mode)
                     {
-                        case DescriptionDropDownMode.Projects:
+                        case DescriptionDropDownMode.Project:
                             return Resources.CreateNewProject;
                         case DescriptionDropDownMode.Tags:
                             return Resources.CreateNewTag;
@@ -249,7 +249,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
         }
 
         private bool shouldCloseDropDown(ImmutableList<IDescriptionDropDownItemViewModel> items, DescriptionDropDownMode mode)
-            => mode == DescriptionDropDownMode.Suggestions && items.IsEmpty;
+            => mode == DescriptionDropDownMode.TimeEntry && items.IsEmpty;
 
         /// <summary>
         /// Any result type other than the three handled ones, or null, throws here.
@@ -257,10 +257,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
         private (DescriptionDropDownMode, ImmutableList<IDescriptionDropDownItemViewModel>) processResults(IDropDownResults results, HashSet<long> expandedProjects)
             => results switch
             {
-                DescriptionDropDownResults descriptionResults => (DescriptionDropDownMode.Suggestions, groupSearchResults(descriptionResults, expandedProjects)),
+                DescriptionDropDownResults descriptionResults => (DescriptionDropDownMode.TimeEntry, groupSearchResults(descriptionResults, expandedProjects)),
                 TagsDropDownResults tagsResults => (DescriptionDropDownMode.Tags, groupTagsResults(tagsResults)),
-                ProjectsDropDownResults projectsResults => (DescriptionDropDownMode.Projects, groupProjectResults(projectsResults)),
-                null => (DescriptionDropDownMode.NoSuggestions, null),
+                ProjectsDropDownResults projectsResults => (DescriptionDropDownMode.Project, groupProjectResults(projectsResults)),
+                null => (DescriptionDropDownMode.None, null),
                 _ => throw new InvalidOperationException("Invalid Description DropDown results type.")
             };
 
