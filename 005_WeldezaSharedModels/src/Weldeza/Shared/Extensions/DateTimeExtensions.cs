@@ -83,6 +83,24 @@ namespace Weldeza.Shared.Extensions
                 _ => date.ToString("ddd, ", CultureInfo.CurrentCulture) + date.ToFormattedMonthDayString(format)
             };
 
+        /// <summary>
+        /// Whether the date falls in the week, starting on beginningOfWeek, that holds day.
+        /// </summary>
+        public static bool IsInWeekOf(this DateTime date, DateTime day, DayOfWeek beginningOfWeek)
+        {
+            var weekStart = day.Date.AddDays(-(((int)day.DayOfWeek - (int)beginningOfWeek + 7) % 7));
+            return date >= weekStart && date < weekStart.AddDays(7);
+        }
+
+        /// <summary>
+        /// The first and last day of the date's week, e.g. "Mar 4 - Mar 10".
+        /// </summary>
+        public static string ToFormattedWeekString(this DateTime date, DateTime today, DayOfWeek beginningOfWeek, DateFormat format)
+        {
+            var weekStart = date.Date.AddDays(-(((int)date.DayOfWeek - (int)beginningOfWeek + 7) % 7));
+            return $"{weekStart.ToFormattedMonthDayString(format)} - {weekStart.AddDays(6).ToFormattedMonthDayString(format)}";
+        }
+
         public static string ToFormattedMonthDayString(this DateTime date, DateFormat format)
             => date.ToString(format.MonthDayFormat, CultureInfo.CurrentCulture);
 

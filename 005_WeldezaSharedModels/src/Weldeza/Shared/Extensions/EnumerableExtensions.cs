@@ -8,6 +8,27 @@ namespace Weldeza.Shared.Extensions
     {
         public static bool None<T>(this IEnumerable<T> items) => !items.Any();
 
+        /// <summary>
+        /// Pairs each item with its position, starting at 0.
+        /// </summary>
+        public static IEnumerable<(T Item, int Index)> Indexed<T>(this IEnumerable<T> items)
+            => items.Select((item, index) => (item, index));
+
+        /// <summary>
+        /// Null for an empty list, so a following ?. skips the work.
+        /// </summary>
+        public static System.Collections.Immutable.ImmutableList<T> ToNullIfEmpty<T>(this System.Collections.Immutable.ImmutableList<T> items)
+            => items.IsEmpty ? null : items;
+
+        /// <summary>
+        /// Disposes the value only if it was ever created.
+        /// </summary>
+        public static void DisposeIfCreated<T>(this Lazy<T> lazy) where T : IDisposable
+        {
+            if (lazy.IsValueCreated)
+                lazy.Value?.Dispose();
+        }
+
         public static bool None<T>(this IEnumerable<T> items, Func<T, bool> predicate) => !items.Any(predicate);
 
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)

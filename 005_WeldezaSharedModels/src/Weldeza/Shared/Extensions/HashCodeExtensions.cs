@@ -15,6 +15,16 @@ namespace Weldeza.Shared.Extensions
         }
 
         /// <summary>
+        /// Adds the values in order to the hash code and returns the resulting hash.
+        /// </summary>
+        public static int Combine(this HashCode hashCode, params object[] values)
+        {
+            foreach (var value in values)
+                hashCode.Add(value);
+            return hashCode.ToHashCode();
+        }
+
+        /// <summary>
         /// Adds the items independently of their order, so equal sets hash alike.
         /// </summary>
         public static HashCode CombineItems<T>(this HashCode hashCode, IEnumerable<T> items)

@@ -42,9 +42,6 @@ namespace Weldeza.Shared.Extensions
         public static IObservable<T> WherePrevious<T>(this IObservable<T> source, Func<T, bool> predicate)
             => source.Buffer(2, 1).Where(pair => pair.Count == 2 && predicate(pair[0])).Select(pair => pair[1]);
 
-        public static IObservable<T> WhereNotNull<T>(this IObservable<T> source) where T : class
-            => source.Where(value => value != null);
-
         public static IObservable<T> WhereHasValue<T>(this IObservable<T?> source) where T : struct
             => source.Where(value => value.HasValue).Select(value => value.Value);
 

@@ -13,17 +13,17 @@ namespace Weldeza.Shared.Model.Extensions
         /// Empty or null task names give an empty string so callers can concatenate without
         /// checking; otherwise the name follows a colon.
         /// </summary>
-        public static string FormatTask(string taskName)
+        public static string FormatTask(this string taskName)
             => string.IsNullOrEmpty(taskName) ? "" : $": {taskName}";
 
         /// <summary>
         /// Empty or null client names give an empty string; otherwise the name follows a central
         /// dot separator.
         /// </summary>
-        public static string FormatClient(string clientName)
+        public static string FormatClient(this string clientName)
             => string.IsNullOrEmpty(clientName) ? "" : $" {CentralDotSymbol} {clientName}";
 
-        public static string FormatTags(IEnumerable<string> tags)
+        public static string FormatTags(this IEnumerable<string> tags)
             => tags.SortIgnoringCase().Join(", ");
 
         public static string FormatUserNames(this IEnumerable<UserAccount> users)
