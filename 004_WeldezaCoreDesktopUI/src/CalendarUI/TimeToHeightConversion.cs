@@ -12,7 +12,7 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
         /// Rounds to whole pixels, so with a 60-pixel hour, 90 minutes gives 90 and 10 seconds
         /// gives 0. Very short durations can therefore collapse to zero height.
         /// </summary>
-        public static int GetHeight(TimeSpan duration, double oneHourHeight)
+        public static int GetHeight(this TimeSpan duration, double oneHourHeight)
         {
             var durationInMinutes = duration.TotalMinutes;
             // With 100 pixels per hour, 45 minutes gives 45 * 100 / 60 = 75. A negative duration

@@ -19,7 +19,7 @@ using Resources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
 {
-    public class AlertBannerViewModel : ReactiveObject, IGroupViewModel
+    public class AlertBannerViewModel : ReactiveObject, IGroupViewModel, IActivatableViewModel, ILoadableViewModel
     {
         private readonly IInteractorFactory interactorFactory;
         private readonly ISchedulerProvider schedulerProvider;

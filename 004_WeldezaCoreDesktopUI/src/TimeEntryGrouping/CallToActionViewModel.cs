@@ -17,7 +17,7 @@ using Resources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
 {
-    public class CallToActionViewModel : ReactiveObject, IGroupViewModel
+    public class CallToActionViewModel : ReactiveObject, IGroupViewModel, IActivatableViewModel, ILoadableViewModel
     {
         private readonly RootViewModel rootViewModel;
         private readonly ISchedulerProvider schedulerProvider;

@@ -27,7 +27,7 @@ using Weldeza.Core.Extensions;
 
 namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
 {
-    public class GoalsViewModel : ReactiveObject, IGroupViewModel, IActivatableViewModel
+    public class GoalsViewModel : ReactiveObject, IGroupViewModel, IActivatableViewModel, ILoadableViewModel
     {
         private ReadOnlyObservableCollection<GoalViewModel> goals;
 

@@ -24,7 +24,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
     /// Summary row at the head of the grouped list; its four totals are rebuilt while activated and
     /// dropped when deactivated.
     /// </summary>
-    public class SummaryTotalViewModel : ReactiveObject, IGroupViewModel, IFocusableListItemViewModel, ILoadableViewModel
+    public class SummaryTotalViewModel : ReactiveObject, IGroupViewModel, IFocusableListItemViewModel, ILoadableViewModel, IActivatableViewModel
     {
         private readonly IInteractorFactory interactorFactory;
         private readonly ITimeService timeService;

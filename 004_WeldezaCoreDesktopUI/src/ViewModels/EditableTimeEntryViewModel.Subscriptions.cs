@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Conversions;
 using Weldeza.Core.Desktop.UI.Timer;
 using Weldeza.Core.Desktop.UI.Transformations;
 using Weldeza.Shared;

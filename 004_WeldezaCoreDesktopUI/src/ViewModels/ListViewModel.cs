@@ -24,7 +24,7 @@ using ReactiveUI.Fody.Helpers;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
-    public class ListViewModel : ReactiveObject, ITabViewModel
+    public class ListViewModel : ReactiveObject, ITabViewModel, ILoadableViewModel, IActivatableViewModel
     {
         /// <summary>
         /// Normal is explicitly 0 and therefore the enum's default value.

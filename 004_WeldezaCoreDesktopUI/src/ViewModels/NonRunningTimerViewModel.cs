@@ -15,6 +15,7 @@ using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 using Weldeza.Core.Desktop.UI.Timer;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
+using Weldeza.Core.Conversions;
 using Weldeza.Core.Interactors;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;

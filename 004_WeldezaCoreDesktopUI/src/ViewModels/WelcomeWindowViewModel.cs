@@ -122,13 +122,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Execute()
                 .Where(workspaces => workspaces.Count > 0)
                 .Take(1)
-                .SelectValue(SyncProgress.Synced);
+                .SelectValue(Weldeza.Core.Sync.SyncProgress.Synced);
             
             // The stream completes after the first Synced value from either source, so subscribers
             // stop getting progress once syncing is done.
             SyncProgress = syncManager.ProgressObservable
                 .Merge(workspacesSynced)
-                .TakeUntil(progress => progress == SyncProgress.Synced)
+                .TakeUntil(progress => progress == Weldeza.Core.Sync.SyncProgress.Synced)
                 .ObserveOn(schedulerProvider.MainScheduler);
             
             this.WhenActivated(disposables =>

@@ -89,7 +89,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             ResetScrollToTop = SearchTerm.AsObservable().SelectUnit();
             IsClientCreationAllowed = isClientCreationAllowed.AsObservable();
             ClientSelected = clientSelected.AsObservable();
-            FocusedIndex = focusedIndex.AsObservable().WhereNotNull();
+            FocusedIndex = focusedIndex.AsObservable().WhereHasValue();
             CreateNewClient = ReactiveCommand.CreateFromTask<EntityCreationAction>(createClient);
 
             // We can create a new client if the workspace allows it and the results present don't contain an exact match to the current search term.

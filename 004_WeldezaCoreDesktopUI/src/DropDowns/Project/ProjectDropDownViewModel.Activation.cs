@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using Weldeza.Core.Extensions;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Shared.Extensions;

@@ -19,7 +19,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
     /// Supplies duration preset labels and a formatted selected date, both following the user's
     /// format preferences.
     /// </summary>
-    public class DurationComboBoxViewModel : ReactiveObject, ILoadableViewModel
+    public class DurationComboBoxViewModel : ReactiveObject, ILoadableViewModel, IActivatableViewModel
     {
         #region Private properties
 

@@ -23,7 +23,7 @@ using Weldeza.Shared.Models.DropDowns;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
 {
-    public class DescriptionDropDownViewModel : ReactiveObject, ILoadableViewModel
+    public class DescriptionDropDownViewModel : ReactiveObject, ILoadableViewModel, IActivatableViewModel
     {
         private readonly BehaviorSubject<bool> isDropDownOpen = new BehaviorSubject<bool>(false);
         private readonly BehaviorSubject<ImmutableList<IDescriptionDropDownItemViewModel>> results
