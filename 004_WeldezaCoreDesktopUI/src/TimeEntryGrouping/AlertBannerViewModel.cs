@@ -67,7 +67,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
             // Hopping to the main scheduler here means both subscribers below set bound properties
             // on the UI thread.
             var unsyncedTimeEntriesCountSequence =
-                interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(shouldNotifyAboutOwnershipChange: false)
+                interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser()
                     .Execute()
                     .ObserveOn(schedulerProvider.MainScheduler)
                     .Select(getNumberOfStoppedUnsyncedTimeEntries)

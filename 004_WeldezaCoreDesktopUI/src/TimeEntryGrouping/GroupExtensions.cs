@@ -21,7 +21,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
         /// <typeparam name="TElement">The subitem model type</typeparam>
         /// <returns>Sequence of IGroupViewModel, where the first item is the required group header and subitems goes behind the expanded group.</returns>
         public static IEnumerable<IGroupViewModel> FlattenGroup<TKey, TElement>(
-            IGrouping<TKey, TElement> groupItems,
+            this IGrouping<TKey, TElement> groupItems,
             System.Func<IGrouping<TKey, TElement>, IGroupViewModel> createGroupItem,
             System.Func<IGroupViewModel, bool> isExpanded,
             System.Func<IEnumerable<TElement>, IEnumerable<IGroupViewModel>> createSubGroupItems
@@ -47,7 +47,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
         /// than the raw elements.
         /// </summary>
         public static IEnumerable<IGroupViewModel> FlattenGroup<TItem, TParentViewModelItem>(
-            TItem parentItem,
+            this TItem parentItem,
             System.Func<TItem, TParentViewModelItem> createGroupItem,
             System.Func<bool> isExpanded,
             System.Func<TParentViewModelItem, IEnumerable<IGroupViewModel>> createSubGroupItems

@@ -31,7 +31,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
     {
         private readonly TagCollectionEqualityComparer tagsComparer;
         private readonly Project project;
-        private readonly Task task;
+        private readonly Weldeza.Shared.Models.Task task;
         private readonly IEnumerable<Tag> tags;
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
             DateTimeOffset start,
             string description,
             Project project,
-            Task task,
+            Weldeza.Shared.Models.Task task,
             bool isBillable,
             long? firstGroupEntryDuration,
             string durationString,

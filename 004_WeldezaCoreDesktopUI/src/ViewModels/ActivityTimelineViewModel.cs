@@ -81,13 +81,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .ShareReplay(1);
             var recordActivity = preferences.Select(p => p.RecordTimeline).DistinctUntilChanged();
 
-            var visibleTimeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(includeRemovedTimeEntries: false).Execute()
+            var visibleTimeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .DistinctUntilChanged();
 
             var timelineEventRecorded = timelineRecordingService.EventRecorded.StartImmediately();
             var selectedDate = input.SelectedDate.DistinctUntilChanged();
 
-            this.WhenActivated(_ =>
+            this.WhenActivated((CompositeDisposable _) =>
             {
                 preferences
                     .Select(p => p.TimeOfDayFormat)
@@ -239,7 +239,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     "",
                     chunk.Start,
                     false,
-                    chunkDuration: chunk.TotalDuration
+                    duration: chunk.TotalDuration
                 ),
                 TimeEntryStartOrigin.TimelineActivityPopup
             ).Execute();

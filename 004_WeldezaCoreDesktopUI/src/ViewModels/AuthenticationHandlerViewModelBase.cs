@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
+using ReactiveUI;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;

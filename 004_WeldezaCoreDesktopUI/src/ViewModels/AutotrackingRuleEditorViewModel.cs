@@ -162,7 +162,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             RuleType
                 .Where(_ => !IsInEditMode)
                 .DistinctUntilChanged()
-                .Subscribe(setupViewModelForAddMode)
+                .Subscribe(ruleType => setupViewModelForAddMode(ruleType))
                 .DisposeWith(disposable);
 
             this.WhenAnyValue(vm => vm.Description)

@@ -254,10 +254,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 timeService.CurrentDateTime.LocalDateTime.Date,
                 this.timeService.MidnightObservable.Select(midnight => midnight.DateTime));
 
-            this.pomodoroTimerService.IsActive.Subscribe(isPomodoroRunning);
+            this.pomodoroTimerService.IsRunning.Subscribe(isPomodoroRunning);
             
-            var currentUser = this.interactorFactory
-                .GetCurrentUser()
+            var currentUser = this.interactorFactory.User
+                .ObserveChanges()
                 .Execute();
 
             // Falls back to Monday when there is no user.
@@ -265,7 +265,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Select(user => user?.BeginningOfWeek ?? DayOfWeek.Monday);
 
             currentUser
-                .Subscribe(user => defaultWorkspaceId.OnNext(user.DefaultWorkspaceId))
+                .Select(user => user.DefaultWorkspaceId).WhereHasValue().Subscribe(defaultWorkspaceId.OnNext)
                 .DisposeWith(disposeBag);
 
             this.preferences = this.interactorFactory.Preferences.Observe().Execute();
@@ -353,13 +353,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             OpenExternalCalendarSettings = ReactiveCommand.CreateFromTask(openExternalCalendarSettings);
             ReportCalendarSettingsOpenOrClosed = new Relay<bool>();
 
-            ShowExternalCalendarHint = onboardingService.CalendarOnboarding.ShowExternalCalendarHint
-                .ToObservable();
+            ShowExternalCalendarHint = onboardingService.CalendarOnboarding.ShowExternalCalendarHint;
             
             SkipExternalCalendarHint = ReactiveCommand.CreateFromTask(skipExternalCalendarHint);
 
-            ShowTimelineActivityHint = onboardingService.CalendarOnboarding.ShowTimelineActivityHint
-                .ToObservable();
+            ShowTimelineActivityHint = onboardingService.CalendarOnboarding.ShowTimelineActivityHint;
 
             SkipTimelineActivityHint = ReactiveCommand.CreateFromTask(skipTimelineActivityHint);
 
@@ -400,7 +398,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // That echo is never written back, so the two sides cannot loop.
             this.ObservePropertyValue(vm => vm.SyncActivityTimelineEvents)
                 .WhereLatestFrom(preferences, (syncEvents, p) => syncEvents != p.ActivityTimelineSettings.SyncEvents)
-                .Subscribe(updateActivityTimelineSettings)
+                .Subscribe(value => updateActivityTimelineSettings(value))
                 .DisposeWith(disposeBag);
 
             preferences.Select(p => p.CalendarSnapInitialLocation)
@@ -410,7 +408,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             this.ObservePropertyValue(vm => vm.SnapInitialLocation)
                 .WhereLatestFrom(preferences, (snapTime, p) => snapTime != p.CalendarSnapInitialLocation)
-                .Subscribe(updateSnapInitialLocation)
+                .Subscribe(value => updateSnapInitialLocation(value))
                 .DisposeWith(disposeBag);
 
             preferences.Select(p => p.CalendarSnapDuration)
@@ -420,7 +418,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             this.ObservePropertyValue(vm => vm.SnapDuration)
                 .WhereLatestFrom(preferences, (snapTime, p) => snapTime != p.CalendarSnapDuration)
-                .Subscribe(updateSnapDuration)
+                .Subscribe(value => updateSnapDuration(value))
                 .DisposeWith(disposeBag);
 
             preferences.Select(p => p.TimeEntryStartStopInputMode)
@@ -479,7 +477,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // the stored one is saved.
             this.ObservePropertyValue(vm => vm.ShowCalendarEvents)
                 .WhereLatestFrom(preferences, (showEvents, p) => showEvents != p.ShowEventsInCalendar)
-                .Subscribe(updateShowEventsInCalendar)
+                .Subscribe(value => updateShowEventsInCalendar(value))
                 .DisposeWith(disposable);
                 
             ExternalCalendarsPullTrigger.Subscribe(pullExternalCalendars)
@@ -946,7 +944,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var startTime = getStartTime();
             return await interactorFactory.TimeEntries.Create(
                     CreateTimeEntryDto.From(
-                        workspace: workspace,
+                        workspaceId: workspace,
                         description: description,
                         start: startTime,
                         duration: duration),
@@ -1105,7 +1103,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .TimeEntries
                 .Create(
                     CreateTimeEntryDto.From(
-                        workspace: workspace,
+                        workspaceId: workspace,
                         description: "",
                         start: startTime,
                         duration: duration),

@@ -274,7 +274,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // The mode flips locally first, so the UI updates before the preference update runs;
             // that update is not awaited here.
             IsManualMode = !IsManualMode;
-            var inputMode = IsManualMode ? Manual : Timer;
+            var inputMode = IsManualMode ? Manual : TimeEntryStartStopInputMode.Timer;
             interactorFactory.Preferences.Update(new EditPreferencesDto
                 {
                     TimeEntryStartStopInputMode = inputMode,

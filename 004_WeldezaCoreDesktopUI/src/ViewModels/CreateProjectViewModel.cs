@@ -196,7 +196,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return;
             }
 
-            var project = result.Value;
+            var project = result.Select(saved => saved, _ => null);
             Output = new TimeEntryUpdate(
                 WorkspaceId: project.WorkspaceId,
                 IsBillable: project.IsBillable ?? false,

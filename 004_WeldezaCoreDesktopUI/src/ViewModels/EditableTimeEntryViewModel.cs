@@ -268,7 +268,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (!DeferUpdates) return;
             if (!HasAnyDeferredUpdatesToSave()) return;
 
-            await performTimeEntryUpdateImpl(deferredTimeEntryUpdate.Value, TimeEntryChangeOrigin.SingleTimeEntryEditor, TimeEntryMode.List);
+            await performTimeEntryUpdateImpl(deferredTimeEntryUpdate.Value, TimeEntryChangeOrigin.SingleTimeEntryEditor, currentTimeEntryMode);
         }
 
         public async Task CreateNewTimeEntry()
@@ -288,7 +288,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private async Task updateTimeEntry(bool forceSync)
         {
             var timeEntryUpdate = deferredTimeEntryUpdate.Value;
-            await performSingleTimeEntryUpdate(timeEntryUpdate, TimeEntryChangeOrigin.SingleTimeEntryEditor, TimeEntryMode.Normal, forceSync);
+            await performSingleTimeEntryUpdate(timeEntryUpdate, TimeEntryChangeOrigin.SingleTimeEntryEditor, currentTimeEntryMode, forceSync);
         }
 
         private void setupOtherSubscriptions(CompositeDisposable disposable)
@@ -439,8 +439,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // Only a spring-forward adjustment is applied; any other date change leaves StartTime
             // and StopTime as they are.
-            var isDateTimeSpringForward = startDate.GetDaylightSavingTimeAdjustment(newStartDateInput) is { } daylightSavingTimeAdjustment;
-            if (!isDateTimeSpringForward)
+            if (startDate.GetDaylightSavingTimeAdjustment(newStartDateInput) is not { } daylightSavingTimeAdjustment)
                 return;
 
             StartTime += daylightSavingTimeAdjustment;
@@ -626,7 +625,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private IObservable<Unit> performTimeEntryUpdate(TimeEntryUpdate timeEntryUpdate)
         {
-            return Observable.FromAsync(() => performTimeEntryUpdateImpl(timeEntryUpdate, TimeEntryChangeOrigin.Timer, TimeEntryMode.Normal));
+            return Observable.FromAsync(() => performTimeEntryUpdateImpl(timeEntryUpdate, TimeEntryChangeOrigin.Timer, currentTimeEntryMode));
         }
 
         private Task performTimeEntryUpdateImpl(
@@ -691,7 +690,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 if (updateTimeEntryDto != null)
                 {
                     await interactorFactory.TimeEntries
-                        .Update(updateTimeEntryDto, TimeEntryChangeOrigin.TimeEntryGroupEditor, TimeEntryChangeElement.StopTime)
+                        .Update(updateTimeEntryDto, TimeEntryChangeOrigin.Timer, TimeEntryChangeElement.StopTime, TimeEntryMode.Running)
                         .Execute();
                 }
             }

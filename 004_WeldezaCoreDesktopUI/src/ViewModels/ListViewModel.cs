@@ -126,12 +126,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                         .InvokeCommand(OpenEditTimeEntryDialogCommand)
                         .DisposeWith(disposables);
 
-                    analyticsService.Track(new ScreenVisitedEvent(AppScreen.List));
+                    analyticsService.Track(new ScreenVisitedEvent(AppScreen.TimeEntryList));
 
                     // These commands and the hint observable are recreated on every activation,
                     // and they are plain properties that do not raise change notifications. A view
                     // must therefore read them after activation.
-                    SkipTimeEntryListHint = ReactiveCommand.CreateFromTask(() => onboardingService.BasicOnboarding.SkipStep(OnboardingElement.ListView));
+                    SkipTimeEntryListHint = ReactiveCommand.CreateFromTask(() => onboardingService.BasicOnboarding.SkipStep(OnboardingElement.ListViewEntry));
                     DismissBasicOnboarding = ReactiveCommand.CreateFromTask(() => onboardingService.BasicOnboarding.DismissFlow());
 
                     ShowTimeEntryListHint = onboardingService.BasicOnboarding.ShowListViewHint.ObserveOn(schedulerProvider.MainScheduler);

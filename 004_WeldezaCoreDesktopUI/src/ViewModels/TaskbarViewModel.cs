@@ -16,6 +16,7 @@ using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.EqualityComparers;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
@@ -183,7 +184,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private Dictionary<TimeEntry, IOrderedEnumerable<TimeEntry>> groupTimeEntries(IEnumerable<TimeEntry> timeEntries)
             => timeEntries
-            .GroupBy(te => te, EqualityComparers.TimeEntryWithoutTimeComponentsEqualityComparer.Instance)
+            .GroupBy(te => te, TimeEntryWithoutTimeComponentsEqualityComparer.Instance)
             .ToDictionary(
                 g => g.Key,
                 g => g.OrderByDescending(te => te.Start)

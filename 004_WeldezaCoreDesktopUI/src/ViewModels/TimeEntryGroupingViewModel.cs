@@ -24,6 +24,7 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DesktopShortcuts;
+using Weldeza.Shared.Models.EqualityComparers;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
 using Weldeza.Shared.Models.Settings;
@@ -72,6 +73,129 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         public SplitTimeEntryRestrictionDialogInteraction SplitTimeEntryRestrictionDialog { get; }
 
         public ViewModelInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput> OpenSplitDialog { get; }
+
+        public TimeEntryGroupingViewModel(
+            RootViewModel rootViewModel,
+            IInteractorFactory interactorFactory,
+            ISchedulerProvider schedulerProvider,
+            ITimeService timeService,
+            IDesktopShortcutsService desktopShortcutsService,
+            ITimeEntrySuggestionsService timeEntrySuggestionsService,
+            ViewModelActivator parentActivator)
+        {
+            this.rootViewModel = rootViewModel;
+            this.interactorFactory = interactorFactory;
+            this.schedulerProvider = schedulerProvider;
+            this.timeService = timeService;
+            this.desktopShortcutsService = desktopShortcutsService;
+
+            editTimeEntry = new Subject<EditTimeEntryDialogViewModelInput>();
+            timeEntriesLatest = new BehaviorSubject<IList<IGroupViewModel>>(new List<IGroupViewModel>());
+            groupStates = new BehaviorSubject<HashSet<IGroupViewModel>>(new HashSet<IGroupViewModel>());
+            runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
+
+            EditTimeEntry = editTimeEntry.AsObservable();
+            TimeEntries = timeEntriesLatest.AsObservable();
+            FocusedItem = new BehaviorRelay<IGroupViewModel>(null);
+            DeleteTimeEntryDialog = new DeleteTimeEntryDialogInteraction();
+            FavoriteMissingDescriptionAndProjectDialog = new FavoriteMissingDescriptionAndProjectDialogInteraction();
+            FavoriteAlreadyExistsDialog = new FavoriteAlreadyExistsDialogInteraction();
+            SplitTimeEntryRestrictionDialog = new SplitTimeEntryRestrictionDialogInteraction();
+            OpenSplitDialog = rootViewModel.CreateInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>();
+
+            summaryTotalViewModel = rootViewModel.Load<SummaryTotalViewModel>();
+            callToActionViewModel = rootViewModel.Load<CallToActionViewModel>();
+            alertBannerViewModel = rootViewModel.Load<AlertBannerViewModel>();
+            goalsViewModel = rootViewModel.Load<GoalsViewModel>();
+
+            var collapseExpand = new RelayCommand<IGroupViewModel>(group =>
+                groupStates.OnNext(getExpandedGroups(timeEntriesLatest.Value, (group, !group.IsExpanded))));
+            var collapseExpandAll = new RelayCommand<bool>(isExpanded =>
+                groupStates.OnNext(collapseExpandAllDays(timeEntriesLatest.Value, isExpanded)));
+            var expand = new RelayCommand<IGroupViewModel>(group =>
+                groupStates.OnNext(getExpandedGroups(timeEntriesLatest.Value, (group, true))));
+            // Left on an entry collapses its own group when it is an open group, otherwise the
+            // group or day that holds it, and moves the focus there.
+            var collapseCurrentOrParentGroup = new RelayCommand<TimeEntryByPropertiesGroupViewModel>(item =>
+            {
+                var group = item.IsExpanded && item.TimeEntriesCount > 1
+                    ? item
+                    : findNearestParentGroup(item, timeEntriesLatest.Value);
+                if (group == null) return;
+                groupStates.OnNext(getExpandedGroups(timeEntriesLatest.Value, (group, false)));
+                FocusedItem.Accept(group);
+            });
+
+            timeEntryByDateGroupCommands = new TimeEntryByDateGroupCommands(collapseExpand, collapseExpandAll);
+            timeEntryByPropertiesGroupCommands = new TimeEntryByPropertiesGroupCommands(
+                collapseExpand,
+                new RelayCommand<TimeEntryByPropertiesGroupViewModel>(continueTimeEntry),
+                collapseExpandAll,
+                createRemoveTimeEntryCommand(false),
+                createRemoveTimeEntryCommand(true),
+                ReactiveCommand.CreateFromTask<TimeEntryByPropertiesGroupViewModel>(pinAsFavorite),
+                ReactiveCommand.CreateFromTask<TimeEntryByPropertiesGroupViewModel>(splitTimeEntry),
+                new RelayCommand<TimeEntryByPropertiesGroupViewModel>(createDesktopShortcut),
+                new RelayCommand<TimeEntryByPropertiesGroupViewModel>(addAsAutoTrackerRule),
+                expand,
+                collapseCurrentOrParentGroup,
+                new RelayCommand<TimeEntryByPropertiesGroupViewModel>(suggestion => processTimeEntrySuggestionResult(suggestion, true)),
+                new RelayCommand<TimeEntryByPropertiesGroupViewModel>(suggestion => processTimeEntrySuggestionResult(suggestion, false)),
+                new RelayCommand<EditTimeEntryDialogViewModelInput>(editTimeEntry.OnNext));
+
+            // The list is shown while the list screen is.
+            parentActivator.Activated.Subscribe(_ => Activator.Activate());
+            parentActivator.Deactivated.Subscribe(_ => Activator.Deactivate());
+
+            this.WhenActivated(disposable =>
+            {
+                var allTimeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                    .Select(splitIntoRunningAndNonRunningEntries);
+
+                allTimeEntries
+                    .Select(entries => entries.Running)
+                    .Subscribe(runningTimeEntry.OnNext)
+                    .DisposeWith(disposable);
+
+                var preferences = interactorFactory.Preferences.ObserveChanges().Execute();
+
+                // The running entry is shown by the timer, so the list holds the stopped entries
+                // and the suggestions.
+                allTimeEntries
+                    .CombineLatest(
+                        timeEntrySuggestionsService.TimeEntrySuggestions.StartWith(Enumerable.Empty<TimeEntrySuggestion>()),
+                        (entries, suggestions) => mergeWithSuggestions(entries.NonRunning, suggestions))
+                    .CombineLatest(
+                        groupStates,
+                        preferences,
+                        interactorFactory.Workspaces.ObserveWorkspacesWithFeature(Feature.Favorites).Execute(),
+                        interactorFactory.Workspaces.ObserveWorkspacesWithFeature(Feature.SplitTimeEntry).Execute(),
+                        (entries, states, p, withFavorites, withSplit) => convertToGroupedTimeEntryList(
+                            entries,
+                            states,
+                            timeEntryByDateGroupCommands,
+                            timeEntryByPropertiesGroupCommands,
+                            p,
+                            timeService.CurrentDateTime,
+                            withFavorites,
+                            withSplit,
+                            p.TimeEntryDisplayMode,
+                            summaryTotalViewModel,
+                            callToActionViewModel,
+                            alertBannerViewModel,
+                            goalsViewModel))
+                    .ObserveOn(schedulerProvider.MainScheduler)
+                    .Subscribe(list =>
+                    {
+                        focusGroupItem(list, FocusedItem.Value);
+                        timeEntriesLatest.OnNext(list);
+                    })
+                    .DisposeWith(disposable);
+
+                addRunningEntryDurationToDailyTotal(() => runningTimeEntry.Value, timeService, timeEntriesLatest)
+                    .DisposeWith(disposable);
+            });
+        }
 
         private TimeEntriesCollection splitIntoRunningAndNonRunningEntries(IEnumerable<TimeEntry> allEntries)
         {
@@ -353,7 +477,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             => !(groupStates.TryGetValue(uiGroup, out var storedState) && storedState.IsExpanded == false);
 
         private static IEnumerable<IGrouping<TimeEntry, TimeEntry>> groupByTimeEntryProperties(IEnumerable<TimeEntry> timeEntries)
-            => timeEntries.GroupBy(te => te, EqualityComparers.TimeEntryWithoutTimeComponentsEqualityComparer.Instance);
+            => timeEntries.GroupBy(te => te, TimeEntryWithoutTimeComponentsEqualityComparer.Instance);
 
         private static HashSet<IGroupViewModel> getExpandedGroups(IEnumerable<IGroupViewModel> timeEntries,
             (IGroupViewModel item, bool isExpanded) changedGroup)

@@ -259,7 +259,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             => startAsync(startOrigin)
                 .ToObservable()
                 .SelectUnit()
-                .Do(() => focusOnProperty.OnNext(FocusedProperty.Description));
+                .Do(_ => focusOnProperty.OnNext(FocusedProperty.Description));
 
         /// <summary>
         /// The current isRunning value decides between stop and start; in Mini mode a start is

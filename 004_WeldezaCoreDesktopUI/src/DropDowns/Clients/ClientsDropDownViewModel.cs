@@ -103,7 +103,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             // focus and bound item state.
             var loadResults = Observable.CombineLatest(
                     SearchTerm,
-                    WorkspaceId.WhereNotNull(),
+                    WorkspaceId.WhereHasValue(),
                     createClientsListUpdateInfo)
                 .DistinctUntilChanged()
                 .SelectMany(updateInfo => Observable
@@ -135,7 +135,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Subscribe(focusNextItem);
 
             WorkspaceId
-                .WhereNotNull()
+                .WhereHasValue()
                 .SelectMany(canWorkspaceCreateClients)
                 .Subscribe(isClientCreationAllowed.OnNext);
 

@@ -488,7 +488,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
         /// </summary>
         private void focusItemOrDefault(int? index, IImmutableList<IGroupViewModel> items)
         {
-            focusedIndex.OnNext(index ?? items.FocusNextItemIfPossible(startIndex: null, DropDownKeyboardOperation.Down));
+            focusedIndex.OnNext(index ?? items.FocusNextItemIfPossible(currentIndex: null, DropDownKeyboardOperation.Down));
         }
 
         /// <summary>
@@ -501,8 +501,8 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
                 return null;
 
             return projectAndTaskIds.TaskId.HasValue
-                ? results.IndexOf(item => item is TaskItemViewModel && ((TaskItemViewModel)item).Id == projectAndTaskIds.TaskId)
-                : results.IndexOf(item => item is ProjectItemViewModel && ((ProjectItemViewModel)item).Id == projectAndTaskIds.ProjectId);
+                ? results.FindIndex(item => item is TaskItemViewModel && ((TaskItemViewModel)item).Id == projectAndTaskIds.TaskId)
+                : results.FindIndex(item => item is ProjectItemViewModel && ((ProjectItemViewModel)item).Id == projectAndTaskIds.ProjectId);
         }
 
         private async Task<string> openProjects()

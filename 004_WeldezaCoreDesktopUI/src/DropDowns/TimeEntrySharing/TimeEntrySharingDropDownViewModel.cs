@@ -198,7 +198,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing
                 .DisposeWith(disposable);
 
             KeyPressed.Where(op => op == DropDownKeyboardOperation.Close)
-                .SubscribeWithRelay(IsDropDownOpen, false)
+                .SelectValue(false).SubscribeWithRelay(IsDropDownOpen)
                 .DisposeWith(disposable);
 
             // Clears the change flag on each transition to open, so ClosedAfterMadeChanges only
@@ -405,7 +405,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing
 
             foreach (var (userOrGroup, index) in items.Indexed())
             {
-                IDropDownItemViewModel viewModel = userOrGroup.Match(
+                IDropDownItemViewModel viewModel = userOrGroup.Match<IDropDownItemViewModel>(
                     user => new TimeEntrySharingUserDropdownItemViewModel(user, index, isChecked: isUserSelectedAsInvitee(user), selectItem),
                     group => new TimeEntrySharingUserGroupDropdownItemViewModel(group, index, isChecked: selectionManager.IsGroupSelected(group.Id), selectItem)
                 );

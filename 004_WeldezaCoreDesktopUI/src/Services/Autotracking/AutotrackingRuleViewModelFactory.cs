@@ -89,7 +89,7 @@ namespace Weldeza.Core.Desktop.UI.Services.Autotracking
         /// </summary>
         private AutotrackingRule createRule(AutotrackingRuleType rule) => rule switch
         {
-            AutotrackingRuleType.AtSpecificTime => new AtSpecificTimeRule(nextId, TimeSpan.FromHours(8), WeekDaysCollection.Default),
+            AutotrackingRuleType.AtSpecificTime => new AtSpecificTimeRule(nextId, TimeSpan.FromHours(8), WeekDaysCollection.Default, null),
             AutotrackingRuleType.AppTitleKeyword => new AppTitleKeywordRule(nextId, "", AutotrackingKeywordMode.Contains),
             _ => throw new InvalidOperationException("Invalid rule type"),
         };

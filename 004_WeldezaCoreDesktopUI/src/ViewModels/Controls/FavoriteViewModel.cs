@@ -132,7 +132,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
             // Starts a running entry at the current time, copying the favourite's fields.
             await interactorFactory.TimeEntries.Create(
                 CreateTimeEntryDto.From(description: favorite.Description,
-                    startTime: timeService.CurrentDateTime,
+                    start: timeService.CurrentDateTime,
                     workspaceId: favorite.WorkspaceId,
                     projectId: favorite.ProjectId,
                     taskId: favorite.TaskId,

@@ -116,7 +116,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
             UpdateFromProjectAndTask(project, task);
         }
 
-        public void UpdateFromProjectAndTask(Project project, Task task)
+        public void UpdateFromProjectAndTask(Project project, Weldeza.Shared.Models.Task task)
         {
             // Always builds an update, even when both arguments are null, so clearing still resets
             // the visuals.

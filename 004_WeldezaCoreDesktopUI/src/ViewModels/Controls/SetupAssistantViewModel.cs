@@ -199,7 +199,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
 
             interactorFactory
                 .Workspaces
-                .ObserveChanges(includeAllWorkspacesPseudoWorkspace: true)
+                .ObserveChanges()
                 .Execute()
                 .Subscribe(workspacesSubject)
                 .DisposeWith(disposable);

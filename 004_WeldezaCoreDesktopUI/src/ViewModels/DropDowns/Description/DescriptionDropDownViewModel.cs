@@ -82,7 +82,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
                 .WhereLatestFrom(IsDropDownOpen, CommonFunctions.IsFalse)
                 .Subscribe(_ => isDropDownOpen.OnNext(true));
 
-            interactorFactory.Workspaces.ObserveChanges(includeInitial: true).Execute()
+            interactorFactory.Workspaces.ObserveChanges().Execute()
                 .Select(workspaces => workspaces.Count > 1)
                 .ToPropertyEx(this, x => x.HasMultipleWorkspaces);
 
@@ -241,7 +241,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
         /// </summary>
         private void toggleProjectExpansion(long projectId)
         {
-            var projectIndex = results.Value.IndexOf(item => item is SuggestionsModeProjectViewModel p && p.Id == projectId);
+            var projectIndex = results.Value.FindIndex(item => item is SuggestionsModeProjectViewModel p && p.Id == projectId);
             focusedIndex.OnNext(projectIndex);
             // Publishing the set returned by Toggle triggers the rebuild through the CombineLatest
             // in onActivated.

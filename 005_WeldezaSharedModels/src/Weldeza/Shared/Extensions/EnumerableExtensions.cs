@@ -9,6 +9,12 @@ namespace Weldeza.Shared.Extensions
         public static bool None<T>(this IEnumerable<T> items) => !items.Any();
 
         /// <summary>
+        /// Pairs the items of both sequences that have the same key.
+        /// </summary>
+        public static IEnumerable<TResult> Join<T, TKey, TResult>(this IEnumerable<T> items, IEnumerable<T> other, Func<T, TKey> key, Func<T, T, TResult> resultSelector)
+            => items.Join(other, key, key, resultSelector);
+
+        /// <summary>
         /// Pairs each item with its position, starting at 0.
         /// </summary>
         public static IEnumerable<(T Item, int Index)> Indexed<T>(this IEnumerable<T> items)
@@ -19,15 +25,6 @@ namespace Weldeza.Shared.Extensions
         /// </summary>
         public static System.Collections.Immutable.ImmutableList<T> ToNullIfEmpty<T>(this System.Collections.Immutable.ImmutableList<T> items)
             => items.IsEmpty ? null : items;
-
-        /// <summary>
-        /// Disposes the value only if it was ever created.
-        /// </summary>
-        public static void DisposeIfCreated<T>(this Lazy<T> lazy) where T : IDisposable
-        {
-            if (lazy.IsValueCreated)
-                lazy.Value?.Dispose();
-        }
 
         public static bool None<T>(this IEnumerable<T> items, Func<T, bool> predicate) => !items.Any(predicate);
 
