@@ -97,6 +97,12 @@ namespace Weldeza.Core.Extensions
         /// Turns a cold sequence hot: it is shared and keeps its latest value for late
         /// subscribers.
         /// </summary>
+        /// <summary>
+        /// A stream that holds the value and gives it to every subscriber.
+        /// </summary>
+        public static IObservable<T> EmitAsHotObservable<T>(this T value)
+            => new System.Reactive.Subjects.BehaviorSubject<T>(value);
+
         public static IObservable<T> EmitAsHotObservable<T>(this IObservable<T> source)
         {
             var replayed = source.Replay(1);

@@ -1231,7 +1231,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private void conditionallyConfigureSetupAssistant(ISetupAssistantService setupAssistantService, CompositeDisposable disposeBag)
         {
             setupAssistantService
-                .CurrentUserHasSeenWelcome
+                .IsSetupAssistantActive
                 .Subscribe(updateSetupAssistantViewModel)
                 .DisposeWith(disposeBag);
         }

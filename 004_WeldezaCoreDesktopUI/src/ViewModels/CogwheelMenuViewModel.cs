@@ -563,26 +563,27 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // is now rounded down, e.g. 09:41:37 becomes 09:41:00.
             return new TimeEntry(
                 id: long.MinValue,
-                type: long.MinValue,
+                serverId: null,
                 at: timeService.CurrentDateTime,
                 description: lastTimeEntry.Description,
                 start: timeService.CurrentDateTime.RoundDownToMinute(),
                 duration: 0,
                 isBillable: lastTimeEntry.IsBillable,
-                wid: lastTimeEntry.WorkspaceId,
+                workspaceId: lastTimeEntry.WorkspaceId,
                 workspace: lastTimeEntry.Workspace,
-                pid: lastTimeEntry.ProjectId,
+                projectId: lastTimeEntry.ProjectId,
                 project: lastTimeEntry.Project,
-                tid: lastTimeEntry.TaskId,
+                taskId: lastTimeEntry.TaskId,
                 task: lastTimeEntry.Task,
-                uid: long.MinValue,
-                tagIds: lastTimeEntry.TagsIds,
+                userServerId: long.MinValue,
+                tagsIds: lastTimeEntry.TagsIds,
                 tags: lastTimeEntry.Tags,
-                userIds: Array.Empty<UserAccount>(),
+                invitees: Array.Empty<UserAccount>(),
+                isInaccessible: false,
                 isDeleted: false,
-                isPutToDoing: false,
-                rawPomodoroDuration: default,
-                syncStatus: SyncStatus.InSync);
+                serverDeletedAt: null,
+                syncStatus: SyncStatus.InSync,
+                lastSyncErrorMessage: null);
         }
 
         private void saveAppsMenuHasBeenVisitedSetting() => localSettings.AppsMenuHasBeenVisited.Save(true);

@@ -123,10 +123,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (duration < 0)
             {
                 analyticsService.Track(new IdleDetectionFailedEvent(
-                    duration: duration,
-                    idleSince: IdleSince,
-                    idleTime: IdleTime,
-                    runningEntryStart: RunningEntry.Start));
+                    Duration: duration,
+                    IdleSince: IdleSince,
+                    IdleTime: IdleTime,
+                    RunningEntryStart: RunningEntry.Start));
                 return;
             }
 
@@ -139,9 +139,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             await interactorFactory.TimeEntries
                 .Update(
                     timeEntryUpdate,
-                    changeOrigin: TimeEntryChangeOrigin.IdleNotification,
-                    trackablePropertyType: TimeEntryChangeElement.Duration,
-                    timeEntryMode: TimeEntryMode.Running, saveSelectedTimeEntry: true
+                    origin: TimeEntryChangeOrigin.IdleNotification,
+                    element: TimeEntryChangeElement.Duration,
+                    mode: TimeEntryMode.Running, forceSync: true
                 ).Execute();
         }
 

@@ -21,8 +21,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             DismissCalendarOnboarding = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.CalendarOnboarding.DismissFlow());
             // The hint is visible exactly while the calendar flow's current step is the tab hint.
             // Skipping or dismissing moves the step and hides it.
-            ShowCalendarViewTabHint = onboardingService.CalendarOnboarding.CurrentOnboardingStep
-                .Select(step => step == OnboardingElement.CalendarViewTab)
+            ShowCalendarViewTabHint = onboardingService.CalendarOnboarding.ShowCalendarTabHint
                 .ObserveOn(schedulerProvider.MainScheduler);
         }
 
@@ -32,8 +31,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             DismissPomodoroOnboarding = ReactiveUI.ReactiveCommand.CreateFromTask(() => onboardingService.PomodoroOnboarding.DismissFlow());
             // The hint follows the same rule as the calendar hint, using the focus-timer
             // onboarding flow.
-            ShowPomodoroViewTabHint = onboardingService.PomodoroOnboarding.CurrentOnboardingStep
-                .Select(step => step == OnboardingElement.PomodoroViewTab)
+            ShowPomodoroViewTabHint = onboardingService.PomodoroOnboarding.ShowPomodoroViewTabHint
                 .ObserveOn(schedulerProvider.MainScheduler);
         }
 

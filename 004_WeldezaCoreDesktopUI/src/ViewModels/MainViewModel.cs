@@ -185,7 +185,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             {
                 preferences
                     .Select(preferences => preferences.RecordTimeline)
-                    .Subscribe(timelineRecordingService.Enable)
+                    .Subscribe(timelineRecordingService.SwitchRecording)
                     .DisposedBy(disposable);
 
                 // If the focus timer is turned off while its tab is open, the selection falls back
@@ -203,18 +203,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                    .Subscribe(updateRegistry)
                    .DisposedBy(disposable);
 
-                // isPomodoroRunning is a BehaviorSubject, so the timer service gets the current
-                // value, false at first, as soon as the view activates.
-                isPomodoroRunning
-                    .Subscribe(pomodoroTimerService.SetEnabled)
+                // The pomodoro state decides whether starting an entry needs confirmation.
+                pomodoroTimerService.IsRunning
+                    .Subscribe(isPomodoroRunning.OnNext)
                     .DisposedBy(disposable);
-
-                preferences
-                    .Select(p => p.AutotrackingEnabled)
-                    .Subscribe(autotrackingService.SetEnabled)
-                    .DisposedBy(disposable);
-
-                analyticsService.InitializeProperties(interactorFactory, schedulerProvider);
 
                 // Each shortcut change re-registers all three hotkeys, because registerHotKeys
                 // clears every registration first. The async lambda makes this fire-and-forget, so

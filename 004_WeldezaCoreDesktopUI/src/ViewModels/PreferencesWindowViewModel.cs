@@ -761,13 +761,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private async Task signoutAndNavigateToSignin(bool forceSignout = false)
         {
-            await interactorFactory.User.Logout(source: Weldeza.Core.Analytics.LogoutSource.Preferences, forceSignout: forceSignout).Execute();
+            await interactorFactory.User.Logout(source: Weldeza.Core.Analytics.LogoutSource.Preferences, forceLogout: forceSignout).Execute();
             rootViewModel.Navigate<LoginViewModel>();
         }
 
         private async Task openExternalAccountSettings()
         {
-            var link = await interactorFactory.Misc.GetAuthenticatedAccountLink().Execute();
+            var link = await interactorFactory.Misc.GetAuthenticatedAccountLink(ExternalLinkElement.PreferencesAccount).Execute();
             Browser.OpenUrl(link);
         }
 
@@ -1250,7 +1250,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// empty. Uri.CheckHostName accepts DNS names and IPv4/IPv6 literals.
         /// </summary>
         private static bool isProxyHostValid(string proxyHost, ProxyMethod proxyMethod)
-            => proxyMethod != ProxyMethod.ManualProxy || Uri.CheckHostName(proxyHost) != UriHostNameType.Unknown;
+            => proxyMethod != ProxyMethod.CustomProxy || Uri.CheckHostName(proxyHost) != UriHostNameType.Unknown;
 
         /// <summary>
         /// A time is checked only while reminders are on. An empty string is always accepted.
@@ -1360,7 +1360,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             public string Text
                 => UiMode switch
                 {
-                    UiMode.Windows    => Resources.WindowsMode,
+                    UiMode.Default    => Resources.WindowsMode,
                     UiMode.Light      => Resources.Light,
                     UiMode.Dark       => Resources.Dark,
                     _                 => Resources.WindowsMode
@@ -1389,7 +1389,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             public string Text
                 => StartShortcutMode switch
                 {
-                    StartShortcutMode.NewEntry => Resources.StopRunningTimerAndStartNewOne,
+                    StartShortcutMode.StopRunningTimerAndStartNewOne => Resources.StopRunningTimerAndStartNewOne,
                     _ => Resources.DoNothing
                 };
         }
@@ -1402,9 +1402,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             public string Text
                 => Interval switch
                 {
-                    ActivityTimelineGroupingInterval.Interval15Min => $"15 {Resources.Minutes}",
-                    ActivityTimelineGroupingInterval.Interval30Min => $"30 {Resources.Minutes}",
-                    ActivityTimelineGroupingInterval.Interval60Min => $"60 {Resources.Minutes}",
+                    ActivityTimelineGroupingInterval.FifteenMinutes => $"15 {Resources.Minutes}",
+                    ActivityTimelineGroupingInterval.ThirtyMinutes => $"30 {Resources.Minutes}",
+                    ActivityTimelineGroupingInterval.SixtyMinutes => $"60 {Resources.Minutes}",
                     _ => throw new NotSupportedException($"Unknown activity timeline interval: {Interval}")
                 };
         }

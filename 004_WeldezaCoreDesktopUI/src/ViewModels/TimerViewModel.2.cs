@@ -132,9 +132,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // A mini timer wraps its buttons while an entry runs; the normal timer shares the
             // position the view reports with every other normal timer.
-            ButtonsPositionRelay = Mode == VisualMode.Mini ? isRunning
+            ButtonsPositionRelay = Mode == VisualMode.Mini ? new BehaviorRelay<ButtonsPosition>(ButtonsPosition.SameLine, isRunning
                 .Select(running => running ? ButtonsPosition.Wrapped : ButtonsPosition.SameLine)
-                .AsDriver(ButtonsPosition.SameLine, schedulerProvider)
+                .AsDriver(ButtonsPosition.SameLine, schedulerProvider))
                 : buttonsPosition;
 
             SkipRunningPomodoroSession = ReactiveCommand.CreateFromTask(pomodoroTimerService.SkipRunningSession);
@@ -264,25 +264,27 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             return new TimeEntry(
                 id: long.MinValue,
-                serverAssignedId: long.MinValue,
+                serverId: null,
                 at: timeService.CurrentDateTime,
                 description: string.Empty,
                 start: timeService.CurrentDateTime.RoundDownToMinute().AddMinutes(-30),
                 duration: (long)TimeSpan.FromMinutes(30).TotalSeconds,
-                needsServerTriggeredSync: false,
+                isBillable: false,
                 workspaceId: defaultWorkspaceId,
                 workspace: null,
                 projectId: defaultProject?.Id,
                 project: defaultProject,
                 taskId: defaultTask?.Id,
                 task: defaultTask,
-                userId: long.MinValue,
-                tagIds: ImmutableList<long>.Empty,
+                userServerId: long.MinValue,
+                tagsIds: ImmutableList<long>.Empty,
                 tags: ImmutableList<Tag>.Empty,
+                invitees: Array.Empty<UserAccount>(),
+                isInaccessible: false,
+                isDeleted: false,
+                serverDeletedAt: null,
                 syncStatus: SyncStatus.InSync,
-                isBillable: false,
-                userAccounts: Array.Empty<UserAccount>()
-            );
+                lastSyncErrorMessage: null);
         }
 
         /// <summary>
