@@ -13,7 +13,7 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
     /// Positions an external calendar event in the day view; VerticalOffset and Height are in the
     /// same units as OneHourHeight per hour.
     /// </summary>
-    public class ExternalCalendarEventBlockViewModel
+    public class ExternalCalendarEventBlockViewModel : ReactiveObject
     {
         private readonly ITimeService timeService;
 

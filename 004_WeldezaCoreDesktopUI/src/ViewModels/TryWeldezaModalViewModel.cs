@@ -64,7 +64,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // Counted once per instance, at construction, whether or not the dialog is ever
             // displayed.
-            analyticsService.Track(new Weldeza20NudgeShownEvent(platform: "windows"));
+            analyticsService.Track(new Weldeza20NudgeShownEvent(Platform: "windows"));
         }
 
         private void goToSlideTwo()
@@ -76,7 +76,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (detailsViewTracked) return;
             detailsViewTracked = true;
 
-            analyticsService.Track(new Weldeza20NudgeDetailsViewedEvent(platform: "windows"));
+            analyticsService.Track(new Weldeza20NudgeDetailsViewedEvent(Platform: "windows"));
         }
 
         private void goToSlideOne() => CurrentSlide = HookSlide;
@@ -85,7 +85,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // Tracked before emitting, so the click is recorded even if opening the URL then
             // throws.
-            analyticsService.Track(new Weldeza20NudgeLinkOpenedEvent(link, platform: "windows"));
+            analyticsService.Track(new Weldeza20NudgeLinkOpenedEvent(link, Platform: "windows"));
             openUrl.OnNext(url);
         }
 
@@ -93,6 +93,6 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// Records the slide the user was on when closing; the dialog is not closed here.
         /// </summary>
         private void dismiss() =>
-            analyticsService.Track(new Weldeza20NudgeDismissedEvent(CurrentSlide, platform: "windows"));
+            analyticsService.Track(new Weldeza20NudgeDismissedEvent(CurrentSlide, Platform: "windows"));
     }
 }

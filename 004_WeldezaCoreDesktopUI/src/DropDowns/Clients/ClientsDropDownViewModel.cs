@@ -108,7 +108,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .DistinctUntilChanged()
                 .SelectMany(updateInfo => Observable
                     .FromAsync(() => updateClientsList(updateInfo), schedulerProvider.MainScheduler))
-                .PartiallyReplay(scheduler: schedulerProvider.MainScheduler);
+                .Replay(1, schedulerProvider.MainScheduler);
 
             // With no focused item, any arrow key is treated as Down from the last index, so the
             // wrap-around lands on index 0. CombineLatest also re-emits on every change of
