@@ -17,11 +17,9 @@ using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Logging;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Services;
-using Weldeza.Storage.EntityFramework.Entities;
 using Weldeza.Storage.EntityFramework.Entities.Autotracking;
 using Weldeza.Storage.EntityFramework.Entities.Calendar;
 using Weldeza.Storage.EntityFramework.Entities.TimeEntrySuggestions;
-using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
 using Weldeza.Storage.EntityFramework.Extensions;
 using Weldeza.Storage.EntityFramework.Queries;
 using Weldeza.Storage.EntityFramework.Utilities;
@@ -29,6 +27,8 @@ using Weldeza.Storage.Queries;
 
 namespace Weldeza.Storage.EntityFramework
 {
+    using Weldeza.Storage.EntityFramework.Entities;
+    using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
     public sealed class WeldezaDatabase : DbContext
     {
         public delegate WeldezaDatabase DbContextCreator();

@@ -12,7 +12,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
     /// ServerId is indexed but not unique, and it stays null until the client is first synced.
     /// </summary>
     [Index(nameof(ServerId))]
-    internal class Client : IServerEntity, IUniqueNameEntity, ISyncable<INetworkingClient>
+    internal class Client : IWorkspaceRelatedEntity, IDatabaseSyncable, ISyncPushable, IUniqueNameEntity, ISyncable<INetworkingClient>
     {
         public Client() { }
 

@@ -15,7 +15,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
     /// server have a null ServerId.
     /// </summary>
     [Index(nameof(ServerId), IsUnique = true)]
-    internal class Workspace : IServerEntity, IDatabaseSyncable, ISyncable<INetworkingWorkspace>
+    internal class Workspace : IServerEntity, IDatabaseSyncable, ISyncPushable, ISyncable<INetworkingWorkspace>
     {
         public string Name { get; set; } = null;
 

@@ -6,10 +6,10 @@ using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models;
-using Weldeza.Storage.EntityFramework.Entities;
 
 namespace Weldeza.Storage.EntityFramework.Extensions
 {
+    using Weldeza.Storage.EntityFramework.Entities;
     internal static class DbSetExtensions
     {
         /// <summary>

@@ -6,9 +6,10 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Weldeza.Storage.EntityFramework.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(WeldezaDatabase))]
-    [Migration("20240807062228_AddGoalsSupport")]
     public partial class AddGoalsSupport : Migration
     {
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+        }
     }
 }

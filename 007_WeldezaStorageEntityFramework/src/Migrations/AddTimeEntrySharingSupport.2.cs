@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Weldeza.Storage.EntityFramework.Migrations
 {
-    [DbContext(typeof(WeldezaDatabase))]
-    [Migration("20240607103119_AddTimeEntrySharingSupport")]
     public partial class AddTimeEntrySharingSupport : Migration
     {
         /// <summary>

@@ -7,12 +7,13 @@ using Weldeza.Storage.EntityFramework;
 
 namespace Weldeza.Storage.EntityFramework.Migrations
 {
-    [DbContext(typeof(WeldezaDatabase))]
-    [Migration("20240607103119_AddTimeEntrySharingSupport")]
     public partial class AddTimeEntrySharingSupport : Migration
     {
-        /// <inheritdoc />
-        protected override void Up(MigrationBuilder migrationBuilder)
+        /// <summary>
+        /// The invitee link tables of time entries and of shared invitations, both pointing at
+        /// UserAccounts.
+        /// </summary>
+        private static void createInviteesTables(MigrationBuilder migrationBuilder)
         {
             // Link table for a many-to-many between shared invitations and workspace users. Both
             // referenced tables must already exist when this runs.

@@ -9,5 +9,8 @@ namespace Weldeza.Storage.EntityFramework.Migrations
     [Migration("20210405060020_InitialMigration")]
     public partial class InitialMigration : Migration
     {
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+        }
     }
 }

@@ -47,6 +47,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
     internal sealed class DatabaseQueryFactory
         : IDatabaseQueryFactory,
             ISyncDatabaseQueryFactory,
+            IEntitiesDatabaseQueryFactory,
             IWorkspacesDatabaseQueryFactory,
             IUserDatabaseQueryFactory,
             IClientsDatabaseQueryFactory,
@@ -132,10 +133,6 @@ namespace Weldeza.Storage.EntityFramework.Queries
         public IUserDatabaseQueryFactory User
             => this;
 
-        /// <summary>
-        /// Entities returns this as IEntitiesDatabaseQueryFactory, which is not in the base list.
-        /// It compiles only because one of the listed interfaces brings it in.
-        /// </summary>
         public IEntitiesDatabaseQueryFactory Entities
             => this;
 

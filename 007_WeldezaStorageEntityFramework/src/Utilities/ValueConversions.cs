@@ -85,7 +85,7 @@ namespace Weldeza.Storage.EntityFramework.Utilities
             new ValueConverter<TimeOfDayPeriod, string>(timeOfDayPeriod => timeOfDayPeriod.ToString(), value => TimeOfDayPeriod.Parse(value, true));
 
         public static readonly ValueConverter<WeekDaysCollection, string> WeekDaysCollectionToString =
-            new ValueConverter<WeekDaysCollection, string>(weekDaysCollection => weekDaysCollection.ToString(), value => WeekDaysCollection.Parse(value, true));
+            new ValueConverter<WeekDaysCollection, string>(weekDaysCollection => weekDaysCollection.ToString(), value => WeekDaysCollection.Parse(value));
 
         /// <summary>
         /// Applies a converter to every property whose CLR type exactly matches a dictionary key,

@@ -4,13 +4,13 @@ using Weldeza.Storage.Exceptions;
 using Weldeza.Shared.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared.Models;
-using Weldeza.Storage.EntityFramework.Entities;
 using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
 using Weldeza.Storage.EntityFramework.Extensions;
 using Task = Weldeza.Storage.EntityFramework.Entities.Task;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Sync
 {
+    using Weldeza.Storage.EntityFramework.Entities;
     /// <summary>
     /// Per-sync lookup from server id to local id, keyed per entity type. It lives only as long as
     /// the database context it wraps.
