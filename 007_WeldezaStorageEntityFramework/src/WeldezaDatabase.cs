@@ -195,6 +195,8 @@ namespace Weldeza.Storage.EntityFramework
                     ValueConversions.WorkspacePermissionsToString,
                     new HashSetValueComparer<WorkspacePermission>()
                 );
+            modelBuilder.Entity<Workspace>().Property(w => w.Features)
+                .HasConversion(ValueConversions.WorkspaceFeaturesToString, new HashSetValueComparer<WorkspaceFeatureId>());
 
             // Other
             modelBuilder.Model.GetEntityTypes()

@@ -16,7 +16,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
     /// are intended to be applied to the remote server once the sync process completes.
     /// </summary>
     [Index(nameof(ServerId))]
-    internal class Favorite : IDeletableEntity, IServerEntity, IDatabaseSyncable, ISyncUpdatable, ISyncable<INetworkingFavorite>
+    internal class Favorite : IDeletableEntity, IWorkspaceRelatedEntity, IDatabaseSyncable, ISyncUpdatable, ISyncable<INetworkingFavorite>
     {
         public Favorite() { }
 

@@ -16,7 +16,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
     /// are intended to be applied to the remote server once the sync process completes.
     /// </summary>
     [Index(nameof(ServerId))]
-    internal class Goal : IDeletableEntity, IServerEntity, IDatabaseSyncable, ISyncUpdatable, ISyncable<INetworkingGoal>
+    internal class Goal : IDeletableEntity, IWorkspaceRelatedEntity, IDatabaseSyncable, ISyncUpdatable, ISyncable<INetworkingGoal>
     {
 
         // Local properties

@@ -75,6 +75,8 @@ namespace Weldeza.Storage.EntityFramework.Entities
 
         public HashSet<WorkspacePermission> Permissions { get; set; } = new();
 
+        public HashSet<WorkspaceFeatureId> Features { get; set; } = new();
+
         public void PushFailed(string errorMessage)
         {
             LastSyncErrorMessage = errorMessage;

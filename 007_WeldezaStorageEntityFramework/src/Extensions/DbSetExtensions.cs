@@ -87,6 +87,16 @@ namespace Weldeza.Storage.EntityFramework.Extensions
 
         public static IEnumerable<T> AddTo<T>(
             this IEnumerable<T> collection,
+            List<T> list
+        )
+        {
+            var items = collection.ToList();
+            list.AddRange(items);
+            return items;
+        }
+
+        public static IEnumerable<T> AddTo<T>(
+            this IEnumerable<T> collection,
             DbSet<T> set
         ) where T: class
         {

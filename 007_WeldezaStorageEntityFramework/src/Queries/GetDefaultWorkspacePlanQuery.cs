@@ -26,7 +26,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 // Only TeamWorkspaces decides the plan; any other feature still yields Free.
                 var isTeamPlan = workspaceFeatureIds.Contains(WorkspaceFeatureId.TeamWorkspaces);
 
-                return isTeamPlan ? Plan.Starter : Plan.Free;
+                return isTeamPlan ? Plan.Team : Plan.Free;
             }
         }
     }

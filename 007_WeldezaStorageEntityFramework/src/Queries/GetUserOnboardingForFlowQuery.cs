@@ -25,7 +25,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
             // At most one row may match a user and flow: SingleOrDefault throws on two and returns
             // null when that flow has no progress stored yet.
             return db.UserOnboarding
-                     .Where(uo => uo.UserServerId == userServerId && uo.Flow == (int)flowType)
+                     .Where(uo => uo.UserServerId == userServerId && uo.Flow == flowType)
                      .ProjectToImmutableList<Entities.UserOnboarding, UserOnboarding>()
                      .SingleOrDefault();
         }

@@ -8,6 +8,7 @@ using Weldeza.Storage.EntityFramework.Entities.Autotracking;
 using Weldeza.Storage.EntityFramework.Entities.TimeEntryContext;
 using Tag = Weldeza.Storage.EntityFramework.Entities.Tag;
 using AutotrackingRule = Weldeza.Shared.Models.Autotracking.AutotrackingRule;
+using AutotrackingContext = Weldeza.Storage.EntityFramework.Entities.TimeEntryContext.AutotrackingContext;
 
 namespace Weldeza.Storage.EntityFramework.Queries
 {

@@ -32,7 +32,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
             {
                 using var db = CreateDbContext();
                 var onboardingEntity = db.UserOnboarding
-                    .FirstOrDefault(o => o.UserServerId == onboarding.UserServerId && o.Flow == (int)onboarding.Flow);
+                    .FirstOrDefault(o => o.UserServerId == onboarding.UserServerId && o.Flow == onboarding.Flow);
 
                 if (onboardingEntity == null)
                 {

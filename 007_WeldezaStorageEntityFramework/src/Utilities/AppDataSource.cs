@@ -57,7 +57,7 @@ public class AppDataSource : IAppDataSource
     {
         AppDataKey key = default;
         // Case-insensitive parse; any key that is not an AppDataKey name throws.
-        var parsed = EnumExtensions.TryParse(data.Key, ref key, true);
+        var parsed = EnumExtensions.TryParse(data.Key, out key);
         if (!parsed)
             throw new InvalidOperationException("AppData Source manager accepts only AppDataKey keys.");
 

@@ -78,6 +78,9 @@ namespace Weldeza.Storage.EntityFramework.Utilities
         public static readonly ValueConverter<HashSet<GoalPermission>, string> GoalPermissionsToString =
             new ValueConverter<HashSet<GoalPermission>, string>(permissions => string.Join(",", permissions), value => value.ToPermissions<GoalPermission>());
 
+        public static readonly ValueConverter<HashSet<WorkspaceFeatureId>, string> WorkspaceFeaturesToString =
+            new ValueConverter<HashSet<WorkspaceFeatureId>, string>(features => string.Join(",", features), value => value.ToPermissions<WorkspaceFeatureId>());
+
         public static readonly ValueConverter<HotKey, string> HotKeyToString =
             new ValueConverter<HotKey, string>(hotKey => hotKey.ToString(), value => HotKey.Parse(value, true));
 

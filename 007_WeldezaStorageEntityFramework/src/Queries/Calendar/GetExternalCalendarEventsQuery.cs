@@ -24,7 +24,7 @@ class GetExternalCalendarEventsQuery(DbQueryContext context) : DbQuery<Immutable
                 .Include(e => e.Calendar.Integration)
                 .OrderBy(e => e.StartTime)
                 .ProjectTo<Entities.Calendar.ExternalCalendarEvent, Shared.Models.Calendar.ExternalCalendarEvent>()
-                .ToImmutableList();
+                .ToImmutableList<IExternalCalendarEvent>();
         }
     }
 }

@@ -18,6 +18,6 @@ class GetExternalCalendarIntegrationsQuery(DbQueryContext context) : DbQuery<Imm
         using (var db = CreateDbContext())
             return db.ExternalCalendarIntegrations
                 .ProjectTo<Entities.Calendar.ExternalCalendarIntegration, Shared.Models.Calendar.ExternalCalendarIntegration>()
-                .ToImmutableList();
+                .ToImmutableList<IExternalCalendarIntegration>();
     }
 }

@@ -4,13 +4,13 @@ using System.Reactive;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models;
-using Weldeza.Storage.EntityFramework.Entities;
 using Weldeza.Storage.EntityFramework.Extensions;
 using Weldeza.Storage.EntityFramework.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Sync
 {
+    using Weldeza.Storage.EntityFramework.Entities;
     internal class CleanUpQuery : DbQuery<Unit>
     {
         private const int weeksCount = 8;
@@ -212,7 +212,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
                 .Select(e => e.Id))
                 .AsEnumerable()
                 .Flatten()
-                .MarkForDeletion(db);
+                .MarkForDeletion<TDatabaseEntity>(db);
 
             db.SaveChanges();
         }

@@ -4,13 +4,13 @@ using Weldeza.Storage.Exceptions;
 using Weldeza.Shared.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared.Models;
-using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
 using Weldeza.Storage.EntityFramework.Extensions;
 using Task = Weldeza.Storage.EntityFramework.Entities.Task;
 
 namespace Weldeza.Storage.EntityFramework.Queries.Sync
 {
     using Weldeza.Storage.EntityFramework.Entities;
+    using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
     /// <summary>
     /// Per-sync lookup from server id to local id, keyed per entity type. It lives only as long as
     /// the database context it wraps.
@@ -45,10 +45,10 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         }
 
         /// <summary>
-        /// An absent, empty or whitespace IsInitialSyncCompleted value counts as an initial sync.
+        /// An absent, empty or whitespace LastAccountSync value counts as an initial sync.
         /// </summary>
         public bool IsInitialSync
-            => string.IsNullOrWhiteSpace(db.AppData.WithKey(AppDataKey.IsInitialSyncCompleted)?.Value);
+            => string.IsNullOrWhiteSpace(db.AppData.WithKey(AppDataKey.LastAccountSync)?.Value);
 
         public long GetOrganizationLocalId(long serverId)
             => getEntityLocalId(serverId, organizations, db.Organizations, "Organization");

@@ -192,8 +192,8 @@ namespace Weldeza.Storage.EntityFramework.Queries.Workspaces
                 networkUser => networkUser.Id,
                 dbUser => dbUser.ServerId,
                 networkUser => addUserToGroup(networkUser, group, usersByServerId),
-                onDbEntityToUpdate: null,
-                onDbEntityToDelete: dbUser => removeUserFromGroup(dbUser, group));
+                update: null,
+                delete: dbUser => removeUserFromGroup(dbUser, group));
         }
 
         private void addUserToGroup(INetworkingUserGroupUser networkUser, UserAccountGroup group, Dictionary<long, UserAccount> usersByServerId)

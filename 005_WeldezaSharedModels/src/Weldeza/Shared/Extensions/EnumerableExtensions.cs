@@ -19,6 +19,9 @@ namespace Weldeza.Shared.Extensions
         public static bool SetEquals<T>(this IEnumerable<T> items, IEnumerable<T> other)
             => new HashSet<T>(items ?? Enumerable.Empty<T>()).SetEquals(other ?? Enumerable.Empty<T>());
 
+        public static IEnumerable<T> Flatten<T>(this IEnumerable<IEnumerable<T>> sequences)
+            => sequences.SelectMany(sequence => sequence);
+
         public static IEnumerable<T> WhereNot<T>(this IEnumerable<T> items, Func<T, bool> predicate)
             => items.Where(item => !predicate(item));
 
