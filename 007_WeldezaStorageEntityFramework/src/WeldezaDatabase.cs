@@ -176,6 +176,12 @@ namespace Weldeza.Storage.EntityFramework
                 .WithMany(t => t.TimeEntries)
                 .UsingEntity("TimeEntryTags");
 
+            // Each context is keyed by the time entry it describes.
+            modelBuilder.Entity<TimeEntry>().HasOne(te => te.PomodoroContext).WithOne(context => context.TimeEntry)
+                .HasForeignKey<Entities.TimeEntryContext.PomodoroContext>(context => context.TimeEntryId);
+            modelBuilder.Entity<TimeEntry>().HasOne(te => te.AutotrackingContext).WithOne(context => context.TimeEntry)
+                .HasForeignKey<Entities.TimeEntryContext.AutotrackingContext>(context => context.TimeEntryId);
+
             modelBuilder.Entity<TimeEntry>().Property(te => te.SharedWithServerUserIds).HasConversion(
                 ValueConversions.IdsToString,
                 new HashSetValueComparer<long>()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared;
@@ -87,9 +86,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
 
         public TimeEntryStartOrigin? StartOrigin { get; set; }
 
-        [InverseProperty(nameof(TimeEntryContext.TimeEntryContext.TimeEntry))]
         public PomodoroContext PomodoroContext { get; set; }
-        [ForeignKey(nameof(TimeEntryContext.TimeEntryContext.TimeEntryId))]
         public AutotrackingContext AutotrackingContext { get; set; }
 
         public SyncStatus SyncStatus { get; set; }

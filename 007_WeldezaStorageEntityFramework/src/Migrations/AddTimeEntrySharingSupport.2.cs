@@ -28,9 +28,21 @@ namespace Weldeza.Storage.EntityFramework.Migrations
             migrationBuilder.DropTable(
                 name: "SharedTimeEntryInvitations");
 
-            // WorkspaceUsers goes last among the tables, after everything that could reference it.
+            // The user and group tables go last among the tables, links before what they link.
             migrationBuilder.DropTable(
-                name: "WorkspaceUsers");
+                name: "UserAccountGroupUserAccounts");
+
+            migrationBuilder.DropTable(
+                name: "WorkspaceUserAccountGroups");
+
+            migrationBuilder.DropTable(
+                name: "WorkspaceUserAccounts");
+
+            migrationBuilder.DropTable(
+                name: "UserAccountGroups");
+
+            migrationBuilder.DropTable(
+                name: "UserAccounts");
 
             // On SQLite, EF Core drops a column by rebuilding the table.
             migrationBuilder.DropColumn(

@@ -41,9 +41,9 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                     // Deleting a workspace user drops that user's links here and in
                     // TimeEntryInvitees.
                     table.ForeignKey(
-                        name: "FK_SharedTimeEntryInvitees_WorkspaceUsers_InviteesId",
+                        name: "FK_SharedTimeEntryInvitees_UserAccounts_InviteesId",
                         column: x => x.InviteesId,
-                        principalTable: "WorkspaceUsers",
+                        principalTable: "UserAccounts",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
@@ -67,9 +67,9 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                     table.ForeignKey(
-                        name: "FK_TimeEntryInvitees_WorkspaceUsers_InviteesId",
+                        name: "FK_TimeEntryInvitees_UserAccounts_InviteesId",
                         column: x => x.InviteesId,
-                        principalTable: "WorkspaceUsers",
+                        principalTable: "UserAccounts",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });

@@ -42,26 +42,26 @@ namespace Weldeza.Storage.EntityFramework.Migrations
             migrationBuilder.CreateTable(
                 name: "SharedTimeEntryInvitations",
                 columns: table => new
-                    {
-                        Id = table.Column<long>(nullable: false)
-                            .Annotation("Sqlite:Autoincrement", true),
-                        ServerIdOfTheInviter = table.Column<long>(nullable: true),
-                        ServerUserId = table.Column<long>(nullable: false),
-                        ServerWorkspaceId = table.Column<long>(nullable: false),
-                        Description = table.Column<string>(nullable: false),
-                        Start = table.Column<string>(nullable: false),
-                        Duration = table.Column<long>(nullable: false),
-                        ProjectId = table.Column<long>(nullable: true),
-                        TaskId = table.Column<long>(nullable: true),
-                        Billable = table.Column<bool>(nullable: false),
-                        WorkspaceId = table.Column<long>(nullable: false),
-                        ServerId = table.Column<long>(nullable: true),
-                        LastModified = table.Column<string>(nullable: false),
-                        IsDeleted = table.Column<bool>(nullable: false),
-                        InvitationState = table.Column<int>(nullable: false),
-                        SyncStatus = table.Column<int>(nullable: false),
-                        UninvitedReason = table.Column<string>(nullable: true)
-                    },
+                {
+                    Id = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    ServerId = table.Column<long>(type: "INTEGER", nullable: true),
+                    At = table.Column<long>(type: "INTEGER", nullable: false),
+                    SharedByUserServerId = table.Column<long>(type: "INTEGER", nullable: false),
+                    SharedByUserName = table.Column<string>(type: "TEXT", nullable: true),
+                    Description = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceId = table.Column<long>(type: "INTEGER", nullable: false),
+                    ProjectId = table.Column<long>(type: "INTEGER", nullable: true),
+                    TaskId = table.Column<long>(type: "INTEGER", nullable: true),
+                    IsBillable = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Start = table.Column<long>(type: "INTEGER", nullable: false),
+                    Duration = table.Column<long>(type: "INTEGER", nullable: true),
+                    ReferencesUnknownUsers = table.Column<bool>(type: "INTEGER", nullable: false),
+                    InviteesServerIds = table.Column<string>(type: "TEXT", nullable: true),
+                    Status = table.Column<int>(type: "INTEGER", nullable: false),
+                    SyncStatus = table.Column<int>(type: "INTEGER", nullable: false),
+                    LastSyncErrorMessage = table.Column<string>(type: "TEXT", nullable: true)
+                },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_SharedTimeEntryInvitations", x => x.Id);
@@ -90,60 +90,135 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                         onDelete: ReferentialAction.Cascade);
                 });
 
-            // WorkspaceId is the local workspace key, so removing a workspace also removes its
-            // cached users.
+            // The users and user groups of each workspace, whom entries can be shared with. Removing
+            // a workspace, user or group removes its links.
             migrationBuilder.CreateTable(
-                name: "WorkspaceUsers",
+                name: "UserAccountGroups",
                 columns: table => new
-                    {
-                        Id = table.Column<long>(nullable: false)
-                            .Annotation("Sqlite:Autoincrement", true),
-                        WorkspaceId = table.Column<long>(nullable: false),
-                        UserId = table.Column<long>(nullable: false),
-                        ExpirationDate = table.Column<string>(nullable: false),
-                        ETag = table.Column<string>(nullable: false)
-                    },
+                {
+                    Id = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    ServerId = table.Column<long>(type: "INTEGER", nullable: false),
+                    Name = table.Column<string>(type: "TEXT", nullable: true)
+                },
                 constraints: table =>
                 {
-                    table.PrimaryKey("PK_WorkspaceUsers", x => x.Id);
+                    table.PrimaryKey("PK_UserAccountGroups", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "UserAccounts",
+                columns: table => new
+                {
+                    Id = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    ServerId = table.Column<long>(type: "INTEGER", nullable: false),
+                    Name = table.Column<string>(type: "TEXT", nullable: true),
+                    Email = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_UserAccounts", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "UserAccountGroupUserAccounts",
+                columns: table => new
+                {
+                    UserAccountGroupId = table.Column<long>(type: "INTEGER", nullable: false),
+                    UsersId = table.Column<long>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_UserAccountGroupUserAccounts", x => new { x.UserAccountGroupId, x.UsersId });
                     table.ForeignKey(
-                        name: "FK_WorkspaceUsers_Workspaces_WorkspaceId",
-                        column: x => x.WorkspaceId,
+                        name: "FK_UserAccountGroupUserAccounts_UserAccountGroups_UserAccountGroupId",
+                        column: x => x.UserAccountGroupId,
+                        principalTable: "UserAccountGroups",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_UserAccountGroupUserAccounts_UserAccounts_UsersId",
+                        column: x => x.UsersId,
+                        principalTable: "UserAccounts",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "WorkspaceUserAccountGroups",
+                columns: table => new
+                {
+                    UserAccountGroupsId = table.Column<long>(type: "INTEGER", nullable: false),
+                    WorkspacesId = table.Column<long>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WorkspaceUserAccountGroups", x => new { x.UserAccountGroupsId, x.WorkspacesId });
+                    table.ForeignKey(
+                        name: "FK_WorkspaceUserAccountGroups_UserAccountGroups_UserAccountGroupsId",
+                        column: x => x.UserAccountGroupsId,
+                        principalTable: "UserAccountGroups",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_WorkspaceUserAccountGroups_Workspaces_WorkspacesId",
+                        column: x => x.WorkspacesId,
                         principalTable: "Workspaces",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
 
-            // No primary key or foreign key is declared, so the database does not reject duplicate
-            // pairs or ids with no matching row; the code writing these rows must keep them
-            // consistent.
+            migrationBuilder.CreateTable(
+                name: "WorkspaceUserAccounts",
+                columns: table => new
+                {
+                    UserAccountsId = table.Column<long>(type: "INTEGER", nullable: false),
+                    WorkspacesId = table.Column<long>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WorkspaceUserAccounts", x => new { x.UserAccountsId, x.WorkspacesId });
+                    table.ForeignKey(
+                        name: "FK_WorkspaceUserAccounts_UserAccounts_UserAccountsId",
+                        column: x => x.UserAccountsId,
+                        principalTable: "UserAccounts",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_WorkspaceUserAccounts_Workspaces_WorkspacesId",
+                        column: x => x.WorkspacesId,
+                        principalTable: "Workspaces",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            // Removing an invitation or a tag removes the links between them.
             migrationBuilder.CreateTable(
                 name: "SharedTimeEntryInvitationTags",
                 columns: table => new
                 {
-                    SharedTimeEntryInvitationId = table.Column<long>(nullable: false),
-                    TagsId = table.Column<long>(nullable: false)
+                    SharedTimeEntryInvitationId = table.Column<long>(type: "INTEGER", nullable: false),
+                    TagsId = table.Column<long>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_SharedTimeEntryInvitationTags", x => new { x.SharedTimeEntryInvitationId, x.TagsId });
+                    table.ForeignKey(
+                        name: "FK_SharedTimeEntryInvitationTags_SharedTimeEntryInvitations_SharedTimeEntryInvitationId",
+                        column: x => x.SharedTimeEntryInvitationId,
+                        principalTable: "SharedTimeEntryInvitations",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_SharedTimeEntryInvitationTags_Tags_TagsId",
+                        column: x => x.TagsId,
+                        principalTable: "Tags",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
                 });
 
-            // No key or foreign key here either, so deleting an invitation leaves its invitee rows
-            // in place unless they are removed separately.
-            migrationBuilder.CreateTable(
-                name: "SharedTimeEntryInvitees",
-                columns: table => new
-                {
-                    SharedTimeEntryInvitationId = table.Column<long>(nullable: false),
-                    ServerUserId = table.Column<long>(nullable: false)
-                });
-
-            // Rows are not tied to TimeEntries by a constraint, so removing a time entry does not
-            // remove its invitee rows.
-            migrationBuilder.CreateTable(
-                name: "TimeEntryInvitees",
-                columns: table => new
-                {
-                    TimeEntryId = table.Column<long>(nullable: false),
-                    ServerUserId = table.Column<long>(nullable: false)
-                });
+            createInviteesTables(migrationBuilder);
 
             // One index per foreign key column keeps the SetNull and Cascade actions from scanning
             // the whole table when a project, task or workspace is deleted.
@@ -162,7 +237,7 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                 table: "SharedTimeEntryInvitations",
                 column: "WorkspaceId");
 
-            // Only the tag side is indexed; lookups by invitation in this table have no index.
+            // Lookups by invitation use the key; the tag side gets its own index.
             migrationBuilder.CreateIndex(
                 name: "IX_SharedTimeEntryInvitationTags_TagsId",
                 table: "SharedTimeEntryInvitationTags",
@@ -179,9 +254,20 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                 column: "TimeEntryId");
 
             migrationBuilder.CreateIndex(
-                name: "IX_WorkspaceUsers_WorkspaceId",
-                table: "WorkspaceUsers",
-                column: "WorkspaceId");
+                name: "IX_UserAccountGroupUserAccounts_UsersId",
+                table: "UserAccountGroupUserAccounts",
+                column: "UsersId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_WorkspaceUserAccountGroups_WorkspacesId",
+                table: "WorkspaceUserAccountGroups",
+                column: "WorkspacesId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_WorkspaceUserAccounts_WorkspacesId",
+                table: "WorkspaceUserAccounts",
+                column: "WorkspacesId");
+        
         }
     }
 }

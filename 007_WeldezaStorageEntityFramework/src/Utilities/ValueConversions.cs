@@ -98,7 +98,7 @@ namespace Weldeza.Storage.EntityFramework.Utilities
         public static void ConvertAllPropertiesOfType(this ModelBuilder modelBuilder,
             Dictionary<Type, ValueConverter> converters)
         {
-            foreach (var entityType in modelBuilder.Model.GetEntityTypes())
+            foreach (var entityType in modelBuilder.Model.GetEntityTypes().Where(e => !converters.ContainsKey(e.ClrType)).ToList())
             {
                 var properties = entityType.ClrType.GetProperties().Where(p => converters.ContainsKey(p.PropertyType));
                 foreach (var property in properties)
