@@ -118,8 +118,8 @@ namespace Weldeza.Tests
         private static Workspace workspace(long id, long? serverId)
             => new Workspace(id, serverId, DateTimeOffset.UtcNow, "Acme", null, false, false, false, false, false, false, false, null, SyncStatus.SyncNeeded, null, false, false);
 
-        private static Project project(long id, Workspace workspace, string name)
-            => new Project(id, null, DateTimeOffset.UtcNow, name, false, true, false, null, "#06aaf5", workspace.Id, workspace, null, null,
+        private static Project project(long id, Workspace workspace, string name, long? serverId = null)
+            => new Project(id, serverId, DateTimeOffset.UtcNow, name, false, true, false, null, "#06aaf5", workspace.Id, workspace, null, null,
                 new List<long>(), false, null, SyncStatus.SyncNeeded, null, new HashSet<ProjectPermission>());
 
         private static TimeEntry timeEntry(long id, long? serverId, Workspace workspace, Project project)
@@ -216,28 +216,36 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task AnotherClientOfTheUserReceivesTheChangeOverTheWebsocket()
+        public async Task AnotherClientReceivesAChangeOverTheWebsocketAndCompletesItFromTheLocalEntity()
         {
             var email = newEmail();
             var (_, first) = await signIn(email);
             var (_, second) = await signIn(email);
             var defaultWorkspace = workspace(1, (await first.User.Get()).DefaultWorkspaceId);
+            var create = new PushRequestBuilder(userAgent.ToString());
+            create.CreateProjects(ImmutableList.Create(project(2, defaultWorkspace, "Website")));
+            var serverId = payload(Assert.Single((await first.SyncApi.Push(Guid.NewGuid(), create.Build())).Projects)).Id;
+            var renamed = project(2, defaultWorkspace, "Renamed", serverId);
+            renamed.NameSyncStatus = PropertySyncStatus.SyncNeeded;
             var received = new TaskCompletionSource<ResponseBuilder>();
             using var subscription = second.WebSocketApi.ObserveMessagesReceived()
-                .Where(message => message.Projects.Any(p => p.Name == "Shared"))
+                .Where(message => message.Projects.Any(p => p.Id == serverId))
                 .Subscribe(message => received.TrySetResult(message));
 
             // The socket connects in the background; a change made before that is not sent to it.
             for (var attempt = 0; attempt < 20 && !received.Task.IsCompleted; attempt++)
             {
-                var builder = new PushRequestBuilder(userAgent.ToString());
-                builder.CreateProjects(ImmutableList.Create(project(attempt + 1, defaultWorkspace, "Shared")));
-                await first.SyncApi.Push(Guid.NewGuid(), builder.Build());
+                var update = new PushRequestBuilder(userAgent.ToString());
+                update.UpdateProjects(ImmutableList.Create(renamed));
+                await first.SyncApi.Push(Guid.NewGuid(), update.Build());
                 await Task.WhenAny(received.Task, Task.Delay(500));
             }
 
-            var pulled = (await received.Task).Build();
-            Assert.Contains(pulled.Projects, p => p.Name == "Shared" && p.WorkspaceId == defaultWorkspace.ServerId);
+            var message = await received.Task;
+            Assert.Null(Assert.Single(message.Projects).Color);
+            message.SetMissingPropertiesForProjects(ImmutableList.Create(project(2, defaultWorkspace, "Website", serverId)));
+            var pulled = Assert.Single(message.Build().Projects);
+            Assert.Equal(("Renamed", "#06aaf5", defaultWorkspace.ServerId), (pulled.Name, pulled.Color, pulled.WorkspaceId));
             await second.WebSocketApi.Disconnect();
         }
 

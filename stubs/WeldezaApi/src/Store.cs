@@ -242,7 +242,15 @@ internal sealed class Store
         }
 
         entity["at"] = Stamp;
-        changes.Add((kind, entity));
+        // The websocket tells of an update with the changed properties only.
+        var changed = new JsonObject();
+        foreach (var key in new[] { "id", "at", "workspace_id", "user_id" }.Concat(changesFrom.Select(p => p.Key)).Distinct())
+        {
+            if (entity.ContainsKey(key))
+                changed[key] = entity[key]?.DeepClone();
+        }
+
+        changes.Add((kind, changed));
         if (kind == "shared_time_entry_invitations" && (string)entity["status"] == "accepted")
             acceptInvitation(userId, entity, changes);
 
