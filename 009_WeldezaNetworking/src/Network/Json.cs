@@ -53,6 +53,8 @@ namespace Weldeza.Networking.Network
             ContractResolver = new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() },
             Converters = { new StringEnumConverter(new SnakeCaseNamingStrategy()), new TextValueConverter(), new InterfaceConverter() },
             DateParseHandling = DateParseHandling.DateTimeOffset,
+            // A null in the JSON leaves the property's default (an empty permission list, say).
+            NullValueHandling = NullValueHandling.Ignore,
             DateFormatHandling = DateFormatHandling.IsoDateFormat,
         };
 

@@ -43,7 +43,16 @@ internal sealed class Store
         ["task_ids"] = "tasks", ["default_workspace_id"] = "workspaces"
     };
 
-    private static readonly string[] serverFields = { "id", "at", "server_deleted_at", "user_id", "api_token", "email" };
+    private static readonly string[] serverFields = { "id", "at", "server_deleted_at", "user_id", "api_token", "email", "permissions" };
+
+    // What the creator of an entity may do with it; the server decides, not the client.
+    private static readonly Dictionary<string, string[]> ownerPermissions = new()
+    {
+        ["organizations"] = new[] { "manage_workspaces", "manage_favorites", "split_time_entry" },
+        ["projects"] = new[] { "update_project", "remove_project", "archive_project" },
+        ["favorites"] = new[] { "remove" },
+        ["goals"] = new[] { "remove", "update" }
+    };
 
     private static readonly string[] ownerWorkspacePermissions =
     {
@@ -84,7 +93,7 @@ internal sealed class Store
         var name = email.Split('@')[0];
         if (workspaceId == null)
         {
-            var organization = add("organizations", new JsonObject { ["name"] = $"{name}'s organization", ["permissions"] = new JsonArray() });
+            var organization = add("organizations", new JsonObject { ["name"] = $"{name}'s organization" });
             var workspace = add("workspaces", newWorkspace($"{name}'s workspace", id(organization)));
             workspaceId = id(workspace);
         }
@@ -357,6 +366,8 @@ internal sealed class Store
 
     private JsonObject add(string kind, JsonObject entity)
     {
+        if (ownerPermissions.TryGetValue(kind, out var permissions))
+            entity["permissions"] = new JsonArray(permissions.Select(p => (JsonNode)p).ToArray());
         entity["id"] = ++lastId;
         entity["at"] = Stamp;
         entity["server_deleted_at"] = null;
