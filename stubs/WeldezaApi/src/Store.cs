@@ -43,7 +43,16 @@ internal sealed class Store
         ["task_ids"] = "tasks", ["default_workspace_id"] = "workspaces"
     };
 
-    private static readonly string[] serverFields = { "id", "at", "server_deleted_at", "user_id", "api_token", "email" };
+    private static readonly string[] serverFields = { "id", "at", "server_deleted_at", "user_id", "api_token", "email", "permissions" };
+
+    // What the creator of an entity may do with it; the server decides, not the client.
+    private static readonly Dictionary<string, string[]> ownerPermissions = new()
+    {
+        ["organizations"] = new[] { "manage_workspaces", "manage_favorites", "split_time_entry" },
+        ["projects"] = new[] { "update_project", "remove_project", "archive_project" },
+        ["favorites"] = new[] { "remove" },
+        ["goals"] = new[] { "remove", "update" }
+    };
 
     private static readonly string[] ownerWorkspacePermissions =
     {
@@ -84,7 +93,7 @@ internal sealed class Store
         var name = email.Split('@')[0];
         if (workspaceId == null)
         {
-            var organization = add("organizations", new JsonObject { ["name"] = $"{name}'s organization", ["permissions"] = new JsonArray() });
+            var organization = add("organizations", new JsonObject { ["name"] = $"{name}'s organization" });
             var workspace = add("workspaces", newWorkspace($"{name}'s workspace", id(organization)));
             workspaceId = id(workspace);
         }
@@ -96,7 +105,7 @@ internal sealed class Store
             ["timezone"] = "UTC", ["at"] = Stamp, ["authorization_updated_at"] = Stamp
         };
         Users[id(user)] = user;
-        Preferences[id(user)] = new JsonObject { ["at"] = Stamp };
+        Preferences[id(user)] = newPreferences();
         member(workspaceId.Value).Add(id(user));
         return user;
     }
@@ -242,7 +251,15 @@ internal sealed class Store
         }
 
         entity["at"] = Stamp;
-        changes.Add((kind, entity));
+        // The websocket tells of an update with the changed properties only.
+        var changed = new JsonObject();
+        foreach (var key in new[] { "id", "at", "workspace_id", "user_id" }.Concat(changesFrom.Select(p => p.Key)).Distinct())
+        {
+            if (entity.ContainsKey(key))
+                changed[key] = entity[key]?.DeepClone();
+        }
+
+        changes.Add((kind, changed));
         if (kind == "shared_time_entry_invitations" && (string)entity["status"] == "accepted")
             acceptInvitation(userId, entity, changes);
 
@@ -349,6 +366,8 @@ internal sealed class Store
 
     private JsonObject add(string kind, JsonObject entity)
     {
+        if (ownerPermissions.TryGetValue(kind, out var permissions))
+            entity["permissions"] = new JsonArray(permissions.Select(p => (JsonNode)p).ToArray());
         entity["id"] = ++lastId;
         entity["at"] = Stamp;
         entity["server_deleted_at"] = null;
@@ -363,6 +382,22 @@ internal sealed class Store
         workspace["permissions"] = new JsonArray(ownerWorkspacePermissions.Select(p => (JsonNode)p).ToArray());
         return workspace;
     }
+
+    /// <summary>
+    /// The preferences a new account starts with; what is not listed starts as false, 0 or the
+    /// first choice.
+    /// </summary>
+    private static JsonObject newPreferences() => new()
+    {
+        ["time_of_day_format"] = "H:mm", ["date_format"] = "MM/dd/yyyy", ["duration_format"] = "improved",
+        ["collapse_time_entries"] = true, ["reminder_interval_in_minutes"] = 60, ["reminder_period"] = "09:00-17:00",
+        ["reminder_days"] = "Monday,Tuesday,Wednesday,Thursday,Friday", ["idle_detection_enabled"] = true,
+        ["idle_detection_interval_in_minutes"] = 5, ["stop_continue_keyboard_shortcut"] = "", ["stop_start_keyboard_shortcut"] = "",
+        ["show_hide_weldeza_keyboard_shortcut"] = "", ["pomodoro_focus_interval_in_minutes"] = 25,
+        ["pomodoro_break_interval_in_minutes"] = 5, ["pomodoro_countdown_timer"] = true, ["pomodoro_show_notifications"] = true,
+        ["pomodoro_global_sound_enabled"] = true, ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
+        ["at"] = Stamp
+    };
 
     private HashSet<long> member(long workspaceId)
         => Members.TryGetValue(workspaceId, out var users) ? users : Members[workspaceId] = new HashSet<long>();
