@@ -53,6 +53,8 @@ namespace Weldeza.Networking.Network
             ContractResolver = new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() },
             Converters = { new StringEnumConverter(new SnakeCaseNamingStrategy()), new TextValueConverter(), new InterfaceConverter() },
             DateParseHandling = DateParseHandling.DateTimeOffset,
+            // A null in the JSON leaves the property's default (an empty permission list, say).
+            NullValueHandling = NullValueHandling.Ignore,
             DateFormatHandling = DateFormatHandling.IsoDateFormat,
         };
 
@@ -64,7 +66,7 @@ namespace Weldeza.Networking.Network
 
         public static JToken ToToken(object value) => value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
 
-        public static T ToObject<T>(this JToken token) => token == null || token.Type == JTokenType.Null ? default : token.ToObject<T>(Serializer);
+        public static T As<T>(this JToken token) => token == null || token.Type == JTokenType.Null ? default : token.ToObject<T>(Serializer);
 
         /// <summary>
         /// Reads the interfaces of the shared models as this project's classes.
