@@ -151,7 +151,7 @@ namespace Weldeza.WPF
         private static IRoutableViewModel getMostAccessibleViewModel(DependencyContainer dependencyContainer, MainWindow mainWindow)
         {
             var accessLevel = dependencyContainer.InteractorFactory.User.GetAccessLevel().Execute();
-            if (accessLevel == AccessLevel.LoggedInWithToken)
+            if (accessLevel == AccessLevel.LoggedIn)
             {
                 // Waits for the saved-token login to finish before the main view is loaded.
                 dependencyContainer.UserAccessManager.LoginWithSavedCredentials().Wait();

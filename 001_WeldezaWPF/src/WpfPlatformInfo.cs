@@ -76,6 +76,6 @@ namespace Weldeza.WPF
             return $"{Environment.OSVersion.VersionString} ({platform}-bit)";
         }
 
-        private static InstallationType getInstallationType() => InstallationType.GitHub;
+        private static InstallationType getInstallationType() => InstallationType.Manual;
     }
 }

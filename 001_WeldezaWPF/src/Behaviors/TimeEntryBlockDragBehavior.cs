@@ -140,7 +140,7 @@ namespace Weldeza.WPF.Behaviors
 
             Panel.SetZIndex(contentPresenter, 0);
             viewModel.IsDragged = false;
-            viewModel.SaveDurationChange(Weldeza.Core.Analytics.TimeEntryChangeElement.Drag);
+            viewModel.SaveDurationChange(Weldeza.Core.Analytics.TimeEntryChangeElement.StartTime);
         }
 
         private static bool isResizeThumb(MouseButtonEventArgs args)

@@ -122,7 +122,7 @@ namespace Weldeza.WPF.CommandLineInterface
 
             // Forces a full sync and waits for the next Syncing to Synced transition, so the stop
             // applies to the running entry as synced.
-            dependencyContainer.SyncManager.ForceFullSync(SyncRequestOrigin.Cli);
+            dependencyContainer.SyncManager.ForceFullSync(SyncRequestOrigin.Manual);
             await dependencyContainer.SyncManager.ProgressObservable.WherePrevious(p => p == SyncProgress.Syncing).Where(p => p == SyncProgress.Synced).Take(1);
 
             await dependencyContainer.InteractorFactory.TimeEntries
@@ -164,13 +164,13 @@ namespace Weldeza.WPF.CommandLineInterface
         {
             if (errs.IsVersion())
             {
-                dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceEvent(CommandLineInterfaceEventType.Version));
+                dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceEvent(CommandLineInterfaceEventType.VersionRequest));
                 return;
             }
 
             if (errs.IsHelp())
             {
-                dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceEvent(CommandLineInterfaceEventType.Help));
+                dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceEvent(CommandLineInterfaceEventType.HelpRequest));
                 return;
             }
 

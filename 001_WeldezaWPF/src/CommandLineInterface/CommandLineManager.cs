@@ -96,7 +96,7 @@ namespace CommandLineInterface
     [Verb("stop")]
     public class StopOptions : ICliOptions
     {
-        [Option('o', "origin", Default = TimeEntryStopOrigin.UsingCommandLine, Hidden = true)]
+        [Option('o', "origin", Default = TimeEntryStopOrigin.CommandLine, Hidden = true)]
         public TimeEntryStopOrigin Origin { get; set; }
     }
 }

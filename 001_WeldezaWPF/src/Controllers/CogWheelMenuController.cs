@@ -123,11 +123,11 @@ public partial class CogWheelMenuController : IDisposable
         // F5 and Ctrl+R both trigger ForceSync but report different origins, so analytics can tell
         // which key was used.
         window
-            .BindKeyboardShortcut(viewModel.ForceSync, ManualForceSyncOrigin.F5, Key.F5, ModifierKeys.None)
+            .BindKeyboardShortcut(viewModel.ForceSync, ManualForceSyncOrigin.F5Shortcut, Key.F5, ModifierKeys.None)
             .DisposeWith(disposable);
 
         window
-            .BindKeyboardShortcut(viewModel.ForceSync, ManualForceSyncOrigin.CtrlR, Key.R, ModifierKeys.Control)
+            .BindKeyboardShortcut(viewModel.ForceSync, ManualForceSyncOrigin.CtrlRShortcut, Key.R, ModifierKeys.Control)
             .DisposeWith(disposable);
 
         window
@@ -180,7 +180,7 @@ public partial class CogWheelMenuController : IDisposable
     {
         yield return menu(Resources.New, "New", "Ctrl + N", "Weldeza.NewIcon", TimeEntryStartOrigin.Taskbar);
         yield return menu(Resources.Continue, "Continue", "Ctrl + O", "Weldeza.ContinueIcon", ContinueTimeEntryMode.Taskbar);
-        yield return menu(Resources.Stop, "Stop", "Ctrl + S", "Weldeza.StopIcon", TimeEntryStopOrigin.Taskbar);
+        yield return menu(Resources.Stop, "Stop", "Ctrl + S", "Weldeza.StopIcon", TimeEntryStopOrigin.TaskbarButton);
         yield return new Separator();
 
         yield return menu(Resources.Sync, "ForceSync", "F5", "Weldeza.SyncIcon", ManualForceSyncOrigin.Menu);

@@ -96,7 +96,7 @@ namespace Weldeza.WPF.Controllers
 
             jumpList.JumpItems.Add(generateItem(Resources.Stop, Resources.Tasks, new StopOptions
             {
-                Origin = TimeEntryStopOrigin.Jumplist
+                Origin = TimeEntryStopOrigin.JumpList
             }.ToCommandText()));
         }
 

@@ -104,10 +104,10 @@ namespace Weldeza.WPF.Controls
 
             // Both report entry points share one command; the element value says where the link
             // was opened from.
-            this.BindCommand(ViewModel, vm => vm.ViewReports, view => view.viewReportsMenuItem, Observable.Return(ExternalLinkElement.InMainMenu))
+            this.BindCommand(ViewModel, vm => vm.ViewReports, view => view.viewReportsMenuItem, Observable.Return(ExternalLinkElement.TotalsHeaderMenuReports))
                 .DisposeWith(disposable);
 
-            this.BindCommand(ViewModel, vm => vm.ViewReports, view => view.exploreOnWebAppButton, Observable.Return(ExternalLinkElement.ExploreWebApp))
+            this.BindCommand(ViewModel, vm => vm.ViewReports, view => view.exploreOnWebAppButton, Observable.Return(ExternalLinkElement.TotalsHeaderExploreOnWebApp))
                 .DisposeWith(disposable);
 
             // The browser opens once per result that ViewReports emits, whichever of its two

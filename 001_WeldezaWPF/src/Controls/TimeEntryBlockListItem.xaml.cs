@@ -220,7 +220,7 @@ namespace Weldeza.WPF.Controls
                .Subscribe(_ =>
                {
                    viewModel.IsDragged = false;
-                   viewModel.SaveDurationChange(Core.Analytics.TimeEntryChangeElement.BlockTopEdge);
+                   viewModel.SaveDurationChange(Core.Analytics.TimeEntryChangeElement.StartTime);
                })
                .DisposeWith(disposable);
             // VerticalChange is the offset since drag start, not since the previous event, so
@@ -261,7 +261,7 @@ namespace Weldeza.WPF.Controls
                 .Subscribe(_ =>
                 {
                     viewModel.IsDragged = false;
-                    viewModel.SaveDurationChange(Core.Analytics.TimeEntryChangeElement.BlockBottomEdge);
+                    viewModel.SaveDurationChange(Core.Analytics.TimeEntryChangeElement.StopTime);
                 })
                 .DisposeWith(disposable);
             ThumbBottom.Events()

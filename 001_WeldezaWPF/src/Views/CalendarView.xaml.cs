@@ -345,7 +345,7 @@ namespace Weldeza.WPF.Views
             {
                 // If there is no window to attach them to, the keyboard shortcuts are skipped and
                 // the failure is tracked. The mouse and button zoom bindings above stay active.
-                analyticsService.Track(new GetWindowFailedEvent(AppScreen.TimeEntries));
+                analyticsService.Track(new GetWindowFailedEvent(AppScreen.Calendar));
                 return;
             }
 

@@ -69,13 +69,13 @@ namespace Weldeza.WPF.Views
              SkipBreakButton.Visibility,
              SoundsEnabledToggleButton.Visibility) = state switch
             {
-                PomodoroState.NotRunning
+                PomodoroState.FocusIdle
                     => (Visible, Collapsed, Collapsed, Collapsed, Collapsed),
-                PomodoroState.Focusing
+                PomodoroState.Focus
                     => (Collapsed, Visible, Collapsed, Collapsed, Visible),
-                PomodoroState.BreakTimePromptShown
+                PomodoroState.BreakIdle
                     => (Collapsed, Collapsed, Visible, Collapsed, Collapsed),
-                PomodoroState.Breaking
+                PomodoroState.Break
                     => (Collapsed, Collapsed, Collapsed, Visible, Collapsed),
                 _   => (Collapsed, Collapsed, Collapsed, Collapsed, Collapsed)
             };
@@ -84,13 +84,13 @@ namespace Weldeza.WPF.Views
              SkipThisBreakButton.Visibility,
              PomodoroSettingsButton.Visibility) = state switch
              {
-                 PomodoroState.NotRunning
+                 PomodoroState.FocusIdle
                      => (Collapsed, Collapsed, Visible),
-                 PomodoroState.Focusing
+                 PomodoroState.Focus
                      => (Visible, Collapsed, Collapsed),
-                 PomodoroState.BreakTimePromptShown
+                 PomodoroState.BreakIdle
                      => (Collapsed, Visible, Collapsed),
-                 PomodoroState.Breaking
+                 PomodoroState.Break
                      => (Visible, Collapsed, Collapsed),
                  _   => (Collapsed, Collapsed, Collapsed)
              };
@@ -99,10 +99,10 @@ namespace Weldeza.WPF.Views
             // accent colour like any unlisted state.
             var resourceKey = state switch
             {
-                PomodoroState.NotRunning => "Brush.Accent",
-                PomodoroState.Focusing => "Brush.Orange",
-                PomodoroState.BreakTimePromptShown => "Brush.Success",
-                PomodoroState.Breaking => "Brush.Success",
+                PomodoroState.FocusIdle => "Brush.Accent",
+                PomodoroState.Focus => "Brush.Orange",
+                PomodoroState.BreakIdle => "Brush.Success",
+                PomodoroState.Break => "Brush.Success",
                 _   => "Brush.Accent"
             };
 
@@ -115,19 +115,19 @@ namespace Weldeza.WPF.Views
             // falling back.
             StateTextBlock.Text = state switch
             {
-                PomodoroState.NotRunning => Weldeza.Shared.Resources.Focus,
-                PomodoroState.Focusing => Weldeza.Shared.Resources.Focus,
-                PomodoroState.BreakTimePromptShown => Weldeza.Shared.Resources.Break,
-                PomodoroState.Breaking => Weldeza.Shared.Resources.Break,
+                PomodoroState.FocusIdle => Weldeza.Shared.Resources.Focus,
+                PomodoroState.Focus => Weldeza.Shared.Resources.Focus,
+                PomodoroState.BreakIdle => Weldeza.Shared.Resources.Break,
+                PomodoroState.Break => Weldeza.Shared.Resources.Break,
                 _ => throw new NotSupportedException($"Unknown Pomodoro state: {state}")
             };
 
             StatusTextBlock.Text = state switch
             {
-                PomodoroState.NotRunning => Weldeza.Shared.Resources.PomodoroReady,
-                PomodoroState.Focusing => Weldeza.Shared.Resources.PomodoroRunning,
-                PomodoroState.BreakTimePromptShown => Weldeza.Shared.Resources.PomodoroRelax,
-                PomodoroState.Breaking => Weldeza.Shared.Resources.PomodoroRelax,
+                PomodoroState.FocusIdle => Weldeza.Shared.Resources.PomodoroReady,
+                PomodoroState.Focus => Weldeza.Shared.Resources.PomodoroRunning,
+                PomodoroState.BreakIdle => Weldeza.Shared.Resources.PomodoroRelax,
+                PomodoroState.Break => Weldeza.Shared.Resources.PomodoroRelax,
                 _ => throw new NotSupportedException($"Unknown Pomodoro state: {state}")
             };
         }

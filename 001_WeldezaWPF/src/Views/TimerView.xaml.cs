@@ -117,7 +117,7 @@ namespace Weldeza.WPF.Views
                         ViewModel,
                         vm => vm.Stop,
                         view => view.startStopDurationEditor.StopButton,
-                        Observable.Return(TimeEntryStopOrigin.DurationEditor))
+                        Observable.Return(TimeEntryStopOrigin.TimeEntryStartStopDurationEditor))
                     .DisposeWith(d);
 
                 ViewModel.EditRunningTimeEntry

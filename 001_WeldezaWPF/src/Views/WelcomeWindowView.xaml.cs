@@ -126,7 +126,7 @@ public partial class WelcomeWindowView : ReactiveUserControl<WelcomeWindowViewMo
                 break;
 
             // Offline is treated like a failure, so the user can retry or log out.
-            case SyncProgress.Failed or SyncProgress.Offline:
+            case SyncProgress.Failed or SyncProgress.OfflineModeDetected:
                 syncProgressPanel.Visibility = System.Windows.Visibility.Visible;
                 syncingPanel.Visibility = System.Windows.Visibility.Hidden;
                 syncFailedPanel.Visibility = System.Windows.Visibility.Visible;

@@ -213,7 +213,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             DeleteTimeEntryCommand = ReactiveCommand.CreateFromTask(tryDeleteTimeEntry);
             TimeEntryWasDeleted = timeEntryWasDeleted.ObserveOn(schedulerProvider.MainScheduler);
-            ForceSync = ReactiveCommand.CreateFromObservable(() => syncManager.ForceFullSync(SyncRequestOrigin.User));
+            ForceSync = ReactiveCommand.CreateFromObservable(() => syncManager.ForceFullSync(SyncRequestOrigin.Manual));
             UpdateTimeEntry = ReactiveCommand.CreateFromTask<bool>(updateTimeEntry);
 
             setupInternalPropertyDependencySubscriptions();

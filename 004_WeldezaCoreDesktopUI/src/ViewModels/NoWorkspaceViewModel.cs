@@ -138,10 +138,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Cleared first so an earlier "nothing found" message does not stay visible while this
             // refresh runs.
             refreshFoundNothingSubject.OnNext(false);
-            // Waits for the forced sync to reach Finished, so the workspace query below reads data
+            // Waits for the forced sync to end (Sleep), so the workspace query below reads data
             // from this sync.
-            await syncManager.ForceFullSync(SyncRequestOrigin.ManualWorkspaceRefresh)
-                .Where(state => state == SyncState.Finished)
+            await syncManager.ForceFullSync(SyncRequestOrigin.Manual)
+                .Where(state => state == SyncState.Sleep)
                 .GetAwaiter();
 
             var workspaces = await interactorFactory.Workspaces.Get(true).Execute();
