@@ -222,8 +222,18 @@ namespace Weldeza.Tests
                 apiFactory = new ApiFactory(ApiEnvironment.Production, userAgent, HttpClientProvider, LocalSettings.Proxy, installationId, platformInfo);
                 unauthenticated = UnauthenticatedWeldezaApiFactory.With(new ApiConfiguration(ApiEnvironment.Production, Credentials.None, userAgent), HttpClientProvider);
 
-                AccessManager.UserLoggedIn.Subscribe(user => factory = createInteractorFactory(user.Api, platformInfo));
-                AccessManager.UserLoggedOut.Subscribe(_ => factory = createInteractorFactory(apiFactory.CreateApiWith(Credentials.None, Log, TimeService), platformInfo));
+                // As the container does: on login and logout the cached settings are dropped and the
+                // interactor factory is built anew around the session's API.
+                AccessManager.UserLoggedIn.Subscribe(user =>
+                {
+                    AppData.ClearUserSettingsCache();
+                    factory = createInteractorFactory(user.Api, platformInfo);
+                });
+                AccessManager.UserLoggedOut.Subscribe(_ =>
+                {
+                    AppData.ClearUserSettingsCache();
+                    factory = createInteractorFactory(apiFactory.CreateApiWith(Credentials.None, Log, TimeService), platformInfo);
+                });
             }
 
             public static async Task<Installation> SignedIn(StandIn standIn, string email)
