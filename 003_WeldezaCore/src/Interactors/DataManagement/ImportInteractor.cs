@@ -9,6 +9,7 @@ using Weldeza.Core.Sync;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Logging;
+using Weldeza.Shared.Models.Sync;
 using ImportFailure = Weldeza.Shared.ImportFailure;
 
 namespace Weldeza.Core.Interactors.DataManagement;
@@ -53,7 +54,7 @@ public sealed class ImportInteractor : InteractorBase<Task<Result<Unit, ImportFa
 
             // A full sync runs only after a successful import, so imported records get sent to the
             // server.
-            syncManager.ForceFullSync(SyncRequestOrigin.ModificationOfLocalData);
+            syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
             analyticsService.Track(new ImportCompletedEvent(importFormat));
             return result;
         }
