@@ -138,7 +138,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Cleared first so an earlier "nothing found" message does not stay visible while this
             // refresh runs.
             refreshFoundNothingSubject.OnNext(false);
-            // Waits for the forced sync to reach Finished, so the workspace query below reads data
+            // Waits for the forced sync to end (Sleep), so the workspace query below reads data
             // from this sync.
             await syncManager.ForceFullSync(SyncRequestOrigin.Manual)
                 .Where(state => state == SyncState.Sleep)
