@@ -95,7 +95,7 @@ namespace Weldeza.Tests
             var day = DateTimeOffset.Now.Date.AddDays(-2);
             foreach (var (description, hour, minutes) in new[] { ("Design", 9, 90L), ("Review, \"final\"", 13, 45L) })
                 await installation.Factory.TimeEntries
-                    .Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(hour)), true, null, null, null, null, minutes * 60), TimeEntryStartOrigin.ManualModeAddButton)
+                    .Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(hour)), true, null, null, null, null, TimeSpan.FromMinutes(minutes)), TimeEntryStartOrigin.ManualModeAddButton)
                     .Execute();
             var exported = await installation.Entries();
 
@@ -313,7 +313,7 @@ namespace Weldeza.Tests
         /// WeldezaDatabase keeps its connection string in a static field, so each installation loads
         /// the storage assembly into a context of its own and gets a database file of its own.
         /// </summary>
-        private static class IsolatedStorage
+        internal static class IsolatedStorage
         {
             public static (IDatabaseQueryFactory, IAppDataSource) Open(
                 string directory, IDataChangeNotificationService changes, IScheduler scheduler, ITimeService timeService, IAnalyticsService analytics, ILog log)
@@ -352,7 +352,7 @@ namespace Weldeza.Tests
 
         private sealed class NotificationService : INotificationService
         {
-            public IObservable<Unit> Schedule(IImmutableList<Notification> notifications) => Observable.Return(Unit.Default);
+            public IObservable<Unit> Schedule(IImmutableList<Weldeza.Core.Services.Notification> notifications) => Observable.Return(Unit.Default);
             public IObservable<Unit> UnscheduleAllNotifications() => Observable.Return(Unit.Default);
         }
 
