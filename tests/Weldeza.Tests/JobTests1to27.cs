@@ -1,0 +1,113 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Interactors.UserAccess;
+using Weldeza.Networking.Exceptions;
+using Weldeza.Shared;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Shared.Models.DTO;
+using Xunit;
+using Task = System.Threading.Tasks.Task;
+using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
+
+namespace Weldeza.Tests
+{
+    /// <summary>
+    /// Jobs 1-27 of shared/JOBS.md, each driven from the view model its window binds, as
+    /// RootViewModel creates it, down to the SQLite file and the API stand-in.
+    /// </summary>
+    public sealed class JobTests1to27
+    {
+        private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
+
+        private static string newEmail() => $"jobs-{Guid.NewGuid():N}@example.com";
+
+        private static async System.Threading.Tasks.Task<string> emailOf(TestContainer app)
+            => (await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString();
+
+        private static TimerViewModel timer(TestContainer app)
+            => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal));
+
+        private static System.Threading.Tasks.Task<TimeEntry> running(TestContainer app, Func<TimeEntry, bool> predicate)
+            => app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Where(predicate).FirstAsync().Timeout(patience).ToTask();
+
+        [Fact]
+        public async Task LogIn()
+        {
+            using var app = TestContainer.SignedOut();
+            var login = app.RootViewModel.Load<LoginViewModel>();
+            var email = newEmail();
+
+            await login.Login.Execute();
+            await login.HandleAuthenticationResponse("a-code", "the-state-of-another-attempt");
+            Assert.Equal(Resources.GenericLoginError, login.ErrorMessage);
+            Assert.False(app.UserAccessManager.CheckIfLoggedIn());
+
+            await app.SignInThrough(login, login.Login, email);
+
+            Assert.Equal("", login.ErrorMessage);
+            Assert.True(app.UserAccessManager.CheckIfLoggedIn());
+            Assert.Equal(email, await emailOf(app));
+            Assert.IsType<WelcomeWindowViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+        }
+
+        [Fact]
+        public async Task AutomaticLogin()
+        {
+            using var fresh = TestContainer.SignedOut();
+            Assert.Equal(AccessLevel.NotLoggedIn, fresh.InteractorFactory.User.GetAccessLevel().Execute());
+
+            var first = await TestContainer.SignedIn();
+            var workspaceId = (await first.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await first.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Left running", DateTimeOffset.Now.AddMinutes(-5)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await first.Synced();
+            first.Dispose();
+
+            // As the app's start does: the saved token decides between the main and the login screen.
+            using var app = TestContainer.Restarted(first);
+            Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
+            await app.UserAccessManager.LoginWithSavedCredentials();
+            app.RootViewModel.Router.NavigateAndReset.Execute(app.RootViewModel.Load<MainViewModel>()).Subscribe();
+
+            Assert.IsType<MainViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+            var shown = timer(app);
+            using (shown.Activator.Activate())
+            {
+                await running(app, entry => entry != null);
+                var editor = Assert.IsType<EditableTimeEntryViewModel>(shown.EditableTimeEntry);
+                Assert.Equal("Left running", editor.Description.Value);
+            }
+
+            await app.Synced();
+            Assert.Contains((await app.OnServer()).TimeEntries, entry => entry.Description == "Left running");
+        }
+
+        [Fact]
+        public async Task ReLoginAfterTokenExpiry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var email = await emailOf(app);
+            var errors = app.SyncManager.Errors.Replay();
+            using var _ = errors.Connect();
+
+            await app.ExpireSession();
+            await app.Synced();
+            Assert.IsType<UnauthorizedException>(await errors.FirstAsync().Timeout(patience));
+
+            var reset = app.RootViewModel.Load<TokenResetViewModel>();
+            using var activation = reset.Activator.Activate();
+            Assert.Contains(email, reset.InstructionText);
+            await app.SignInThrough(reset, reset.LogIn, email);
+
+            Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "After signing in again", DateTimeOffset.Now), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await app.Synced();
+            Assert.Contains((await app.OnServer()).TimeEntries, entry => entry.Description == "After signing in again");
+        }
+    }
+}

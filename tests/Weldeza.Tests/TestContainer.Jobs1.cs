@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Reactive;
+using System.Web;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Sync;
+using Weldeza.Networking.Network;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models.Sync;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using Weldeza.Core;
+using Weldeza.Core.Desktop.UI.Services.Autotracking;
+using Weldeza.Shared.Models.Services;
+using Weldeza.Core.Services;
+using Weldeza.Core.Services.Autotracking;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Tests
+{
+    public sealed partial class DesktopUiTests
+    {
+        /// <summary>
+        /// What jobs 1-27 need besides the shared body: a clock the test drives, idle periods and
+        /// foreground windows the test sets.
+        /// </summary>
+        internal sealed partial class TestContainer
+        {
+            [ThreadStatic] private static IScheduler nextClock;
+
+            private readonly IScheduler clock = nextClock;
+
+            /// <summary>Idle seconds as the platform reports them.</summary>
+            public Subject<long> IdleSeconds { get; } = new Subject<long>();
+
+            /// <summary>The window that comes to the front.</summary>
+            public BehaviorSubject<WindowInfo> ForegroundWindow { get; } = new BehaviorSubject<WindowInfo>(null);
+
+            /// <summary>Signs in a container whose time service runs on the given scheduler.</summary>
+            public static async System.Threading.Tasks.Task<TestContainer> SignedIn(IScheduler clock)
+            {
+                nextClock = clock;
+                try { return await SignedIn(); }
+                finally { nextClock = null; }
+            }
+
+            private IDataChangeNotificationService changes;
+
+            /// <summary>
+            /// The database is opened once, with the first change notifications; the app's
+            /// container opens it anew with the fresh ones at each login, so here they are kept.
+            /// </summary>
+            protected override IDataChangeNotificationService CreateDataChangeService() => changes ??= base.CreateDataChangeService();
+
+            public static TestContainer SignedOut()
+            {
+                _ = WeldezaApiStandIn.Root;
+                return new TestContainer();
+            }
+
+            /// <summary>The app started again on the database file the previous run left.</summary>
+            public static TestContainer Restarted(TestContainer previous)
+            {
+                var next = SignedOut();
+                File.Copy(previous.databaseFile, next.databaseFile, true);
+                return next;
+            }
+
+            /// <summary>
+            /// The browser step: the page the screen opens signs the user in and sends the code
+            /// back, which the deep link hands to the screen.
+            /// </summary>
+            public async Task SignInThrough(AuthenticationHandlerViewModelBase screen, ReactiveCommand<Unit, Unit> open, string email)
+            {
+                await open.Execute();
+                var page = await screen.AccountsUrl.FirstAsync();
+                var redirect = (await browser.GetAsync($"{page}&login_hint={Uri.EscapeDataString(email)}")).Headers.Location;
+                var query = HttpUtility.ParseQueryString(redirect.Query);
+                await screen.HandleAuthenticationResponse(query["code"], query["state"]);
+            }
+
+            public async Task Synced()
+            {
+                await InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+                await SyncManager.ProgressObservable.FirstAsync(progress => progress != SyncProgress.Syncing);
+            }
+
+            /// <summary>What the stand-in holds for the signed-in user.</summary>
+            public System.Threading.Tasks.Task<ISyncPullResponse> OnServer()
+                => ApiFactory.CreateApiWith(Credentials.WithAccessToken(UserAccessManager.GetSavedAccessToken), Log, TimeService).SyncApi.Pull();
+
+            /// <summary>The stand-in forgets the session's tokens, as when they expire.</summary>
+            public async Task ExpireSession()
+            {
+                using var request = new HttpRequestMessage(HttpMethod.Post, new Uri(WeldezaApiStandIn.Root, "api/v9/me/logout"));
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", UserAccessManager.GetSavedAccessToken());
+                (await browser.SendAsync(request)).EnsureSuccessStatusCode();
+            }
+
+            // Where the storage keeps the file for the container's directory.
+            private string databaseFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                "Weldeza Track", directory.ToSha256(), "database.sqlite");
+
+            protected override ITimeService CreateTimeService() => new TimeService(clock ?? SchedulerProvider.DefaultScheduler);
+
+            protected override IIdleNotificationService CreateIdleNotificationService()
+                => new IdleNotificationService(InteractorFactory, new Idle(IdleSeconds), TimeService, SchedulerProvider);
+
+            protected override IAutotrackingService CreateAutotrackingService()
+                => new AutotrackingService(InteractorFactory, DatabaseQueryFactory, SchedulerProvider, new Foreground(ForegroundWindow),
+                    TimeService, PomodoroTimerService, AnalyticsService);
+
+            private sealed class Idle(IObservable<long> seconds) : IIdleDetectionService
+            {
+                public IObservable<long> IdleSeconds => seconds;
+                public void Dispose() { }
+            }
+
+            private sealed class Foreground(BehaviorSubject<WindowInfo> window) : IForegroundWindowInfoProvider
+            {
+                public WindowInfo GetForegroundWindowInfo() => window.Value;
+                public IObservable<WindowInfo> ForegroundWindowChanged => window.Where(info => info != null);
+            }
+        }
+    }
+}
