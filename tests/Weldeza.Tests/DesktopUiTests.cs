@@ -152,23 +152,28 @@ namespace Weldeza.Tests
         public async Task TimerStartsTheDraftAndStopsTheRunningEntry()
         {
             using var app = await TestContainer.SignedIn();
-            var timer = app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal));
-            using var activation = timer.Activator.Activate();
+            // The view drives the view models from the main thread, and so does the test.
+            T onMain<T>(Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
+            var timer = onMain(() => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var activation = onMain(() => timer.Activator.Activate());
             var draft = Assert.IsType<NonRunningTimerViewModel>(timer.EditableTimeEntry);
-            draft.DescriptionUserInput.Accept("Review the pull request");
-            await timer.Start.Execute(TimeEntryStartOrigin.TimerPlayButton);
+            onMain(() => { draft.DescriptionUserInput.Accept("Review the pull request"); return Unit.Default; });
+
+            await onMain(() => timer.Start.Execute(TimeEntryStartOrigin.TimerPlayButton));
 
             var running = await runningEntry(app, entry => entry != null);
             Assert.Equal("Review the pull request", running.Description);
-            Assert.IsType<EditableTimeEntryViewModel>(timer.EditableTimeEntry);
+            Assert.IsType<EditableTimeEntryViewModel>(onMain(() => timer.EditableTimeEntry));
 
-            await timer.Stop.Execute(TimeEntryStopOrigin.TimerStopButton);
+            await onMain(() => timer.Stop.Execute(TimeEntryStopOrigin.TimerStopButton));
 
             await runningEntry(app, entry => entry == null);
-            var stopped = (await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().FirstAsync())
-                .Single(entry => entry.Id == running.Id);
-            Assert.NotNull(stopped.Duration);
+            var stopped = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Select(entries => entries.Single(entry => entry.Id == running.Id))
+                .FirstAsync(entry => entry.Duration.HasValue)
+                .Timeout(TimeSpan.FromSeconds(20));
+            Assert.Equal("Review the pull request", stopped.Description);
         }
 
         private static async System.Threading.Tasks.Task<TimeEntry> runningEntry(TestContainer app, Func<TimeEntry, bool> predicate)
@@ -186,7 +191,7 @@ namespace Weldeza.Tests
             private static readonly HttpClient browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
             private readonly string directory = Directory.CreateTempSubdirectory("weldeza-ui").FullName;
-            private (IDatabaseQueryFactory Database, IAppDataSource AppData)? storage;
+            private IAppDataSource appData;
             private RootViewModel rootViewModel;
 
             public RootViewModel RootViewModel => rootViewModel ??= new RootViewModel(this);
@@ -215,12 +220,19 @@ namespace Weldeza.Tests
 
             public void Dispose() => SyncManager.ForceStopSync();
 
-            private (IDatabaseQueryFactory Database, IAppDataSource AppData) isolatedStorage()
-                => storage ??= CoreTests.IsolatedStorage.Open(directory, DataChangeNotificationsService,
+            /// <summary>
+            /// Each query factory reports changes to the container's current change service, as
+            /// the container rebuilds both on login and logout.
+            /// </summary>
+            protected override IDatabaseQueryFactory CreateDatabaseQueryFactory()
+            {
+                var (database, data) = CoreTests.IsolatedStorage.Open(directory, DataChangeNotificationsService,
                     SchedulerProvider.BackgroundScheduler, TimeService, AnalyticsService, Log);
+                appData ??= data;
+                return database;
+            }
 
-            protected override IDatabaseQueryFactory CreateDatabaseQueryFactory() => isolatedStorage().Database;
-            protected override IAppDataSource CreateAppDataSource() => isolatedStorage().AppData;
+            protected override IAppDataSource CreateAppDataSource() => appData ?? (CreateDatabaseQueryFactory() == null ? null : appData);
             protected override IAccessRestrictionStorage CreateAccessRestrictionStorage() => new AccessRestrictionStorage(AppDataSource);
             protected override IReminderService CreateReminderService(bool isLoggedIn) => new ReminderService(TimeService, InteractorFactory);
             protected override IOnboardingNavigation CreateOnboardingNavigation() => new OnboardingNavigationHelper(RootViewModel, DatabaseQueryFactory, AppDataSource);
@@ -257,7 +269,7 @@ namespace Weldeza.Tests
 
         private sealed class SchedulerProvider : ISchedulerProvider
         {
-            public IScheduler MainScheduler => ImmediateScheduler.Instance;
+            public IScheduler MainScheduler { get; } = new EventLoopScheduler();
             public IScheduler BackgroundScheduler => TaskPoolScheduler.Default;
             public IScheduler DefaultScheduler => System.Reactive.Concurrency.DefaultScheduler.Instance;
         }
