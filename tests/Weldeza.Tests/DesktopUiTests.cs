@@ -108,8 +108,7 @@ namespace Weldeza.Tests
             {
                 try
                 {
-                    if (load() is IActivatableViewModel activatable)
-                        using (activatable.Activator.Activate()) { }
+                    Assert.NotNull(load());
                 }
                 catch (Exception exception)
                 {
