@@ -39,6 +39,7 @@ using Weldeza.Storage.Queries;
 using Weldeza.Storage.Settings;
 using Xunit;
 using Task = System.Threading.Tasks.Task;
+using Notification = Weldeza.Core.Services.Notification;
 
 namespace Weldeza.Tests
 {
@@ -95,7 +96,7 @@ namespace Weldeza.Tests
             var day = DateTimeOffset.Now.Date.AddDays(-2);
             foreach (var (description, hour, minutes) in new[] { ("Design", 9, 90L), ("Review, \"final\"", 13, 45L) })
                 await installation.Factory.TimeEntries
-                    .Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(hour)), true, null, null, null, null, minutes * 60), TimeEntryStartOrigin.ManualModeAddButton)
+                    .Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(hour)), true, null, null, null, null, TimeSpan.FromMinutes(minutes)), TimeEntryStartOrigin.ManualModeAddButton)
                     .Execute();
             var exported = await installation.Entries();
 
