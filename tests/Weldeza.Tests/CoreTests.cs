@@ -12,7 +12,6 @@ using System.Reactive.Threading.Tasks;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using Weldeza.Core;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Interactors;
@@ -154,27 +153,24 @@ namespace Weldeza.Tests
         }
 
         /// <summary>
-        /// The stand-in API on a free loopback port; Networking reaches it through WELDEZA_API_URL.
+        /// The run's one stand-in API (WELDEZA_API_URL is process-wide, so the test classes share
+        /// it); Networking reaches it through that variable.
         /// </summary>
         public sealed class StandIn : IAsyncLifetime
         {
-            private WebApplication app;
             private int users;
-
-            public string Url { get; private set; }
 
             public string NewEmail() => $"user{System.Threading.Interlocked.Increment(ref users)}-{Guid.NewGuid():N}@example.com";
 
-            public async Task InitializeAsync()
+            public Task InitializeAsync()
             {
                 var data = Directory.CreateTempSubdirectory("weldeza-core-tests").FullName;
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-                app = await WeldezaApi.WeldezaApiServer.StartAsync("http://127.0.0.1:0");
-                Url = app.Urls.First();
-                Environment.SetEnvironmentVariable("WELDEZA_API_URL", Url);
+                _ = WeldezaApiStandIn.Root;
+                return Task.CompletedTask;
             }
 
-            public async Task DisposeAsync() => await app.DisposeAsync();
+            public Task DisposeAsync() => Task.CompletedTask;
         }
 
         /// <summary>

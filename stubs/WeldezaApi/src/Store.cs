@@ -251,7 +251,8 @@ internal sealed class Store
         }
 
         entity["at"] = Stamp;
-        // The websocket tells of an update with the changed properties only.
+        // The websocket tells of an update of a workspace, goal or project with the changed
+        // properties only (the client fills in the rest from its own data); of others in full.
         var changed = new JsonObject();
         foreach (var key in new[] { "id", "at", "workspace_id", "user_id" }.Concat(changesFrom.Select(p => p.Key)).Distinct())
         {
@@ -259,7 +260,7 @@ internal sealed class Store
                 changed[key] = entity[key]?.DeepClone();
         }
 
-        changes.Add((kind, changed));
+        changes.Add((kind, kind is "workspaces" or "goals" or "projects" ? changed : entity));
         if (kind == "shared_time_entry_invitations" && (string)entity["status"] == "accepted")
             acceptInvitation(userId, entity, changes);
 
@@ -269,7 +270,7 @@ internal sealed class Store
     private JsonObject delete(long userId, string kind, long? entityId, List<(string, JsonObject)> changes)
     {
         var entity = find(userId, kind, entityId);
-        entity["server_deleted_at"] = entity["at"] = Stamp;
+        entity["server_deleted_at"] = (entity["at"] = Stamp).DeepClone();
         changes.Add((kind, entity));
         return success(null);
     }
