@@ -109,8 +109,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     new[] { timeEntry.Id },
                     true,
                     EditTimeEntryUiElement.Description,
-                    dialogMode,
-                    suggestionsEnabled: true));
+                    dialogMode));
         }
 
         private async Task discardTimeAndStop()
@@ -135,7 +134,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // duration must first become long? before it can be wrapped.
             var option = (Option<long?>)(long?)duration;
             var timeEntryUpdate = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                new TimeEntryUpdate(duration: option), RunningEntry);
+                new TimeEntryUpdate(Duration: option), RunningEntry);
 
             await interactorFactory.TimeEntries
                 .Update(
