@@ -18,7 +18,6 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.Autotracking;
-using Weldeza.Shared.Extensions.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Storage.Queries;
 using Weldeza.Shared.Models;
@@ -103,7 +102,7 @@ namespace Weldeza.Core.Services.Autotracking
 
             runningTimeEntry = interactorFactory
                 .TimeEntries
-                .ObserveRunningTimeEntry(includeAutotrackingContext: true)
+                .ObserveRunningTimeEntry(includeContext: true)
                 .Execute()
                 .ShareReplay(1);
             
@@ -178,7 +177,7 @@ namespace Weldeza.Core.Services.Autotracking
             
             await interactorFactory
                 .TimeEntries
-                .StopRunningTimeEntry(TimeEntryStopOrigin.Autotracking, stoppedByAutotracker: true)
+                .StopRunningTimeEntry(TimeEntryStopOrigin.Autotracking, includeContext: true)
                 .Execute();
         }
         
@@ -230,7 +229,7 @@ namespace Weldeza.Core.Services.Autotracking
 
             await interactorFactory
                 .TimeEntries
-                .Create(dto, TimeEntryStartOrigin.AutoTracker, true)
+                .Create(dto, TimeEntryStartOrigin.Autotracking, true)
                 .Execute();
         }
 
