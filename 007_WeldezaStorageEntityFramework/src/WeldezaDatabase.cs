@@ -17,11 +17,9 @@ using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Logging;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Services;
-using Weldeza.Storage.EntityFramework.Entities;
 using Weldeza.Storage.EntityFramework.Entities.Autotracking;
 using Weldeza.Storage.EntityFramework.Entities.Calendar;
 using Weldeza.Storage.EntityFramework.Entities.TimeEntrySuggestions;
-using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
 using Weldeza.Storage.EntityFramework.Extensions;
 using Weldeza.Storage.EntityFramework.Queries;
 using Weldeza.Storage.EntityFramework.Utilities;
@@ -29,6 +27,8 @@ using Weldeza.Storage.Queries;
 
 namespace Weldeza.Storage.EntityFramework
 {
+    using Weldeza.Storage.EntityFramework.Entities;
+    using Weldeza.Storage.EntityFramework.Entities.TimeEntriesSharing;
     public sealed class WeldezaDatabase : DbContext
     {
         public delegate WeldezaDatabase DbContextCreator();
@@ -176,6 +176,12 @@ namespace Weldeza.Storage.EntityFramework
                 .WithMany(t => t.TimeEntries)
                 .UsingEntity("TimeEntryTags");
 
+            // Each context is keyed by the time entry it describes.
+            modelBuilder.Entity<TimeEntry>().HasOne(te => te.PomodoroContext).WithOne(context => context.TimeEntry)
+                .HasForeignKey<Entities.TimeEntryContext.PomodoroContext>(context => context.TimeEntryId);
+            modelBuilder.Entity<TimeEntry>().HasOne(te => te.AutotrackingContext).WithOne(context => context.TimeEntry)
+                .HasForeignKey<Entities.TimeEntryContext.AutotrackingContext>(context => context.TimeEntryId);
+
             modelBuilder.Entity<TimeEntry>().Property(te => te.SharedWithServerUserIds).HasConversion(
                 ValueConversions.IdsToString,
                 new HashSetValueComparer<long>()
@@ -195,6 +201,8 @@ namespace Weldeza.Storage.EntityFramework
                     ValueConversions.WorkspacePermissionsToString,
                     new HashSetValueComparer<WorkspacePermission>()
                 );
+            modelBuilder.Entity<Workspace>().Property(w => w.Features)
+                .HasConversion(ValueConversions.WorkspaceFeaturesToString, new HashSetValueComparer<WorkspaceFeatureId>());
 
             // Other
             modelBuilder.Model.GetEntityTypes()

@@ -15,7 +15,7 @@ namespace Weldeza.Storage.EntityFramework.Entities
     /// server have a null ServerId.
     /// </summary>
     [Index(nameof(ServerId), IsUnique = true)]
-    internal class Workspace : IServerEntity, IDatabaseSyncable, ISyncable<INetworkingWorkspace>
+    internal class Workspace : IServerEntity, IDatabaseSyncable, ISyncPushable, ISyncable<INetworkingWorkspace>
     {
         public string Name { get; set; } = null;
 
@@ -74,6 +74,8 @@ namespace Weldeza.Storage.EntityFramework.Entities
         public string LastSyncErrorMessage { get; set; }
 
         public HashSet<WorkspacePermission> Permissions { get; set; } = new();
+
+        public HashSet<WorkspaceFeatureId> Features { get; set; } = new();
 
         public void PushFailed(string errorMessage)
         {

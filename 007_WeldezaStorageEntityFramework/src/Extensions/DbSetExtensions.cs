@@ -6,10 +6,10 @@ using Microsoft.EntityFrameworkCore;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models;
-using Weldeza.Storage.EntityFramework.Entities;
 
 namespace Weldeza.Storage.EntityFramework.Extensions
 {
+    using Weldeza.Storage.EntityFramework.Entities;
     internal static class DbSetExtensions
     {
         /// <summary>
@@ -83,6 +83,16 @@ namespace Weldeza.Storage.EntityFramework.Extensions
                 .AsEnumerable();
 
             db.Set<TEntity>().RemoveRange(entities);
+        }
+
+        public static IEnumerable<T> AddTo<T>(
+            this IEnumerable<T> collection,
+            List<T> list
+        )
+        {
+            var items = collection.ToList();
+            list.AddRange(items);
+            return items;
         }
 
         public static IEnumerable<T> AddTo<T>(

@@ -7,12 +7,13 @@ using Weldeza.Storage.EntityFramework;
 
 namespace Weldeza.Storage.EntityFramework.Migrations
 {
-    [DbContext(typeof(WeldezaDatabase))]
-    [Migration("20240607103119_AddTimeEntrySharingSupport")]
     public partial class AddTimeEntrySharingSupport : Migration
     {
-        /// <inheritdoc />
-        protected override void Up(MigrationBuilder migrationBuilder)
+        /// <summary>
+        /// The invitee link tables of time entries and of shared invitations, both pointing at
+        /// UserAccounts.
+        /// </summary>
+        private static void createInviteesTables(MigrationBuilder migrationBuilder)
         {
             // Link table for a many-to-many between shared invitations and workspace users. Both
             // referenced tables must already exist when this runs.
@@ -40,9 +41,9 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                     // Deleting a workspace user drops that user's links here and in
                     // TimeEntryInvitees.
                     table.ForeignKey(
-                        name: "FK_SharedTimeEntryInvitees_WorkspaceUsers_InviteesId",
+                        name: "FK_SharedTimeEntryInvitees_UserAccounts_InviteesId",
                         column: x => x.InviteesId,
-                        principalTable: "WorkspaceUsers",
+                        principalTable: "UserAccounts",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
@@ -66,9 +67,9 @@ namespace Weldeza.Storage.EntityFramework.Migrations
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                     table.ForeignKey(
-                        name: "FK_TimeEntryInvitees_WorkspaceUsers_InviteesId",
+                        name: "FK_TimeEntryInvitees_UserAccounts_InviteesId",
                         column: x => x.InviteesId,
-                        principalTable: "WorkspaceUsers",
+                        principalTable: "UserAccounts",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });

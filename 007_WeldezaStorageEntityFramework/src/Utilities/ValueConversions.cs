@@ -78,6 +78,9 @@ namespace Weldeza.Storage.EntityFramework.Utilities
         public static readonly ValueConverter<HashSet<GoalPermission>, string> GoalPermissionsToString =
             new ValueConverter<HashSet<GoalPermission>, string>(permissions => string.Join(",", permissions), value => value.ToPermissions<GoalPermission>());
 
+        public static readonly ValueConverter<HashSet<WorkspaceFeatureId>, string> WorkspaceFeaturesToString =
+            new ValueConverter<HashSet<WorkspaceFeatureId>, string>(features => string.Join(",", features), value => value.ToPermissions<WorkspaceFeatureId>());
+
         public static readonly ValueConverter<HotKey, string> HotKeyToString =
             new ValueConverter<HotKey, string>(hotKey => hotKey.ToString(), value => HotKey.Parse(value, true));
 
@@ -85,7 +88,7 @@ namespace Weldeza.Storage.EntityFramework.Utilities
             new ValueConverter<TimeOfDayPeriod, string>(timeOfDayPeriod => timeOfDayPeriod.ToString(), value => TimeOfDayPeriod.Parse(value, true));
 
         public static readonly ValueConverter<WeekDaysCollection, string> WeekDaysCollectionToString =
-            new ValueConverter<WeekDaysCollection, string>(weekDaysCollection => weekDaysCollection.ToString(), value => WeekDaysCollection.Parse(value, true));
+            new ValueConverter<WeekDaysCollection, string>(weekDaysCollection => weekDaysCollection.ToString(), value => WeekDaysCollection.Parse(value));
 
         /// <summary>
         /// Applies a converter to every property whose CLR type exactly matches a dictionary key,
@@ -95,7 +98,7 @@ namespace Weldeza.Storage.EntityFramework.Utilities
         public static void ConvertAllPropertiesOfType(this ModelBuilder modelBuilder,
             Dictionary<Type, ValueConverter> converters)
         {
-            foreach (var entityType in modelBuilder.Model.GetEntityTypes())
+            foreach (var entityType in modelBuilder.Model.GetEntityTypes().Where(e => !converters.ContainsKey(e.ClrType)).ToList())
             {
                 var properties = entityType.ClrType.GetProperties().Where(p => converters.ContainsKey(p.PropertyType));
                 foreach (var property in properties)
