@@ -6,7 +6,6 @@ using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Services;
-using Weldeza.Core.Util;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Settings;
@@ -57,7 +56,7 @@ namespace Weldeza.Core.Desktop.UI
         {
             // A missing entry gives a null value, which is passed straight to
             // UsersServerIdsWhoCompletedWelcomeOnboarding.
-            var storedSetting = appDataSource.Get(AppDataKey.UsersServerIdsWhoCompletedWelcomeOnboarding)?.Value;
+            var storedSetting = appDataSource.Get(AppDataKey.UsersWhoCompletedOnboarding)?.Value;
             var userCompletedOnboarding = new UsersServerIdsWhoCompletedWelcomeOnboarding(storedSetting);
             return userCompletedOnboarding.Contains(user.ServerId);
         }

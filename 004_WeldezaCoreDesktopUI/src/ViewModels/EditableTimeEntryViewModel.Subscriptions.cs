@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Conversions;
 using Weldeza.Core.Desktop.UI.Timer;
 using Weldeza.Core.Desktop.UI.Transformations;
 using Weldeza.Shared;
@@ -299,6 +300,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             => StopTime.HasValue
                 ? new TimeEntryUpdate(Duration: (long)duration.TotalSeconds, ChangeElement: TimeEntryChangeElement.Duration)
                 : new TimeEntryUpdate(StartTime: timeService.CurrentDateTime - duration, ChangeElement: TimeEntryChangeElement.Duration);
+
+        private TimeEntryMode currentTimeEntryMode
+            => timeEntry.Value?.IsRunning == true ? TimeEntryMode.Running : TimeEntryMode.Stopped;
 
         private T currentTimeEntryValue<T>(Func<TimeEntry, T> selector)
             => timeEntry.Value == null ? default : selector(timeEntry.Value);

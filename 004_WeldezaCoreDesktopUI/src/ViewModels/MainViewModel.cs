@@ -25,7 +25,6 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Networking.Exceptions;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.Services.Win32;
-using Weldeza.Core.Desktop.UI.v2022.Services;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Shared.Models;
@@ -467,7 +466,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             switch (syncProgress)
             {
-                case SyncProgress.NoWifiConnection:
+                case SyncProgress.OfflineModeDetected:
                     return Resources.NoConnectionOnMainViewNotification;
                 case SyncProgress.ApiLimiterActive:
                     return Resources.ApiLimiterActiveOnMainViewNotification;
@@ -482,7 +481,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             {
                 case SyncProgress.Syncing:
                     return $"{Resources.AppTitle} ({Resources.Syncing})";
-                case SyncProgress.NoWifiConnection:
+                case SyncProgress.OfflineModeDetected:
                     return $"{Resources.AppTitle} ({Resources.Offline})";
                 default:
                     return "";

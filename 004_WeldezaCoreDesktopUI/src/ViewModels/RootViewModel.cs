@@ -6,14 +6,10 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using Weldeza.Core.Login;
 using System.Reactive.Disposables;
-using Weldeza.Core.State;
 using Weldeza.Core.Sync;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Desktop;
-using Weldeza.Core.Desktop.Autotracking;
-using Weldeza.Core.Desktop.Overlay;
-using Weldeza.Core.Desktop.Shortcuts;
 using Weldeza.Core.Desktop.UI.DropDowns.Project;
 using Weldeza.Core.Desktop.UI.DropDowns.Tags;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
@@ -28,15 +24,7 @@ using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
-using Weldeza.Core.Desktop.UI.Views;
-using Weldeza.Core.Helpers;
-using Weldeza.Core.Models.Interfaces;
 using Weldeza.Core.Services;
-using Weldeza.Core.UI.Collections;
-using Weldeza.Core.UI.Helpers;
-using Weldeza.Core.UI.Interfaces;
-using Weldeza.Core.UI.Parameters;
-using Weldeza.Core.UI.Services;
 using Weldeza.Networking;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
@@ -382,17 +370,16 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             if (type == typeof(CalendarViewModel))
                 return new CalendarViewModel(
-                    this,
                     dependencyContainer.InteractorFactory,
-                    dependencyContainer.SchedulerProvider,
                     dependencyContainer.TimeService,
-                    dependencyContainer.AnalyticsService,
-                    dependencyContainer.DesktopShortcutsService,
-                    dependencyContainer.ExternalCalendarErrorHandlingService,
-                    dependencyContainer.PomodoroTimerService,
                     dependencyContainer.OnboardingService,
-                    dependencyContainer.TimeEntrySuggestionsService,
-                    dependencyContainer.SetupAssistantService
+                    dependencyContainer.DesktopShortcutsService,
+                    dependencyContainer.PomodoroTimerService,
+                    this,
+                    dependencyContainer.SchedulerProvider,
+                    dependencyContainer.AnalyticsService,
+                    dependencyContainer.SetupAssistantService,
+                    dependencyContainer.TimeEntrySuggestionsService
                 );
 
             if (type == typeof(EditTimeEntryDialogViewModel))

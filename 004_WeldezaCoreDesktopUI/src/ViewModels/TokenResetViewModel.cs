@@ -7,9 +7,12 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Weldeza.Core.Analytics;
+using Weldeza.Shared.Analytics;
 using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
+using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Interactors;
+using Weldeza.Core.Login;
 using Weldeza.Networking.ApiClients;
 using Weldeza.Shared;
 
@@ -37,6 +40,34 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         public ReactiveCommand<Unit, Unit> LogOut { get; }
         public ReactiveCommand<Unit, Unit> LogIn { get; }
 
+        public TokenResetViewModel(
+            IRootViewModel rootViewModel,
+            IOnboardingNavigation onboardingNavigation,
+            IInteractorFactory interactorFactory,
+            IUserAccessManager userAccessManager,
+            IAccountsApi accountsApi,
+            IAnalyticsService analyticsService,
+            ISchedulerProvider schedulerProvider,
+            string installationId)
+            : base(rootViewModel, onboardingNavigation, accountsApi, analyticsService, schedulerProvider,
+                userAccessManager.Login, installationId, "token-reset")
+        {
+            this.rootViewModel = rootViewModel;
+            this.interactorFactory = interactorFactory;
+            this.accountsApi = accountsApi;
+
+            LogOut = ReactiveCommand.CreateFromTask(logOut);
+            LogIn = ReactiveCommand.Create(logIn);
+
+            logInClicked.Subscribe(onLogInClicked);
+
+            this.WhenActivated(disposables =>
+            {
+                onActivated(disposables);
+                analyticsService.Track(new ScreenVisitedEvent(AppScreen.TokenReset));
+            });
+        }
+
         private void onActivated(CompositeDisposable disposables)
         {
             // Rebuilds the instruction whenever the stored user changes, so the shown email always
@@ -51,7 +82,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // The logout must finish before navigating, otherwise the login screen could appear
             // while user data still exists.
-            await interactorFactory.User.Logout(LogoutSource.DesktopApp, false).Execute();
+            await interactorFactory.User.Logout(LogoutSource.TokenReset, false).Execute();
             rootViewModel.Navigate<LoginViewModel>();
         }
         

@@ -25,7 +25,7 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DropDowns;
 using Weldeza.Shared.Models.DTO;
 
-using static Weldeza.Core.Desktop.UI.DropDowns.Clients.DropDownKeyboardOperation;
+using static Weldeza.Core.Desktop.UI.DropDowns.DropDownKeyboardOperation;
 using Resources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
@@ -89,7 +89,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             ResetScrollToTop = SearchTerm.AsObservable().SelectUnit();
             IsClientCreationAllowed = isClientCreationAllowed.AsObservable();
             ClientSelected = clientSelected.AsObservable();
-            FocusedIndex = focusedIndex.AsObservable().WhereNotNull();
+            FocusedIndex = focusedIndex.AsObservable().WhereHasValue();
             CreateNewClient = ReactiveCommand.CreateFromTask<EntityCreationAction>(createClient);
 
             // We can create a new client if the workspace allows it and the results present don't contain an exact match to the current search term.
@@ -159,7 +159,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Where(op => op == Select || op == ControlSelect)
                 .Where(op => canCreateClientFromPartialMatch(results.Value))
                 .SelectUnit()
-                .Select(_ => EntityCreationAction.Enter)
+                .Select(_ => EntityCreationAction.Keyboard)
                 .InvokeCommand(CreateNewClient);
         }
 
@@ -376,7 +376,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
         private IObservable<bool> canWorkspaceCreateClients(long workspaceId) =>
             interactorFactory
                 .Workspaces
-                .IsFeaturePermissionAvailable(workspaceId, Feature.Client)
+                .IsFeaturePermissionAvailable(workspaceId, Feature.CreateClients)
                 .Execute()
                 .ToObservable();
     }

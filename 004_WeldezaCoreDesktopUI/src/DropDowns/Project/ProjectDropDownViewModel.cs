@@ -24,7 +24,6 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.AutoComplete;
-using Weldeza.Shared.Models.TimeEntryGrouping;
 using Weldeza.Shared.Models.DropDowns;
 
 using static Weldeza.Shared.Extensions.CommonFunctions;
@@ -151,12 +150,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
                 .Where(op => op == DropDownKeyboardOperation.Select)
                 .WhereLatestFrom(results, doesNotContainProjectItemOrNoProjectsItem)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .Subscribe(op => createProject(EntityCreationAction.ControlSpaceKey));
+                .Subscribe(op => createProject(EntityCreationAction.Keyboard));
 
             KeyPressed
                 .Where(op => op == DropDownKeyboardOperation.ControlSelect)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .Subscribe(op => createProject(EntityCreationAction.ControlSpaceKey));
+                .Subscribe(op => createProject(EntityCreationAction.Keyboard));
 
             // Any selection closes the drop-down.
             SelectedProject
@@ -507,7 +506,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
         }
 
         private async Task<string> openProjects()
-            => await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.ProjectsDropDown).Execute();
+            => await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.ProjectsDropdownManageProjects).Execute();
 
         private record ProjectAndTaskIds(long? ProjectId, long? TaskId)
         {

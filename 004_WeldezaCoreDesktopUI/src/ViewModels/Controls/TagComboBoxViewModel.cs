@@ -14,7 +14,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
-using Weldeza.Core.Models.Interfaces;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
 {
@@ -31,6 +30,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
         public TagsDropDownViewModel TagsDropdownViewModel { get; private set; }
 
         public ViewModelActivator Activator { get; } = new ViewModelActivator();
+
+        /// <summary>
+        /// Whether the tags drop-down is open.
+        /// </summary>
+        public IObservable<Option<bool>> IsOpen => TagsDropdownViewModel.IsDropDownOpen.Select(isOpen => (Option<bool>)isOpen);
 
         [Reactive]
         public ImmutableDictionary<long, string> Tags { get; private set; } = ImmutableDictionary<long, string>.Empty;
