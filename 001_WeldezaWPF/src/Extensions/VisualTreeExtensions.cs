@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -98,6 +99,37 @@ namespace Weldeza.WPF.Extensions
             // GetAdornerLayer returns null when no adorner layer sits above the visual, such as
             // before it is loaded.
             AdornerLayer.GetAdornerLayer(visual).Add(adorner);
+        }
+
+        /// <summary>
+        /// Depth-first search of the visual tree below the element for a child of the type, and of
+        /// the name when one is given; null when there is none.
+        /// </summary>
+        public static T FindChild<T>(this DependencyObject parent, string name = null)
+            where T : DependencyObject
+        {
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T match && (name == null || (child as FrameworkElement)?.Name == name))
+                    return match;
+
+                var found = child.FindChild<T>(name);
+                if (found != null)
+                    return found;
+            }
+
+            return null;
+        }
+
+        public static void RemoveAdorner<TAdorner>(this Visual visual)
+            where TAdorner : Adorner
+        {
+            var layer = AdornerLayer.GetAdornerLayer(visual);
+            if (layer == null || visual is not UIElement element)
+                return;
+
+            layer.GetAdorners(element)?.OfType<TAdorner>().ToList().ForEach(layer.Remove);
         }
     }
 }

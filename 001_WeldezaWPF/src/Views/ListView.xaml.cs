@@ -26,6 +26,57 @@ namespace Weldeza.WPF.Views
             this.WhenActivated(onActivated);
         }
 
+        private void onActivated(CompositeDisposable disposable)
+        {
+            favoritesPanel.ViewModel = ViewModel.FavoritesViewModel;
+
+            ViewModel.TimeEntries
+                .ObserveOnMainThread()
+                .Subscribe(items => timeEntriesItemControl.ItemsSource = items)
+                .DisposeWith(disposable);
+
+            ViewModel.WhenAnyValue(vm => vm.SetupAssistantViewModel)
+                .ObserveOnMainThread()
+                .Subscribe(updateSetupAssistant)
+                .DisposeWith(disposable);
+
+            ViewModel.WhenAnyValue(vm => vm.State)
+                .ObserveOnMainThread()
+                .Subscribe(showState)
+                .DisposeWith(disposable);
+
+            ViewModel.OpenEditTimeEntryDialog.BindToView(this).DisposeWith(disposable);
+            ViewModel.OpenSplitDialog.BindToView(this).DisposeWith(disposable);
+            ViewModel.DeleteTimeEntryDialog.BindToView(this).DisposeWith(disposable);
+            ViewModel.FavoriteAlreadyExistsDialog.BindToView(this).DisposeWith(disposable);
+            ViewModel.FavoriteMissingDescriptionAndProjectDialog.BindToView(this).DisposeWith(disposable);
+            ViewModel.SplitTimeEntryRestrictionDialog.BindToView(this).DisposeWith(disposable);
+
+            timeEntriesItemControl.Events().GotKeyboardFocus
+                .Select(args => (args.OriginalSource as FrameworkElement)?.DataContext as IGroupViewModel)
+                .WhereNotNull()
+                .Subscribe(setFocusedItem)
+                .DisposeWith(disposable);
+
+            timeEntriesItemControl.Events().LostKeyboardFocus
+                .Where(_ => !timeEntriesItemControl.IsKeyboardFocusWithin)
+                .Subscribe(clearFocusedItem)
+                .DisposeWith(disposable);
+
+            setupOnboarding(disposable);
+        }
+
+        /// <summary>
+        /// Instead of the list: a welcome for new users, a note when there is nothing recent, or
+        /// the loading placeholder.
+        /// </summary>
+        private void showState(ListViewModel.ListViewState state)
+        {
+            welcomeView.Visibility = VisibilityConverterExtensions.CollapseIfFalse(state == ListViewModel.ListViewState.IsNewUser);
+            noRecentEntriesView.Visibility = VisibilityConverterExtensions.CollapseIfFalse(state == ListViewModel.ListViewState.NoEntriesForOldUser);
+            loadingView.Visibility = VisibilityConverterExtensions.CollapseIfFalse(state == ListViewModel.ListViewState.Loading);
+        }
+
         void updateSetupAssistant(SetupAssistantViewModel viewModel)
         {
             SetupAssistant.ViewModel = viewModel;

@@ -50,6 +50,68 @@ namespace Weldeza.WPF.Views
         /// <summary>
         /// The parameter is ignored; only the signal to refresh the localised texts is used.
         /// </summary>
+        private void onActivated(CompositeDisposable disposable)
+        {
+            this.BindCommand(ViewModel, vm => vm.StartFocus, view => view.StartFocusButton).DisposeWith(disposable);
+            this.BindCommand(ViewModel, vm => vm.StopFocus, view => view.StopFocusButton).DisposeWith(disposable);
+            this.BindCommand(ViewModel, vm => vm.StartBreak, view => view.StartBreakButton).DisposeWith(disposable);
+            this.BindCommand(ViewModel, vm => vm.SkipBreak, view => view.SkipBreakButton).DisposeWith(disposable);
+            this.BindCommand(ViewModel, vm => vm.StopSession, view => view.StopSessionButton).DisposeWith(disposable);
+            this.BindCommand(ViewModel, vm => vm.StopSession, view => view.SkipThisBreakButton).DisposeWith(disposable);
+            this.BindCommand(ViewModel, vm => vm.OpenPreferences, view => view.PomodoroSettingsButton).DisposeWith(disposable);
+
+            this.Bind(ViewModel, vm => vm.SoundsEnabled, view => view.SoundsEnabledToggleButton.IsChecked)
+                .DisposeWith(disposable);
+
+            ViewModel.OpenPreferences
+                .Subscribe(preferences => Window.GetWindow(this).OpenChildWindow(preferences))
+                .DisposeWith(disposable);
+
+            ViewModel.PomodoroStartNewSessionConfirmationDialog
+                .BindToView(this)
+                .DisposeWith(disposable);
+
+            ViewModel.CurrentState
+                .Subscribe(updateUIForState)
+                .DisposeWith(disposable);
+
+            ViewModel.ProgressTime
+                .Subscribe(time => TimeTextBlock.Text = time.ToString(@"mm\:ss"))
+                .DisposeWith(disposable);
+
+            ViewModel.ProgressPercentage
+                .Subscribe(updateProgressPath)
+                .DisposeWith(disposable);
+
+            Services.Theming.ThemeChanged
+                .StartImmediately()
+                .ObserveOnMainThread()
+                .Subscribe(updateContextualButtons)
+                .DisposeWith(disposable);
+        }
+
+        /// <summary>
+        /// Draws the elapsed share of the session clockwise from twelve o'clock along the ring.
+        /// </summary>
+        private void updateProgressPath(double percentage)
+        {
+            var ringRadius = radius - strokeThickness / 2;
+            ProgressPath.Visibility = percentage <= 0 ? Collapsed : Visible;
+            if (percentage >= 100)
+            {
+                ProgressPath.Data = new EllipseGeometry(new Point(centerX, centerY), ringRadius, ringRadius);
+                return;
+            }
+
+            var angle = percentage / 100 * 2 * Math.PI;
+            var end = new Point(centerX + ringRadius * Math.Sin(angle), centerY - ringRadius * Math.Cos(angle));
+            var arc = new ArcSegment(end, new Size(ringRadius, ringRadius), 0, percentage > 50, SweepDirection.Clockwise, true);
+            ProgressPath.Data = new PathGeometry(new[]
+            {
+                new PathFigure(new Point(centerX, centerY - ringRadius), new PathSegment[] { arc }, false)
+            });
+        }
+
         private void updateContextualButtons(Unit unit)
         {
             PomodoroSettingsRichTextBlock.FormattedText = Weldeza.Shared.Resources.PomodoroSettings;
