@@ -103,12 +103,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             // focus and bound item state.
             var loadResults = Observable.CombineLatest(
                     SearchTerm,
-                    WorkspaceId.WhereNotNull(),
+                    WorkspaceId.WhereHasValue(),
                     createClientsListUpdateInfo)
                 .DistinctUntilChanged()
                 .SelectMany(updateInfo => Observable
                     .FromAsync(() => updateClientsList(updateInfo), schedulerProvider.MainScheduler))
-                .PartiallyReplay(scheduler: schedulerProvider.MainScheduler);
+                .Replay(1, schedulerProvider.MainScheduler);
 
             // With no focused item, any arrow key is treated as Down from the last index, so the
             // wrap-around lands on index 0. CombineLatest also re-emits on every change of
@@ -135,7 +135,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Subscribe(focusNextItem);
 
             WorkspaceId
-                .WhereNotNull()
+                .WhereHasValue()
                 .SelectMany(canWorkspaceCreateClients)
                 .Subscribe(isClientCreationAllowed.OnNext);
 

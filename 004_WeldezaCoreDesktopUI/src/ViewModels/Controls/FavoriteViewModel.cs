@@ -132,12 +132,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
             // Starts a running entry at the current time, copying the favourite's fields.
             await interactorFactory.TimeEntries.Create(
                 CreateTimeEntryDto.From(description: favorite.Description,
-                    startTime: timeService.CurrentDateTime,
+                    start: timeService.CurrentDateTime,
                     workspaceId: favorite.WorkspaceId,
                     projectId: favorite.ProjectId,
                     taskId: favorite.TaskId,
-                    tagIds: favorite.TagsIds,
-                    billable: favorite.IsBillable),
+                    tagsIds: favorite.TagsIds,
+                    isBillable: favorite.IsBillable),
                 origin,
                 false
             ).Execute();
@@ -157,25 +157,25 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
         private TimeEntry getTimeEntryForManualMode()
             => new TimeEntry(
                 id: long.MinValue,
-                projectId: long.MinValue,
-                start: timeService.CurrentDateTime,
-                description: favorite.Description,
+                serverId: null,
                 at: timeService.CurrentDateTime.RoundDownToMinute(),
+                description: favorite.Description,
+                start: timeService.CurrentDateTime,
                 duration: 0,
-                billable: favorite.IsBillable,
-                wid: favorite.WorkspaceId,
+                isBillable: favorite.IsBillable,
+                workspaceId: favorite.WorkspaceId,
                 workspace: favorite.Workspace,
-                pid: favorite.ProjectId,
+                projectId: favorite.ProjectId,
                 project: favorite.Project,
-                tid: favorite.TaskId,
+                taskId: favorite.TaskId,
                 task: favorite.Task,
-                userId: long.MinValue,
-                tids: favorite.TagsIds,
+                userServerId: long.MinValue,
+                tagsIds: favorite.TagsIds,
                 tags: favorite.Tags,
-                mentionedUsers: Array.Empty<UserAccount>(),
-                isCreatedWithApi: false,
+                invitees: Array.Empty<UserAccount>(),
+                isInaccessible: false,
                 isDeleted: false,
-                duronly: default,
+                serverDeletedAt: null,
                 syncStatus: SyncStatus.InSync,
                 lastSyncErrorMessage: null);
     }
