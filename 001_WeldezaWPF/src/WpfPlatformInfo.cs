@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using Microsoft.Win32;
-using Weldeza.Networking.Helpers;
 using Weldeza.Core;
 using Weldeza.Shared;
 using Weldeza.Storage.EntityFramework;

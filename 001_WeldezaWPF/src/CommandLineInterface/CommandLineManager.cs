@@ -48,7 +48,7 @@ namespace CommandLineInterface
     [Verb("continue")]
     public class ContinueOptions : ICliOptions
     {
-        [Option('o', "origin", Default = ContinueTimeEntryMode.UsingCommandLine, Hidden = true)]
+        [Option('o', "origin", Default = ContinueTimeEntryMode.CommandLine, Hidden = true)]
         public ContinueTimeEntryMode Origin { get; set; }
     }
 
@@ -89,7 +89,7 @@ namespace CommandLineInterface
         [Option('b', "billable", Default = null)]
         public bool? Billable { get; set; }
 
-        [Option('o', "origin", Default = TimeEntryStartOrigin.UsingCommandLine, Hidden = true)]
+        [Option('o', "origin", Default = TimeEntryStartOrigin.CommandLine, Hidden = true)]
         public TimeEntryStartOrigin Origin { get; set; }
     }
 

@@ -22,6 +22,8 @@ using MenuFlyout = ModernWpf.Controls.MenuFlyout;
 
 namespace Weldeza.WPF.Controllers;
 
+using Resources = Weldeza.Shared.Resources;
+
 public partial class CogWheelMenuController : IDisposable
 {
     private readonly Func<string, object?> getResource;
@@ -109,7 +111,7 @@ public partial class CogWheelMenuController : IDisposable
     public void BindKeyboardShortcuts(Window window)
     {
         window
-            .BindKeyboardShortcut(viewModel.New, TimeEntryStartOrigin.Keyboard, Key.N, ModifierKeys.Control)
+            .BindKeyboardShortcut(viewModel.New, TimeEntryStartOrigin.KeyboardShortcutNew, Key.N, ModifierKeys.Control)
             .DisposeWith(disposable);
 
         window
@@ -117,7 +119,7 @@ public partial class CogWheelMenuController : IDisposable
             .DisposeWith(disposable);
 
         window
-            .BindKeyboardShortcut(viewModel.Continue, ContinueTimeEntryMode.Keyboard, Key.O, ModifierKeys.Control)
+            .BindKeyboardShortcut(viewModel.Continue, ContinueTimeEntryMode.KeyboardShortcutContinue, Key.O, ModifierKeys.Control)
             .DisposeWith(disposable);
 
         // F5 and Ctrl+R both trigger ForceSync but report different origins, so analytics can tell
@@ -178,8 +180,8 @@ public partial class CogWheelMenuController : IDisposable
     /// </summary>
     public static IEnumerable<FrameworkElement> GenerateCogwheelMenuItems(Func<string, object?> getResource, RelayCommand<bool> quitCommand)
     {
-        yield return menu(Resources.New, "New", "Ctrl + N", "Weldeza.NewIcon", TimeEntryStartOrigin.Taskbar);
-        yield return menu(Resources.Continue, "Continue", "Ctrl + O", "Weldeza.ContinueIcon", ContinueTimeEntryMode.Taskbar);
+        yield return menu(Resources.New, "New", "Ctrl + N", "Weldeza.NewIcon", TimeEntryStartOrigin.TaskbarNew);
+        yield return menu(Resources.Continue, "Continue", "Ctrl + O", "Weldeza.ContinueIcon", ContinueTimeEntryMode.TaskbarContinue);
         yield return menu(Resources.Stop, "Stop", "Ctrl + S", "Weldeza.StopIcon", TimeEntryStopOrigin.TaskbarButton);
         yield return new Separator();
 

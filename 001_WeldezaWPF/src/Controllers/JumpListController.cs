@@ -20,6 +20,8 @@ using Weldeza.Shared.Models.JumpList;
 
 namespace Weldeza.WPF.Controllers
 {
+    using Resources = Weldeza.Shared.Resources;
+
     /// <summary>
     /// Mirrors the view model's recent, favourite and frequent entries into the application's
     /// Windows jump list, rebuilding it whenever any of them changes.
@@ -86,12 +88,12 @@ namespace Weldeza.WPF.Controllers
         {
             jumpList.JumpItems.Add(generateItem(Resources.New, Resources.Tasks, new StartOptions
             {
-                Origin = TimeEntryStartOrigin.Jumplist
+                Origin = TimeEntryStartOrigin.JumpListNew
             }.ToCommandText()));
 
             jumpList.JumpItems.Add(generateItem(Resources.Continue, Resources.Tasks, new ContinueOptions
             {
-                Origin = ContinueTimeEntryMode.Jumplist
+                Origin = ContinueTimeEntryMode.JumpListContinue
             }.ToCommandText()));
 
             jumpList.JumpItems.Add(generateItem(Resources.Stop, Resources.Tasks, new StopOptions

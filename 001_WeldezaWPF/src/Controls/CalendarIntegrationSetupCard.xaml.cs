@@ -15,11 +15,11 @@ namespace Weldeza.WPF.Controls
             var intent = WpfDependencyContainer.Instance.LocalSettings.TimeTrackingIntent.CurrentValue;
             // Study, Team and Freelance each get their own text; any other intent falls back to
             // the personal text.
-            SetupDescription.Text = intent == TimeTrackingIntent.Study
+            SetupDescription.Text = intent == TimeTrackingIntent.Studying
                 ? CalendarIntegrationStudySetupDescription
                 : intent == TimeTrackingIntent.Team
                     ? CalendarIntegrationTeamSetupDescription
-                    : intent == TimeTrackingIntent.Freelance
+                    : intent == TimeTrackingIntent.Freelancing
                         ? CalendarIntegrationFreelanceSetupDescription
                         : CalendarIntegrationPersonalSetupDescription;
         }

@@ -63,7 +63,7 @@ namespace Weldeza.WPF.Controls
             // The resource is used as a format string; its first placeholder receives the current
             // search term.
             ViewModel.SearchTerm
-                .Select(clientName => string.Format(Resources.CreateNewClient, clientName))
+                .Select(clientName => string.Format(Weldeza.Shared.Resources.CreateNewClient, clientName))
                 .Subscribe(name => createNewItemTextBlock.Text = name)
                 .DisposeWith(disposable);
 
@@ -72,7 +72,7 @@ namespace Weldeza.WPF.Controls
                 .DisposeWith(disposable);
 
             // Every create from this button passes Tracking as the action.
-            this.BindCommand(ViewModel, vm => vm.CreateNewClient, view => view.createNewClientButton, Observable.Return(Shared.Models.Analytics.EntityCreationAction.Tracking))
+            this.BindCommand(ViewModel, vm => vm.CreateNewClient, view => view.createNewClientButton, Observable.Return(Shared.Models.Analytics.EntityCreationAction.ButtonClick))
                 .DisposeWith(disposable);
 
             this.Bind(ViewModel, vm => vm.IsOpen, view => view.clientDropDownToggle.IsChecked)
@@ -94,7 +94,7 @@ namespace Weldeza.WPF.Controls
         {
             createNewClientButton.ToolTip = isClientCreationAllowed
                 ? null
-                : new ToolTip { Content = Resources.ClientCreationDeniedInWorkspace };
+                : new ToolTip { Content = Weldeza.Shared.Resources.ClientCreationDeniedInWorkspace };
         }
     }
 }

@@ -126,10 +126,10 @@ public partial class FavoritePill : ReactiveUserControl<FavoriteViewModel>
     }
 
     private IObservable<TimeEntryStartOrigin> getStartClickOrigin()
-        => Observable.Return(ViewModel.IsPublic ? TimeEntryStartOrigin.PublicFavorite : TimeEntryStartOrigin.Favorite);
+        => Observable.Return(ViewModel.IsPublic ? TimeEntryStartOrigin.PublicFavoriteClick : TimeEntryStartOrigin.FavoriteClick);
 
     private TimeEntryStartOrigin getStartShortcutOrigin()
         => ViewModel.IsPublic
-            ? TimeEntryStartOrigin.KeyboardShortcutPublicFavorite
-            : TimeEntryStartOrigin.KeyboardShortcutFavorite;
+            ? TimeEntryStartOrigin.PublicFavoriteShortcut
+            : TimeEntryStartOrigin.FavoriteShortcut;
 }

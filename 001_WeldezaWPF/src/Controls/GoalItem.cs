@@ -95,8 +95,8 @@ public sealed partial class GoalItem
             GoalStatus.Reached => "Brush.Success",
             GoalStatus.Failed => "Brush.Error",
             _ when (viewModel.ProgressPercentage < 50
-                ? viewModel.Comparison == GoalComparison.GreaterThanOrEqual
-                : viewModel.Comparison == GoalComparison.LessThanOrEqual) => "Brush.Warning",
+                ? viewModel.Comparison == GoalComparison.MoreThan
+                : viewModel.Comparison == GoalComparison.LessThan) => "Brush.Warning",
             _ => "Brush.Accent"
         };
 
@@ -109,7 +109,7 @@ public sealed partial class GoalItem
 
     private void updateStatusPanel(GoalViewModel viewModel)
     {
-        OnStreakStatusPanel.Visibility = (viewModel.Status == GoalStatus.OnStreak).CollapseIfFalse();
+        OnStreakStatusPanel.Visibility = (viewModel.Status == GoalStatus.OnAStreak).CollapseIfFalse();
         // The text is set for every status, but the panel shows only for OnStreak.
         OnStreakTextBlock.Text = $"{viewModel.Streak} 🔥";
         KeepGoingStatusPanel.Visibility = (viewModel.Status == GoalStatus.KeepGoing).CollapseIfFalse();

@@ -15,9 +15,9 @@ namespace Weldeza.WPF.Controls
             var intent = WpfDependencyContainer.Instance.LocalSettings.TimeTrackingIntent.CurrentValue;
             (string setupDescription, string setupExamples) = intent switch
             {
-                TimeTrackingIntent.Study => (GoalsStudySetupDescription, GoalsStudyExamples),
+                TimeTrackingIntent.Studying => (GoalsStudySetupDescription, GoalsStudyExamples),
                 TimeTrackingIntent.Team => (GoalsTeamSetupDescription, GoalsTeamExamples),
-                TimeTrackingIntent.Freelance or TimeTrackingIntent.Exploring => (GoalsExploringSetupDescription,
+                TimeTrackingIntent.Freelancing or TimeTrackingIntent.Exploring => (GoalsExploringSetupDescription,
                     GoalsExploringExamples),
                 _ => (GoalsPersonalSetupDescription, GoalsPersonalSetupExamples)
             };

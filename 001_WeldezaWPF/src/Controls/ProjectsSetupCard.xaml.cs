@@ -14,8 +14,8 @@ namespace Weldeza.WPF.Controls
             // not listed falls back to the personal texts.
             var (description, examples) = Weldeza.WPF.Startup.WpfDependencyContainer.Instance.LocalSettings.TimeTrackingIntent.CurrentValue switch
             {
-                Weldeza.Shared.Models.TimeTrackingIntent.Study => ( Shared.Resources.ProjectsStudySetupDescription, Shared.Resources.ProjectsStudyExamples),
-                Weldeza.Shared.Models.TimeTrackingIntent.Freelance => (Shared.Resources.ProjectsExploringSetupDescription, Shared.Resources.ProjectsExploringExamples),
+                Weldeza.Shared.Models.TimeTrackingIntent.Studying => ( Shared.Resources.ProjectsStudySetupDescription, Shared.Resources.ProjectsStudyExamples),
+                Weldeza.Shared.Models.TimeTrackingIntent.Freelancing => (Shared.Resources.ProjectsExploringSetupDescription, Shared.Resources.ProjectsExploringExamples),
                 Weldeza.Shared.Models.TimeTrackingIntent.Team => (Shared.Resources.ProjectsTeamSetupDescription, Shared.Resources.ProjectsTeamExamples),
                 Weldeza.Shared.Models.TimeTrackingIntent.Exploring => (Shared.Resources.ProjectsExploringSetupDescription, Shared.Resources.ProjectsExploringExamples),
                 _ => (Shared.Resources.ProjectsPersonalDescription, Shared.Resources.ProjectsPersonalExamples)

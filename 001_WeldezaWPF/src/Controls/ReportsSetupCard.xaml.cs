@@ -13,7 +13,7 @@ namespace Weldeza.WPF.Controls
             // they get the personal description, as does any unlisted value.
             SetupDescription.Text = settings.TimeTrackingIntent.CurrentValue switch
             {
-                Shared.Models.TimeTrackingIntent.Freelance => Shared.Resources.ReportsFreelanceSetupDescription,
+                Shared.Models.TimeTrackingIntent.Freelancing => Shared.Resources.ReportsFreelanceSetupDescription,
                 Shared.Models.TimeTrackingIntent.Team => Shared.Resources.ReportsTeamSetupDescription,
                 _ => Shared.Resources.ReportsPersonalSetupDescription
             };

@@ -85,7 +85,7 @@ namespace Weldeza.WPF.Controls
                     ActionButton.Content = Shared.Resources.ManualMode;
                     break;
 
-                case SetupAssistantItemType.Calendar:
+                case SetupAssistantItemType.CalendarIntegration:
                     CardContent.Content = new CalendarIntegrationSetupCard();
                     ActionButton.Content = Shared.Resources.ConnectCalendar;
                     break;
@@ -115,13 +115,13 @@ namespace Weldeza.WPF.Controls
                     ActionButton.Content = Shared.Resources.SetupIdleDetection;
                     break;
 
-                case SetupAssistantItemType.Pomodoro:
+                case SetupAssistantItemType.PomodoroMode:
                     CardContent.Content = new PomodoroModeSetupCard();
                     ActionButton.Content = Shared.Resources.SetupPomodoro;
                     break;
 
                 // Informational cards have only a "got it" action, so the skip button is hidden.
-                case SetupAssistantItemType.ViewRates:
+                case SetupAssistantItemType.BillableHours:
                     CardContent.Content = new BillableHoursSetupCard();
                     ActionButton.Content = Shared.Resources.GotIt;
                     SkipButton.Visibility = Visibility.Collapsed;

@@ -96,10 +96,10 @@ namespace Weldeza.WPF.Controls
                 .DisposeWith(disposable);
 
             // Both menu items share SwitchMode and differ only in the mode value they pass.
-            this.BindCommand(ViewModel, vm => vm.SwitchMode, view => view.totalHoursMenuItem, Observable.Return(SummaryTotalMode.Total))
+            this.BindCommand(ViewModel, vm => vm.SwitchMode, view => view.totalHoursMenuItem, Observable.Return(SummaryTotalMode.TotalHours))
                 .DisposeWith(disposable);
 
-            this.BindCommand(ViewModel, vm => vm.SwitchMode, view => view.billableHoursMenuItem, Observable.Return(SummaryTotalMode.Billable))
+            this.BindCommand(ViewModel, vm => vm.SwitchMode, view => view.billableHoursMenuItem, Observable.Return(SummaryTotalMode.BillableHours))
                 .DisposeWith(disposable);
 
             // Both report entry points share one command; the element value says where the link
@@ -149,13 +149,13 @@ namespace Weldeza.WPF.Controls
         {
             switch (mode)
             {
-                case SummaryTotalMode.Total:
+                case SummaryTotalMode.TotalHours:
                     TotalHoursCheckmark.Visibility = Visibility.Visible;
                     TotalPanel.Visibility = Visibility.Visible;
                     BillableHoursCheckmark.Visibility = Visibility.Collapsed;
                     BillablePanel.Visibility = Visibility.Collapsed;
                     break;
-                case SummaryTotalMode.Billable:
+                case SummaryTotalMode.BillableHours:
                     TotalHoursCheckmark.Visibility = Visibility.Collapsed;
                     TotalPanel.Visibility = Visibility.Collapsed;
                     BillableHoursCheckmark.Visibility = Visibility.Visible;

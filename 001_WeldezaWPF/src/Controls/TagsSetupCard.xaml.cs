@@ -13,9 +13,9 @@ namespace Weldeza.WPF.Controls
             // listed use the personal texts. The intent is read once, at construction.
             var (description, examples) = Weldeza.WPF.Startup.WpfDependencyContainer.Instance.LocalSettings.TimeTrackingIntent.CurrentValue switch
             {
-                Weldeza.Shared.Models.TimeTrackingIntent.Study => (Shared.Resources.TagsStudySetupDescription, Shared.Resources.TagsStudyExamples),
+                Weldeza.Shared.Models.TimeTrackingIntent.Studying => (Shared.Resources.TagsStudySetupDescription, Shared.Resources.TagsStudyExamples),
                 Weldeza.Shared.Models.TimeTrackingIntent.Team or
-                Weldeza.Shared.Models.TimeTrackingIntent.Freelance or
+                Weldeza.Shared.Models.TimeTrackingIntent.Freelancing or
                 Weldeza.Shared.Models.TimeTrackingIntent.Exploring => ( Shared.Resources.TagsTeamSetupDescription, Shared.Resources.TagsTeamExamples),
                 _ => ( Shared.Resources.TagsPersonalSetupDescription, Shared.Resources.TagsPersonalSetupExamples)
             };

@@ -13,9 +13,9 @@ namespace Weldeza.WPF.Controls
             // intent. The value is read only at construction.
             SetupDescription.Text = settings.TimeTrackingIntent.CurrentValue switch
             {
-                Shared.Models.TimeTrackingIntent.Study => Shared.Resources.TimelineStudySetupDescription,
+                Shared.Models.TimeTrackingIntent.Studying => Shared.Resources.TimelineStudySetupDescription,
                 Shared.Models.TimeTrackingIntent.Team => Shared.Resources.TimelineTeamSetupDescription,
-                Shared.Models.TimeTrackingIntent.Freelance => Shared.Resources.TimelineFreelanceSetupDescription,
+                Shared.Models.TimeTrackingIntent.Freelancing => Shared.Resources.TimelineFreelanceSetupDescription,
                 _ => Shared.Resources.TimelinePersonalSetupDescription
             };
         }

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Reactive.Disposables;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using ModernWpf.Automation.Peers;
 using ReactiveUI;
 using Microsoft.Win32;
 using Weldeza.Core.Desktop.UI;
@@ -18,7 +17,6 @@ using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.WPF.Controls;
-using ReactiveUI.Events;
 using ReactiveUI.Validation.Abstractions;
 using ReactiveUI.Validation.Helpers;
 

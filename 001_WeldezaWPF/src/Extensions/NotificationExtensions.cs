@@ -17,6 +17,8 @@ using Weldeza.WPF.Startup;
 
 namespace Weldeza.WPF.Extensions
 {
+    using Resources = Weldeza.Shared.Resources;
+
     public static class NotificationExtensions
     {
         /// <summary>

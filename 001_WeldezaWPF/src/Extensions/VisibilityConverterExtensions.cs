@@ -20,20 +20,16 @@ namespace Weldeza.WPF.Extensions
         public static Visibility HideIfNullOrEmpty(this string msg)
             => string.IsNullOrEmpty(msg) ? Visibility.Hidden : Visibility.Visible;
 
-        /// <summary>
-        /// The bool helpers are plain static methods, not extensions, so they are called with the
-        /// class name.
-        /// </summary>
-        public static Visibility CollapseIfTrue(bool condition)
+        public static Visibility CollapseIfTrue(this bool condition)
             => condition ? Visibility.Collapsed : Visibility.Visible;
 
-        public static Visibility CollapseIfFalse(bool condition)
+        public static Visibility CollapseIfFalse(this bool condition)
             => !condition ? Visibility.Collapsed : Visibility.Visible;
 
-        public static Visibility HideIfTrue(bool condition)
+        public static Visibility HideIfTrue(this bool condition)
             => condition ? Visibility.Hidden : Visibility.Visible;
 
-        public static Visibility HideIfFalse(bool condition)
+        public static Visibility HideIfFalse(this bool condition)
             => !condition ? Visibility.Hidden : Visibility.Visible;
     }
 }

@@ -26,7 +26,7 @@ namespace Weldeza.WPF.Resources
         {
             return viewModel.Type switch
             {
-                CallToActionType.ShortcutsOnboarding
+                CallToActionType.DidYouKnowYouCan
                 => getTemplate(shortcutsOnboardingTemplate),
                 _ => null
             };

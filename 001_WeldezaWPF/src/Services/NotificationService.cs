@@ -8,6 +8,7 @@ using System.Windows;
 using Weldeza.Core.Services;
 using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Windows;
+using Notification = Weldeza.Core.Services.Notification;
 
 namespace Weldeza.WPF.Services
 {

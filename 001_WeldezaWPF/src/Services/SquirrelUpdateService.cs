@@ -22,6 +22,8 @@ using Weldeza.WPF.Startup;
 
 namespace Weldeza.WPF.Services
 {
+    using Resources = Weldeza.Shared.Resources;
+
     public class SquirrelUpdateService : IUpdateService
     {
         private const string baseUpdateUrl = "https://updates.example/track/desktop/downloads/windows";

@@ -87,7 +87,7 @@ namespace Weldeza.WPF.Views
                 vm => vm.Comparison,
                 view => view.ComparisonComboBox.SelectedItem,
                 comparison => ViewModel.Comparisons.FirstOrDefault(vm => vm.Comparison == comparison),
-                viewItem => (viewItem as EditGoalViewModel.ComparisonViewModel)?.Comparison ?? GoalComparison.AtLeast)
+                viewItem => (viewItem as EditGoalViewModel.ComparisonViewModel)?.Comparison ?? GoalComparison.MoreThan)
                 .DisposeWith(disposable);
 
             RecurrenceComboBox.IsEnabled = !ViewModel.IsEdit;
@@ -97,7 +97,7 @@ namespace Weldeza.WPF.Views
                 vm => vm.Recurrence,
                 view => view.RecurrenceComboBox.SelectedItem,
                 recurrence => ViewModel.Recurrences.FirstOrDefault(vm => vm.Recurrence == recurrence),
-                viewItem => (viewItem as EditGoalViewModel.RecurrenceViewModel)?.Recurrence ?? GoalRecurrence.Once)
+                viewItem => (viewItem as EditGoalViewModel.RecurrenceViewModel)?.Recurrence ?? GoalRecurrence.Daily)
                 .DisposeWith(disposable);
 
             // Enter anywhere in the panel saves, and marking it handled stops the key from acting

@@ -4,13 +4,11 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using ReactiveUI;
-using Weldeza.Core.Desktop.UI.Views;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Sync;
 using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Services;
-using Weldeza.WPF.ViewHelpers;
 using Weldeza.WPF.Windows;
 using Weldeza.Shared.Models.Settings;
 

@@ -17,7 +17,6 @@ using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.ControlHelpers;
 using Weldeza.Core.Desktop.UI.Extensions;
 using Weldeza.Core.Desktop.UI.Models;
-using Weldeza.Core.Desktop.UI.Resources.Localization;
 using Weldeza.Core.Desktop.UI.Services;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels;
@@ -291,8 +290,8 @@ namespace Weldeza.WPF.Windows
                 .DisposeWith(d);
 
             this.MapRadioButtons(
-                (DynamicGroupingRadioButton, ActivityTimelineGroupingMethod.DynamicGrouping),
-                (FixedGroupingRadioButton, ActivityTimelineGroupingMethod.FixedIntervalGrouping))
+                (DynamicGroupingRadioButton, ActivityTimelineGroupingMethod.Dynamic),
+                (FixedGroupingRadioButton, ActivityTimelineGroupingMethod.Fixed))
                 .BindTo(ViewModel, vm => vm.ActivityTimelineGroupingMethod)
                 .DisposeWith(d);
 
@@ -353,8 +352,8 @@ namespace Weldeza.WPF.Windows
         private RadioButton getRadioButtonForSelectedTimelineGroupingMethod(ActivityTimelineGroupingMethod method) =>
             method switch
             {
-                ActivityTimelineGroupingMethod.FixedIntervalGrouping => FixedGroupingRadioButton,
-                ActivityTimelineGroupingMethod.DynamicGrouping => DynamicGroupingRadioButton,
+                ActivityTimelineGroupingMethod.Fixed => FixedGroupingRadioButton,
+                ActivityTimelineGroupingMethod.Dynamic => DynamicGroupingRadioButton,
                 _ => DynamicGroupingRadioButton
             };
 
@@ -404,8 +403,8 @@ namespace Weldeza.WPF.Windows
             getRadioButtonForSelectedProxyMethod(ViewModel.ProxyMethod).IsChecked = true;
 
             this.MapRadioButtons((useNoProxyRadioButton, ProxyMethod.None),
-                        (useSystemProxyRadioButton, ProxyMethod.System),
-                        (useCustomProxyRadioButton, ProxyMethod.Custom))
+                        (useSystemProxyRadioButton, ProxyMethod.SystemProxy),
+                        (useCustomProxyRadioButton, ProxyMethod.CustomProxy))
                 .BindTo(ViewModel, vm => vm.ProxyMethod)
                 .DisposeWith(d);
 
@@ -457,7 +456,7 @@ namespace Weldeza.WPF.Windows
             method switch
             {
                 ProxyMethod.None => useNoProxyRadioButton,
-                ProxyMethod.System => useSystemProxyRadioButton,
+                ProxyMethod.SystemProxy => useSystemProxyRadioButton,
                 _ => useCustomProxyRadioButton
             };
 

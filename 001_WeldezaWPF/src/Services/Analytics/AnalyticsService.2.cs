@@ -11,36 +11,6 @@ using Weldeza.Shared.Extensions;
 
 namespace Weldeza.WPF.Services.Analytics
 {
-    /// <summary>
-    /// Fans every call out to all providers; SafeForEach is used so one provider's failure is meant
-    /// not to stop the others.
-    /// </summary>
-    public class AnalyticsService : IAnalyticsService, IAnalyticsProvider
-    {
-        private readonly ImmutableList<IAnalyticsProvider> providers;
-
-        public AnalyticsService(params IAnalyticsProvider[]? providers)
-        {
-            // Passing null or no providers gives an empty list, so every call becomes a no-op.
-            this.providers = providers?.ToImmutableList() ?? ImmutableList<IAnalyticsProvider>.Empty;
-        }
-
-        public void ResetUserId()
-            => providers.SafeForEach(p => p.ResetUserId());
-
-        public void SetProperty(string property, string value)
-            => providers.SafeForEach(p => p.SetProperty(property, value));
-
-        public void SetUserId(long id)
-            => providers.SafeForEach(p => p.SetUserId(id));
-
-        public void Track(IAnalyticsEvent analyticsEvent)
-            => providers.SafeForEach(p => p.Track(analyticsEvent));
-
-        public void Track(Exception ex)
-            => providers.SafeForEach(p => p.Track(ex));
-    }
-
     public sealed class AppCenterAnalyticsProvider : IAnalyticsProvider
     {
         public void Track(IAnalyticsEvent analyticsEvent)

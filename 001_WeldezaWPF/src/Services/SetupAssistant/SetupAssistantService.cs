@@ -272,11 +272,11 @@ namespace Weldeza.WPF.Services.SetupAssistant
                     // WorkOnProjects intent starts it as Active.
                     return hasGoals
                         ? SetupAssistantItemState.Irrelevant :
-                        timeTrackingIntent == TimeTrackingIntent.WorkOnProjects
+                        timeTrackingIntent == TimeTrackingIntent.Team
                             ? SetupAssistantItemState.Active
                             : SetupAssistantItemState.Pending;
 
-                case SetupAssistantItemType.WorkspaceSetup:
+                case SetupAssistantItemType.Projects:
                     // Unlike most items this defaults to Active, so any user without projects sees
                     // workspace setup at once.
                     return entitiesCount.Projects > 0 ? SetupAssistantItemState.Irrelevant : SetupAssistantItemState.Active;
@@ -289,21 +289,21 @@ namespace Weldeza.WPF.Services.SetupAssistant
                     // records the timeline never sees this item.
                     if (preferences.RecordTimeline)
                         return SetupAssistantItemState.Irrelevant;
-                    var isTimelineActive = timeTrackingIntent == TimeTrackingIntent.TrackTime
-                                           || timeTrackingIntent == TimeTrackingIntent.LogTime
-                                           || timeTrackingIntent == TimeTrackingIntent.LogHours
-                                           || timeTrackingIntent == TimeTrackingIntent.WorkOnFinished;
+                    var isTimelineActive = timeTrackingIntent == TimeTrackingIntent.Personal
+                                           || timeTrackingIntent == TimeTrackingIntent.Freelancing
+                                           || timeTrackingIntent == TimeTrackingIntent.Exploring
+                                           || timeTrackingIntent == TimeTrackingIntent.Studying;
                     return isTimelineActive ? SetupAssistantItemState.Active : SetupAssistantItemState.Pending;
 
-                case SetupAssistantItemType.TimeEntryInputMode:
+                case SetupAssistantItemType.ManualMode:
                     // Duration mode already in use makes the item Irrelevant.
-                    if (preferences.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Duration)
+                    if (preferences.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual)
                         return SetupAssistantItemState.Irrelevant;
-                    var isInputModeActive = timeTrackingIntent == TimeTrackingIntent.TrackTime
-                                            || timeTrackingIntent == TimeTrackingIntent.LogHours;
+                    var isInputModeActive = timeTrackingIntent == TimeTrackingIntent.Personal
+                                            || timeTrackingIntent == TimeTrackingIntent.Exploring;
                     return isInputModeActive ? SetupAssistantItemState.Active : SetupAssistantItemState.Pending;
 
-                case SetupAssistantItemType.ExternalCalendarIntegration:
+                case SetupAssistantItemType.CalendarIntegration:
                     return await setupExternalCalendarIntegrationState();
 
                 case SetupAssistantItemType.IdleDetection:
@@ -312,10 +312,10 @@ namespace Weldeza.WPF.Services.SetupAssistant
                 case SetupAssistantItemType.Autotracker:
                     return preferences.AutotrackingEnabled ? SetupAssistantItemState.Irrelevant : SetupAssistantItemState.Pending;
 
-                case SetupAssistantItemType.MiniTimer:
+                case SetupAssistantItemType.Minitimer:
                     return preferences.UseMiniTimer ? SetupAssistantItemState.Irrelevant : SetupAssistantItemState.Pending;
 
-                case SetupAssistantItemType.KeyboardShortcuts:
+                case SetupAssistantItemType.Shortcuts:
                     return hasAnyShortcutEnabled(preferences) ? SetupAssistantItemState.Irrelevant : SetupAssistantItemState.Pending;
 
                 case SetupAssistantItemType.Favorites:
@@ -323,25 +323,10 @@ namespace Weldeza.WPF.Services.SetupAssistant
                     return hasFavorites
                         ? SetupAssistantItemState.Irrelevant : SetupAssistantItemState.Pending;
 
-                case SetupAssistantItemType.DailyReminders:
+                case SetupAssistantItemType.Reminders:
                     // This is keyed on the task count, not a reminder preference, so any existing
                     // task makes the item Irrelevant.
                     return entitiesCount.Tasks > 0 ? SetupAssistantItemState.Irrelevant : SetupAssistantItemState.Pending;
-
-                case SetupAssistantItemType.StartingNewTimeEntries:
-                    return timeTrackingIntent == TimeTrackingIntent.WorkOnProjects
-                        ? SetupAssistantItemState.Active
-                        : SetupAssistantItemState.Pending;
-
-                case SetupAssistantItemType.LoggingWorkHours:
-                    return timeTrackingIntent == TimeTrackingIntent.LogTime
-                        ? SetupAssistantItemState.Active
-                        : SetupAssistantItemState.Pending;
-
-                case SetupAssistantItemType.SpecifyingWorkTimes:
-                    return timeTrackingIntent == TimeTrackingIntent.WorkOnFinished
-                        ? SetupAssistantItemState.Active
-                        : SetupAssistantItemState.Pending;
 
                 // Item types without a rule start Pending and rely on a reveal strategy to become
                 // Active.
@@ -373,17 +358,17 @@ namespace Weldeza.WPF.Services.SetupAssistant
         /// </summary>
         private void setupCompletionObservables()
         {
-            observeEntityCompletion<Project>(interactorFactory.Projects.ObserveProjects().Execute(), SetupAssistantItemType.WorkspaceSetup);
+            observeEntityCompletion<Project>(interactorFactory.Projects.ObserveProjects().Execute(), SetupAssistantItemType.Projects);
             observeEntityCompletion<Tag>(interactorFactory.Tags.ObserveTags().Execute(), SetupAssistantItemType.Tags);
             observeEntityCompletion<Goal>(interactorFactory.Goals.ObserveGoals().Execute(), SetupAssistantItemType.Goals);
             observeEntityCompletion<Favorite>(interactorFactory.Favorites.ObserveFavorites().Execute(), SetupAssistantItemType.Favorites);
-            observeEntityCompletion<IExternalCalendarIntegration>(interactorFactory.ExternalCalendar.ObserveExternalCalendarIntegrations().Execute(), SetupAssistantItemType.ExternalCalendarIntegration);
+            observeEntityCompletion<IExternalCalendarIntegration>(interactorFactory.ExternalCalendar.ObserveExternalCalendarIntegrations().Execute(), SetupAssistantItemType.CalendarIntegration);
 
             var preference = interactorFactory.Preferences.ObserveChanges().Execute();
             observePreferenceCompletion(preference, p => p.IdleDetectionSettings.Enabled, SetupAssistantItemType.IdleDetection);
             observePreferenceCompletion(preference, p => p.AutotrackingEnabled, SetupAssistantItemType.Autotracker);
             observePreferenceCompletion(preference, p => p.RecordTimeline, SetupAssistantItemType.Timeline);
-            observePreferenceCompletion(preference, hasAnyShortcutEnabled, SetupAssistantItemType.KeyboardShortcuts);
+            observePreferenceCompletion(preference, hasAnyShortcutEnabled, SetupAssistantItemType.Shortcuts);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Weldeza.WPF.Services.SetupAssistant
     /// </summary>
     public class ShortcutsRevealStrategy : ISetupItemRevealStrategy
     {
-        public SetupAssistantItemType ItemType => SetupAssistantItemType.ShortcutsReveal;
+        public SetupAssistantItemType ItemType => SetupAssistantItemType.Shortcuts;
 
         public IObservable<bool> CanReveal { get; }
 

@@ -4,7 +4,6 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.WPF;
 using Weldeza.WPF.Extensions;
-using Weldeza.WPF.ViewHelpers;
 
 namespace Weldeza.WPF.Views.ContentDialog;
 

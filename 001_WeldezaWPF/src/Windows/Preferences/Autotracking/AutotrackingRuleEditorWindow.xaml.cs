@@ -15,7 +15,7 @@ using ReactiveUI;
 using ReactiveUI.Validation.Extensions;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
+using static Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.WPF.Controls;
