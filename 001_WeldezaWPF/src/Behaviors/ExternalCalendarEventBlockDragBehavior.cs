@@ -72,7 +72,7 @@ namespace Weldeza.WPF.Behaviors
             adornerLayer!.Add(dragAdorner);
             // DoDragDrop blocks until the drop ends, so the adorner is removed only after the drop
             // completes or is cancelled.
-            DragDrop.DoDragDrop(sender, viewModel, DragDropEffects.Move);
+            DragDrop.DoDragDrop((DependencyObject)sender, viewModel, DragDropEffects.Move);
             adornerLayer.Remove(dragAdorner);
         }
     }

@@ -133,7 +133,7 @@ namespace Weldeza.WPF.CommandLineInterface
         private async Task continueTimeEntry(ContinueOptions options)
         {
             await dependencyContainer.InteractorFactory.TimeEntries
-                .Continue(origin: options.Origin)
+                .Continue(null, options.Origin)
                 .Execute();
         }
 

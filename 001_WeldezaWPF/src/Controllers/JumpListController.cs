@@ -45,7 +45,7 @@ namespace Weldeza.WPF.Controllers
                     (recent, favorites, frequent) =>
                         new JumpListData(recent, favorites, frequent))
                 .DistinctUntilChanged(jumpListDataComparer)
-                .Subscribe(updateJumpList)
+                .Subscribe(data => updateJumpList(data))
                 .DisposeWith(disposable);
         }
 

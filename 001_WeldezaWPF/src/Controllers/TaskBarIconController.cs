@@ -55,7 +55,7 @@ namespace Weldeza.WPF.Controllers
 
             taskbarIcon.TrayToolTip = trayToolTipView;
 
-            taskbarIcon.ContextMenu = new ContextMenu();
+            taskbarIcon.ContextMenu = new System.Windows.Controls.ContextMenu();
 
             taskbarIcon.TrayLeftMouseUp += onTaskbarIconOnTrayLeftMouseUp;
 

@@ -6,6 +6,7 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
 using Weldeza.Shared.Extensions;
 using Weldeza.WPF.Extensions;
+using System.Windows.Controls.Primitives;
 
 namespace Weldeza.WPF.Controls
 {

@@ -10,6 +10,7 @@ using Weldeza.Core.Extensions;
 using Weldeza.WPF.Behaviors;
 using Weldeza.WPF.Extensions;
 using Key = System.Windows.Input.Key;
+using Weldeza.Shared.Extensions;
 
 namespace Weldeza.WPF.Controls
 {

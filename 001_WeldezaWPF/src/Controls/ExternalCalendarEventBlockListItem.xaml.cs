@@ -6,6 +6,7 @@ using Weldeza.Core.Extensions;
 using Weldeza.Shared;
 using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Services;
+using Weldeza.Shared.Extensions;
 
 namespace Weldeza.WPF.Controls
 {

@@ -6,6 +6,7 @@ using System.Windows;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.DropDowns.Project;
 using Weldeza.WPF.Extensions;
+using System.Windows.Controls.Primitives;
 
 namespace Weldeza.WPF.Controls
 {
@@ -39,7 +40,7 @@ namespace Weldeza.WPF.Controls
                 .Subscribe(_ => vm.IsDropDownOpen.Accept(true))
                 .DisposeWith(d);
 
-            popup.Events().Closed
+            Observable.FromEventPattern(handler => popup.Closed += handler, handler => popup.Closed -= handler)
                 .Subscribe(_ => vm.IsDropDownOpen.Accept(false))
                 .DisposeWith(d);
 

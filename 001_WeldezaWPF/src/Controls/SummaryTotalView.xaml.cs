@@ -24,7 +24,7 @@ namespace Weldeza.WPF.Controls
 
             // The layout is filled from the view model before activation bindings attach, so the
             // first frame already shows the current values instead of blanks.
-            this.PreventFlickerCausedByItemRecreation(setupLayout);
+            this.PreventFlickerCausedByItemRecreation<SummaryTotalView, SummaryTotalViewModel>(setupLayout);
             this.WhenActivated(onActivated);
         }
 

@@ -33,19 +33,19 @@ public partial class TagComboBox
           .Subscribe(isOpen => tagComboBox.IsChecked = isOpen)
           .DisposeWith(d);
 
-        vm.Tags
+        vm.WhenAnyValue(x => x.Tags)
            .Select(tags => tags.Values.FormatTags())
            .Subscribe(text => tagsSummaryTextBlock.Text = text)
            .DisposeWith(d);
 
         // The summary and the placeholder use opposite visibility for the same tag set, so exactly
         // one of them shows at a time.
-        vm.Tags
+        vm.WhenAnyValue(x => x.Tags)
           .Select(tags => tags.Any() ? Visibility.Visible : Visibility.Collapsed)
           .Subscribe(visibility => tagsSummaryTextBlock.Visibility = visibility)
           .DisposeWith(d);
 
-        vm.Tags
+        vm.WhenAnyValue(x => x.Tags)
           .Select(tags => tags.Any() ? Visibility.Collapsed : Visibility.Visible)
           .Subscribe(visibility => placeholderTextBlock.Visibility = visibility)
           .DisposeWith(d);

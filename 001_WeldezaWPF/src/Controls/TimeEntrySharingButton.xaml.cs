@@ -5,6 +5,7 @@ using System.Windows;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.WPF.Extensions;
+using System.Windows.Controls.Primitives;
 
 namespace Weldeza.WPF.Controls
 {

@@ -41,11 +41,11 @@ namespace Weldeza.WPF.Controls
                 })
                 .DisposeWith(d);
 
-            popup.Events().Closed
+            Observable.FromEventPattern(handler => popup.Closed += handler, handler => popup.Closed -= handler)
                 .Subscribe(_ => vm.IsDropDownOpen.Accept(false))
                 .DisposeWith(d);
 
-            searchTextBox.Events().TextChanged
+            Observable.FromEventPattern<System.Windows.Controls.TextChangedEventHandler, System.Windows.Controls.TextChangedEventArgs>(handler => searchTextBox.TextChanged += handler, handler => searchTextBox.TextChanged -= handler)
                 .Subscribe(_ => vm.SearchTerm = searchTextBox.Text)
                 .DisposeWith(d);
 

@@ -82,7 +82,7 @@ namespace Weldeza.WPF.Controls
                 if (span.Color != null)
                 {
                     var colorCode = ColorConverter.ConvertFromString(span.Color);
-                    run.Foreground = new SolidColorBrush((Color)colorCode);
+                    run.Foreground = new SolidColorBrush((System.Windows.Media.Color)colorCode);
                 }
 
                 yield return run;

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Navigation;
+using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Exceptions;
 using Weldeza.Core.Services;
@@ -59,7 +60,7 @@ namespace Weldeza.WPF.Services
         /// <summary>
         /// Errors repeat with every sync, so a screen already shown is not opened again.
         /// </summary>
-        private void navigateTo<TViewModel>() where TViewModel : class, IRoutableViewModel
+        private void navigateTo<TViewModel>() where TViewModel : class, IRoutableViewModel, ILoadableViewModel
             => RxApp.MainThreadScheduler.Schedule(() =>
             {
                 var root = rootViewModel();

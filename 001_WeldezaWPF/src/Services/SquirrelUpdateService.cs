@@ -87,7 +87,7 @@ namespace Weldeza.WPF.Services
                     Observable.Interval(autoUpdateEnabled ? TimeSpan.FromHours(4) : TimeSpan.FromHours(12))
                         .StartImmediately()
                         .SelectUnit()
-                        .Do(CheckForUpdates)
+                        .Do(_ => CheckForUpdates())
                 )
                 .Switch();
 

@@ -92,7 +92,9 @@ namespace Weldeza.WPF.Startup
             => new ErrorHandlingService(() => RootViewModel);
 
         protected override IReminderService CreateReminderService(bool isLoggedIn)
-            => isLoggedIn ? new ReminderService(TimeService, InteractorFactory) : ReminderService.NoReminders;
+            => isLoggedIn
+                ? new Weldeza.Core.Services.ReminderService(TimeService, InteractorFactory)
+                : Weldeza.Core.Services.ReminderService.NoReminders;
 
         protected override ITimelineRecordingService CreateActivityRecordingService()
             => new TimelineRecordingService(InteractorFactory, ForegroundWindowInfoProvider, TimeService);

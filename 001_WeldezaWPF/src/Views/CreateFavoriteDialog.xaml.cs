@@ -8,6 +8,7 @@ using Weldeza.Shared;
 using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Views.ContentDialog;
+using Weldeza.Shared.Extensions;
 
 namespace Weldeza.WPF.Views;
 

@@ -63,7 +63,7 @@ namespace Weldeza.WPF.Views
                     .DisposeWith(d);
 
                 this.DialogClosing()
-                    .Do(handleDialogClosing)
+                    .Do(args => handleDialogClosing(args))
                     .Subscribe()
                     .DisposeWith(d);
 

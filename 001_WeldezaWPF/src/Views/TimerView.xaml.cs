@@ -431,7 +431,7 @@ namespace Weldeza.WPF.Views
             {
                 // The view model is told where the buttons ended up, so it can follow this layout
                 // decision.
-                propertiesPanel.SetGridPosition(row: 0, column: 2, columnSpan: 1);
+                propertiesPanel.SetGridPosition(row: 0, col: 2, colSpan: 1);
                 propertiesPanel.Margin = new Thickness(left: 6, top: 0, right: 4, bottom: 0);
                 ViewModel.ButtonsPositionRelay.Accept(TimerViewModel.ButtonsPosition.SameLine);
             }
@@ -439,7 +439,7 @@ namespace Weldeza.WPF.Views
             {
                 // In two-line mode the panel spans every column of the timer grid (five in the
                 // XAML) in the second row. The larger left margin is used only in this position.
-                propertiesPanel.SetGridPosition(row: 1, column: 0, columnSpan: timerGrid.ColumnDefinitions.Count);
+                propertiesPanel.SetGridPosition(row: 1, col: 0, colSpan: timerGrid.ColumnDefinitions.Count);
                 propertiesPanel.Margin = new Thickness(left: 18, top: 12, right: 12, bottom: 0);
                 ViewModel.ButtonsPositionRelay.Accept(TimerViewModel.ButtonsPosition.Wrapped);
             }

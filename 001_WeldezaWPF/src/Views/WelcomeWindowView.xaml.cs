@@ -11,6 +11,7 @@ using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Services;
 using Weldeza.WPF.Windows;
 using Weldeza.Shared.Models.Settings;
+using Weldeza.Shared.Extensions;
 
 namespace Weldeza.WPF.Views;
 

@@ -11,6 +11,7 @@ using Weldeza.WPF.Services;
 using Weldeza.WPF.Startup;
 using Weldeza.WPF.Views.ContentDialog;
 using static Weldeza.Core.Desktop.UI.ViewModels.ExportImportWindowViewModel;
+using System.Reactive.Disposables;
 
 namespace Weldeza.WPF.Windows
 {

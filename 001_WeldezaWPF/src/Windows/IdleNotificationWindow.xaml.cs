@@ -9,6 +9,7 @@ using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Shared;
 using Weldeza.WPF.Extensions;
 using Weldeza.Shared.Extensions;
+using ReactiveUI;
 
 namespace Weldeza.WPF.Windows
 {

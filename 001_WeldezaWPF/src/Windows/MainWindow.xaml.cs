@@ -26,6 +26,9 @@ using Weldeza.WPF.Services;
 using Weldeza.WPF.Startup;
 using Weldeza.WPF.Views.ContentDialog;
 using static Weldeza.WPF.Extensions.VisibilityConverterExtensions;
+using System.Windows.Controls.Primitives;
+using Weldeza.WPF.Automation;
+using Weldeza.WPF.Services.Win32;
 
 
 namespace Weldeza.WPF.Windows
@@ -162,7 +165,7 @@ namespace Weldeza.WPF.Windows
                 .DisposeWith(disposable);
 
             ViewModel.NewsFeedViewModel.HasNews
-                .Select(CollapseIfFalse)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
                 .ObserveOnMainThread()
                 .BindTo(this, view => view.NewsFeedButton.Visibility)
                 .DisposeWith(disposable);
@@ -180,13 +183,13 @@ namespace Weldeza.WPF.Windows
             // The auto-track button is shown only while the main view is the current route.
             ViewModel.Router.CurrentViewModel
                 .Select(vm => vm is MainViewModel)
-                .Select(CollapseIfFalse)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
                 .ObserveOnMainThread()
                 .BindTo(this, view => view.AutoTrackButton.Visibility)
                 .DisposeWith(disposable);
 
             ViewModel.IsUpdateAvailable
-                .Select(CollapseIfFalse)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
                 .ObserveOnMainThread()
                 .BindTo(this, view => view.UpdateAvailableButton.Visibility)
                 .DisposeWith(disposable);

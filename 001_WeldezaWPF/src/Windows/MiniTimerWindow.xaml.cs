@@ -108,7 +108,7 @@ namespace Weldeza.WPF.Windows
 
             rightResizeThumb.Events().DragDelta
                 .Select(args => Width + args.HorizontalChange)
-                .Clamp(minWidth, maxWidth)
+                .Select(width => width.Clamp(minWidth, maxWidth))
                 .Subscribe(width => Width = width)
                 .DisposeWith(disposable);
         }
@@ -205,11 +205,11 @@ namespace Weldeza.WPF.Windows
         {
             ViewModel.MiniTimerWindowState.Save(
                 this.GetStateSettings(
-                    includePosition: true, 
-                    includeSize: true,
-                    includeMaximized: true,
-                    includeMinimized: true,
-                    includeVisibility: false));
+                    position: true,
+                    size: true,
+                    state: true,
+                    isMaximized: true,
+                    isMinimized: true));
         }
 
         /// <summary>

@@ -761,7 +761,7 @@ namespace Weldeza.WPF.Windows
 
         private void saveWindowState()
         {
-            var state = this.GetStateSettings(isMaximized: true, windowSize: true, windowPosition: true, true, true);
+            var state = this.GetStateSettings(position: true, size: true, state: true, isMaximized: true, isMinimized: true);
             ViewModel.PreferencesWindowState.Save(state);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Immutable;
 using Weldeza.Core.Exceptions;
 using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Extensions;
+using Weldeza.WPF.Extensions;
 
 namespace Weldeza.WPF.Services.Analytics
 {

@@ -5,6 +5,7 @@ using System.Windows;
 using Weldeza.Core.Desktop.UI.Services;
 using Weldeza.Shared;
 using Weldeza.WPF.Windows;
+using Weldeza.WPF.Extensions;
 
 namespace Weldeza.WPF.Services.DeepLink
 {

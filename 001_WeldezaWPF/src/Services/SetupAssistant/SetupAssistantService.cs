@@ -46,7 +46,7 @@ namespace Weldeza.WPF.Services.SetupAssistant
         private readonly IObservable<IEnumerable<TimeEntry>> allTimeEntries;
         private readonly ISettingsStorage<bool> isNewUserStorage;
 
-        private readonly BehaviorRelay<bool> isAutoOpenedRelay = new BehaviorRelay<bool>(initialValue: false);
+        private readonly BehaviorRelay<bool> isAutoOpenedRelay = new BehaviorRelay<bool>(initial: false);
 
         private readonly Relay<(SetupAssistantItemType, SetupAssistantItemStatus)> stateTransitionRelay =
             new Relay<(SetupAssistantItemType, SetupAssistantItemStatus)>();
@@ -91,7 +91,7 @@ namespace Weldeza.WPF.Services.SetupAssistant
 
             allTimeEntries = interactorFactory
                 .TimeEntries
-                .ObserveAllTimeEntriesVisibleToUser(noDefaultWorkspace: false)
+                .ObserveAllTimeEntriesVisibleToUser()
                 .Execute();
 
             IsNewUser = setupIsNewUserObservable(isNewUserStorage, allTimeEntries);

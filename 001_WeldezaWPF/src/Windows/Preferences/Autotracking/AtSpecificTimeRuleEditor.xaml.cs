@@ -47,7 +47,7 @@ namespace Weldeza.WPF.Windows.Preferences.Autotracking
 
             // Duration label is hidden while the create-stopped switch is on.
             this.WhenAnyValue(view => view.createStoppedSwitch.IsOn)
-                .SubscribeWithObserver(isOn => durationTextBlock.Visibility = isOn ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible)
+                .Subscribe(isOn => durationTextBlock.Visibility = isOn ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible)
                 .DisposeWith(disposable);
 
             this.BindValidationError(ViewModel, vm => vm.Duration.Validation, view => view.durationTextBox)
