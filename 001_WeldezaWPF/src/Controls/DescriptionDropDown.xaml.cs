@@ -3,6 +3,7 @@ using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using ReactiveUI;
 using Weldeza.Shared.Models.DropDowns;
 using Weldeza.WPF.Extensions;
@@ -47,6 +48,43 @@ namespace Weldeza.WPF.Controls
                 .BindTo(this, view => view.popupRoot.MaxWidth)
                 .DisposeWith(disposable);
             this.WhenAnyViewModel(setupViewModelSubscriptions)
+                .DisposeWith(disposable);
+        }
+
+        private void setupViewModelSubscriptions(DescriptionDropDownViewModel viewModel, CompositeDisposable disposable)
+        {
+            viewModel.IsDropDownOpen
+                .ObserveOnMainThread()
+                .Subscribe(isOpen => popup.IsOpen = isOpen)
+                .DisposeWith(disposable);
+
+            viewModel.Results
+                .ObserveOnMainThread()
+                .Subscribe(setItems)
+                .DisposeWith(disposable);
+
+            viewModel.ResetScrollToTop
+                .ObserveOnMainThread()
+                .Subscribe(results.ResetScrollToTop())
+                .DisposeWith(disposable);
+
+            viewModel.FocusedIndex
+                .ObserveOnMainThread()
+                .Subscribe(results.BringIndexIntoView())
+                .DisposeWith(disposable);
+
+            viewModel.CreateNewButtonCaption
+                .ObserveOnMainThread()
+                .Subscribe(caption =>
+                {
+                    createNewItemTextBlock.Text = caption;
+                    createNewItemButton.Visibility = caption.CollapseIfNullOrEmpty();
+                })
+                .DisposeWith(disposable);
+
+            // Ctrl+Enter in the description creates the typed item; the button does the same.
+            createNewItemButton.Events().Click
+                .Subscribe(_ => viewModel.KeyPressed.Accept(Weldeza.Core.Desktop.UI.DropDowns.DropDownKeyboardOperation.ControlSelect))
                 .DisposeWith(disposable);
         }
     }

@@ -71,7 +71,7 @@ public sealed partial class GoalItem
             .DisposeWith(disposable);
 
         // A left click anywhere on the card opens the edit dialog, the same as the Edit menu item.
-        this.Events().MouseLeftButtonClick.InvokeCommand(viewModel.EditGoal)
+        this.Events().MouseLeftButtonClick().InvokeCommand(viewModel.EditGoal)
             .DisposeWith(disposable);
 
         // These values are read once per view model; later changes to them are not pushed to the

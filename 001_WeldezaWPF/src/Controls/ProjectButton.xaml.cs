@@ -8,6 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ReactiveUI;
 using Res = Weldeza.Shared.Resources;
+using System;
+using System.Reactive.Linq;
 
 namespace Weldeza.WPF.Controls
 {
@@ -67,6 +69,38 @@ namespace Weldeza.WPF.Controls
                     .BindTo(this, view => view.taskLabel.Foreground)
                     .DisposeWith(d);
             });
+        }
+
+        /// <summary>
+        /// Shows the entry's project, task and client in the project's color and opens its project
+        /// drop-down.
+        /// </summary>
+        private void setupViewModelSubscriptions(IEditableTimeEntryViewModel viewModel, CompositeDisposable disposable)
+        {
+            projectDropDown.ViewModel = viewModel.ProjectDropDown;
+
+            button.Events().Click
+                .Subscribe(_ => viewModel.ProjectDropDown.IsDropDownOpen.Accept(button.IsChecked == true))
+                .DisposeWith(disposable);
+
+            viewModel.ProjectDropDown.IsDropDownOpen
+                .ObserveOnMainThread()
+                .Subscribe(isOpen => button.IsChecked = isOpen)
+                .DisposeWith(disposable);
+
+            viewModel.WhenAnyValue(vm => vm.ProjectName, vm => vm.TaskName, vm => vm.ClientName, vm => vm.ProjectColor)
+                .ObserveOnMainThread()
+                .Subscribe(project =>
+                {
+                    var (name, task, client, color) = project;
+                    projectLabel.Text = name ?? "";
+                    taskLabel.Text = string.IsNullOrEmpty(task) ? "" : $": {task}";
+                    clientLabel.Text = string.IsNullOrEmpty(client) ? "" : $" \u2022 {client}";
+                    IsFilled = !string.IsNullOrEmpty(name);
+                    ProjectColor = string.IsNullOrEmpty(color) ? null : color.ToAdjustedColor().ToBrush();
+                    projectIcon.Visibility = IsFilled.CollapseIfTrue();
+                })
+                .DisposeWith(disposable);
         }
 
         private void copyProjectInfoToClipboard(object sender, RoutedEventArgs e)

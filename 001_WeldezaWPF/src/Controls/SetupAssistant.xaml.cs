@@ -8,6 +8,9 @@ using Weldeza.WPF.Extensions;
 using Weldeza.Shared.Models.SetupAssistant;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
+using System.Reactive.Linq;
+using System.Windows.Controls.Primitives;
+using Weldeza.Shared.Extensions;
 
 namespace Weldeza.WPF.Controls
 {
@@ -33,6 +36,79 @@ namespace Weldeza.WPF.Controls
             this.WhenAnyViewModel(setupViewModelSubscriptions)
                 .DisposeWith(disposable);
         }
+
+        private void setupViewModelSubscriptions(SetupAssistantViewModel viewModel, CompositeDisposable disposable)
+        {
+            viewModel.ActiveSetupItems
+                .ObserveOnMainThread()
+                .Subscribe(items =>
+                {
+                    ActiveItemsControl.ItemsSource = items;
+                    ActiveItemsBadge.Visibility = items.Any().CollapseIfFalse();
+                })
+                .DisposeWith(disposable);
+
+            viewModel.PreviouslyViewedSetupItems
+                .ObserveOnMainThread()
+                .Subscribe(updatePreviouslyViewedPanel)
+                .DisposeWith(disposable);
+
+            viewModel.IsVisible
+                .ObserveOnMainThread()
+                .Subscribe(isVisible => Visibility = isVisible.CollapseIfFalse())
+                .DisposeWith(disposable);
+
+            viewModel.IsOpened
+                .Where(isOpened => isOpened)
+                .ObserveOnMainThread()
+                .Subscribe(_ => showFlyout())
+                .DisposeWith(disposable);
+
+            NavigatorButton.Events().Click
+                .Subscribe(_ => showFlyout())
+                .DisposeWith(disposable);
+
+            SetupAssistantFlyout.Closed += onFlyoutClosed;
+            Disposable.Create(() => SetupAssistantFlyout.Closed -= onFlyoutClosed).DisposeWith(disposable);
+
+            // A click on an item of either list opens its card.
+            Observable.Merge(itemClicks(ActiveItemsControl), itemClicks(PreviouslyViewedItemsControl))
+                .InvokeCommand(viewModel.OpenSetupCard)
+                .DisposeWith(disposable);
+
+            viewModel.OpenSetupCard
+                .ObserveOnMainThread()
+                .Subscribe(openSetupCard)
+                .DisposeWith(disposable);
+
+            this.BindCommand(viewModel, vm => vm.CardAction, view => view.ActionButton).DisposeWith(disposable);
+            this.BindCommand(viewModel, vm => vm.CardSkip, view => view.SkipButton).DisposeWith(disposable);
+
+            Observable.Merge(viewModel.CardAction, viewModel.CardSkip)
+                .ObserveOnMainThread()
+                .Subscribe(_ => hideFlyout())
+                .DisposeWith(disposable);
+
+            viewModel.OpenPreferences
+                .ObserveOnMainThread()
+                .Subscribe(preferences => Window.GetWindow(this).OpenChildWindow(preferences))
+                .DisposeWith(disposable);
+
+            viewModel.OpenUrl
+                .Subscribe(Browser.OpenUrl)
+                .DisposeWith(disposable);
+
+            viewModel.CreateProjectDialog.BindToView(this).DisposeWith(disposable);
+            viewModel.CreateGoalDialog.BindToView(this).DisposeWith(disposable);
+            viewModel.CreateFavoriteDialog.BindToView(this).DisposeWith(disposable);
+        }
+
+        private static IObservable<SetupAssistantItem> itemClicks(UIElement itemsControl)
+            => Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(
+                    handler => itemsControl.AddHandler(ButtonBase.ClickEvent, handler),
+                    handler => itemsControl.RemoveHandler(ButtonBase.ClickEvent, handler))
+                .Select(click => (click.EventArgs.OriginalSource as FrameworkElement)?.DataContext as SetupAssistantItem)
+                .Where(item => item != null);
 
         private void showFlyout()
         {

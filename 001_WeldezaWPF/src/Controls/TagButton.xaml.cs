@@ -9,6 +9,8 @@ using Weldeza.Shared.Model.Extensions;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using static System.Reactive.Linq.Observable;
 using Weldeza.WPF.Extensions;
+using System.Reactive.Linq;
+using System.Windows.Controls.Primitives;
 
 namespace Weldeza.WPF.Controls
 {
@@ -60,6 +62,39 @@ namespace Weldeza.WPF.Controls
         /// With the summary shown, it collapses only while its text is null or empty; otherwise it
         /// is always collapsed.
         /// </summary>
+        /// <summary>
+        /// Lists the chosen tags and opens the tag drop-down of the view model.
+        /// </summary>
+        private void setupViewModelSubscriptions(ITagSelectionProvider viewModel, CompositeDisposable disposable)
+        {
+            tagsDropDown.ViewModel = viewModel.TagsDropDown;
+            tagsDropDown.IsSelectionEnabled = IsSelectionEnabled;
+
+            tagToggleButton.Events().Click
+                .Subscribe(_ => viewModel.TagsDropDown.IsDropDownOpen.Accept(tagToggleButton.IsChecked == true))
+                .DisposeWith(disposable);
+
+            viewModel.TagsDropDown.IsDropDownOpen
+                .ObserveOnMainThread()
+                .Subscribe(isOpen => tagToggleButton.IsChecked = isOpen)
+                .DisposeWith(disposable);
+
+            this.WhenAnyValue(view => view.ViewModel.Tags)
+                .Select(tags => tags?.Values.FormatTags() ?? "")
+                .ObserveOnMainThread()
+                .Subscribe(text =>
+                {
+                    tagsSummaryTextBlock.Text = text;
+                    IsFilled = !string.IsNullOrEmpty(text);
+                })
+                .DisposeWith(disposable);
+
+            shouldTagsSummaryBeCollapsed()
+                .ObserveOnMainThread()
+                .Subscribe(isCollapsed => tagsSummaryTextBlock.Visibility = isCollapsed.CollapseIfTrue())
+                .DisposeWith(disposable);
+        }
+
         private IObservable<bool> shouldTagsSummaryBeCollapsed()
         {
             return ShowTagsSummary

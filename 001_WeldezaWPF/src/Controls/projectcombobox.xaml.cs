@@ -5,6 +5,8 @@ using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Shared.Extensions;
 using ReactiveUI;
 using Weldeza.WPF.Extensions;
+using System;
+using System.Reactive.Linq;
 
 namespace Weldeza.WPF.Controls
 {
@@ -23,6 +25,34 @@ namespace Weldeza.WPF.Controls
             // Subscriptions are rebuilt for each view model and disposed when the control
             // deactivates.
             this.WhenActivated(d => this.WhenAnyViewModel(setupViewModelSubscriptions).DisposeWith(d));
+        }
+
+        private void setupViewModelSubscriptions(ProjectComboBoxViewModel viewModel, CompositeDisposable disposable)
+        {
+            projectDropDown.ViewModel = viewModel.ProjectDropdownViewModel;
+
+            projectComboBox.Events().Click
+                .Subscribe(_ => viewModel.ProjectDropdownViewModel.IsDropDownOpen.Accept(projectComboBox.IsChecked == true))
+                .DisposeWith(disposable);
+
+            viewModel.ProjectDropdownViewModel.IsDropDownOpen
+                .ObserveOnMainThread()
+                .Subscribe(isOpen => projectComboBox.IsChecked = isOpen)
+                .DisposeWith(disposable);
+
+            viewModel.WhenAnyValue(vm => vm.Label, vm => vm.Color, vm => vm.IsVisible)
+                .ObserveOnMainThread()
+                .Subscribe(project =>
+                {
+                    projectLabelTextBlock.Text = project.Item1;
+                    placeholderTextBlock.Visibility = project.Item1.ShowIfNullOrEmpty();
+                    clearProjectButton.Visibility = project.Item1.CollapseIfNullOrEmpty();
+                    updateColorCircle(project.Item2, project.Item3);
+                })
+                .DisposeWith(disposable);
+
+            this.BindCommand(viewModel, vm => vm.ClearSelectionCommand, view => view.clearProjectButton)
+                .DisposeWith(disposable);
         }
 
         private void updateColorCircle(string color, bool isVisible)

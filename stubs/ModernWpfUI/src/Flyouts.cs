@@ -16,7 +16,11 @@ namespace ModernWpf.Controls.Primitives
 
         public static void SetAttachedFlyout(FrameworkElement element, FlyoutBase value) => element.SetValue(AttachedFlyoutProperty, value);
 
+        public event System.EventHandler<object> Closed;
+
         public void ShowAt(FrameworkElement placementTarget) => Open(placementTarget, PlacementMode.Bottom);
+
+        private protected void OnClosed() => Closed?.Invoke(this, null);
 
         public void Hide() => Close();
 
@@ -65,7 +69,9 @@ namespace ModernWpf.Controls
         private readonly Popup popup = new() { StaysOpen = false };
 
         public Flyout()
-            => popup.Child = new Border
+        {
+            popup.Closed += (_, _) => OnClosed();
+            popup.Child = new Border
             {
                 Child = presenter,
                 Padding = new Thickness(12),
@@ -73,6 +79,7 @@ namespace ModernWpf.Controls
                 Background = SystemColors.WindowBrush,
                 BorderBrush = SystemColors.ActiveBorderBrush
             };
+        }
 
         public object Content
         {
@@ -94,6 +101,8 @@ namespace ModernWpf.Controls
     public class MenuFlyout : FlyoutBase
     {
         private readonly ContextMenu menu = new();
+
+        public MenuFlyout() => menu.Closed += (_, _) => OnClosed();
 
         public ItemCollection Items => menu.Items;
 
