@@ -15,6 +15,8 @@ using System.Reactive.Linq;
 using System.Windows.Controls;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
+using System.Windows;
+using System.Windows.Controls.Primitives;
 
 namespace Weldeza.WPF.Controls
 {
@@ -103,7 +105,8 @@ namespace Weldeza.WPF.Controls
                 .Subscribe(_ => workspaceFlyout.ShowAt(workspacePanel))
                 .DisposeWith(disposable);
 
-            workspaceList.Events().SelectionChanged
+            Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                    handler => workspaceList.SelectionChanged += handler, handler => workspaceList.SelectionChanged -= handler)
                 .Select(_ => workspaceList.SelectedItem as Workspace)
                 .WhereNotNull()
                 .Subscribe(workspace =>
