@@ -16,6 +16,7 @@ using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Services;
 using Weldeza.WPF.Windows;
 using Weldeza.WPF.Controls;
+using Weldeza.Shared.Models.Analytics;
 
 namespace Weldeza.WPF.Views
 {
@@ -200,6 +201,41 @@ namespace Weldeza.WPF.Views
 
             window.Title = titleText;
         }
+
+        /// <summary>
+        /// The tray balloons are built on the UI thread, whatever thread the view model signals on.
+        /// </summary>
+        private void showReminderNotification(Window window)
+            => window.Dispatcher.Invoke(() =>
+            {
+                if (window is MainWindow mainWindow)
+                    mainWindow.TaskbarIcon.ShowReminder(window.BringOnTop, startAndFocusDescription(TimeEntryStartOrigin.ReminderNotification));
+            });
+
+        private void showPomodoroNotification(Window window, PomodoroNotificationMessage message)
+            => window.Dispatcher.Invoke(() =>
+            {
+                if (window is MainWindow mainWindow)
+                    mainWindow.TaskbarIcon.ShowPomodoroNotification(
+                        window.BringOnTop,
+                        () => ViewModel.PomodoroContinueTimeEntry.Execute(message.TimeEntryToContinue).Subscribe(),
+                        startAndFocusDescription(TimeEntryStartOrigin.PomodoroNotification),
+                        message);
+            });
+
+        private void showAutotrackingCreateTimeEntryConfirmationNotification(
+            AutotrackingTimeEntryCreationConfirmationContext context, Window window)
+            => window.Dispatcher.Invoke(() =>
+            {
+                if (window is MainWindow mainWindow)
+                    mainWindow.TaskbarIcon.ShowAutotrackingCreateTimeEntryConfirmationNotification(
+                        context.CreationRequest, window.BringOnTop, context.ReportResult);
+                else
+                    context.ReportResult(false);
+            });
+
+        private Action startAndFocusDescription(TimeEntryStartOrigin origin)
+            => () => ViewModel.TimerViewModel.StartAndFocusDescription.Execute(origin).Subscribe();
 
         private void forceClosePomodoroNotification(Window window)
         {

@@ -216,6 +216,29 @@ public partial class AutotrackingRuleEditorWindow : DisposableSubscriptionWindow
         setupConcreteRuleEditor();
     }
 
+    /// <summary>
+    /// A new rule can still change its type; each type change brings a new rule view model, and
+    /// with it this setup again.
+    /// </summary>
+    private void setupAddMode(CompositeDisposable disposable)
+    {
+        disposable.Clear();
+
+        ruleTypeDropdown.ItemsSource = ViewModel.RulesTypes;
+        ruleTypeDropdown.SelectedValue = ViewModel.Rule.Type;
+        setupConcreteRuleEditor();
+        updateRuleDescriptionText();
+
+        Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                handler => ruleTypeDropdown.SelectionChanged += handler,
+                handler => ruleTypeDropdown.SelectionChanged -= handler)
+            .Select(_ => ruleTypeDropdown.SelectedValue)
+            .OfType<Shared.AutotrackingRuleType>()
+            .Where(type => type != ViewModel.Rule.Type)
+            .Subscribe(ViewModel.RuleType.Accept)
+            .DisposeWith(disposable);
+    }
+
     private void updateRuleDescriptionText() =>
         ruleDescription.FormattedText = ViewModel.RuleViewModel.FormattedDescription;
 
