@@ -119,6 +119,65 @@ namespace Weldeza.WPF.Views
             });
         }
 
+        /// <summary>
+        /// Times, date and focus of the edited entry, besides what the timer shares.
+        /// </summary>
+        private void bindToEditableTimeEntryViewModel(EditableTimeEntryViewModel viewModel, CompositeDisposable disposable)
+        {
+            EditableTimeEntryBindings.Bind(viewModel, descriptionTextBox, descriptionDropDown, projectButton, tagButton,
+                timeEntrySharingButton, disposable);
+
+            viewModel.StartTimeString.ObserveOnMainThread().Subscribe(startTimeTextBox.SetText).DisposeWith(disposable);
+            viewModel.StopTimeString.ObserveOnMainThread().Subscribe(stopTimeTextBox.SetText).DisposeWith(disposable);
+            viewModel.StartDateString.ObserveOnMainThread().Subscribe(updateStartDateString).DisposeWith(disposable);
+
+            viewModel.WhenAnyValue(vm => vm.StartTime)
+                .ObserveOnMainThread()
+                .Subscribe(start => updateStartDate(start.LocalDateTime.Date))
+                .DisposeWith(disposable);
+
+            startTimeTextBox.TextOnPreviewLostFocus().Subscribe(viewModel.StartTimeUserInput.Accept).DisposeWith(disposable);
+            stopTimeTextBox.TextOnPreviewLostFocus().Subscribe(viewModel.StopTimeUserInput.Accept).DisposeWith(disposable);
+
+            Observable.FromEventPattern<SelectionChangedEventArgs>(startDatePicker, nameof(DatePicker.SelectedDateChanged))
+                .Select(_ => startDatePicker.SelectedDate)
+                .Where(date => date.HasValue && isStartDateChanged(date.Value, viewModel))
+                .Subscribe(date => viewModel.StartDateUserInput.Accept(date.Value))
+                .DisposeWith(disposable);
+
+            // Enter and Ctrl+Enter first push the field being edited into the view model.
+            applyFocusedFieldChanges
+                .Select(_ => getFocusedUiElement())
+                .Where(element => element.HasValue)
+                .Subscribe(element => viewModel.ApplyChanges.Accept(element.Value))
+                .DisposeWith(disposable);
+
+            Observable.Merge(
+                    durationTextBox.Events().GotKeyboardFocus.Select(_ => true),
+                    durationTextBox.Events().LostKeyboardFocus.Select(_ => false))
+                .Subscribe(viewModel.IsDurationFocused.Accept)
+                .DisposeWith(disposable);
+
+            this.OneWayBind(ViewModel, vm => vm.EditableTimeEntry.IsRequiredDescriptionMissing, view => view.descriptionConstraintBorder.Visibility)
+                .DisposeWith(disposable);
+            this.OneWayBind(ViewModel, vm => vm.EditableTimeEntry.IsRequiredProjectMissing, view => view.projectConstraintBorder.Visibility)
+                .DisposeWith(disposable);
+            this.OneWayBind(ViewModel, vm => vm.EditableTimeEntry.IsRequiredTaskMissing, view => view.taskConstraintBorder.Visibility)
+                .DisposeWith(disposable);
+            this.OneWayBind(ViewModel, vm => vm.EditableTimeEntry.IsRequiredTagMissing, view => view.tagConstraintBorder.Visibility)
+                .DisposeWith(disposable);
+
+            viewModel.TimeEntryWasDeleted
+                .ObserveOnMainThread()
+                .Subscribe(_ => Hide())
+                .DisposeWith(disposable);
+
+            updateTimerDescriptionShortcutBehavior(viewModel);
+            if (ViewModel.ClickSource is EditTimeEntryUiElement.Description or EditTimeEntryUiElement.Project
+                or EditTimeEntryUiElement.Tags or EditTimeEntryUiElement.Billable or EditTimeEntryUiElement.Duration)
+                setInitialFocus(viewModel);
+        }
+
         private EditTimeEntryUiElement? getFocusedUiElement()
         {
             if (descriptionTextBox.IsKeyboardFocused)

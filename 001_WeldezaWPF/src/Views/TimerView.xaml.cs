@@ -274,6 +274,27 @@ namespace Weldeza.WPF.Views
             });
         }
 
+        /// <summary>
+        /// The running entry's description, drop-down and property buttons follow whichever editable
+        /// entry the timer shows.
+        /// </summary>
+        private void bindToEditTimeEntryViewModel(IEditableTimeEntryViewModel viewModel, System.Reactive.Disposables.CompositeDisposable d)
+        {
+            if (viewModel == null)
+                return;
+
+            EditableTimeEntryBindings.Bind(viewModel, descriptionTextBox, descriptionDropDown, projectButton, tagButton,
+                timeEntrySharingButton, d);
+
+            Observable.Merge(
+                    startStopDurationEditor.DurationTextBox.Events().GotKeyboardFocus.Select(_ => true),
+                    startStopDurationEditor.DurationTextBox.Events().LostKeyboardFocus.Select(_ => false))
+                .Subscribe(viewModel.IsDurationFocused.Accept)
+                .DisposeWith(d);
+
+            updateTimerDescriptionShortcutBehavior(viewModel);
+        }
+
         private void bindRequiredFields(System.Reactive.Disposables.CompositeDisposable d)
         {
             // The mouse press is handled during tunneling, before the toggle button can flip or
