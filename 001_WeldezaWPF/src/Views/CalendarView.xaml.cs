@@ -81,6 +81,116 @@ namespace Weldeza.WPF.Views
             this.WhenActivated(onActivated);
         }
 
+        private void onActivated(CompositeDisposable d)
+        {
+            DataContext = ViewModel;
+
+            TimeEntryBlocksItemsControl.ItemsSource = ViewModel.TimeEntries;
+            GapsItemsControl.ItemsSource = ViewModel.Gaps;
+            ViewModel.TimelineItems
+                .ObserveOnMainThread()
+                .Subscribe(items => TimelineItemsControl.ItemsSource = items)
+                .DisposeWith(d);
+
+            this.WhenAnyValue(view => view.TimeEntryBlocksItemsControl.ActualWidth)
+                .CombineLatest(ViewModel.WhenAnyValue(vm => vm.TimeEntriesColumnsCount),
+                    (width, columns) => width / Math.Max(columns, 1) - TimeEntryColumnsMargin.Left - TimeEntryColumnsMargin.Right)
+                .Subscribe(width => TimeEntryColumnWidth = Math.Max(width, 0))
+                .DisposeWith(d);
+
+            // The date picker and the selected day go both ways.
+            ViewModel.SelectedDate
+                .ObserveOnMainThread()
+                .Subscribe(date => datePicker.SelectedDate = date)
+                .DisposeWith(d);
+            Observable.FromEventPattern<SelectionChangedEventArgs>(datePicker, nameof(DatePicker.SelectedDateChanged))
+                .Select(_ => datePicker.SelectedDate)
+                .Where(date => date.HasValue && date.Value.Date != ViewModel.SelectedDate.Value.Date)
+                .Subscribe(date => ViewModel.SelectedDate.Accept(date.Value.Date))
+                .DisposeWith(d);
+            ViewModel.SelectedDayLabel.ObserveOnMainThread().Subscribe(updateDatePickerLabel).DisposeWith(d);
+
+            ViewModel.TotalTimeTrackedSelectedDay
+                .CombineLatest(ViewModel.SelectedDayLabel, (total, label) => (total, label))
+                .ObserveOnMainThread()
+                .Subscribe(day => updateTotalTimeTrackedSelectedDay(day.total, day.label))
+                .DisposeWith(d);
+            ViewModel.TotalTimeTrackedSelectedWeek
+                .CombineLatest(ViewModel.SelectedWeekLabel, (total, label) => (total, label))
+                .ObserveOnMainThread()
+                .Subscribe(week => updateTotalTimeTrackedSelectedWeek(week.total, week.label))
+                .DisposeWith(d);
+
+            ViewModel.CurrentTimeOffset
+                .ObserveOnMainThread()
+                .Subscribe(offset => Canvas.SetTop(CurrentTimeLine, offset))
+                .DisposeWith(d);
+            ViewModel.IsTodaySelected
+                .ObserveOnMainThread()
+                .Subscribe(isToday => CurrentTimeLine.Visibility = isToday.CollapseIfFalse())
+                .DisposeWith(d);
+
+            // A remembered scroll position wins; otherwise the view opens around the current time.
+            ViewModel.ClosestTimeEntryOffsetForCurrentTime
+                .Take(1)
+                .ObserveOnMainThread()
+                .Subscribe(offset => MainViewScroll.ScrollToVerticalOffset(
+                    ViewModel.LastVerticalOffset.Value ?? getVerticalOffsetForCurrentTime(offset)))
+                .DisposeWith(d);
+
+            ViewModel.DeleteTimeEntryDialog.BindToView(this).DisposeWith(d);
+            ViewModel.FavoriteAlreadyExistsDialog.BindToView(this).DisposeWith(d);
+            ViewModel.FavoriteMissingDescriptionAndProjectDialog.BindToView(this).DisposeWith(d);
+            ViewModel.SplitTimeEntryRestrictionDialog.BindToView(this).DisposeWith(d);
+            ViewModel.OpenEditDialog.BindToView(this).DisposeWith(d);
+            ViewModel.OpenSplitDialog.BindToView(this).DisposeWith(d);
+
+            recordActivitySwitch.ToggleStateChanged()
+                .Subscribe(ViewModel.RecordActivity.OnNext)
+                .DisposeWith(d);
+            this.Bind(ViewModel, vm => vm.SyncActivityTimelineEvents, view => view.syncActivityTimelineEventsSwitch.IsOn)
+                .DisposeWith(d);
+            recordActivitySwitch.ToggleStateChanged()
+                .StartWith(recordActivitySwitch.IsOn)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
+                .Subscribe(updateSyncLocalActivityVisibility)
+                .DisposeWith(d);
+
+            snapInitialLocationComboBox.DisplayMemberPath = nameof(CalendarViewModel.SnapTimeViewModel.Text);
+            snapDurationComboBox.DisplayMemberPath = nameof(CalendarViewModel.SnapTimeViewModel.Text);
+            snapInitialLocationComboBox.ItemsSource = ViewModel.AvailableSnapTimeViewModels;
+            snapDurationComboBox.ItemsSource = ViewModel.AvailableSnapTimeViewModels;
+            this.Bind(ViewModel, vm => vm.SnapInitialLocation, view => view.snapInitialLocationComboBox.SelectedItem,
+                    snap => ViewModel.AvailableSnapTimeViewModels.FirstOrDefault(item => item.SnapTime == snap),
+                    item => (item as CalendarViewModel.SnapTimeViewModel)?.SnapTime ?? default)
+                .DisposeWith(d);
+            this.Bind(ViewModel, vm => vm.SnapDuration, view => view.snapDurationComboBox.SelectedItem,
+                    snap => ViewModel.AvailableSnapTimeViewModels.FirstOrDefault(item => item.SnapTime == snap),
+                    item => (item as CalendarViewModel.SnapTimeViewModel)?.SnapTime ?? default)
+                .DisposeWith(d);
+
+            ViewModel.WhenAnyValue(vm => vm.SetupAssistantViewModel)
+                .ObserveOnMainThread()
+                .Subscribe(updateSetupAssistant)
+                .DisposeWith(d);
+
+            ViewModel.ShowExternalCalendarHint.BindTo(this, view => view.onboardingHintExternalCalendar.IsOpen).DisposeWith(d);
+            onboardingHintExternalCalendar.PopupPlacementTarget = calendarSettingsButton;
+            onboardingHintExternalCalendar.SkipStep = ViewModel.SkipExternalCalendarHint;
+            onboardingHintExternalCalendar.DismissFlow = ViewModel.DismissCalendarOnboarding;
+            ViewModel.ShowTimelineActivityHint.BindTo(this, view => view.onboardingHintTimelineActivity.IsOpen).DisposeWith(d);
+            onboardingHintTimelineActivity.PopupPlacementTarget = activityTimeline;
+            onboardingHintTimelineActivity.SkipStep = ViewModel.SkipTimelineActivityHint;
+            onboardingHintTimelineActivity.DismissFlow = ViewModel.DismissCalendarOnboarding;
+
+            setupVerticalOffsetPersistence(d);
+            setupMainGridLayout(d);
+            setupActivityTimelineViewModel(d);
+            setupExternalCalendar(d);
+            setupZoomLevelControls(d);
+            setupDragToCreateTimeEntry(d);
+        }
+
         private void setupVerticalOffsetPersistence(CompositeDisposable d)
         {
             // The first ScrollChanged is skipped, and events with no vertical change (horizontal
