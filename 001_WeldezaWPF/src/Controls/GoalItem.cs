@@ -71,7 +71,7 @@ public sealed partial class GoalItem
             .DisposeWith(disposable);
 
         // A left click anywhere on the card opens the edit dialog, the same as the Edit menu item.
-        this.Events().MouseLeftButtonClick.InvokeCommand(viewModel.EditGoal)
+        this.Events().MouseLeftButtonClick().InvokeCommand(viewModel.EditGoal)
             .DisposeWith(disposable);
 
         // These values are read once per view model; later changes to them are not pushed to the
@@ -95,8 +95,8 @@ public sealed partial class GoalItem
             GoalStatus.Reached => "Brush.Success",
             GoalStatus.Failed => "Brush.Error",
             _ when (viewModel.ProgressPercentage < 50
-                ? viewModel.Comparison == GoalComparison.GreaterThanOrEqual
-                : viewModel.Comparison == GoalComparison.LessThanOrEqual) => "Brush.Warning",
+                ? viewModel.Comparison == GoalComparison.MoreThan
+                : viewModel.Comparison == GoalComparison.LessThan) => "Brush.Warning",
             _ => "Brush.Accent"
         };
 
@@ -109,7 +109,7 @@ public sealed partial class GoalItem
 
     private void updateStatusPanel(GoalViewModel viewModel)
     {
-        OnStreakStatusPanel.Visibility = (viewModel.Status == GoalStatus.OnStreak).CollapseIfFalse();
+        OnStreakStatusPanel.Visibility = (viewModel.Status == GoalStatus.OnAStreak).CollapseIfFalse();
         // The text is set for every status, but the panel shows only for OnStreak.
         OnStreakTextBlock.Text = $"{viewModel.Streak} 🔥";
         KeepGoingStatusPanel.Visibility = (viewModel.Status == GoalStatus.KeepGoing).CollapseIfFalse();

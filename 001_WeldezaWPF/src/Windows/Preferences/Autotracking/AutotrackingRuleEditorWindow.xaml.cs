@@ -15,7 +15,7 @@ using ReactiveUI;
 using ReactiveUI.Validation.Extensions;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
+using static Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.WPF.Controls;
@@ -214,6 +214,29 @@ public partial class AutotrackingRuleEditorWindow : DisposableSubscriptionWindow
         ruleTypeDropdown.SelectedValue = ViewModel.Rule.Type;
 
         setupConcreteRuleEditor();
+    }
+
+    /// <summary>
+    /// A new rule can still change its type; each type change brings a new rule view model, and
+    /// with it this setup again.
+    /// </summary>
+    private void setupAddMode(CompositeDisposable disposable)
+    {
+        disposable.Clear();
+
+        ruleTypeDropdown.ItemsSource = ViewModel.RulesTypes;
+        ruleTypeDropdown.SelectedValue = ViewModel.Rule.Type;
+        setupConcreteRuleEditor();
+        updateRuleDescriptionText();
+
+        Observable.FromEventPattern<SelectionChangedEventHandler, SelectionChangedEventArgs>(
+                handler => ruleTypeDropdown.SelectionChanged += handler,
+                handler => ruleTypeDropdown.SelectionChanged -= handler)
+            .Select(_ => ruleTypeDropdown.SelectedValue)
+            .OfType<Shared.AutotrackingRuleType>()
+            .Where(type => type != ViewModel.Rule.Type)
+            .Subscribe(ViewModel.RuleType.Accept)
+            .DisposeWith(disposable);
     }
 
     private void updateRuleDescriptionText() =>
