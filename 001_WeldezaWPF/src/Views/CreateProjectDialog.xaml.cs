@@ -44,7 +44,7 @@ public partial class CreateProjectDialog : ContentDialogViewBase<CreateProjectVi
                 .Subscribe(preventClosingDialogIfDropDownIsOpen)
                 .DisposeWith(disposable);
 
-            saveProjectButton.Events().Click
+            ViewModel.CloseDialog
                 .Subscribe(_ => Hide())
                 .DisposeWith(disposable);
 
