@@ -17,7 +17,7 @@ namespace Weldeza.WPF.Services.DeepLink
         /// Each installation gets its own scheme, e.g. installation "abc" gives "&lt;base
         /// scheme&gt;-abc", so the browser sign-in callback opens this install.
         /// </summary>
-        public string Scheme => Weldeza.Shared.Resources.WelviLorUriScheme + $"-{installationId}";
+        public string Scheme => Weldeza.Shared.Resources.WeldezaTrackUriScheme + $"-{installationId}";
 
         /// <summary>
         /// Written as the "URL Protocol" registry value; Windows only needs that value to exist, so

@@ -55,7 +55,7 @@ namespace Weldeza.WPF.Services.DeepLink
             }
 
             // The base scheme is registered too, besides each handler's own scheme.
-            installProtocol(Weldeza.Shared.Resources.WelviLorUriScheme).OnError(analyticsService.Track);
+            installProtocol(Weldeza.Shared.Resources.WeldezaTrackUriScheme).OnError(analyticsService.Track);
         }
 
         private void handleDeepLink(string deepLink)
