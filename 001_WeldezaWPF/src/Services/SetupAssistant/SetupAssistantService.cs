@@ -269,7 +269,7 @@ namespace Weldeza.WPF.Services.SetupAssistant
                 case SetupAssistantItemType.Goals:
                     var hasGoals = (await databaseQueryFactory.Goals.Get().Execute()).Any();
                     // Existing goals make the item Irrelevant whatever the intent, and only the
-                    // WorkOnProjects intent starts it as Active.
+                    // Team intent starts it as Active.
                     return hasGoals
                         ? SetupAssistantItemState.Irrelevant :
                         timeTrackingIntent == TimeTrackingIntent.Team
@@ -296,7 +296,7 @@ namespace Weldeza.WPF.Services.SetupAssistant
                     return isTimelineActive ? SetupAssistantItemState.Active : SetupAssistantItemState.Pending;
 
                 case SetupAssistantItemType.ManualMode:
-                    // Duration mode already in use makes the item Irrelevant.
+                    // Manual mode already in use makes the item Irrelevant.
                     if (preferences.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual)
                         return SetupAssistantItemState.Irrelevant;
                     var isInputModeActive = timeTrackingIntent == TimeTrackingIntent.Personal
