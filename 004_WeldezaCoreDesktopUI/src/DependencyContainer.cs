@@ -432,7 +432,8 @@ namespace Weldeza.Core.Desktop.UI
                 setupAssistantService);
 
         protected virtual IAutotrackingService CreateAutotrackingService()
-            => new AutotrackingService(
+        {
+            var service = new AutotrackingService(
                 InteractorFactory,
                 DatabaseQueryFactory,
                 SchedulerProvider,
@@ -440,6 +441,10 @@ namespace Weldeza.Core.Desktop.UI
                 TimeService,
                 PomodoroTimerService,
                 AnalyticsService);
+            // Each session's service loads its rules and starts watching once, when it is built.
+            _ = service.Initialize();
+            return service;
+        }
 
         /// <summary>
         /// Goes through the IO abstraction so the file system can be swapped out.

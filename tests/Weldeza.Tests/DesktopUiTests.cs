@@ -175,6 +175,13 @@ namespace Weldeza.Tests
             Assert.Equal("Review the pull request", stopped.Description);
         }
 
+        [Fact]
+        public async Task TheAutotrackingServiceStartsWhenTheContainerBuildsIt()
+        {
+            using var app = await TestContainer.SignedIn();
+            await app.AutotrackingService.IsInitialized.FirstAsync().Timeout(TimeSpan.FromSeconds(20));
+        }
+
         private static async System.Threading.Tasks.Task<TimeEntry> runningEntry(TestContainer app, Func<TimeEntry, bool> predicate)
             => await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute()
                 .Where(predicate)
