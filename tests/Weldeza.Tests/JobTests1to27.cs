@@ -30,20 +30,20 @@ namespace Weldeza.Tests
             => (await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString();
 
         private static TimerViewModel timer(TestContainer app)
-            => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal));
+            => app.OnMain(() => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
 
         private static System.Threading.Tasks.Task<TimeEntry> running(TestContainer app, Func<TimeEntry, bool> predicate)
-            => app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Where(predicate).FirstAsync().Timeout(patience).ToTask();
+            => TestContainer.First(app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute(), predicate);
 
         [Fact]
         public async Task LogIn()
         {
             using var app = TestContainer.SignedOut();
-            var login = app.RootViewModel.Load<LoginViewModel>();
+            var login = app.OnMain(() => app.RootViewModel.Load<LoginViewModel>());
             var email = newEmail();
 
-            await login.Login.Execute();
-            await login.HandleAuthenticationResponse("a-code", "the-state-of-another-attempt");
+            await app.Execute(() => login.Login.Execute());
+            await app.OnMain(() => login.HandleAuthenticationResponse("a-code", "the-state-of-another-attempt"));
             Assert.Equal(Resources.GenericLoginError, login.ErrorMessage);
             Assert.False(app.UserAccessManager.CheckIfLoggedIn());
 
@@ -71,15 +71,14 @@ namespace Weldeza.Tests
             using var app = TestContainer.Restarted(first);
             Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
             await app.UserAccessManager.LoginWithSavedCredentials();
-            app.RootViewModel.Router.NavigateAndReset.Execute(app.RootViewModel.Load<MainViewModel>()).Subscribe();
+            await app.Execute(() => app.RootViewModel.Router.NavigateAndReset.Execute(app.RootViewModel.Load<MainViewModel>()));
 
             Assert.IsType<MainViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
             var shown = timer(app);
-            using (shown.Activator.Activate())
+            using (app.OnMain(() => shown.Activator.Activate()))
             {
-                await running(app, entry => entry != null);
-                var editor = Assert.IsType<EditableTimeEntryViewModel>(shown.EditableTimeEntry);
-                Assert.Equal("Left running", editor.Description.Value);
+                var editor = await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is EditableTimeEntryViewModel);
+                Assert.Equal("Left running", await TestContainer.First(editor.Description, description => description != ""));
             }
 
             await app.Synced();
@@ -98,9 +97,9 @@ namespace Weldeza.Tests
             await app.Synced();
             Assert.IsType<UnauthorizedException>(await errors.FirstAsync().Timeout(patience));
 
-            var reset = app.RootViewModel.Load<TokenResetViewModel>();
-            using var activation = reset.Activator.Activate();
-            Assert.Contains(email, reset.InstructionText);
+            var reset = app.OnMain(() => app.RootViewModel.Load<TokenResetViewModel>());
+            using var activation = app.OnMain(() => reset.Activator.Activate());
+            Assert.Contains(email, await TestContainer.First(reset.WhenAnyValue(vm => vm.InstructionText), text => text != null));
             await app.SignInThrough(reset, reset.LogIn, email);
 
             Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());

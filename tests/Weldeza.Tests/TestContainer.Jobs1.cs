@@ -15,7 +15,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Weldeza.Core;
 using Weldeza.Core.Desktop.UI.Services.Autotracking;
-using Weldeza.Shared.Models.Services;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Autotracking;
 using Task = System.Threading.Tasks.Task;
@@ -48,13 +47,25 @@ namespace Weldeza.Tests
                 finally { nextClock = null; }
             }
 
-            private IDataChangeNotificationService changes;
+            /// <summary>Runs on the main event loop, as the view drives the view models.</summary>
+            public T OnMain<T>(Func<T> action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
 
-            /// <summary>
-            /// The database is opened once, with the first change notifications; the app's
-            /// container opens it anew with the fresh ones at each login, so here they are kept.
-            /// </summary>
-            protected override IDataChangeNotificationService CreateDataChangeService() => changes ??= base.CreateDataChangeService();
+            public void OnMain(Action action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
+
+            /// <summary>Runs on the main event loop and waits off it for the task to end.</summary>
+            public async Task OnMain(Func<Task> action) => await offMain(Observable.FromAsync(action, SchedulerProvider.MainScheduler));
+
+            /// <summary>Executes a command from the main event loop and waits off it for the command to end.</summary>
+            public async System.Threading.Tasks.Task<T> Execute<T>(Func<IObservable<T>> execute)
+                => await offMain(Observable.Defer(execute).SubscribeOn(SchedulerProvider.MainScheduler).LastOrDefaultAsync());
+
+            /// <summary>Waits for the first value that satisfies the predicate.</summary>
+            public static async System.Threading.Tasks.Task<T> First<T>(IObservable<T> source, Func<T, bool> predicate)
+                => await offMain(source.Where(predicate).FirstAsync());
+
+            // The test goes on off the main event loop, so that it can wait for it.
+            private static IObservable<T> offMain<T>(IObservable<T> source)
+                => source.Timeout(TimeSpan.FromSeconds(30)).ObserveOn(TaskPoolScheduler.Default);
 
             public static TestContainer SignedOut()
             {
@@ -76,11 +87,11 @@ namespace Weldeza.Tests
             /// </summary>
             public async Task SignInThrough(AuthenticationHandlerViewModelBase screen, ReactiveCommand<Unit, Unit> open, string email)
             {
-                await open.Execute();
+                await Execute(() => open.Execute());
                 var page = await screen.AccountsUrl.FirstAsync();
                 var redirect = (await browser.GetAsync($"{page}&login_hint={Uri.EscapeDataString(email)}")).Headers.Location;
                 var query = HttpUtility.ParseQueryString(redirect.Query);
-                await screen.HandleAuthenticationResponse(query["code"], query["state"]);
+                await OnMain(() => screen.HandleAuthenticationResponse(query["code"], query["state"]));
             }
 
             public async Task Synced()
@@ -110,9 +121,14 @@ namespace Weldeza.Tests
             protected override IIdleNotificationService CreateIdleNotificationService()
                 => new IdleNotificationService(InteractorFactory, new Idle(IdleSeconds), TimeService, SchedulerProvider);
 
+            /// <summary>As the container builds it, watching the windows the test brings forward.</summary>
             protected override IAutotrackingService CreateAutotrackingService()
-                => new AutotrackingService(InteractorFactory, DatabaseQueryFactory, SchedulerProvider, new Foreground(ForegroundWindow),
+            {
+                var service = new AutotrackingService(InteractorFactory, DatabaseQueryFactory, SchedulerProvider, new Foreground(ForegroundWindow),
                     TimeService, PomodoroTimerService, AnalyticsService);
+                _ = service.Initialize();
+                return service;
+            }
 
             private sealed class Idle(IObservable<long> seconds) : IIdleDetectionService
             {
