@@ -108,5 +108,22 @@ namespace Weldeza.Tests
             await app.Synced();
             Assert.Contains((await app.OnServer()).TimeEntries, entry => entry.Description == "After signing in again");
         }
+
+        [Fact]
+        public async Task NoWorkspaceScreen()
+        {
+            using var app = TestContainer.SignedOut();
+            var login = app.OnMain(() => app.RootViewModel.Load<LoginViewModel>());
+            await app.SignInThrough(login, login.Login, newEmail());
+            Assert.Empty(await app.InteractorFactory.Workspaces.Get().Execute());
+
+            var screen = app.OnMain(() => app.RootViewModel.Load<NoWorkspaceViewModel>());
+            await TestContainer.First(screen.ShowRefreshBranch, shown => shown);
+            await app.Execute(() => screen.Refresh.Execute());
+
+            Assert.False(await screen.RefreshFoundNothing.FirstAsync());
+            Assert.NotEmpty(await app.InteractorFactory.Workspaces.Get().Execute());
+            Assert.IsType<MainViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+        }
     }
 }
