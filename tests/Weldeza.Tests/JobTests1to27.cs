@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
+using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Interactors.UserAccess;
 using Weldeza.Networking.Exceptions;
@@ -124,6 +126,51 @@ namespace Weldeza.Tests
             Assert.False(await screen.RefreshFoundNothing.FirstAsync());
             Assert.NotEmpty(await app.InteractorFactory.Workspaces.Get().Execute());
             Assert.IsType<MainViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+        }
+
+        [Fact]
+        public async Task LogOut()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.ExpireSession();
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Not on the server yet", DateTimeOffset.Now), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await app.Synced();
+
+            var menu = app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel);
+            SimpleDialogViewModel asked = null;
+            menu.LogoutConfirmationDialog.RegisterHandler(dialog =>
+            {
+                asked = menu.LogoutConfirmationDialog.GetViewModel(dialog.Input);
+                dialog.SetOutput(false);
+            });
+            await app.Execute(() => menu.LogOut.Execute());
+
+            Assert.Contains("1 time entry", asked.ContentText);
+            Assert.IsType<LoginViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+            Assert.Null(await app.DatabaseQueryFactory.User.Get().Execute());
+            Assert.Equal(AccessLevel.NotLoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
+        }
+
+        [Fact]
+        public async Task CloseAccount()
+        {
+            using var app = await TestContainer.SignedIn();
+            var preferences = app.OnMain(() => app.RootViewModel.PreferencesWindowViewModel);
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            var answers = new Queue<bool?>(new bool?[] { null, true });
+            preferences.CloseAccountDialog.RegisterHandler(dialog => dialog.SetOutput(answers.Dequeue()));
+
+            Assert.False(await app.Execute(() => preferences.CloseAccount.Execute()));
+            Assert.True(app.UserAccessManager.CheckIfLoggedIn());
+
+            var token = app.UserAccessManager.GetSavedAccessToken();
+            Assert.True(await app.Execute(() => preferences.CloseAccount.Execute()));
+
+            Assert.IsType<LoginViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+            Assert.Null(await app.DatabaseQueryFactory.User.Get().Execute());
+            await Assert.ThrowsAsync<UnauthorizedException>(() => app.ApiFactory.CreateApiWith(
+                Weldeza.Networking.Network.Credentials.WithAccessToken(() => token), app.Log, app.TimeService).User.Get());
         }
     }
 }
