@@ -172,5 +172,33 @@ namespace Weldeza.Tests
             await Assert.ThrowsAsync<UnauthorizedException>(() => app.ApiFactory.CreateApiWith(
                 Weldeza.Networking.Network.Credentials.WithAccessToken(() => token), app.Log, app.TimeService).User.Get());
         }
+
+        [Fact]
+        public async Task StartATimer()
+        {
+            using var app = await TestContainer.SignedIn();
+            var shown = timer(app);
+            using var activation = app.OnMain(() => shown.Activator.Activate());
+            var draft = (NonRunningTimerViewModel)await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+
+            // A duration that is no duration leaves the start at now.
+            app.OnMain(() =>
+            {
+                draft.DescriptionUserInput.Accept("Write the report");
+                draft.Duration = "25:61";
+            });
+            await app.Execute(() => shown.StartStop.Execute());
+
+            var entry = await running(app, e => e != null);
+            Assert.Equal("Write the report", entry.Description);
+            Assert.InRange(DateTimeOffset.Now - entry.Start, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+            var editor = await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is EditableTimeEntryViewModel);
+            Assert.Equal("Write the report", await TestContainer.First(((EditableTimeEntryViewModel)editor).Description, d => d != ""));
+            Assert.True(await shown.IsRunning.FirstAsync());
+
+            await app.Synced();
+            var onServer = Assert.Single((await app.OnServer()).TimeEntries, e => e.Description == "Write the report");
+            Assert.Null(onServer.Duration);
+        }
     }
 }
