@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
+using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Interactors.UserAccess;
@@ -33,6 +34,21 @@ namespace Weldeza.Tests
 
         private static TimerViewModel timer(TestContainer app)
             => app.OnMain(() => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+
+        /// <summary>
+        /// The main screen with its timer shown, and the cogwheel menu the timer view hands itself to.
+        /// </summary>
+        private static (CogwheelMenuViewModel, TimerViewModel) mainScreen(TestContainer app)
+        {
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var menu = app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel);
+            app.OnMain(() => menu.SetTimerViewModel(main.TimerViewModel));
+            return (menu, main.TimerViewModel);
+        }
+
+        private static System.Threading.Tasks.Task<TimeEntry> stored(TestContainer app, long id)
+            => app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(id).Execute();
 
         private static System.Threading.Tasks.Task<TimeEntry> running(TestContainer app, Func<TimeEntry, bool> predicate)
             => TestContainer.First(app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute(), predicate);
@@ -199,6 +215,31 @@ namespace Weldeza.Tests
             await app.Synced();
             var onServer = Assert.Single((await app.OnServer()).TimeEntries, e => e.Description == "Write the report");
             Assert.Null(onServer.Duration);
+        }
+
+        [Fact]
+        public async Task StopTheRunningTimer()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var started = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Call with the team", DateTimeOffset.Now.AddMinutes(-30)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            var (menu, shown) = mainScreen(app);
+            await TestContainer.First(shown.IsRunning, isRunning => isRunning);
+
+            await app.Execute(() => menu.Stop.Execute(TimeEntryStopOrigin.Keyboard));
+
+            await running(app, entry => entry == null);
+            await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+            var stopped = await stored(app, started.Id);
+            Assert.InRange(stopped.Duration.Value, 29 * 60, 31 * 60);
+
+            // Stopping again with nothing running changes nothing.
+            await app.Execute(() => menu.Stop.Execute(TimeEntryStopOrigin.Keyboard));
+            Assert.Equal(stopped.Duration, (await stored(app, started.Id)).Duration);
+
+            await app.Synced();
+            var onServer = Assert.Single((await app.OnServer()).TimeEntries);
+            Assert.Equal(stopped.Duration, onServer.Duration);
         }
     }
 }
