@@ -6,6 +6,7 @@ using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Interactors.UserAccess;
 using Weldeza.Networking.Exceptions;
@@ -46,6 +47,18 @@ namespace Weldeza.Tests
             app.OnMain(() => menu.SetTimerViewModel(main.TimerViewModel));
             return (menu, main.TimerViewModel);
         }
+
+        private static async System.Threading.Tasks.Task<TimeEntry> create(TestContainer app, string description, DateTimeOffset start, TimeSpan? duration = null)
+        {
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            return await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, start, duration: duration),
+                TimeEntryStartOrigin.TimerPlayButton).Execute();
+        }
+
+        /// <summary>The entry rows the list shows, once there are as many as expected.</summary>
+        private static async System.Threading.Tasks.Task<IList<TimeEntryByPropertiesGroupViewModel>> rows(ListViewModel list, int count)
+            => (await TestContainer.First(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>().ToList()),
+                items => items.Count == count)).ToList();
 
         private static System.Threading.Tasks.Task<TimeEntry> stored(TestContainer app, long id)
             => app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(id).Execute();
@@ -240,6 +253,30 @@ namespace Weldeza.Tests
             await app.Synced();
             var onServer = Assert.Single((await app.OnServer()).TimeEntries);
             Assert.Equal(stopped.Duration, onServer.Duration);
+        }
+
+        [Fact]
+        public async Task ContinueAnEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var review = await create(app, "Design review", DateTimeOffset.Now.AddHours(-3), TimeSpan.FromMinutes(20));
+            await create(app, "Emails", DateTimeOffset.Now.AddHours(-2), TimeSpan.FromMinutes(10));
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var activation = app.OnMain(() => list.Activator.Activate());
+
+            var row = (await rows(list, count: 2)).Single(r => r.Description == "Design review");
+            app.OnMain(() => row.Continue.Execute(row));
+
+            var continued = await running(app, entry => entry != null);
+            Assert.Equal("Design review", continued.Description);
+            Assert.NotEqual(review.Id, continued.Id);
+            Assert.InRange(DateTimeOffset.Now - continued.Start, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+            Assert.Equal(20 * 60, (await stored(app, review.Id)).Duration);
+
+            await app.Synced();
+            var onServer = (await app.OnServer()).TimeEntries.Where(entry => entry.Description == "Design review").ToList();
+            Assert.Equal(2, onServer.Count);
+            Assert.Single(onServer, entry => entry.Duration == null);
         }
     }
 }
