@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
@@ -11,6 +12,7 @@ using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Interactors.UserAccess;
 using Weldeza.Networking.Exceptions;
 using Weldeza.Shared;
+using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
@@ -59,6 +61,18 @@ namespace Weldeza.Tests
         private static async System.Threading.Tasks.Task<IList<TimeEntryByPropertiesGroupViewModel>> rows(ListViewModel list, int count)
             => (await TestContainer.First(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>().ToList()),
                 items => items.Count == count)).ToList();
+
+        /// <summary>The view models a dialog interaction opens, as the view that handles it shows them.</summary>
+        private static IObservable<TViewModel> opens<TViewModel, TInput, TOutput>(ViewModelInteraction<TViewModel, TInput, TOutput> interaction)
+        {
+            var opened = new ReplaySubject<TViewModel>();
+            interaction.RegisterHandler(context =>
+            {
+                opened.OnNext(interaction.GetViewModel(context.Input));
+                context.SetOutput(default);
+            });
+            return opened;
+        }
 
         private static System.Threading.Tasks.Task<TimeEntry> stored(TestContainer app, long id)
             => app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(id).Execute();
@@ -277,6 +291,46 @@ namespace Weldeza.Tests
             var onServer = (await app.OnServer()).TimeEntries.Where(entry => entry.Description == "Design review").ToList();
             Assert.Equal(2, onServer.Count);
             Assert.Single(onServer, entry => entry.Duration == null);
+        }
+
+        [Fact]
+        public async Task EditAnEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var entry = await create(app, "Draft the plan", DateTimeOffset.Now.AddHours(-3), TimeSpan.FromMinutes(30));
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var activation = app.OnMain(() => list.Activator.Activate());
+            var dialogs = opens(list.OpenEditTimeEntryDialog);
+
+            // As a click on the row's description does.
+            var row = Assert.Single(await rows(list, count: 1));
+            app.OnMain(() => row.OpenEditDialog.Execute(new EditTimeEntryDialogViewModelInput(row.TimeEntry, row.TimeEntryIds, false,
+                EditTimeEntryUiElement.Description, EditTimeEntryDialogMode.EditExistingTimeEntry, true, row.SyncStatus)));
+            var dialog = await TestContainer.First(dialogs, _ => true);
+            using var dialogActivation = app.OnMain(() => dialog.Activator.Activate());
+            var editor = dialog.EditableTimeEntry;
+
+            void type(BehaviorRelay<bool> focus, Action typing)
+                => app.OnMain(() => { focus.Accept(true); typing(); focus.Accept(false); });
+            type(editor.IsDescriptionFocused, () => editor.DescriptionUserInput.Accept("Draft the quarterly plan"));
+            await TestContainer.First(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute(),
+                entries => entries.Any(e => e.Description == "Draft the quarterly plan"));
+            // Seventy-five minutes is no clock time; the duration stays.
+            type(editor.IsDurationFocused, () => editor.Duration = "1:75");
+            type(editor.IsDurationFocused, () => editor.Duration = "1:15");
+            await app.Execute(() => dialog.Save.Execute());
+
+            var edited = await TestContainer.First(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Select(entries => entries.Single(e => e.Id == entry.Id)), e => e.Duration != 30 * 60);
+            Assert.Equal(75 * 60, edited.Duration);
+            Assert.Equal("Draft the quarterly plan", edited.Description);
+            Assert.Equal(entry.Start.ToUnixTimeSeconds(), edited.Start.ToUnixTimeSeconds());
+
+            await app.Synced();
+            var dbg = await stored(app, entry.Id);
+            Console.WriteLine($"DBG {dbg.SyncStatus} {dbg.Duration} {dbg.ServerId} {dbg.LastSyncErrorMessage}");
+            var onServer = Assert.Single((await app.OnServer()).TimeEntries);
+            Assert.Equal(("Draft the quarterly plan", 75L * 60), (onServer.Description, onServer.Duration));
         }
     }
 }

@@ -168,8 +168,6 @@ namespace Weldeza.Storage.EntityFramework.Entities
         /// </summary>
         public void SaveSyncResult(INetworkingTimeEntry entity, SyncTransientEntitiesCache syncCache)
         {
-            var wasEditedDuringSync = SyncStatus == SyncStatus.SyncNeeded;
-
             ServerId = entity.Id;
             At = entity.At;
             UserServerId = entity.UserId;
@@ -202,7 +200,8 @@ namespace Weldeza.Storage.EntityFramework.Entities
             (ReferencesUnknownUsers, Invitees) = syncCache.GetWorkspaceUsers(WorkspaceId, SharedWithServerUserIds);
 
             LastSyncErrorMessage = null;
-            SyncStatus = wasEditedDuringSync && hasAtLeastOneDirtyProperty
+            // A property still differing from the server copy is pushed again.
+            SyncStatus = hasAtLeastOneDirtyProperty
                 ? SyncStatus.SyncNeeded
                 : SyncStatus.InSync;
         }

@@ -194,6 +194,15 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
                     databaseEntity.SaveSyncResult(successPayloadResult.Payload!, cache);
                 }
                 else if (actionResult is UpdateActionResult<TEntity>
+                         && actionResult.Result is SuccessPayloadResult<TEntity> { Payload: { } stored }
+                         && databaseEntity is EntityTimeEntry)
+                {
+                    // The server answers a time entry update with the entry as it stored it. Merged
+                    // in, an edit made after the push was prepared stays pending instead of counting
+                    // as sent.
+                    databaseEntity.SaveSyncResult(stored, cache);
+                }
+                else if (actionResult is UpdateActionResult<TEntity>
                          && databaseEntity is ISyncUpdatable updatable)
                 {
                     updatable.UpdateSucceeded();
@@ -327,12 +336,13 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         }
 
         /// <summary>
-        /// Only results with a payload are checked; errors and other results always pass. For
-        /// example, payload id 42 is rejected when 42 is already among the stored server ids.
+        /// Only created results with a payload are checked; updates, errors and other results
+        /// always pass. For example, a created payload id 42 is rejected when 42 is already among
+        /// the stored server ids.
         /// </summary>
         private bool isNotDuplicate(IEntityActionResult<INetworkingTimeEntry> action, ImmutableHashSet<long> serverIds)
         {
-            if (action.Result is SuccessPayloadResult<INetworkingTimeEntry> result)
+            if (action is CreateActionResult<INetworkingTimeEntry> && action.Result is SuccessPayloadResult<INetworkingTimeEntry> result)
             {
                 return !serverIds.Contains(result.Payload!.Id);
             }
