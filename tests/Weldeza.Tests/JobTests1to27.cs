@@ -16,6 +16,7 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
+using Weldeza.Shared.Models.Settings;
 using Xunit;
 using Task = System.Threading.Tasks.Task;
 using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
@@ -331,6 +332,48 @@ namespace Weldeza.Tests
             Console.WriteLine($"DBG {dbg.SyncStatus} {dbg.Duration} {dbg.ServerId} {dbg.LastSyncErrorMessage}");
             var onServer = Assert.Single((await app.OnServer()).TimeEntries);
             Assert.Equal(("Draft the quarterly plan", 75L * 60), (onServer.Description, onServer.Duration));
+        }
+
+        [Fact]
+        public async Task ManualMode()
+        {
+            using var app = await TestContainer.SignedIn();
+            var (menu, shown) = mainScreen(app);
+            await TestContainer.First(app.InteractorFactory.Preferences.ObserveChanges().Execute(), p => p != null);
+
+            await app.Execute(() => menu.SwitchMode.Execute(true));
+            await TestContainer.First(app.InteractorFactory.Preferences.ObserveChanges().Execute(),
+                p => p.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual);
+            Assert.True(app.OnMain(() => menu.IsManualMode));
+
+            // In manual mode "New" opens the add dialog on a stopped draft of the last half hour.
+            var dialogs = opens(shown.OpenEditTimeEntryDialog);
+            await app.Execute(() => shown.ManualAddEntryCommand.Execute());
+            var dialog = await TestContainer.First(dialogs, _ => true);
+            Assert.True(dialog.IsAddNewTimeEntryMode);
+            using var activation = app.OnMain(() => dialog.Activator.Activate());
+            var editor = dialog.EditableTimeEntry;
+            app.OnMain(() =>
+            {
+                editor.IsDescriptionFocused.Accept(true);
+                editor.DescriptionUserInput.Accept("Workshop notes");
+                editor.IsDescriptionFocused.Accept(false);
+                // Not a duration; the draft keeps its half hour until a real one is typed.
+                editor.IsDurationFocused.Accept(true);
+                editor.Duration = "half an hour";
+                editor.IsDurationFocused.Accept(false);
+                editor.IsDurationFocused.Accept(true);
+                editor.Duration = "45";
+                editor.IsDurationFocused.Accept(false);
+            });
+            await TestContainer.First(editor.WhenAnyValue(vm => vm.StopTime), stop => stop - editor.StartTime == TimeSpan.FromMinutes(45));
+            await app.Execute(() => dialog.Save.Execute());
+
+            var added = Assert.Single(await TestContainer.First(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute(), entries => entries.Any()));
+            Assert.Equal(("Workshop notes", 45L * 60), (added.Description, added.Duration));
+            Assert.Null(await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync());
+            await app.Synced();
+            Assert.Equal(TimeEntryStartStopInputMode.Manual, (await app.OnServer()).Preferences.TimeEntryStartStopInputMode);
         }
     }
 }
