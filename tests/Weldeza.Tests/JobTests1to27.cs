@@ -375,5 +375,33 @@ namespace Weldeza.Tests
             await app.Synced();
             Assert.Equal(TimeEntryStartStopInputMode.Manual, (await app.OnServer()).Preferences.TimeEntryStartStopInputMode);
         }
+
+        [Fact]
+        public async Task DeleteAnEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            await create(app, "Lunch", DateTimeOffset.Now.AddHours(-3), TimeSpan.FromMinutes(40));
+            await create(app, "Coffee", DateTimeOffset.Now.AddHours(-2), TimeSpan.FromMinutes(10));
+            await create(app, "Started by mistake", DateTimeOffset.Now.AddMinutes(-1));
+            await app.Synced();
+            var (_, shown) = mainScreen(app);
+            await TestContainer.First(shown.IsRunning, isRunning => isRunning);
+
+            await app.Execute(() => shown.Delete.Execute());
+            await running(app, entry => entry == null);
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var activation = app.OnMain(() => list.Activator.Activate());
+            var answers = new Queue<bool?>(new bool?[] { false, true });
+            list.DeleteTimeEntryDialog.RegisterHandler(dialog => dialog.SetOutput(answers.Dequeue()));
+            var lunch = (await rows(list, count: 2)).Single(row => row.Description == "Lunch");
+            app.OnMain(() => lunch.RemoveTimeEntry.Execute(lunch));
+            app.OnMain(() => lunch.RemoveTimeEntry.Execute(lunch));
+
+            Assert.Equal("Coffee", Assert.Single(await rows(list, count: 1)).Description);
+            Assert.Empty(answers);
+            await app.Synced();
+            Assert.Equal("Coffee", Assert.Single((await app.OnServer()).TimeEntries).Description);
+        }
     }
 }

@@ -337,7 +337,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     new[] { timeEntryId },
                     TimeEntryDeleteOrigin.TimerMenu,
                     duration,
-                    EntityIdType.Server
+                    EntityIdType.Local
                 ).Execute();
         }
 
