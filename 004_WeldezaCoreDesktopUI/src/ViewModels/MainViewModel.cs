@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Shared.Analytics;
+using Weldeza.Core.Analytics;
 using ReactiveUI.Fody.Helpers;
 using Weldeza.Core.Interactors;
 using Weldeza.Shared.Models.Settings;
@@ -206,6 +207,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 // The pomodoro state decides whether starting an entry needs confirmation.
                 pomodoroTimerService.IsRunning
                     .Subscribe(isPomodoroRunning.OnNext)
+                    .DisposedBy(disposable);
+
+                analyticsService.InitializeProperties(interactorFactory, schedulerProvider)
                     .DisposedBy(disposable);
 
                 // Each shortcut change re-registers all three hotkeys, because registerHotKeys
