@@ -212,6 +212,19 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 analyticsService.InitializeProperties(interactorFactory, schedulerProvider)
                     .DisposedBy(disposable);
 
+                // The periodic jobs run while the signed-in user's main screen is up.
+                new[]
+                {
+                    interactorFactory.Sync.StartPeriodicSync(schedulerProvider.BackgroundScheduler).Execute(),
+                    interactorFactory.TimelineEvents.StartPeriodicUpload(schedulerProvider.BackgroundScheduler).Execute(),
+                    interactorFactory.TimelineEvents.StartPeriodicCleanup(schedulerProvider.BackgroundScheduler).Execute(),
+                    interactorFactory.ExternalCalendar.StartPeriodicPull().Execute(),
+                    interactorFactory.Analytics.StartPeriodicPostHogAnalyticsFlush().Execute(),
+                    interactorFactory.Analytics.StartPeriodicSettingsSnapshot().Execute(),
+                    interactorFactory.Analytics.StartPeriodicUptime().Execute(),
+                    interactorFactory.Analytics.StartPeriodicMemoryUsage().Execute()
+                }.ForEach(job => job.DisposedBy(disposable));
+
                 // Each shortcut change re-registers all three hotkeys, because registerHotKeys
                 // clears every registration first. The async lambda makes this fire-and-forget, so
                 // an exception thrown here is not observed by the subscription.
