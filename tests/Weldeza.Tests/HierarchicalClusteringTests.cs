@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Linq;
+using Weldeza.Core.Services.TimelineActivity;
+using Weldeza.Shared;
+using Weldeza.Shared.Models.TimelineActivity;
 using Weldeza.Shared.Models;
 using Weldeza.Utils.HierarchicalClustering;
 using Xunit;
@@ -47,6 +51,23 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { "browser.exe" }, afternoon.Events.Select(e => e.Filename).Distinct());
             Assert.Equal(2, afternoon.Events.Count);
             Assert.Equal(TimeSpan.FromMinutes(20), afternoon.RealDuration);
+        }
+    
+
+        [Fact]
+        public void APieceCutAtATimeEntryStillClustersByItsFile()
+        {
+            // 09:25-10:05 runs into the 10:00-11:00 entry; its 09:25-10:00 piece joins the 09:00 work.
+            var entry = new TimeEntry(1, null, day, "", day.AddHours(10), 3600, false, 1, null, null, null, null, null, 1,
+                ImmutableList<long>.Empty, ImmutableList<Tag>.Empty, null, false, false, null, SyncStatus.InSync, null);
+            var events = new List<TimelineEvent> { activity(9, 0, 20, "code.exe"), activity(9, 25, 40, "code.exe") };
+
+            var clusters = TimelineDynamicGroupingProcessor.ProcessTimelineClustering(
+                new List<TimeEntry> { entry }, events, day, day.AddHours(12));
+
+            var timeline = Assert.Single(clusters, c => c.Type == TimelineEventsDynamicClusterType.Timeline);
+            Assert.Equal((day.AddHours(9), day.AddHours(10), 2), (timeline.Start, timeline.End, timeline.Events.Count));
+            Assert.Single(clusters, c => c.Type == TimelineEventsDynamicClusterType.TimeEntry);
         }
     }
 }

@@ -177,7 +177,8 @@ public static class TimelineDynamicGroupingProcessor
             EndTime = @event.EndTime,
             Duration = @event.Duration,
             RealDuration = @event.RealDuration,
-            Events = @event.Events
+            Events = @event.Events,
+            FileDurations = @event.FileDurations
         });
     }
 
