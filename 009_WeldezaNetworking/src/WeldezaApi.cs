@@ -7,6 +7,7 @@ using Weldeza.Networking.ApiClients;
 using Weldeza.Networking.ApiClients.Interfaces;
 using Weldeza.Networking.Network;
 using Weldeza.Shared;
+using Weldeza.Shared.Models.Settings;
 
 namespace Weldeza.Networking
 {
@@ -28,11 +29,11 @@ namespace Weldeza.Networking
 
         public IObservable<ServiceLevel> ApiServiceLevel => serviceLevels.AsObservable();
 
-        public WeldezaApi(ApiConfiguration configuration, IObservableValue<HttpClient> httpClient)
+        public WeldezaApi(ApiConfiguration configuration, IObservableValue<HttpClient> httpClient, IObservableValue<ProxySettings> proxySettings)
         {
             client = new ApiClient(configuration, httpClient, serviceLevelReported);
             SyncApi = new SyncApi(client);
-            WebSocketApi = new WebSocketApi(configuration);
+            WebSocketApi = new WebSocketApi(configuration, proxySettings);
             WebApp = new WebAppApi(client);
             PostHog = new PostHogApi(client);
             User = new UserApi(client);
@@ -69,10 +70,11 @@ namespace Weldeza.Networking
     {
         /// <summary>
         /// The API for the configuration's credentials; requests go through the provider's current
-        /// HttpClient.
+        /// HttpClient, and the websocket through the current proxy settings when they are given.
         /// </summary>
-        public static IWeldezaApi With(ApiConfiguration configuration, IObservableValue<HttpClient> httpClientProvider)
-            => new WeldezaApi(configuration, httpClientProvider);
+        public static IWeldezaApi With(ApiConfiguration configuration, IObservableValue<HttpClient> httpClientProvider,
+            IObservableValue<ProxySettings> proxySettings = null)
+            => new WeldezaApi(configuration, httpClientProvider, proxySettings);
     }
 
     public static class UnauthenticatedWeldezaApiFactory

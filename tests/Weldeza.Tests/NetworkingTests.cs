@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
@@ -19,6 +20,7 @@ using Weldeza.Shared;
 using Weldeza.Shared.Analytics.PostHog;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Networking;
+using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.Sync;
 using WeldezaApi;
 using Task = System.Threading.Tasks.Task;
@@ -75,6 +77,8 @@ namespace Weldeza.Tests
             {
             }
         }
+
+        private sealed class ProxySettingsValue(ProxySettings settings) : RelayObservableValue<ProxySettings>(Observable.Return(settings));
 
         private static ApiConfiguration configuration(Credentials credentials)
         {
@@ -247,6 +251,24 @@ namespace Weldeza.Tests
             var pulled = Assert.Single(message.Build().Projects);
             Assert.Equal(("Renamed", "#06aaf5", defaultWorkspace.ServerId), (pulled.Name, pulled.Color, pulled.WorkspaceId));
             await second.WebSocketApi.Disconnect();
+        }
+
+        [Fact]
+        public async Task TheWebsocketGoesThroughTheCustomProxy()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var settings = new ProxySettings(ProxyMethod.CustomProxy, new ProxyCredentials("127.0.0.1", ((IPEndPoint)proxy.LocalEndpoint).Port, "", ""), false);
+            var api = WeldezaApiFactory.With(configuration(Credentials.None), new HttpClientValue(),
+                new ProxySettingsValue(settings));
+
+            using var subscription = api.WebSocketApi.ObserveMessagesReceived().Subscribe(_ => { });
+            using var connection = await proxy.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            var request = await new StreamReader(connection.GetStream()).ReadLineAsync();
+
+            Assert.Contains(WeldezaApiStandIn.Root.Authority, request);
+            await api.WebSocketApi.Disconnect();
+            proxy.Stop();
         }
 
         [Fact]

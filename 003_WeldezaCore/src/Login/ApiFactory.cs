@@ -9,15 +9,16 @@ namespace Weldeza.Core.Login
 {
     /// <summary>
     /// Builds the Weldeza API for a set of credentials. Every API sends its requests through the
-    /// app's HTTP client, which carries the proxy settings and renews a rejected token. The
-    /// Networking API takes no proxy, installation or platform values of its own, so those
-    /// constructor arguments are not kept.
+    /// app's HTTP client, which carries the proxy settings and renews a rejected token; its
+    /// websocket, which bypasses that client, reads the proxy settings itself. The Networking API
+    /// takes no installation or platform values, so those constructor arguments are not kept.
     /// </summary>
     public sealed class ApiFactory : IApiFactory
     {
         private readonly ApiEnvironment environment;
         private readonly UserAgent userAgent;
         private readonly HttpClientProvider httpClientProvider;
+        private readonly ISettingsStorage<ProxySettings> proxySettings;
 
         public ApiFactory(
             ApiEnvironment environment,
@@ -30,6 +31,7 @@ namespace Weldeza.Core.Login
             this.environment = environment;
             this.userAgent = userAgent;
             this.httpClientProvider = httpClientProvider;
+            this.proxySettings = proxySettings;
         }
 
         /// <summary>
@@ -37,6 +39,6 @@ namespace Weldeza.Core.Login
         /// reads no time, so neither is passed on.
         /// </summary>
         public IWeldezaApi CreateApiWith(Credentials credentials, ILog log, ITimeService timeService)
-            => WeldezaApiFactory.With(new ApiConfiguration(environment, credentials, userAgent), httpClientProvider);
+            => WeldezaApiFactory.With(new ApiConfiguration(environment, credentials, userAgent), httpClientProvider, proxySettings);
     }
 }

@@ -11,8 +11,11 @@ using Newtonsoft.Json.Linq;
 using Weldeza.Networking.ApiClients.Interfaces;
 using Weldeza.Networking.Exceptions;
 using Weldeza.Networking.Network;
+using Weldeza.Networking.Network.Proxy;
 using Weldeza.Networking.Sync.Pull;
+using Weldeza.Shared;
 using Weldeza.Shared.Analytics.Sync;
+using Weldeza.Shared.Models.Settings;
 using WebSocketError = Weldeza.Shared.Analytics.Sync.WebSocketError;
 
 namespace Weldeza.Networking.ApiClients
@@ -20,7 +23,7 @@ namespace Weldeza.Networking.ApiClients
     /// <summary>
     /// One connection shared by all subscribers. It opens on the first subscription with the
     /// access token of that moment, and after a drop it reconnects (waiting 1 s, doubling up to
-    /// a minute) with the token of that moment.
+    /// a minute) with the token and proxy settings of that moment.
     /// </summary>
     internal sealed class WebSocketApi : IWebSocketApi
     {
@@ -28,6 +31,7 @@ namespace Weldeza.Networking.ApiClients
         private static readonly TimeSpan lastRetryDelay = TimeSpan.FromMinutes(1);
 
         private readonly ApiConfiguration configuration;
+        private readonly IObservableValue<ProxySettings> proxySettings;
         private readonly Subject<Unit> reconnected = new Subject<Unit>();
         private readonly Subject<WebSocketError> errors = new Subject<WebSocketError>();
         private readonly IObservable<ResponseBuilder> messages;
@@ -37,9 +41,10 @@ namespace Weldeza.Networking.ApiClients
 
         public IObservable<WebSocketError> Errors => errors.AsObservable();
 
-        public WebSocketApi(ApiConfiguration configuration)
+        public WebSocketApi(ApiConfiguration configuration, IObservableValue<ProxySettings> proxySettings)
         {
             this.configuration = configuration;
+            this.proxySettings = proxySettings;
             messages = Observable.Create<ResponseBuilder>((observer, cancellation) => run(observer, cancellation))
                 .Publish()
                 .RefCount();
@@ -64,6 +69,8 @@ namespace Weldeza.Networking.ApiClients
                 {
                     using var socket = new ClientWebSocket();
                     socket.Options.CollectHttpResponseDetails = true;
+                    if (proxySettings?.CurrentValue is { } settings)
+                        socket.Options.ApplyProxySettings(settings);
                     if (configuration.Credentials?.AccessToken is string token)
                         socket.Options.SetRequestHeader("Authorization", $"Bearer {token}");
                     if (configuration.UserAgent != null)

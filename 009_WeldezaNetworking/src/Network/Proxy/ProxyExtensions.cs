@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http;
+using System.Net.WebSockets;
 using Weldeza.Shared.Models.Settings;
 
 namespace Weldeza.Networking.Network.Proxy
@@ -12,22 +13,34 @@ namespace Weldeza.Networking.Network.Proxy
         /// </summary>
         public static void ApplyProxySettings(this HttpClientHandler handler, ProxySettings settings)
         {
+            handler.Proxy = proxyFor(settings);
+            handler.UseProxy = handler.Proxy != null;
+        }
+
+        /// <summary>
+        /// A websocket does not go through the HttpClient's handler, so it takes the same proxy
+        /// and, with IgnoreSSL, accepts any server certificate as that handler does.
+        /// </summary>
+        public static void ApplyProxySettings(this ClientWebSocketOptions options, ProxySettings settings)
+        {
+            options.Proxy = proxyFor(settings);
+            if (settings?.IgnoreSSL == true)
+                options.RemoteCertificateValidationCallback = (_, _, _, _) => true;
+        }
+
+        private static IWebProxy proxyFor(ProxySettings settings)
+        {
             switch (settings?.Method)
             {
                 case ProxyMethod.CustomProxy when settings.Credentials?.Host is { Length: > 0 } host:
                     var proxy = new WebProxy(host, settings.Credentials.Port);
                     if (!string.IsNullOrEmpty(settings.Credentials.UserName))
                         proxy.Credentials = new NetworkCredential(settings.Credentials.UserName, settings.Credentials.Password);
-                    handler.Proxy = proxy;
-                    handler.UseProxy = true;
-                    break;
+                    return proxy;
                 case ProxyMethod.SystemProxy:
-                    handler.Proxy = HttpClient.DefaultProxy;
-                    handler.UseProxy = true;
-                    break;
+                    return HttpClient.DefaultProxy;
                 default:
-                    handler.UseProxy = false;
-                    break;
+                    return null;
             }
         }
     }
