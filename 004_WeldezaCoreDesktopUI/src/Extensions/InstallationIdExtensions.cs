@@ -12,11 +12,11 @@ namespace Weldeza.Core.Desktop.UI.Extensions
         /// </summary>
         public static string EnsureInstallationIdInitialized(this IAppDataSource source)
         {
-            var context = source.Get(AppDataKey.InstallationId)?.Value;
+            var context = source.Get(AppDataKey.DesktopId)?.Value;
             if (context is null)
             {
                 context = Guid.NewGuid().ToString();
-                source.Set(AppDataKey.InstallationId, context);
+                source.Set(AppDataKey.DesktopId, context);
             }
 
             return context;
