@@ -310,7 +310,7 @@ namespace Weldeza.Tests
         /// WeldezaDatabase keeps its connection string in a static field, so each installation loads
         /// the storage assembly into a context of its own and gets a database file of its own.
         /// </summary>
-        private static class IsolatedStorage
+        internal static class IsolatedStorage
         {
             public static (IDatabaseQueryFactory, IAppDataSource) Open(
                 string directory, IDataChangeNotificationService changes, IScheduler scheduler, ITimeService timeService, IAnalyticsService analytics, ILog log)
@@ -349,7 +349,7 @@ namespace Weldeza.Tests
 
         private sealed class NotificationService : INotificationService
         {
-            public IObservable<Unit> Schedule(IImmutableList<Notification> notifications) => Observable.Return(Unit.Default);
+            public IObservable<Unit> Schedule(IImmutableList<Weldeza.Core.Services.Notification> notifications) => Observable.Return(Unit.Default);
             public IObservable<Unit> UnscheduleAllNotifications() => Observable.Return(Unit.Default);
         }
 

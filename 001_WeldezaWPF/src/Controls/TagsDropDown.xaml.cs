@@ -84,10 +84,10 @@ public partial class TagsDropDown
         // reached.
         return key switch
         {
-            Key.Up => DropDownKeyboardOperation.MoveUp,
-            Key.Down => DropDownKeyboardOperation.MoveDown,
+            Key.Up => DropDownKeyboardOperation.Up,
+            Key.Down => DropDownKeyboardOperation.Down,
             Key.Escape => DropDownKeyboardOperation.Close,
-            Key.Enter when isControlDown => DropDownKeyboardOperation.Create,
+            Key.Enter when isControlDown => DropDownKeyboardOperation.ControlSelect,
             Key.Enter => DropDownKeyboardOperation.Select,
             Key.Tab => DropDownKeyboardOperation.Close,
             _ => DropDownKeyboardOperation.None
@@ -124,13 +124,13 @@ public partial class TagsDropDown
           .BindTo(createNewTagTextBlock, textBlock => textBlock.Text)
           .DisposeWith(d);
 
-        vm.Items
+        vm.Results
           .Subscribe(items => results.ItemsSource = items)
           .DisposeWith(d);
 
         // Selecting all of the filter text after a tag is picked lets the next typed name replace
         // it.
-        vm.SelectedItemObservable
+        vm.TagSelection
           .OfType<TagItemViewModel>()
           .Subscribe(_ => filterTextBox.SelectAll())
           .DisposeWith(d);

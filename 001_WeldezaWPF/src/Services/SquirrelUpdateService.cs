@@ -22,6 +22,8 @@ using Weldeza.WPF.Startup;
 
 namespace Weldeza.WPF.Services
 {
+    using Resources = Weldeza.Shared.Resources;
+
     public class SquirrelUpdateService : IUpdateService
     {
         private const string baseUpdateUrl = "https://updates.example/track/desktop/downloads/windows";
@@ -85,7 +87,7 @@ namespace Weldeza.WPF.Services
                     Observable.Interval(autoUpdateEnabled ? TimeSpan.FromHours(4) : TimeSpan.FromHours(12))
                         .StartImmediately()
                         .SelectUnit()
-                        .Do(CheckForUpdates)
+                        .Do(_ => CheckForUpdates())
                 )
                 .Switch();
 

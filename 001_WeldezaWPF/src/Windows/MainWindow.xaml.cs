@@ -26,6 +26,9 @@ using Weldeza.WPF.Services;
 using Weldeza.WPF.Startup;
 using Weldeza.WPF.Views.ContentDialog;
 using static Weldeza.WPF.Extensions.VisibilityConverterExtensions;
+using System.Windows.Controls.Primitives;
+using Weldeza.WPF.Automation;
+using Weldeza.WPF.Services.Win32;
 
 
 namespace Weldeza.WPF.Windows
@@ -162,7 +165,7 @@ namespace Weldeza.WPF.Windows
                 .DisposeWith(disposable);
 
             ViewModel.NewsFeedViewModel.HasNews
-                .Select(CollapseIfFalse)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
                 .ObserveOnMainThread()
                 .BindTo(this, view => view.NewsFeedButton.Visibility)
                 .DisposeWith(disposable);
@@ -180,13 +183,13 @@ namespace Weldeza.WPF.Windows
             // The auto-track button is shown only while the main view is the current route.
             ViewModel.Router.CurrentViewModel
                 .Select(vm => vm is MainViewModel)
-                .Select(CollapseIfFalse)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
                 .ObserveOnMainThread()
                 .BindTo(this, view => view.AutoTrackButton.Visibility)
                 .DisposeWith(disposable);
 
             ViewModel.IsUpdateAvailable
-                .Select(CollapseIfFalse)
+                .Select(VisibilityConverterExtensions.CollapseIfFalse)
                 .ObserveOnMainThread()
                 .BindTo(this, view => view.UpdateAvailableButton.Visibility)
                 .DisposeWith(disposable);
@@ -350,7 +353,7 @@ namespace Weldeza.WPF.Windows
             // treated as sized to content and follows the new minimum.
             var isWhenSizeToContent = ActualHeight == MinHeight;
             // Buttons on their own lines need 130 units, buttons beside the description need 94.
-            MinHeight = buttonsPosition == TimerViewModel.ButtonsPosition.InLineWithDescription
+            MinHeight = buttonsPosition == TimerViewModel.ButtonsPosition.SameLine
                 ? minHeightWhenTimerViewButtonsAreInLineWithDescription
                 : minHeightWhenTimerViewButtonsAreInMultipleLines;
 

@@ -19,7 +19,7 @@ using Resources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
 {
-    public class AlertBannerViewModel : ReactiveObject, IGroupViewModel
+    public class AlertBannerViewModel : ReactiveObject, IGroupViewModel, IActivatableViewModel, ILoadableViewModel
     {
         private readonly IInteractorFactory interactorFactory;
         private readonly ISchedulerProvider schedulerProvider;
@@ -67,7 +67,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
             // Hopping to the main scheduler here means both subscribers below set bound properties
             // on the UI thread.
             var unsyncedTimeEntriesCountSequence =
-                interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(shouldNotifyAboutOwnershipChange: false)
+                interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser()
                     .Execute()
                     .ObserveOn(schedulerProvider.MainScheduler)
                     .Select(getNumberOfStoppedUnsyncedTimeEntries)
@@ -103,7 +103,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
         private AlertBannerType? convertUnsyncedTimeEntriesCountToAlert(int unsyncedTimeEntriesCount)
             => unsyncedTimeEntriesCount == 0
                 ? null
-                : AlertBannerType.UnsyncedTimeEntriesCountIncreased;
+                : AlertBannerType.UnsyncedTimeEntriesWarning;
 
         private string constructUnsyncedTimeEntriesErrorMessage(int unsyncedTimeEntriesCount)
         {

@@ -14,7 +14,6 @@ using ReactiveUI;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
 
 using static Weldeza.Core.Desktop.UI.Transformations.TimeEntryExtensions;
-using Weldeza.Core.Desktop.UI.Parameters;
 using Weldeza.Core.Desktop.UI.ViewModels;
 
 namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
@@ -32,7 +31,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
     {
         private readonly TagCollectionEqualityComparer tagsComparer;
         private readonly Project project;
-        private readonly Task task;
+        private readonly Weldeza.Shared.Models.Task task;
         private readonly IEnumerable<Tag> tags;
 
         /// <summary>
@@ -157,7 +156,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
             DateTimeOffset start,
             string description,
             Project project,
-            Task task,
+            Weldeza.Shared.Models.Task task,
             bool isBillable,
             long? firstGroupEntryDuration,
             string durationString,

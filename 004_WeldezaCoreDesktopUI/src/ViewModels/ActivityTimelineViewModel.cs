@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -81,13 +82,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .ShareReplay(1);
             var recordActivity = preferences.Select(p => p.RecordTimeline).DistinctUntilChanged();
 
-            var visibleTimeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(includeRemovedTimeEntries: false).Execute()
+            var visibleTimeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .DistinctUntilChanged();
 
             var timelineEventRecorded = timelineRecordingService.EventRecorded.StartImmediately();
             var selectedDate = input.SelectedDate.DistinctUntilChanged();
 
-            this.WhenActivated(_ =>
+            this.WhenActivated((CompositeDisposable _) =>
             {
                 preferences
                     .Select(p => p.TimeOfDayFormat)
@@ -147,7 +148,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             List<TimelineEventsCluster> clusters;
             // Item4 is the activity timeline settings from the combined tuple. Adaptive grouping
             // clusters around the day's time entries; any other method uses fixed intervals.
-            if (tuple.Item4.GroupingMethod == ActivityTimelineGroupingMethod.Adaptive)
+            if (tuple.Item4.GroupingMethod == ActivityTimelineGroupingMethod.Dynamic)
                 clusters = await getDynamicClusters(tuple.date, timelineData, tuple.entries);
             else
                 clusters = await getFixedIntervalClusters(tuple.date, timelineData, tuple.Item4.GroupingInterval);
@@ -239,9 +240,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     "",
                     chunk.Start,
                     false,
-                    chunkDuration: chunk.TotalDuration
+                    duration: chunk.TotalDuration
                 ),
-                TimeEntryStartOrigin.WebTimelineCopy
+                TimeEntryStartOrigin.TimelineActivityPopup
             ).Execute();
 
             var openEditDialogCommandInput = new EditTimeEntryDialogViewModelInput(

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
+using ReactiveUI;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
@@ -87,7 +88,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             if (string.IsNullOrEmpty(code) || string.IsNullOrEmpty(incomingState))
             {
-                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.AuthorizationCodeMissing));
+                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.MalformedResponse));
                 return;
             }
 
@@ -96,7 +97,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // response when OpenAccounts has not run yet and state is still null.
             if (state != incomingState)
             {
-                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.InvalidStateParameter));
+                onError(new AuthenticationFailedEvent(AuthenticationFailedEventType.InvalidState));
                 return;
             }
 

@@ -21,11 +21,9 @@ using Weldeza.Core.Desktop.UI.DropDowns.Tags;
 using Weldeza.Core.Desktop.UI.Extensions;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.Services.Autotracking;
-using Weldeza.Core.Desktop.UI.Timer.TimeEntryUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
-using Weldeza.Core.Desktop.UI.Extensions.Reactive;
 using Weldeza.Core.Exceptions;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;
@@ -117,12 +115,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             ProjectComboBoxViewModel = rootViewModel
                 .Load<ProjectComboBoxViewModel, ProjectComboBoxViewModel.Input>(
                     new ProjectComboBoxViewModel.Input(
-                        EntityCreationOrigin.TimeEntries,
+                        EntityCreationOrigin.AutotrackingRuleEditor,
                         ProjectDropDownViewModel.ShowNoProjectItemIn.AllWorkspaces)
                 );
 
             TagsDropDown = rootViewModel.Load<TagsDropDownViewModel, TagsDropDownViewModel.Input>(
-                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.TimeEntries)
+                new TagsDropDownViewModel.Input(isTagSelected, EntityCreationOrigin.AutotrackingRuleEditor)
             );
 
             IsCompactMode = !string.IsNullOrWhiteSpace(input.Keyword);
@@ -138,7 +136,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // kind. This only matters when no existing rule was cloned.
             var ruleType = IsCompactMode
                 ? AutotrackingRuleType.AppTitleKeyword
-                : AutotrackingRuleType.OverAppTitleOrWebsiteUsage;
+                : AutotrackingRuleType.AtSpecificTime;
             RuleViewModel = viewModel ?? ruleViewModelFactory.CreateEmptyViewModel(ruleType);
 
             Description = Rule.Description;
@@ -164,7 +162,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             RuleType
                 .Where(_ => !IsInEditMode)
                 .DistinctUntilChanged()
-                .Subscribe(setupViewModelForAddMode)
+                .Subscribe(ruleType => setupViewModelForAddMode(ruleType))
                 .DisposeWith(disposable);
 
             this.WhenAnyValue(vm => vm.Description)
@@ -340,7 +338,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private IObservable<bool> getIsBillableAvailableForWorkspace(long id)
             => interactorFactory
-                .Workspaces.IsFeaturePermissionAvailable(id, Feature.FreeBillable)
+                .Workspaces.IsFeaturePermissionAvailable(id, Feature.Billable)
                 .Execute()
                 .ToObservable()
                 .Catch((MissingEntityException e) => Observable.Return(false));

@@ -77,8 +77,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// Seeded from the default zoom level, so layout streams that combine hourHeight can emit
         /// before preferences load.
         /// </summary>
-        private readonly BehaviorSubject<double> hourHeight = new BehaviorSubject<double>((double)CalendarZoomLevel.Default.ToHourHeight());
-        private readonly BehaviorSubject<CalendarZoomLevel> zoomLevel = new BehaviorSubject<CalendarZoomLevel>(CalendarZoomLevel.Default);
+        private readonly BehaviorSubject<double> hourHeight = new BehaviorSubject<double>((double)CalendarZoomLevel.Hour.ToHourHeight());
+        private readonly BehaviorSubject<CalendarZoomLevel> zoomLevel = new BehaviorSubject<CalendarZoomLevel>(CalendarZoomLevel.Hour);
         private readonly BehaviorSubject<bool> isPomodoroRunning = new BehaviorSubject<bool>(false);
         private readonly BehaviorSubject<TimeEntry> runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
         private readonly BehaviorSubject<bool> isManualMode = new BehaviorSubject<bool>(false);
@@ -254,10 +254,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 timeService.CurrentDateTime.LocalDateTime.Date,
                 this.timeService.MidnightObservable.Select(midnight => midnight.DateTime));
 
-            this.pomodoroTimerService.IsActive.Subscribe(isPomodoroRunning);
+            this.pomodoroTimerService.IsRunning.Subscribe(isPomodoroRunning);
             
-            var currentUser = this.interactorFactory
-                .GetCurrentUser()
+            var currentUser = this.interactorFactory.User
+                .ObserveChanges()
                 .Execute();
 
             // Falls back to Monday when there is no user.
@@ -265,7 +265,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Select(user => user?.BeginningOfWeek ?? DayOfWeek.Monday);
 
             currentUser
-                .Subscribe(user => defaultWorkspaceId.OnNext(user.DefaultWorkspaceId))
+                .Select(user => user.DefaultWorkspaceId).WhereHasValue().Subscribe(defaultWorkspaceId.OnNext)
                 .DisposeWith(disposeBag);
 
             this.preferences = this.interactorFactory.Preferences.Observe().Execute();
@@ -275,12 +275,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Subscribe(durationFormat)
                 .DisposeWith(disposeBag);
 
-            OpenEditDialog = new ViewModelInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(rootViewModel);
-            DeleteTimeEntryDialog = new DeleteTimeEntryDialogInteraction(rootViewModel);
-            FavoriteAlreadyExistsDialog = new FavoriteAlreadyExistsDialogInteraction(rootViewModel);
-            FavoriteMissingDescriptionAndProjectDialog = new FavoriteMissingDescriptionAndProjectDialogInteraction(rootViewModel);
-            OpenSplitDialog = new ViewModelInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(rootViewModel);
-            SplitTimeEntryRestrictionDialog = new SplitTimeEntryRestrictionDialogInteraction(rootViewModel);
+            OpenEditDialog = rootViewModel.CreateInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>();
+            DeleteTimeEntryDialog = new DeleteTimeEntryDialogInteraction();
+            FavoriteAlreadyExistsDialog = new FavoriteAlreadyExistsDialogInteraction();
+            FavoriteMissingDescriptionAndProjectDialog = new FavoriteMissingDescriptionAndProjectDialogInteraction();
+            OpenSplitDialog = rootViewModel.CreateInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>();
+            SplitTimeEntryRestrictionDialog = new SplitTimeEntryRestrictionDialogInteraction();
 
             TimelineItems = timelineItems.AsObservable();
             TotalTimeTrackedSelectedDay = totalTimeTrackedSelectedDay.AsObservable();
@@ -334,13 +334,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 new RelayCommand<ExternalCalendarEventBlockViewModel>(
                     vm => createTimeEntryFromExternalCalendarEvent(
                         vm,
-                        TimeEntryStartOrigin.CalendarEvent));
+                        TimeEntryStartOrigin.CalendarContextMenuCopyExternalCalendarEvent));
 
             DropCalendarEventCommand =
                 new RelayCommand<ExternalCalendarEventBlockViewModel>(
                     vm => createTimeEntryFromExternalCalendarEvent(
                         vm,
-                        TimeEntryStartOrigin.CalendarEventDrop));
+                        TimeEntryStartOrigin.CalendarCreateTimeEntryByDragDropExternalCalendarEvent));
 
             AcceptTimeEntrySuggestionCommand = new RelayCommand<TimeEntryBlockViewModel>(acceptTimeEntrySuggestion);
             DismissTimeEntrySuggestionCommand = new RelayCommand<TimeEntryBlockViewModel>(dismissTimeEntrySuggestion);
@@ -353,13 +353,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             OpenExternalCalendarSettings = ReactiveCommand.CreateFromTask(openExternalCalendarSettings);
             ReportCalendarSettingsOpenOrClosed = new Relay<bool>();
 
-            ShowExternalCalendarHint = onboardingService.CalendarOnboarding.ShowExternalCalendarHint
-                .ToObservable();
+            ShowExternalCalendarHint = onboardingService.CalendarOnboarding.ShowExternalCalendarHint;
             
             SkipExternalCalendarHint = ReactiveCommand.CreateFromTask(skipExternalCalendarHint);
 
-            ShowTimelineActivityHint = onboardingService.CalendarOnboarding.ShowTimelineActivityHint
-                .ToObservable();
+            ShowTimelineActivityHint = onboardingService.CalendarOnboarding.ShowTimelineActivityHint;
 
             SkipTimelineActivityHint = ReactiveCommand.CreateFromTask(skipTimelineActivityHint);
 
@@ -400,7 +398,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // That echo is never written back, so the two sides cannot loop.
             this.ObservePropertyValue(vm => vm.SyncActivityTimelineEvents)
                 .WhereLatestFrom(preferences, (syncEvents, p) => syncEvents != p.ActivityTimelineSettings.SyncEvents)
-                .Subscribe(updateActivityTimelineSettings)
+                .Subscribe(value => updateActivityTimelineSettings(value))
                 .DisposeWith(disposeBag);
 
             preferences.Select(p => p.CalendarSnapInitialLocation)
@@ -410,7 +408,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             this.ObservePropertyValue(vm => vm.SnapInitialLocation)
                 .WhereLatestFrom(preferences, (snapTime, p) => snapTime != p.CalendarSnapInitialLocation)
-                .Subscribe(updateSnapInitialLocation)
+                .Subscribe(value => updateSnapInitialLocation(value))
                 .DisposeWith(disposeBag);
 
             preferences.Select(p => p.CalendarSnapDuration)
@@ -420,7 +418,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             this.ObservePropertyValue(vm => vm.SnapDuration)
                 .WhereLatestFrom(preferences, (snapTime, p) => snapTime != p.CalendarSnapDuration)
-                .Subscribe(updateSnapDuration)
+                .Subscribe(value => updateSnapDuration(value))
                 .DisposeWith(disposeBag);
 
             preferences.Select(p => p.TimeEntryStartStopInputMode)
@@ -479,7 +477,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // the stored one is saved.
             this.ObservePropertyValue(vm => vm.ShowCalendarEvents)
                 .WhereLatestFrom(preferences, (showEvents, p) => showEvents != p.ShowEventsInCalendar)
-                .Subscribe(updateShowEventsInCalendar)
+                .Subscribe(value => updateShowEventsInCalendar(value))
                 .DisposeWith(disposable);
                 
             ExternalCalendarsPullTrigger.Subscribe(pullExternalCalendars)
@@ -894,7 +892,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // An update that carries a duration is sent in Duration mode; otherwise it is sent in
             // Timer mode.
-            var mode = updateDto.Duration.HasValue ? TimeEntryMode.Duration : TimeEntryMode.Timer;
+            var mode = updateDto.Duration.HasValue ? TimeEntryMode.Stopped : TimeEntryMode.Running;
             await interactorFactory
                 .TimeEntries
                 .Update(updateDto, TimeEntryChangeOrigin.Calendar, element, mode, true)
@@ -918,7 +916,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             var description = block.Event.Title;
             var startTime = timeService.CurrentDateTime;
-            await createTimeEntry(description, startTime, TimeEntryStartOrigin.CalendarEventStart);
+            await createTimeEntry(description, startTime, TimeEntryStartOrigin.CalendarContextMenuStartFromExternalCalendarEvent);
         }
 
         private async Task createTimeEntry(string description, DateTimeOffset start, TimeEntryStartOrigin startOrigin, TimeSpan? duration = null)
@@ -946,7 +944,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var startTime = getStartTime();
             return await interactorFactory.TimeEntries.Create(
                     CreateTimeEntryDto.From(
-                        workspace: workspace,
+                        workspaceId: workspace,
                         description: description,
                         start: startTime,
                         duration: duration),
@@ -999,7 +997,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 var duration = (long)block.Duration.Value.TotalSeconds;
                 interactorFactory
                     .TimeEntries
-                    .Delete(idsToBeDeleted, TimeEntryDeleteOrigin.Calendar, duration)
+                    .Delete(idsToBeDeleted, TimeEntryDeleteOrigin.CalendarContext, duration)
                     .Execute();
             }
         }
@@ -1011,7 +1009,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             interactorFactory
                 .TimeEntries
-                .Continue(block.TimeEntryId, ContinueTimeEntryMode.Calendar)
+                .Continue(block.TimeEntryId, ContinueTimeEntryMode.CalendarContextMenuContinue)
                 .Execute();
         }
 
@@ -1040,8 +1038,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     timeEntry,
                     Array.Empty<long>(),
                     false,
-                    EditTimeEntryUiElement.CalendarCurrentEntry,
-                    EditTimeEntryDialogMode.Closeable,
+                    EditTimeEntryUiElement.None,
+                    EditTimeEntryDialogMode.EditExistingTimeEntry,
                     true,
                     null,
                     true,
@@ -1065,14 +1063,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             }
             else
             {
-                var input = new SplitTimeEntryDialogViewModelInput(block.TimeEntry, SplitTimeEntryOrigin.Calendar);
+                var input = new SplitTimeEntryDialogViewModelInput(block.TimeEntry, SplitTimeEntryOrigin.CalendarBlockMenu);
                 OpenSplitDialog.Handle(input).Subscribe();
             }
         }
         
         private async Task pinAsFavorite(TimeEntryBlockViewModel block)
         {
-            var favoriteDto = CreateFavoriteDto.FromTimeEntry(block.TimeEntry, FavoriteCreationOrigin.Calendar);
+            var favoriteDto = CreateFavoriteDto.FromTimeEntry(block.TimeEntry, FavoriteCreationOrigin.PinAsFavoriteCalendar);
             var result = await interactorFactory.Favorites.Create(favoriteDto).Execute();
             if (result.IsSuccess)
                 return;
@@ -1087,8 +1085,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // nothing.
             return error switch
             {
-                CreateFavoriteFailure.NoDescriptionAndNoProject => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
-                CreateFavoriteFailure.AlreadyExists => await FavoriteAlreadyExistsDialog.Handle(),
+                CreateFavoriteFailure.EmptyFavorite => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
+                CreateFavoriteFailure.FavoriteAlreadyExists => await FavoriteAlreadyExistsDialog.Handle(),
                 _ => null
             };
         }
@@ -1105,11 +1103,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .TimeEntries
                 .Create(
                     CreateTimeEntryDto.From(
-                        workspace: workspace,
+                        workspaceId: workspace,
                         description: "",
                         start: startTime,
                         duration: duration),
-                    TimeEntryStartOrigin.CalendarFromEnd,
+                    TimeEntryStartOrigin.CalendarContextMenuFromBlockEnd,
                     false
                 ).Execute();
         }
@@ -1135,18 +1133,18 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 var newDuration = getDuration(firstEnd, lastEnd);
                 updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
                     new TimeEntryUpdate(
-                        startTime: firstEnd,
-                        duration: newDuration),
+                        StartTime: firstEnd,
+                        Duration: newDuration),
                     last.TimeEntry);
             }
             else
             {
                 updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
                     new TimeEntryUpdate(
-                        startTime: firstEnd),
+                        StartTime: firstEnd),
                     last.TimeEntry);
             }
-            updateTimeEntry(updateDto, TimeEntryChangeElement.CalendarBlockStart);
+            updateTimeEntry(updateDto, TimeEntryChangeElement.StartTime);
         }
         
         private void changeFirstTimeEntryStop(TimeEntryBlockViewModel block, TimeEntryBlocksForDateCollection collection)
@@ -1163,9 +1161,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // at 10:00 and 10:45 give 2700 seconds; fractional seconds are truncated.
             var duration = (long)(last.Start - first.Start).TotalSeconds;
             var updateDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                new TimeEntryUpdate(duration: (long?)duration),
+                new TimeEntryUpdate(Duration: (long?)duration),
                 first.TimeEntry);
-            updateTimeEntry(updateDto, TimeEntryChangeElement.CalendarBlockStop);
+            updateTimeEntry(updateDto, TimeEntryChangeElement.StopTime);
         }
 
         private static OverlappingPair getOverlappingPair(
@@ -1220,10 +1218,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             ((IOnboardingFlow)onboardingService.CalendarOnboarding).SkipStep(element);
 
         private Task skipExternalCalendarHint() =>
-            skipOnboardingStep(OnboardingElement.ExternalCalendarHint);
+            skipOnboardingStep(OnboardingElement.CalendarSettingsForExternalCalendar);
 
         private Task skipTimelineActivityHint() =>
-            skipOnboardingStep(OnboardingElement.TimelineActivityHint);
+            skipOnboardingStep(OnboardingElement.CalendarSettingsForTimelineActivity);
 
         private Task<Unit> dismissCalendarOnboarding() =>
             ((IOnboardingFlow)onboardingService.CalendarOnboarding).DismissFlow();
@@ -1233,7 +1231,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private void conditionallyConfigureSetupAssistant(ISetupAssistantService setupAssistantService, CompositeDisposable disposeBag)
         {
             setupAssistantService
-                .CurrentUserHasSeenWelcome
+                .IsSetupAssistantActive
                 .Subscribe(updateSetupAssistantViewModel)
                 .DisposeWith(disposeBag);
         }

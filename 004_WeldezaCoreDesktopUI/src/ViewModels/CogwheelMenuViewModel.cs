@@ -92,6 +92,119 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private TimerViewModel timerViewModel;
 
+        public CogwheelMenuViewModel(
+            RootViewModel rootViewModel,
+            IInteractorFactory interactorFactory,
+            ITimeService timeService,
+            IPomodoroTimerService pomodoroTimerService,
+            ISchedulerProvider schedulerProvider,
+            IAnalyticsService analyticsService,
+            ILocalSettings localSettings,
+            ISyncManager syncManager,
+            bool isLoggedIn)
+        {
+            this.rootViewModel = rootViewModel;
+            this.interactorFactory = interactorFactory;
+            this.timeService = timeService;
+            this.pomodoroTimerService = pomodoroTimerService;
+            this.analyticsService = analyticsService;
+            this.localSettings = localSettings;
+            this.syncManager = syncManager;
+            this.isLoggedIn = isLoggedIn;
+
+            defaultWorkspaceId = new ReplaySubject<long>(1);
+            runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            lastTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            lastStoppedTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            isTimeEntryRunning = new BehaviorSubject<bool>(false);
+            isPomodoroRunning = new BehaviorSubject<bool>(false);
+            isTimeEntryOrPomodoroRunning = new BehaviorSubject<bool>(false);
+
+            // Everything that reads or writes the user's data needs a signed-in user.
+            var canUseUserData = Observable.Return(isLoggedIn);
+
+            OpenPreferences = ReactiveCommand.Create<bool, PreferencesWindowViewModel>(openPreferences);
+            CheckForUpdates = ReactiveCommand.Create(checkForUpdates);
+            OpenFeedback = ReactiveCommand.Create(openFeedback, canUseUserData);
+            LogOut = ReactiveCommand.CreateFromTask(logOut, canUseUserData);
+            OpenExportImport = ReactiveCommand.Create(openExportImport, canUseUserData);
+            OpenReports = ReactiveCommand.CreateFromTask(openReports, canUseUserData);
+            OpenWebApp = ReactiveCommand.CreateFromTask(openWebApp, canUseUserData);
+            OpenMobileApps = ReactiveCommand.Create(openMobileApps);
+            OpenPlanApp = ReactiveCommand.Create(openPlanApp);
+            New = ReactiveCommand.CreateFromTask<TimeEntryStartOrigin>(createTimeEntry, canUseUserData);
+            Start = ReactiveCommand.CreateFromTask<TimeEntryStartOrigin>(startTimeEntry, canUseUserData);
+            Continue = ReactiveCommand.CreateFromTask<ContinueTimeEntryMode>(continueTimeEntry, canUseUserData);
+            Stop = ReactiveCommand.CreateFromTask<TimeEntryStopOrigin>(stopTimeEntry, canUseUserData);
+            StopContinue = ReactiveCommand.CreateFromTask(stopContinueTimeEntry, canUseUserData);
+            StopStart = ReactiveCommand.CreateFromTask(stopStartTimeEntry, canUseUserData);
+            SwitchMiniTimerMode = ReactiveCommand.CreateFromTask(switchMiniTimerMode, canUseUserData);
+            SwitchMode = ReactiveCommand.Create<bool>(switchTimeEntryCreationMode, canUseUserData);
+            ForceSync = ReactiveCommand.CreateFromObservable<ManualForceSyncOrigin, Unit>(forceSync, canUseUserData);
+            OpenEditTimeEntryDialog = rootViewModel.CreateInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>();
+
+            MiniTimerViewModel = this.WhenAnyValue(vm => vm.IsMiniTimerUsed)
+                .DistinctUntilChanged()
+                .Select(getMiniTimerViewModel);
+
+            // Following any link of the apps menu marks the menu as visited.
+            Observable.Merge(OpenWebApp.SelectUnit(), OpenMobileApps.SelectUnit(), OpenPlanApp.SelectUnit())
+                .Subscribe(_ => saveAppsMenuHasBeenVisitedSetting())
+                .DisposeWith(disposable);
+
+            interactorFactory.LocalSettings.ObserveAppsMenuHasBeenVisitedSettings().Execute()
+                .ObserveOn(schedulerProvider.MainScheduler)
+                .Subscribe(updateAppsMenuHasBeenVisited)
+                .DisposeWith(disposable);
+
+            if (!isLoggedIn)
+                return;
+
+            interactorFactory.Workspaces.ObserveDefaultWorkspaceId().Execute()
+                .Subscribe(defaultWorkspaceId.OnNext)
+                .DisposeWith(disposable);
+
+            interactorFactory.TimeEntries.ObserveRunningTimeEntry().Execute()
+                .Subscribe(runningTimeEntry.OnNext)
+                .DisposeWith(disposable);
+
+            runningTimeEntry
+                .Select(te => te != null)
+                .Subscribe(isTimeEntryRunning.OnNext)
+                .DisposeWith(disposable);
+
+            pomodoroTimerService.IsRunning
+                .Subscribe(isPomodoroRunning.OnNext)
+                .DisposeWith(disposable);
+
+            isTimeEntryRunning
+                .CombineLatest(isPomodoroRunning, (isEntryRunning, isPomodoro) => isEntryRunning || isPomodoro)
+                .Subscribe(isTimeEntryOrPomodoroRunning.OnNext)
+                .DisposeWith(disposable);
+
+            var timeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Publish();
+            timeEntries.Select(lastTimeEntryFrom).Subscribe(lastTimeEntry.OnNext).DisposeWith(disposable);
+            timeEntries.Select(lastStoppedTimeEntryFrom).Subscribe(lastStoppedTimeEntry.OnNext).DisposeWith(disposable);
+            timeEntries.Connect().DisposeWith(disposable);
+
+            var preferences = interactorFactory.Preferences.ObserveChanges().Execute()
+                .ObserveOn(schedulerProvider.MainScheduler);
+            preferences
+                .Select(p => p.TimeEntryStartStopInputMode)
+                .Subscribe(updateInputMode)
+                .DisposeWith(disposable);
+            preferences
+                .Select(p => p.UseMiniTimer)
+                .Subscribe(updateMiniTimerUsed)
+                .DisposeWith(disposable);
+
+            interactorFactory.User.ObserveChanges().Execute()
+                .Select(user => user?.Email.ToString())
+                .ObserveOn(schedulerProvider.MainScheduler)
+                .ToPropertyEx(this, vm => vm.Email)
+                .DisposeWith(disposable);
+        }
+
         /// <summary>
         /// Clears the timer reference before disposing subscriptions so no later callback reaches a
         /// stale timer view model.
@@ -133,7 +246,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private async Task<string> openWebApp()
         {
-            return await interactorFactory.Misc.GetAuthenticatedTimerLink(ExternalLinkElement.CogwheelMenuWebApp).Execute();
+            return await interactorFactory.Misc.GetAuthenticatedTimerLink(ExternalLinkElement.CogwheelAppsMenuWebapp).Execute();
         }
 
         /// <summary>
@@ -141,13 +254,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private string openMobileApps()
         {
-            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.AvailableOnMobileAppsMenu));
+            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.CogwheelAppsMenuMobile));
             return "https://vendor.example/track/mobile-time-tracking-app/";
         }
 
         private string openPlanApp()
         {
-            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.TryTogglePlan));
+            analyticsService.Track(new ExternalLinkFollowedEvent(ExternalLinkElement.CogwheelAppsMenuPlan));
             return "https://vendor.example/plan/?utm_source=tracker&utm_medium=referral&utm_campaign=windows+app&utm_content=cogwheel+apps+menu";
         }
 
@@ -155,13 +268,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (originatesFromKeyboardShortcut)
             {
-                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.CogwheelManualAutomatic));
+                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.SwitchTimeEntryCreationMode));
             }
 
             // The mode flips locally first, so the UI updates before the preference update runs;
             // that update is not awaited here.
             IsManualMode = !IsManualMode;
-            var inputMode = IsManualMode ? Manual : Automatic;
+            var inputMode = IsManualMode ? Manual : TimeEntryStartStopInputMode.Timer;
             interactorFactory.Preferences.Update(new EditPreferencesDto
                 {
                     TimeEntryStartStopInputMode = inputMode,
@@ -173,16 +286,16 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (originatesFromKeyboardShortcut)
             {
-                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.CogwheelPreferences));
+                analyticsService.Track(new KeyboardShortcutEvent(Analytics.KeyboardShortcut.OpenPreferences));
             }
 
             return rootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(
-                    new PreferencesWindowViewModel.Input(isLoggedIn, PreferencesWindowViewModel.InitialState.General));
+                    new PreferencesWindowViewModel.Input(isLoggedIn, (int)PreferencesWindowViewModel.InitialState.General));
         }
 
         private PreferencesWindowViewModel checkForUpdates()
             => rootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(
-                new PreferencesWindowViewModel.Input(isLoggedIn, PreferencesWindowViewModel.InitialState.CheckForUpdate));
+                new PreferencesWindowViewModel.Input(isLoggedIn, (int)PreferencesWindowViewModel.InitialState.CheckForUpdate));
 
         private FeedbackWindowViewModel openFeedback() => rootViewModel.Load<FeedbackWindowViewModel>();
 
@@ -224,7 +337,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 case true:
                     // Syncs without logging out afterwards; the user stays signed in once the sync
                     // settles.
-                    await forceSync(ForceLogout);
+                    await forceSync(LogoutConfirmation);
                     break;
 
                 case false:
@@ -236,7 +349,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private async Task logoutAndNavigateToLogin(bool forceLogout = false)
         {
             await interactorFactory.User
-                .Logout(LogoutSource.Cogwheel, forceLogout)
+                .Logout(LogoutSource.CogwheelMenu, forceLogout)
                 .Execute();
             // Navigation happens only after the logout interactor completes; if it throws, the
             // user stays on the current view.
@@ -295,7 +408,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // With the start shortcut mode set to None, nothing is created and the running entry
             // is left untouched.
-            if (preferences.StartShortcutMode != StartShortcutMode.None)
+            if (preferences.StartShortcutMode != StartShortcutMode.DoNothing)
             {
                 // Waits for the first workspace id the replay subject holds; if none was ever
                 // published this await does not complete.
@@ -325,7 +438,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (pomodoroTimerService.IsVisible.Value)
             {
                 pomodoroTimerService.ShowDisabledFeaturesDisclaimerIfNeeded();
-                var timeEntryToContinue = ContinuePomodoroTimeEntryDto.From(lastTimeEntry.Value, CogwheelMono);
+                var timeEntryToContinue = ContinuePomodoroTimeEntryDto.From(lastTimeEntry.Value, CogwheelMenu);
                 pomodoroTimerService.ContinueFocus(timeEntryToContinue);
                 return;
             }
@@ -368,7 +481,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return;
             }
 
-            await continueTimeEntry(ContinueTimeEntryMode.Keyboard);
+            await continueTimeEntry(ContinueTimeEntryMode.KeyboardShortcutContinue);
         }
 
         private async Task stopStartTimeEntry()
@@ -381,16 +494,16 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return;
             }
 
-            await createTimeEntry(TimeEntryStartOrigin.Keyboard);
+            await createTimeEntry(TimeEntryStartOrigin.KeyboardShortcutNew);
         }
 
         private IObservable<Unit> forceSync(ManualForceSyncOrigin manualForceSyncOrigin)
         {
-            // Completes on the first Idle or Offline progress value, which ends the sync
+            // Completes on the first synced, offline or failed progress value, which ends the sync
             // observable below so callers awaiting it never wait past the point the sync manager
             // settles, even when offline.
             var iddleState = syncManager.ProgressObservable
-                .Where(p => p is Idle or Offline)
+                .Where(p => p is Synced or OfflineModeDetected or Failed)
                 .SelectValue(Unit.Default)
                 .Take(1);
 
@@ -405,12 +518,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             analyticsService.Track(new ManualForceSyncTriggeredEvent(manualForceSyncOrigin));
 
-            // Only the Cog and Background origins count as keyboard shortcuts; every other origin
+            // Only the F5 and Ctrl+R origins count as keyboard shortcuts; every other origin
             // records the force-sync event alone.
             var keyboardShortcut = manualForceSyncOrigin switch
             {
-                Cog => KeyboardShortcut.CogwheelFetchChanges,
-                Background => KeyboardShortcut.BackgroundFetchChanges,
+                F5Shortcut => KeyboardShortcut.SyncF5,
+                CtrlRShortcut => KeyboardShortcut.SyncCtrlR,
                 _ => (KeyboardShortcut?)null
             };
 
@@ -430,12 +543,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var input = new EditTimeEntryDialogViewModelInput(
                 timeEntry,
                 Array.Empty<long>(),
-                focusEditView: false,
+                DeferUpdates: false,
                 EditTimeEntryUiElement.StartTime,
                 mode,
-                tracking: true,
-                forceRequiredFieldsWarning: forceRequiredFieldsWarning,
-                errorMessage: errorMessage
+                TrackScreenVisitedEvent: true,
+                ForceRequiredFieldsWarning: forceRequiredFieldsWarning,
+                AdditionalErrorMessage: errorMessage
             );
 
             // Subscription starts the interaction; the result is ignored, so any changes are
@@ -450,26 +563,27 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // is now rounded down, e.g. 09:41:37 becomes 09:41:00.
             return new TimeEntry(
                 id: long.MinValue,
-                type: long.MinValue,
+                serverId: null,
                 at: timeService.CurrentDateTime,
                 description: lastTimeEntry.Description,
                 start: timeService.CurrentDateTime.RoundDownToMinute(),
                 duration: 0,
                 isBillable: lastTimeEntry.IsBillable,
-                wid: lastTimeEntry.WorkspaceId,
+                workspaceId: lastTimeEntry.WorkspaceId,
                 workspace: lastTimeEntry.Workspace,
-                pid: lastTimeEntry.ProjectId,
+                projectId: lastTimeEntry.ProjectId,
                 project: lastTimeEntry.Project,
-                tid: lastTimeEntry.TaskId,
+                taskId: lastTimeEntry.TaskId,
                 task: lastTimeEntry.Task,
-                uid: long.MinValue,
-                tagIds: lastTimeEntry.TagsIds,
+                userServerId: long.MinValue,
+                tagsIds: lastTimeEntry.TagsIds,
                 tags: lastTimeEntry.Tags,
-                userIds: Array.Empty<UserAccount>(),
+                invitees: Array.Empty<UserAccount>(),
+                isInaccessible: false,
                 isDeleted: false,
-                isPutToDoing: false,
-                rawPomodoroDuration: default,
-                syncStatus: SyncStatus.InSync);
+                serverDeletedAt: null,
+                syncStatus: SyncStatus.InSync,
+                lastSyncErrorMessage: null);
         }
 
         private void saveAppsMenuHasBeenVisitedSetting() => localSettings.AppsMenuHasBeenVisited.Save(true);

@@ -21,7 +21,6 @@ using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
 using Weldeza.Core.Interactors;
-using Weldeza.Core.Models;
 using Weldeza.Core.Sync;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
@@ -269,7 +268,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (!DeferUpdates) return;
             if (!HasAnyDeferredUpdatesToSave()) return;
 
-            await performTimeEntryUpdateImpl(deferredTimeEntryUpdate.Value, TimeEntryChangeOrigin.TimeEntriesList, TimeEntryMode.List);
+            await performTimeEntryUpdateImpl(deferredTimeEntryUpdate.Value, TimeEntryChangeOrigin.SingleTimeEntryEditor, currentTimeEntryMode);
         }
 
         public async Task CreateNewTimeEntry()
@@ -282,14 +281,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 createTimeEntryDto = setStartTimeToMidnight(createTimeEntryDto);
             }
 
-            await interactorFactory.TimeEntries.Create(createTimeEntryDto, TimeEntryStartOrigin.TimeEntriesList)
+            await interactorFactory.TimeEntries.Create(createTimeEntryDto, TimeEntryStartOrigin.ManualModeAddButton)
                 .Execute();
         }
 
         private async Task updateTimeEntry(bool forceSync)
         {
             var timeEntryUpdate = deferredTimeEntryUpdate.Value;
-            await performSingleTimeEntryUpdate(timeEntryUpdate, TimeEntryChangeOrigin.TimeEntriesList, TimeEntryMode.Normal, forceSync);
+            await performSingleTimeEntryUpdate(timeEntryUpdate, TimeEntryChangeOrigin.SingleTimeEntryEditor, currentTimeEntryMode, forceSync);
         }
 
         private void setupOtherSubscriptions(CompositeDisposable disposable)
@@ -354,14 +353,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             {
                 var newStartAdjustedForDaylightSavingTime = newStartTime.Subtract(TimeSpan.FromDays(1));
                 return new TimeEntryUpdate(
-                    start: newStartAdjustedForDaylightSavingTime,
-                    changeElement: TimeEntryChangeElement.DateTime);
+                    StartTime: newStartAdjustedForDaylightSavingTime,
+                    ChangeElement: TimeEntryChangeElement.StartTime);
             }
 
             // Only with ModifyDuration and a stop time at or after the new start is the stop kept
             // and the duration recomputed; otherwise the update carries only the start and the
             // duration is left as it was.
-            if (modifyOnStartTimeChange == ModifyOnStartTimeChange.ModifyDuration
+            if (modifyOnStartTimeChange == ModifyOnStartTimeChange.Duration
                 && StopTime is { } stopTimeValue && stopTimeValue >= newStartTime)
             {
                 // Must run before the duration is computed below, because it can move StopTime
@@ -369,14 +368,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 adjustStopDateForStartTime(newStartTime);
 
                 return new TimeEntryUpdate(
-                    start: newStartTime,
-                    duration: (long?)(StopTime.Value - newStartTime).TotalSeconds,
-                    changeElement: TimeEntryChangeElement.DateTime);
+                    StartTime: newStartTime,
+                    Duration: (long?)(StopTime.Value - newStartTime).TotalSeconds,
+                    ChangeElement: TimeEntryChangeElement.StartTime);
             }
 
             return new TimeEntryUpdate(
-                start: newStartTime,
-                changeElement: TimeEntryChangeElement.DateTime);
+                StartTime: newStartTime,
+                ChangeElement: TimeEntryChangeElement.StartTime);
         }
 
         private void adjustStopDateForStartTime(DateTimeOffset startTime)
@@ -417,8 +416,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Only the duration is sent; the stop time follows from start plus duration.
             var duration = (long)(newStopTime - StartTime).TotalSeconds;
             return new TimeEntryUpdate(
-                duration: duration,
-                changeElement: TimeEntryChangeElement.StopTime);
+                Duration: duration,
+                ChangeElement: TimeEntryChangeElement.StopTime);
         }
 
         private TimeEntryUpdate calculateStartDateUpdate(DateTime newStartDateInput)
@@ -430,8 +429,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 return null;
 
             return new TimeEntryUpdate(
-                start: newStartTime,
-                changeElement: TimeEntryChangeElement.DateTime);
+                StartTime: newStartTime,
+                ChangeElement: TimeEntryChangeElement.StartTime);
         }
 
         private void adjustForDaylightSavingTime(DateTime newStartDateInput)
@@ -440,8 +439,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // Only a spring-forward adjustment is applied; any other date change leaves StartTime
             // and StopTime as they are.
-            var isDateTimeSpringForward = startDate.GetDaylightSavingTimeAdjustment(newStartDateInput) is { } daylightSavingTimeAdjustment;
-            if (!isDateTimeSpringForward)
+            if (startDate.GetDaylightSavingTimeAdjustment(newStartDateInput) is not { } daylightSavingTimeAdjustment)
                 return;
 
             StartTime += daylightSavingTimeAdjustment;
@@ -627,7 +625,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private IObservable<Unit> performTimeEntryUpdate(TimeEntryUpdate timeEntryUpdate)
         {
-            return Observable.FromAsync(() => performTimeEntryUpdateImpl(timeEntryUpdate, TimeEntryChangeOrigin.TimeEntryView, TimeEntryMode.Normal));
+            return Observable.FromAsync(() => performTimeEntryUpdateImpl(timeEntryUpdate, TimeEntryChangeOrigin.Timer, currentTimeEntryMode));
         }
 
         private Task performTimeEntryUpdateImpl(
@@ -648,7 +646,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // A null DTO means there is nothing to change, so no request is made.
             if (updateTimeEntryGroupDto == null)
                 return;
-            var updatedTimeEntryGroup = await interactorFactory.TimeEntries.UpdateGroup(updateTimeEntryGroupDto, TimeEntryChangeOrigin.Grouped, timeEntryUpdate.ChangeElement)
+            var updatedTimeEntryGroup = await interactorFactory.TimeEntries.UpdateGroup(updateTimeEntryGroupDto, TimeEntryChangeOrigin.TimeEntryGroupEditor, timeEntryUpdate.ChangeElement)
                 .Execute();
             // The shown entry is replaced only if it is still part of the returned group.
             var updatedTimeEntry = updatedTimeEntryGroup.FirstOrDefault(te => te.Id == timeEntry.Value.Id);
@@ -688,11 +686,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (stopRequest is var (_, description, startTime) && stopRequest.IsEditing)
             {
                 var updateTimeEntryDto = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                    new TimeEntryUpdate(description: description, start: startTime), timeEntry.Value);
+                    new TimeEntryUpdate(Description: description, StartTime: startTime), timeEntry.Value);
                 if (updateTimeEntryDto != null)
                 {
                     await interactorFactory.TimeEntries
-                        .Update(updateTimeEntryDto, TimeEntryChangeOrigin.Grouped, TimeEntryChangeElement.StopTime)
+                        .Update(updateTimeEntryDto, TimeEntryChangeOrigin.Timer, TimeEntryChangeElement.StopTime, TimeEntryMode.Running)
                         .Execute();
                 }
             }
@@ -715,7 +713,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // A dismissed dialog returns null, which counts as no.
             if ((shouldDelete ?? false))
             {
-                var timeEntryOrigin = IsTimeEntryGroup ? TimeEntryDeleteOrigin.Group : TimeEntryDeleteOrigin.Single;
+                var timeEntryOrigin = IsTimeEntryGroup ? TimeEntryDeleteOrigin.EditViewGroup : TimeEntryDeleteOrigin.EditViewSingle;
                 // The tracked time is measured up to the stop, or up to now for a running entry.
                 var now = StopTime ?? timeService.CurrentDateTime;
                 var trackedTimeInSeconds = (long)(now - StartTime).TotalSeconds;

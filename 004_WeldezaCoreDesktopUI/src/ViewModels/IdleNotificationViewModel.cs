@@ -109,8 +109,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     new[] { timeEntry.Id },
                     true,
                     EditTimeEntryUiElement.Description,
-                    dialogMode,
-                    suggestionsEnabled: true));
+                    dialogMode));
         }
 
         private async Task discardTimeAndStop()
@@ -124,10 +123,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             if (duration < 0)
             {
                 analyticsService.Track(new IdleDetectionFailedEvent(
-                    duration: duration,
-                    idleSince: IdleSince,
-                    idleTime: IdleTime,
-                    runningEntryStart: RunningEntry.Start));
+                    Duration: duration,
+                    IdleSince: IdleSince,
+                    IdleTime: IdleTime,
+                    RunningEntryStart: RunningEntry.Start));
                 return;
             }
 
@@ -135,14 +134,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // duration must first become long? before it can be wrapped.
             var option = (Option<long?>)(long?)duration;
             var timeEntryUpdate = TimerViewTimeEntryUpdateConverter.ToUpdateTimeEntryDto(
-                new TimeEntryUpdate(duration: option), RunningEntry);
+                new TimeEntryUpdate(Duration: option), RunningEntry);
 
             await interactorFactory.TimeEntries
                 .Update(
                     timeEntryUpdate,
-                    changeOrigin: TimeEntryChangeOrigin.Desktop,
-                    trackablePropertyType: TimeEntryChangeElement.LocalNotification,
-                    timeEntryMode: TimeEntryMode.LocalNotification, saveSelectedTimeEntry: true
+                    origin: TimeEntryChangeOrigin.IdleNotification,
+                    element: TimeEntryChangeElement.Duration,
+                    mode: TimeEntryMode.Running, forceSync: true
                 ).Execute();
         }
 
@@ -154,7 +153,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             await interactorFactory
                 .TimeEntries
-                .Continue(RunningEntry.Id, ContinueTimeEntryMode.NotificationDiscardContinue).Execute();
+                .Continue(RunningEntry.Id, ContinueTimeEntryMode.IdleNotificationDiscardAndContinue).Execute();
         }
 
         private async Task<TimeEntry> addAsNewEntry()
@@ -170,7 +169,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             return await interactorFactory
                 .TimeEntries
-                .Create(createTimeEntryDto, origin: TimeEntryStartOrigin.NotificationDiscardAndContinue).Execute();
+                .Create(createTimeEntryDto, origin: TimeEntryStartOrigin.IdleNotification).Execute();
         }
     }
 }

@@ -161,7 +161,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             // The logout is awaited before navigating so the login screen does not appear while
             // the session is still being cleared.
-            await interactorFactory.User.Logout(LogoutSource.NoWorkspace, false).Execute();
+            await interactorFactory.User.Logout(LogoutSource.NoWorkspaceView, false).Execute();
             await RootViewModel.Navigate<LoginViewModel>();
         }
     }

@@ -16,6 +16,7 @@ using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.EqualityComparers;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
@@ -183,7 +184,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private Dictionary<TimeEntry, IOrderedEnumerable<TimeEntry>> groupTimeEntries(IEnumerable<TimeEntry> timeEntries)
             => timeEntries
-            .GroupBy(te => te, EqualityComparers.TimeEntryWithoutTimeComponentsEqualityComparer.Instance)
+            .GroupBy(te => te, TimeEntryWithoutTimeComponentsEqualityComparer.Instance)
             .ToDictionary(
                 g => g.Key,
                 g => g.OrderByDescending(te => te.Start)
@@ -293,7 +294,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             
             await interactorFactory
                 .TimeEntries
-                .StopRunningTimeEntry(TimeEntryStopOrigin.Taskbar)
+                .StopRunningTimeEntry(TimeEntryStopOrigin.TaskbarButton)
                 .Execute();
         }
 
@@ -305,7 +306,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             await interactorFactory
                 .TimeEntries
-                .Continue(lastTimeEntry.Value.Id, ContinueTimeEntryMode.Taskbar)
+                .Continue(lastTimeEntry.Value.Id, ContinueTimeEntryMode.TaskbarContinue)
                 .Execute();
         }
 
@@ -318,7 +319,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // In CreateNew mode, pressing New while a timer runs does nothing. In other modes it
             // goes on to the checks below.
-            if (isRunning.Value && preferences.StartShortcutMode == StartShortcutMode.CreateNew)
+            if (isRunning.Value && preferences.StartShortcutMode == StartShortcutMode.StopRunningTimerAndStartNewOne)
                 return;
 
             // The comparison with true also covers a null running entry, which counts as having
@@ -339,7 +340,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 timeService.CurrentDateTime);
 
             await interactorFactory.TimeEntries
-                .Create(timeEntryDto, TimeEntryStartOrigin.Taskbar)
+                .Create(timeEntryDto, TimeEntryStartOrigin.TaskbarNew)
                 .Execute();
         }
 
@@ -362,13 +363,13 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // The editor opens focused on duration and in ongoing-entry mode, with a message
             // explaining why the timer can't be stopped yet.
             var timeEntryViewModel = new EditTimeEntryDialogViewModelInput(
-                timeEntry: timeEntry,
-                dateHeaders: Array.Empty<long>(),
-                alreadyInConfirmationPhase: false,
-                startingFocusTarget: EditTimeEntryUiElement.Duration,
-                editTimeEntryDialogMode: EditTimeEntryDialogMode.OngoingTimeEntryEditing,
-                canRemoveRunningTimeEntry: true,
-                preventEditingCauseString: Resources.TimerCantBeStopped
+                TimeEntryToEdit: timeEntry,
+                TimeEntryIds: Array.Empty<long>(),
+                DeferUpdates: false,
+                ClickSource: EditTimeEntryUiElement.Duration,
+                DialogMode: EditTimeEntryDialogMode.EditExistingTimeEntry,
+                ForceRequiredFieldsWarning: true,
+                AdditionalErrorMessage: Resources.TimerCantBeStopped
             );
             OpenEditTimeEntryDialog.Handle(timeEntryViewModel)
                 .Subscribe();

@@ -9,11 +9,8 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
-using Weldeza.Core.Desktop.UI.DropDowns.Task;
-using Weldeza.Core.Desktop.UI.Helper;
 using Weldeza.Core.Desktop.UI.Navigation;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
-using Weldeza.Core.Desktop.UI.Suggestions;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Exceptions;
 using Weldeza.Core.Extensions;
@@ -21,7 +18,6 @@ using Weldeza.Core.Interactors;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;
 using Weldeza.Shared;
-using Weldeza.Shared.DTOs;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
@@ -29,7 +25,7 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Extensions;
 using Weldeza.Shared.Models.Settings;
-using Task = System.Threading.Tasks.Task;
+using Weldeza.Storage.Settings;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
@@ -39,25 +35,22 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             None,
             Description,
-            Duration
+            Duration,
+            Control
         }
 
         public TimerViewModel(
-            Subject<Unit> resetStartStopButton,
-            BehaviorSubject<bool> isRunning,
-            BehaviorSubject<TimeEntry> runningTimeEntry,
-            BehaviorSubject<bool> isPomodoroTimerRunning,
-            IObservable<long> defaultWorkspaceId,
             IRootViewModel rootViewModel,
-            IOnboardingService onboardingService,
-            ITimeService timeService,
-            IPomodoroTimerService pomodoroTimerService,
-            NonRunningTimerViewModel nonRunningTimerViewModel,
-            EditableTimeEntryViewModel editableRunningTimeEntry,
+            Relay<ButtonsPosition> buttonsPosition,
             IInteractorFactory interactorFactory,
-            IInteractorHandler interactorHandler,
+            ILocalSettings localSettings,
+            ITimeService timeService,
             ISchedulerProvider schedulerProvider,
-            IShutdownDetectionService shutdownDetectionService)
+            IShutdownDetectionService shutdownDetectionService,
+            IOnboardingService onboardingService,
+            IPomodoroTimerService pomodoroTimerService,
+            Relay<VisualMode> lastInteractionVisualMode,
+            Input input)
         {
             this.rootViewModel = rootViewModel;
             this.onboardingService = onboardingService;
@@ -65,13 +58,18 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             this.pomodoroTimerService = pomodoroTimerService;
             this.interactorFactory = interactorFactory;
 
-            this.resetStartStopButton = resetStartStopButton;
-            this.isRunning = isRunning;
-            this.runningTimeEntry = runningTimeEntry;
-            this.nonRunningTimer = nonRunningTimerViewModel;
-            this.editableRunningTimeEntry = editableRunningTimeEntry;
-            this.defaultWorkspaceId = defaultWorkspaceId;
-            this.isPomodoroTimerRunning = isPomodoroTimerRunning;
+            Mode = input.Mode;
+            LastInteractionTimerViewContainer = lastInteractionVisualMode;
+
+            resetStartStopButton = new Subject<Unit>();
+            isRunning = new BehaviorSubject<bool>(false);
+            runningTimeEntry = new BehaviorSubject<TimeEntry>(null);
+            isPomodoroTimerRunning = new BehaviorSubject<bool>(false);
+            defaultWorkspaceId = interactorFactory.Workspaces.ObserveDefaultWorkspaceId().Execute();
+            nonRunningTimer = rootViewModel.Load<NonRunningTimerViewModel, NonRunningTimerViewModel.Input>(
+                new NonRunningTimerViewModel.Input(EntityCreationOrigin.Timer));
+            editableRunningTimeEntry = rootViewModel.Load<EditableTimeEntryViewModel, EditableTimeEntryViewModel.Input>(
+                new EditableTimeEntryViewModel.Input(EntityCreationOrigin.Timer));
 
             focusOnProperty = new Subject<FocusedProperty>();
             areFavoritesAvailable = new Subject<bool>();
@@ -100,11 +98,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             OpenEditTimeEntryDialog =
                 new ViewModelInteraction<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(
-                    timeEntry => getEditRunningTimeEntryViewModel(timeEntry.DataObject));
+                    dialogInput => rootViewModel.Load<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(dialogInput));
 
             OpenSplitDialog =
                 new ViewModelInteraction<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(
-                    (input) => rootViewModel.Load<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(input));
+                    (dialogInput) => rootViewModel.Load<SplitTimeEntryDialogViewModel, SplitTimeEntryDialogViewModelInput>(dialogInput));
 
             // Start and stop are allowed when the editor has no state or a valid one;
             // StartWith(false) keeps them disabled until the first state arrives.
@@ -129,31 +127,33 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     new[] { this.runningTimeEntry.Value.Id },
                     false,
                     EditTimeEntryUiElement.Description,
-                    EditTimeEntryDialogMode.EditExistingTimeEntry,
-                    shouldAutoSave: true)));
+                    EditTimeEntryDialogMode.EditExistingTimeEntry)));
             ManualAddEntryCommand = ReactiveCommand.CreateFromTask(manualAddEntry);
 
-            // Mode is not yet assigned inside the constructor, so it holds its default, Normal,
-            // here and this takes the fixed SameLine branch.
-            ButtonsPositionRelay = Mode == VisualMode.Mini ? isRunning
+            // A mini timer wraps its buttons while an entry runs; the normal timer shares the
+            // position the view reports with every other normal timer.
+            ButtonsPositionRelay = Mode == VisualMode.Mini ? new BehaviorRelay<ButtonsPosition>(ButtonsPosition.SameLine, isRunning
                 .Select(running => running ? ButtonsPosition.Wrapped : ButtonsPosition.SameLine)
-                .AsDriver(ButtonsPosition.SameLine, schedulerProvider)
-                : BehaviorRelay.Default(ButtonsPosition.SameLine);
+                .AsDriver(ButtonsPosition.SameLine, schedulerProvider))
+                : buttonsPosition;
+
+            SkipRunningPomodoroSession = ReactiveCommand.CreateFromTask(pomodoroTimerService.SkipRunningSession);
+
+            // The duration editor edits the running entry; with nothing running it gets no view
+            // model.
+            EditRunningTimeEntry = runningTimeEntry
+                .DistinctUntilChanged(te => te?.Id)
+                .Select(getEditRunningTimeEntryViewModel)
+                .ObserveOn(schedulerProvider.MainScheduler);
+
+            PomodoroProgressTime = pomodoroTimerService.ProgressTime
+                .Select(time => time.ToFormattedString(DurationFormat.Improved));
 
             PinAsFavoriteCommand = ReactiveCommand.CreateFromTask(pinAsFavorite);
 
             SplitTimeEntryCommand = ReactiveCommand.CreateFromTask(splitTimeEntry);
 
-            // Failures fetching the default workspace are tracked under this message.
-            var defaultWorkspace = interactorFactory.GetDefaultWorkspace().TrackException<Exception, Workspace>("TimerViewModel.ctor : Failed to fetch default workspace")
-                .Execute();
-
-            TimerOnboardingViewModel = new TimerOnboardingViewModel(
-                onboardingService,
-                defaultWorkspace.WorkspaceId(),
-                interactorHandler,
-                rootViewModel
-            );
+            TimerOnboardingViewModel = new TimerOnboardingViewModel(onboardingService);
 
             FavoriteMissingDescriptionAndProjectDialog =
                 new FavoriteMissingDescriptionAndProjectDialogInteraction();
@@ -173,6 +173,19 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 // Each activation starts from the non-running editor until a running entry
                 // arrives.
                 updateEditableTimeEntryViewModel(null);
+
+                // The running entry drives both the running flag and the editor shown.
+                interactorFactory.TimeEntries
+                    .ObserveRunningTimeEntry()
+                    .Execute()
+                    .Subscribe(runningTimeEntry.OnNext)
+                    .DisposeWith(disposables);
+
+                runningTimeEntry
+                    .Select(te => te != null)
+                    .DistinctUntilChanged()
+                    .Subscribe(isRunning.OnNext)
+                    .DisposeWith(disposables);
 
                 var currentWorkspace = interactorFactory
                     .Workspaces
@@ -251,25 +264,27 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             return new TimeEntry(
                 id: long.MinValue,
-                serverAssignedId: long.MinValue,
+                serverId: null,
                 at: timeService.CurrentDateTime,
                 description: string.Empty,
                 start: timeService.CurrentDateTime.RoundDownToMinute().AddMinutes(-30),
                 duration: (long)TimeSpan.FromMinutes(30).TotalSeconds,
-                needsServerTriggeredSync: false,
+                isBillable: false,
                 workspaceId: defaultWorkspaceId,
                 workspace: null,
                 projectId: defaultProject?.Id,
                 project: defaultProject,
                 taskId: defaultTask?.Id,
                 task: defaultTask,
-                userId: long.MinValue,
-                tagIds: ImmutableList<long>.Empty,
+                userServerId: long.MinValue,
+                tagsIds: ImmutableList<long>.Empty,
                 tags: ImmutableList<Tag>.Empty,
+                invitees: Array.Empty<UserAccount>(),
+                isInaccessible: false,
+                isDeleted: false,
+                serverDeletedAt: null,
                 syncStatus: SyncStatus.InSync,
-                isBillable: false,
-                userAccounts: Array.Empty<UserAccount>()
-            );
+                lastSyncErrorMessage: null);
         }
 
         /// <summary>
@@ -277,7 +292,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private async Task pinAsFavorite()
         {
-            var favoriteDto = CreateFavoriteDto.FromTimeEntry(runningTimeEntry.Value, FavoriteCreationOrigin.RunningEntry);
+            var favoriteDto = CreateFavoriteDto.FromTimeEntry(runningTimeEntry.Value, FavoriteCreationOrigin.TimerMenu);
             var result = await interactorFactory.Favorites.Create(favoriteDto).Execute();
             if (result.IsSuccess) return;
             await handleFavoriteCreationError(result);
@@ -288,17 +303,17 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var failure = result.Error;
             return failure switch
             {
-                CreateFavoriteFailure.NullOrWhiteSpacesOnly => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
-                CreateFavoriteFailure.TimeEntryAlreadyFavorited => await FavoriteAlreadyExistsDialog.Handle(),
+                CreateFavoriteFailure.EmptyFavorite => await FavoriteMissingDescriptionAndProjectDialog.Handle(),
+                CreateFavoriteFailure.FavoriteAlreadyExists => await FavoriteAlreadyExistsDialog.Handle(),
                 _ => null
             };
         }
         private IObservable<bool> getAreFavoritesAvailableForWorkspace(long id)
-            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.FavoriteTimeEntries).Execute().ToObservable()
+            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.Favorites).Execute().ToObservable()
                 .Catch<bool, MissingEntityException>(_ => Observable.Return<bool>(false));
 
         private IObservable<bool> getIsSplitTimeEntryAvailableForWorkspace(long id)
-            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.SplitTimeEntries).Execute().ToObservable()
+            => interactorFactory.Workspaces.IsFeaturePermissionAvailable(id, Feature.SplitTimeEntry).Execute().ToObservable()
                 .Catch<bool, MissingEntityException>(_ => Observable.Return<bool>(false));
 
         private async Task deleteTimeEntry()
@@ -320,7 +335,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .TimeEntries
                 .Delete(
                     new[] { timeEntryId },
-                    TimeEntryDeleteOrigin.DesktopApp,
+                    TimeEntryDeleteOrigin.TimerMenu,
                     duration,
                     EntityIdType.Server
                 ).Execute();
@@ -339,7 +354,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             
             var splitTimeEntryViewModelInput = new SplitTimeEntryDialogViewModelInput(
                 runningTimeEntry.Value,
-                SplitTimeEntryOrigin.ExistingTimeEntryRunning);
+                SplitTimeEntryOrigin.TimerMenu);
 
             OpenSplitDialog.Handle(splitTimeEntryViewModelInput)
                 .Subscribe();

@@ -19,7 +19,6 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Core.Analytics;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels
 {
@@ -145,8 +144,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 Array.Empty<long>(),
                 false,
                 EditTimeEntryUiElement.Description,
-                EditTimeEntryDialogMode.AddNewTimeEntry,
-                shouldAutoSave: true
+                EditTimeEntryDialogMode.AddNewTimeEntry
             );
 
             // The interaction is cold until subscribed, so Subscribe is what opens the dialog; the
@@ -176,7 +174,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             Task.Run(() =>
             {
                 interactorFactory.TimeEntries
-                    .StopRunningTimeEntry(TimeEntryStopOrigin.DesktopAppBackgrounded, false).Execute();
+                    .StopRunningTimeEntry(TimeEntryStopOrigin.SystemShutdown, false).Execute();
             });
         }
 
@@ -245,7 +243,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             // Only the running button counts toward basic onboarding; other stop origins are not
             // reported.
-            if (stopOrigin == TimeEntryStopOrigin.RunningButton)
+            if (stopOrigin == TimeEntryStopOrigin.TimerStopButton)
                 onboardingService.BasicOnboarding.ReportStopButtonClicked();
 
             return Observable.Return(Unit.Default);
@@ -261,7 +259,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             => startAsync(startOrigin)
                 .ToObservable()
                 .SelectUnit()
-                .Do(() => focusOnProperty.OnNext(FocusedProperty.Description));
+                .Do(_ => focusOnProperty.OnNext(FocusedProperty.Description));
 
         /// <summary>
         /// The current isRunning value decides between stop and start; in Mini mode a start is
@@ -270,11 +268,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private IObservable<Unit> startStop()
         {
             if (isRunning.Value)
-                return stop(TimeEntryStopOrigin.RunningButton);
+                return stop(TimeEntryStopOrigin.TimerStopButton);
 
             var startOrigin = Mode == VisualMode.Mini
-                ? TimeEntryStartOrigin.MiniMode
-                : TimeEntryStartOrigin.RunningButton;
+                ? TimeEntryStartOrigin.MiniTimerPlayButton
+                : TimeEntryStartOrigin.TimerPlayButton;
             return start(startOrigin);
         }
 

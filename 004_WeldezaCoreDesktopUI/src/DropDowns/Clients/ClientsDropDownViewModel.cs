@@ -25,7 +25,7 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DropDowns;
 using Weldeza.Shared.Models.DTO;
 
-using static Weldeza.Core.Desktop.UI.DropDowns.Clients.DropDownKeyboardOperation;
+using static Weldeza.Core.Desktop.UI.DropDowns.DropDownKeyboardOperation;
 using Resources = Weldeza.Shared.Resources;
 
 namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
@@ -89,7 +89,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             ResetScrollToTop = SearchTerm.AsObservable().SelectUnit();
             IsClientCreationAllowed = isClientCreationAllowed.AsObservable();
             ClientSelected = clientSelected.AsObservable();
-            FocusedIndex = focusedIndex.AsObservable().WhereNotNull();
+            FocusedIndex = focusedIndex.AsObservable().WhereHasValue();
             CreateNewClient = ReactiveCommand.CreateFromTask<EntityCreationAction>(createClient);
 
             // We can create a new client if the workspace allows it and the results present don't contain an exact match to the current search term.
@@ -103,12 +103,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             // focus and bound item state.
             var loadResults = Observable.CombineLatest(
                     SearchTerm,
-                    WorkspaceId.WhereNotNull(),
+                    WorkspaceId.WhereHasValue(),
                     createClientsListUpdateInfo)
                 .DistinctUntilChanged()
                 .SelectMany(updateInfo => Observable
                     .FromAsync(() => updateClientsList(updateInfo), schedulerProvider.MainScheduler))
-                .PartiallyReplay(scheduler: schedulerProvider.MainScheduler);
+                .Replay(1, schedulerProvider.MainScheduler);
 
             // With no focused item, any arrow key is treated as Down from the last index, so the
             // wrap-around lands on index 0. CombineLatest also re-emits on every change of
@@ -135,7 +135,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Subscribe(focusNextItem);
 
             WorkspaceId
-                .WhereNotNull()
+                .WhereHasValue()
                 .SelectMany(canWorkspaceCreateClients)
                 .Subscribe(isClientCreationAllowed.OnNext);
 
@@ -159,7 +159,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Where(op => op == Select || op == ControlSelect)
                 .Where(op => canCreateClientFromPartialMatch(results.Value))
                 .SelectUnit()
-                .Select(_ => EntityCreationAction.Enter)
+                .Select(_ => EntityCreationAction.Keyboard)
                 .InvokeCommand(CreateNewClient);
         }
 
@@ -376,7 +376,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
         private IObservable<bool> canWorkspaceCreateClients(long workspaceId) =>
             interactorFactory
                 .Workspaces
-                .IsFeaturePermissionAvailable(workspaceId, Feature.Client)
+                .IsFeaturePermissionAvailable(workspaceId, Feature.CreateClients)
                 .Execute()
                 .ToObservable();
     }

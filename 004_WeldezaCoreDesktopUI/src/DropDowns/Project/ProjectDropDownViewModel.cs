@@ -24,7 +24,6 @@ using Weldeza.Shared.Extensions.Reactive;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.AutoComplete;
-using Weldeza.Shared.Models.TimeEntryGrouping;
 using Weldeza.Shared.Models.DropDowns;
 
 using static Weldeza.Shared.Extensions.CommonFunctions;
@@ -151,12 +150,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
                 .Where(op => op == DropDownKeyboardOperation.Select)
                 .WhereLatestFrom(results, doesNotContainProjectItemOrNoProjectsItem)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .Subscribe(op => createProject(EntityCreationAction.ControlSpaceKey));
+                .Subscribe(op => createProject(EntityCreationAction.Keyboard));
 
             KeyPressed
                 .Where(op => op == DropDownKeyboardOperation.ControlSelect)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .Subscribe(op => createProject(EntityCreationAction.ControlSpaceKey));
+                .Subscribe(op => createProject(EntityCreationAction.Keyboard));
 
             // Any selection closes the drop-down.
             SelectedProject
@@ -489,7 +488,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
         /// </summary>
         private void focusItemOrDefault(int? index, IImmutableList<IGroupViewModel> items)
         {
-            focusedIndex.OnNext(index ?? items.FocusNextItemIfPossible(startIndex: null, DropDownKeyboardOperation.Down));
+            focusedIndex.OnNext(index ?? items.FocusNextItemIfPossible(currentIndex: null, DropDownKeyboardOperation.Down));
         }
 
         /// <summary>
@@ -502,12 +501,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
                 return null;
 
             return projectAndTaskIds.TaskId.HasValue
-                ? results.IndexOf(item => item is TaskItemViewModel && ((TaskItemViewModel)item).Id == projectAndTaskIds.TaskId)
-                : results.IndexOf(item => item is ProjectItemViewModel && ((ProjectItemViewModel)item).Id == projectAndTaskIds.ProjectId);
+                ? results.FindIndex(item => item is TaskItemViewModel && ((TaskItemViewModel)item).Id == projectAndTaskIds.TaskId)
+                : results.FindIndex(item => item is ProjectItemViewModel && ((ProjectItemViewModel)item).Id == projectAndTaskIds.ProjectId);
         }
 
         private async Task<string> openProjects()
-            => await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.ProjectsDropDown).Execute();
+            => await interactorFactory.Misc.GetAuthenticatedProjectsLink(ExternalLinkElement.ProjectsDropdownManageProjects).Execute();
 
         private record ProjectAndTaskIds(long? ProjectId, long? TaskId)
         {

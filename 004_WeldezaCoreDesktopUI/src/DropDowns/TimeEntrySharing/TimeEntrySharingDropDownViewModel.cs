@@ -12,10 +12,8 @@ using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.Services;
 using Weldeza.Core.Desktop.UI.Timer;
 using Weldeza.Core.Desktop.UI.ViewModels.Base;
-using Weldeza.Core.DataSources.Interfaces;
 using Weldeza.Core.Desktop.UI.DropDowns.Shared;
 using Weldeza.Core.Interactors;
-using Weldeza.Core.Models.Interfaces;
 using Weldeza.Core.Sync;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
@@ -200,7 +198,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing
                 .DisposeWith(disposable);
 
             KeyPressed.Where(op => op == DropDownKeyboardOperation.Close)
-                .SubscribeWithRelay(IsDropDownOpen, false)
+                .SelectValue(false).SubscribeWithRelay(IsDropDownOpen)
                 .DisposeWith(disposable);
 
             // Clears the change flag on each transition to open, so ClosedAfterMadeChanges only
@@ -326,7 +324,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing
             // state is recomputed instead of only the clicked one.
             updateIsCheckedStatusForViewModels(selectedUsersServerIds);
 
-            var update = new TimeEntryUpdate(inviteesUpdate: new TimeEntryUpdate.InviteesUpdate(selectedUsersServerIds));
+            var update = new TimeEntryUpdate(Sharing: new TimeEntryUpdate.InviteesUpdate(selectedUsersServerIds));
             inviteesSelectionChanged.OnNext(update);
 
             focusedIndex.OnNext(viewModel.Index);
@@ -407,7 +405,7 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing
 
             foreach (var (userOrGroup, index) in items.Indexed())
             {
-                IDropDownItemViewModel viewModel = userOrGroup.Match(
+                IDropDownItemViewModel viewModel = userOrGroup.Match<IDropDownItemViewModel>(
                     user => new TimeEntrySharingUserDropdownItemViewModel(user, index, isChecked: isUserSelectedAsInvitee(user), selectItem),
                     group => new TimeEntrySharingUserGroupDropdownItemViewModel(group, index, isChecked: selectionManager.IsGroupSelected(group.Id), selectItem)
                 );

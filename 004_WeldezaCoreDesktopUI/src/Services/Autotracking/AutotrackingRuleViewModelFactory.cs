@@ -89,8 +89,8 @@ namespace Weldeza.Core.Desktop.UI.Services.Autotracking
         /// </summary>
         private AutotrackingRule createRule(AutotrackingRuleType rule) => rule switch
         {
-            AutotrackingRuleType.AtSpecificTime => new AtSpecificTimeRule(nextId, TimeSpan.FromHours(8), WeekDaysCollection.Default),
-            AutotrackingRuleType.AppTitleKeyword => new AppTitleKeywordRule(nextId, "", AutotrackingKeywordMode.CaseInsensitive),
+            AutotrackingRuleType.AtSpecificTime => new AtSpecificTimeRule(nextId, TimeSpan.FromHours(8), WeekDaysCollection.Default, null),
+            AutotrackingRuleType.AppTitleKeyword => new AppTitleKeywordRule(nextId, "", AutotrackingKeywordMode.Contains),
             _ => throw new InvalidOperationException("Invalid rule type"),
         };
 

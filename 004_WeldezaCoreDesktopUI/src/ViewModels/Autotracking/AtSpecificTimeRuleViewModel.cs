@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using Weldeza.Core.Autotracker;
 using Weldeza.Core.Conversions;
 using Weldeza.Core.Desktop.UI.ControlHelpers;
 using Weldeza.Shared;
@@ -131,6 +130,12 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
         /// </summary>
         private void updateDuration(string duration)
             => rule.Duration = duration.TryConvertToTimeSpan() ?? rule.Duration;
+
+        /// <summary>
+        /// A duration is valid when it parses and lasts longer than zero.
+        /// </summary>
+        private bool isDurationValid(string duration)
+            => duration.TryConvertToTimeSpan() is { } timeSpan && timeSpan > TimeSpan.Zero;
 
         private string formatDuration(string duration)
             => duration.TryConvertToTimeSpan()?.ToFormattedString() ?? duration;

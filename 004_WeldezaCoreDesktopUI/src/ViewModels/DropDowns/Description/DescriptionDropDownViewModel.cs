@@ -14,7 +14,6 @@ using Weldeza.Core.Desktop.UI.ViewModels.Base;
 using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Extensions;
 using Weldeza.Core.Interactors;
-using Weldeza.Core.UI.Collections;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Extensions.Reactive;
@@ -24,7 +23,7 @@ using Weldeza.Shared.Models.DropDowns;
 
 namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
 {
-    public class DescriptionDropDownViewModel : ReactiveObject, ILoadableViewModel
+    public class DescriptionDropDownViewModel : ReactiveObject, ILoadableViewModel, IActivatableViewModel
     {
         private readonly BehaviorSubject<bool> isDropDownOpen = new BehaviorSubject<bool>(false);
         private readonly BehaviorSubject<ImmutableList<IDescriptionDropDownItemViewModel>> results
@@ -83,7 +82,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
                 .WhereLatestFrom(IsDropDownOpen, CommonFunctions.IsFalse)
                 .Subscribe(_ => isDropDownOpen.OnNext(true));
 
-            interactorFactory.Workspaces.ObserveChanges(includeInitial: true).Execute()
+            interactorFactory.Workspaces.ObserveChanges().Execute()
                 .Select(workspaces => workspaces.Count > 1)
                 .ToPropertyEx(this, x => x.HasMultipleWorkspaces);
 
@@ -187,14 +186,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
             DropDownMode = searchResults
                 .Select(results => results.Item1)
                 .ObserveOn(schedulerProvider.MainScheduler)
-                .StartWith(DescriptionDropDownMode.Suggestions);
+                .StartWith(DescriptionDropDownMode.TimeEntry);
 
             CreateNewButtonCaption = DropDownMode
                 .Select(mode =>
                 {
                     switch (mode)
                     {
-                        case DescriptionDropDownMode.Projects:
+                        case DescriptionDropDownMode.Project:
                             return Resources.CreateNewProject;
                         case DescriptionDropDownMode.Tags:
                             return Resources.CreateNewTag;
@@ -242,7 +241,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
         /// </summary>
         private void toggleProjectExpansion(long projectId)
         {
-            var projectIndex = results.Value.IndexOf(item => item is SuggestionsModeProjectViewModel p && p.Id == projectId);
+            var projectIndex = results.Value.FindIndex(item => item is SuggestionsModeProjectViewModel p && p.Id == projectId);
             focusedIndex.OnNext(projectIndex);
             // Publishing the set returned by Toggle triggers the rebuild through the CombineLatest
             // in onActivated.
@@ -250,7 +249,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
         }
 
         private bool shouldCloseDropDown(ImmutableList<IDescriptionDropDownItemViewModel> items, DescriptionDropDownMode mode)
-            => mode == DescriptionDropDownMode.Suggestions && items.IsEmpty;
+            => mode == DescriptionDropDownMode.TimeEntry && items.IsEmpty;
 
         /// <summary>
         /// Any result type other than the three handled ones, or null, throws here.
@@ -258,10 +257,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description
         private (DescriptionDropDownMode, ImmutableList<IDescriptionDropDownItemViewModel>) processResults(IDropDownResults results, HashSet<long> expandedProjects)
             => results switch
             {
-                DescriptionDropDownResults descriptionResults => (DescriptionDropDownMode.Suggestions, groupSearchResults(descriptionResults, expandedProjects)),
+                DescriptionDropDownResults descriptionResults => (DescriptionDropDownMode.TimeEntry, groupSearchResults(descriptionResults, expandedProjects)),
                 TagsDropDownResults tagsResults => (DescriptionDropDownMode.Tags, groupTagsResults(tagsResults)),
-                ProjectsDropDownResults projectsResults => (DescriptionDropDownMode.Projects, groupProjectResults(projectsResults)),
-                null => (DescriptionDropDownMode.NoSuggestions, null),
+                ProjectsDropDownResults projectsResults => (DescriptionDropDownMode.Project, groupProjectResults(projectsResults)),
+                null => (DescriptionDropDownMode.None, null),
                 _ => throw new InvalidOperationException("Invalid Description DropDown results type.")
             };
 

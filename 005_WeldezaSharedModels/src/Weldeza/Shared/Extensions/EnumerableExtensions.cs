@@ -8,6 +8,24 @@ namespace Weldeza.Shared.Extensions
     {
         public static bool None<T>(this IEnumerable<T> items) => !items.Any();
 
+        /// <summary>
+        /// Pairs the items of both sequences that have the same key.
+        /// </summary>
+        public static IEnumerable<TResult> Join<T, TKey, TResult>(this IEnumerable<T> items, IEnumerable<T> other, Func<T, TKey> key, Func<T, T, TResult> resultSelector)
+            => items.Join(other, key, key, resultSelector);
+
+        /// <summary>
+        /// Pairs each item with its position, starting at 0.
+        /// </summary>
+        public static IEnumerable<(T Item, int Index)> Indexed<T>(this IEnumerable<T> items)
+            => items.Select((item, index) => (item, index));
+
+        /// <summary>
+        /// Null for an empty list, so a following ?. skips the work.
+        /// </summary>
+        public static System.Collections.Immutable.ImmutableList<T> ToNullIfEmpty<T>(this System.Collections.Immutable.ImmutableList<T> items)
+            => items.IsEmpty ? null : items;
+
         public static bool None<T>(this IEnumerable<T> items, Func<T, bool> predicate) => !items.Any(predicate);
 
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
