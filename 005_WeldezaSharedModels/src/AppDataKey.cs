@@ -105,6 +105,5 @@ public enum AppDataKey
     /// <summary>
     /// Server time of the last pull; the next pull asks for what changed since then.
     /// </summary>
-    LastAccountSync,
-    InstallationId
+    LastAccountSync
 }
