@@ -168,7 +168,9 @@ namespace Weldeza.Storage.EntityFramework.Entities
         /// </summary>
         public void SaveSyncResult(INetworkingTimeEntry entity, SyncTransientEntitiesCache syncCache)
         {
-            var wasEditedDuringSync = SyncStatus == SyncStatus.SyncNeeded;
+            // Syncing counts too: an edit made between preparing a push and marking its entries
+            // is marked Syncing without being sent, and the merge below finds it still unsent.
+            var wasEditedDuringSync = SyncStatus is SyncStatus.SyncNeeded or SyncStatus.Syncing;
 
             ServerId = entity.Id;
             At = entity.At;

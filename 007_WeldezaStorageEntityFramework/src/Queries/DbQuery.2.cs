@@ -33,7 +33,9 @@ namespace Weldeza.Storage.EntityFramework.Queries
             {
                 try
                 {
-                    var result = ExecuteQuery();
+                    T result;
+                    lock (DbQueryContext.Exclusive)
+                        result = ExecuteQuery();
                     taskCompletionSource.SetResult(result);
                 }
                 catch (Exception exception)

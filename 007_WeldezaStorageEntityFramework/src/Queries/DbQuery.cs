@@ -33,7 +33,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
             {
                 try
                 {
-                    ExecuteQuery();
+                    lock (DbQueryContext.Exclusive)
+                        ExecuteQuery();
                     taskCompletionSource.SetResult();
                 }
                 catch (Exception exception)

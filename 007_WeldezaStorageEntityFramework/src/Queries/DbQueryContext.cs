@@ -15,6 +15,12 @@ namespace Weldeza.Storage.EntityFramework.Queries
 
         public ILog Log { get; }
 
+        /// <summary>
+        /// Queries run one at a time: each reads rows, changes them and saves on a context of its
+        /// own, so a sync result processed alongside a local edit would otherwise save over it.
+        /// </summary>
+        internal static readonly object Exclusive = new object();
+
         public DbQueryContext(WeldezaDatabase.DbContextCreator createContext, IScheduler scheduler, ILog log)
         {
             CreateContext = createContext;
