@@ -72,8 +72,6 @@ namespace Weldeza.Tests
             Assert.Equal(start.ToUnixTimeSeconds(), pulled.Start.ToUnixTimeSeconds());
 
             await first.Factory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
-            // The stop starts a sync in the background; an edit while it runs races its push.
-            await first.Sync();
             var stopped = (await first.Entries()).Single(entry => entry.Id == created.Id);
             await first.Factory.TimeEntries
                 .Update(stopped.ToUpdateDto("Write the final report"), TimeEntryChangeOrigin.SingleTimeEntryEditor, TimeEntryChangeElement.Description, TimeEntryMode.Stopped)
