@@ -7,7 +7,12 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
+using Weldeza.Networking.Network;
+using ReactiveUI.Validation.States;
+using Weldeza.Shared;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Sync;
+using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Xunit;
@@ -63,10 +68,55 @@ namespace Weldeza.Tests
             Assert.Equal(("Write the report", project.Id), (running.Description, running.ProjectId));
         }
 
+        [Fact]
+        public async Task Job19FavouritesArePinnedStartedAndRemoved()
+        {
+            using var app = await TestContainer.SignedIn();
+            var favorites = onMain(app, () => app.RootViewModel.Load<FavoritesViewModel>());
+            using var activation = onMain(app, () => favorites.Activator.Activate());
+            CreateFavoriteViewModel dialog = null;
+            using var dialogHandler = favorites.CreateFavoriteDialog.RegisterHandler(context =>
+            {
+                dialog = favorites.CreateFavoriteDialog.GetViewModel(context.Input);
+                context.SetOutput(Unit.Default);
+            });
+
+            async System.Threading.Tasks.Task<(long? id, IValidationState state)> add(string description)
+            {
+                await onMain(app, () => favorites.AddFavorite.Execute());
+                using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
+                onMain(app, () => dialog.Description = description);
+                await dialog.CreateFavorite.CanExecute.Until(can => can);
+                var id = await onMain(app, () => dialog.CreateFavorite.Execute());
+                return (id, await dialog.FavoriteValidation.ValidationChanged.Until(_ => true));
+            }
+            Assert.NotNull((await add("Standup")).id);
+            Assert.NotNull((await add("Code review")).id);
+            var duplicate = await add("Standup");
+            Assert.Null(duplicate.id);
+            Assert.Equal(new[] { Resources.FavoriteAlreadyExists }, duplicate.state.Text);
+
+            var pills = await favorites.Favorites.Until(list => list.Count == 2);
+            var standup = pills.Single(pill => pill.GetFormattedDescription(new Color(0, 0, 0)) == "Standup");
+            await onMain(app, () => standup.Start.Execute(TimeEntryStartOrigin.FavoriteClick));
+            var running = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
+            Assert.Equal("Standup", running.Description);
+
+            await onMain(app, () => standup.RemoveFavorite.Execute());
+            var left = await favorites.Favorites.Until(list => list.Count == 1);
+            Assert.Equal("Code review", left.Single().GetFormattedDescription(new Color(0, 0, 0)));
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            Assert.Equal(new[] { "Code review" }, (await onServer(app)).Favorites.Select(favorite => favorite.Description));
+        }
+
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
         private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
+
+        /// <summary>What the stand-in holds for the signed-in user.</summary>
+        private static System.Threading.Tasks.Task<ISyncPullResponse> onServer(TestContainer app)
+            => app.ApiFactory.CreateApiWith(Credentials.WithAccessToken(app.UserAccessManager.GetSavedAccessToken), app.Log, app.TimeService).SyncApi.Pull();
     }
 
     internal static class JobTestsObservableExtensions
