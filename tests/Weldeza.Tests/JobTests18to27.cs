@@ -13,6 +13,7 @@ using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Xunit;
@@ -109,10 +110,66 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { "Code review" }, (await onServer(app)).Favorites.Select(favorite => favorite.Description));
         }
 
+        [Fact]
+        public async Task Job20GoalsAreCreatedEditedReportedAndDeleted()
+        {
+            using var app = await TestContainer.SignedIn();
+            var goals = onMain(app, () => app.RootViewModel.Load<GoalsViewModel>());
+            using var activation = onMain(app, () => goals.Activator.Activate());
+            EditGoalViewModel dialog = null;
+            using var createHandler = goals.CreateGoalDialog.RegisterHandler(context =>
+            {
+                dialog = goals.CreateGoalDialog.GetViewModel(context.Input);
+                context.SetOutput(Unit.Default);
+            });
+
+            async System.Threading.Tasks.Task<long?> save(Func<System.Threading.Tasks.Task> open, string name, double? hours)
+            {
+                await open();
+                using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
+                onMain(app, () => { dialog.Name = name; dialog.DurationInHours = hours; });
+                if (!await dialog.SaveGoal.CanExecute.FirstAsync())
+                    return null;
+                return await onMain(app, () => dialog.SaveGoal.Execute());
+            }
+            Func<System.Threading.Tasks.Task> add = async () => await onMain(app, () => goals.AddGoal.Execute());
+            Assert.NotNull(await save(add, "Read", 1));
+            Assert.NotNull(await save(add, "Exercise", 0.5));
+            Assert.Null(await save(add, "  ", 2));
+            await observe(goals.Goals).Until(list => list.Count == 2);
+            Assert.Equal(new[] { ("Read", "0:00:00 / 1:00:00"), ("Exercise", "0:00:00 / 0:30:00") },
+                goals.Goals.Select(goal => (goal.Name, goal.ProgressText)));
+
+            var read = goals.Goals.First();
+            using var editHandler = read.EditGoalDialog.RegisterHandler(context =>
+            {
+                dialog = read.EditGoalDialog.GetViewModel(context.Input);
+                context.SetOutput(Unit.Default);
+            });
+            Assert.NotNull(await save(async () => await onMain(app, () => read.EditGoal.Execute()), "Read books", 2));
+            await observe(goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
+
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            Assert.Equal(new[] { "Exercise", "Read books" }, (await onServer(app)).Goals.Select(goal => goal.Name).OrderBy(name => name));
+            var readBooks = goals.Goals.Single(goal => goal.Name == "Read books");
+            Assert.Contains("/reports/", await onMain(app, () => readBooks.ViewReports.Execute()));
+
+            using var deleteHandler = readBooks.DeleteGoalDialog.RegisterHandler(context => context.SetOutput(true));
+            await onMain(app, () => readBooks.DeleteGoal.Execute());
+            await observe(goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
+        }
+
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
         private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
+
+        /// <summary>The list each time the bound collection changes.</summary>
+        private static IObservable<System.Collections.Generic.IReadOnlyList<T>> observe<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
+            => Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
+                    handler => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += handler,
+                    handler => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= handler)
+                .Select(_ => (System.Collections.Generic.IReadOnlyList<T>)list.ToList()).StartWith(list.ToList());
 
         /// <summary>What the stand-in holds for the signed-in user.</summary>
         private static System.Threading.Tasks.Task<ISyncPullResponse> onServer(TestContainer app)
