@@ -10,6 +10,9 @@ using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
 using Weldeza.Networking.Network;
 using ReactiveUI.Validation.States;
 using Weldeza.Shared;
+using Microsoft.Reactive.Testing;
+using Weldeza.Core.Services;
+using Weldeza.Shared.Models.Pomodoro;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
@@ -128,7 +131,7 @@ namespace Weldeza.Tests
                 await open();
                 using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
                 onMain(app, () => { dialog.Name = name; dialog.DurationInHours = hours; });
-                if (!await dialog.SaveGoal.CanExecute.FirstAsync())
+                if (!await dialog.SaveGoal.CanExecute.Until(_ => true))
                     return null;
                 return await onMain(app, () => dialog.SaveGoal.Execute());
             }
@@ -157,6 +160,54 @@ namespace Weldeza.Tests
             using var deleteHandler = readBooks.DeleteGoalDialog.RegisterHandler(context => context.SetOutput(true));
             await onMain(app, () => readBooks.DeleteGoal.Execute());
             await observe(goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
+        }
+
+        [Fact]
+        public async Task Job21PomodoroRunsAFocusSessionAndABreak()
+        {
+            var clock = new TestScheduler();
+            clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
+            using var app = await TestContainer.SignedInOn(clock);
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { PomodoroEnabled = true, PomodoroCountdownTimer = false,
+                PomodoroAutoStartBreak = true, PomodoroTrackBreaksAsTimeEntries = true, PomodoroShowNotifications = true }).Execute();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var email = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Email", clock.Now.AddMinutes(-5)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var pomodoro = main.Tabs.OfType<PomodoroViewModel>().Single();
+            using var activation = onMain(app, () => pomodoro.Activator.Activate());
+            await pomodoro.WhenAnyValue(vm => vm.IsHidden).Until(isHidden => !isHidden);
+            var notifications = new System.Collections.Generic.List<PomodoroNotificationMessage>();
+            using var notified = main.TriggerPomodoroNotification.Subscribe(notifications.Add);
+
+            // Starting while an entry runs asks first; a "no" leaves the entry running.
+            var answer = false;
+            using var confirmation = pomodoro.PomodoroStartNewSessionConfirmationDialog.RegisterHandler(context => context.SetOutput(answer));
+            await onMain(app, () => pomodoro.StartFocus.Execute());
+            Assert.Equal(PomodoroState.FocusIdle, await pomodoro.CurrentState.Until(_ => true));
+            answer = true;
+            await onMain(app, () => pomodoro.StartFocus.Execute());
+            await pomodoro.CurrentState.Until(state => state == PomodoroState.Focus);
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry == null);
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks));
+            Assert.InRange(await pomodoro.ProgressPercentage.Until(percentage => percentage < 100), 59.5, 60.5);
+            Assert.Equal(10, (await pomodoro.ProgressTime.Until(_ => true)).TotalMinutes, 0.05);
+
+            // The focus session ends on its own: a balloon, and the break is tracked.
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(15).Ticks + TimeSpan.TicksPerSecond));
+            Assert.Equal(PomodoroState.Break, await pomodoro.CurrentState.Until(_ => true));
+            var breakEntry = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
+            Assert.Equal((PomodoroBreakTimeEntrySettings.Description, PomodoroBreakTimeEntrySettings.TagName), (breakEntry.Description, breakEntry.Tags.Single().Name));
+            Assert.Equal((PomodoroSessionType.Focus, TimeSpan.FromMinutes(25)), (notifications.Single().SessionType, notifications.Single().Duration));
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(2).Ticks));
+            Assert.True(await onMain(app, () => pomodoro.StopSession.Execute()));
+            await pomodoro.CurrentState.Until(state => state == PomodoroState.FocusIdle);
+            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
+            Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, 1);
+            Assert.True(entries.Single(entry => entry.Id == email.Id).Duration.HasValue);
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>

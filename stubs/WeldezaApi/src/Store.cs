@@ -396,7 +396,7 @@ internal sealed class Store
         ["idle_detection_interval_in_minutes"] = 5, ["stop_continue_keyboard_shortcut"] = "", ["stop_start_keyboard_shortcut"] = "",
         ["show_hide_weldeza_keyboard_shortcut"] = "", ["pomodoro_focus_interval_in_minutes"] = 25,
         ["pomodoro_break_interval_in_minutes"] = 5, ["pomodoro_countdown_timer"] = true, ["pomodoro_show_notifications"] = true,
-        ["pomodoro_global_sound_enabled"] = true, ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
+        ["pomodoro_global_sound_enabled"] = true, ["pomodoro_focus_sound"] = "Ticking", ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
         ["at"] = Stamp
     };
 
