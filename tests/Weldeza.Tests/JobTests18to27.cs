@@ -14,6 +14,8 @@ using Microsoft.Reactive.Testing;
 using Weldeza.Core.Services;
 using Weldeza.Shared.Models.Pomodoro;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Autotracking;
+using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
@@ -208,6 +210,65 @@ namespace Weldeza.Tests
                 .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
             Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, 1);
             Assert.True(entries.Single(entry => entry.Id == email.Id).Duration.HasValue);
+        }
+
+        [Fact]
+        public async Task Job22AutotrackingRulesAreAddedEditedRemovedAndSaved()
+        {
+            using var app = await TestContainer.SignedIn();
+            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = onMain(app, () => preferences.Activator.Activate());
+            var autotracking = preferences.AutotrackingViewModel;
+            onMain(app, () => autotracking.IsEnabled = true);
+
+            async System.Threading.Tasks.Task<AutotrackingRuleEditorViewModel> open(AutotrackingRuleEditorViewModelInput input, bool edit = false)
+            {
+                var editor = await onMain(app, () => (edit ? autotracking.Edit : autotracking.Add).Execute(input));
+                onMain(app, () => editor.Activator.Activate());
+                return editor;
+            }
+
+            var keywordEditor = await open(new AutotrackingRuleEditorViewModelInput());
+            onMain(app, () => keywordEditor.RuleType.Accept(AutotrackingRuleType.AppTitleKeyword));
+            var keyword = (AppTitleKeywordRuleViewModel)await keywordEditor.WhenAnyValue(vm => vm.RuleViewModel).Until(rule => rule is AppTitleKeywordRuleViewModel);
+            onMain(app, () => { keyword.Keyword.Set("Visual Studio"); keywordEditor.Description = "Coding"; });
+            await keywordEditor.Save.CanExecute.Until(can => can);
+            await onMain(app, () => keywordEditor.Save.Execute());
+
+            var timeEditor = await open(new AutotrackingRuleEditorViewModelInput());
+            var atTime = (AtSpecificTimeRuleViewModel)await timeEditor.WhenAnyValue(vm => vm.RuleViewModel).Until(rule => rule is AtSpecificTimeRuleViewModel);
+            onMain(app, () =>
+            {
+                atTime.TimeOfDayUserInput.Accept("9:30");
+                atTime.WeekDays.Accept(WeekDaysCollection.Default);
+                atTime.IsRunning = false;
+                atTime.DurationUserInput.Accept("a quarter");
+                timeEditor.Description = "Standup";
+            });
+            Assert.False(await timeEditor.Save.CanExecute.Until(_ => true));
+            onMain(app, () => atTime.DurationUserInput.Accept("15m"));
+            await timeEditor.Save.CanExecute.Until(can => can);
+            await onMain(app, () => timeEditor.Save.Execute());
+            Assert.Equal(new[] { "Coding", "Standup" }, autotracking.RulesViewModels.Select(rule => rule.Rule.Description));
+
+            var coding = await open(new AutotrackingRuleEditorViewModelInput(autotracking.RulesViewModels[0]), edit: true);
+            onMain(app, () => coding.Description = "Programming");
+            await onMain(app, () => coding.Save.Execute());
+            var standup = await open(new AutotrackingRuleEditorViewModelInput(autotracking.RulesViewModels[1]), edit: true);
+            using var confirm = standup.RemoveAutotrackingRuleDialog.RegisterHandler(context => context.SetOutput(true));
+            Assert.True(await onMain(app, () => standup.Remove.Execute()));
+            var shown = Assert.Single(autotracking.RulesViewModels);
+            Assert.Equal(("Programming", "Visual Studio"), (shown.Rule.Description, ((AppTitleKeywordRule)shown.Rule).Keyword));
+
+            await onMain(app, () => preferences.Save());
+            await app.AutotrackingService.RefreshAutotrackingRules();
+            var stored = Assert.IsType<AppTitleKeywordRule>(Assert.Single(app.AutotrackingService.Rules));
+            Assert.Equal(("Programming", "Visual Studio"), (stored.Description, stored.Keyword));
+            Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).AutotrackingEnabled);
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            var onTheServer = (await onServer(app)).Preferences;
+            Assert.True(onTheServer.AutotrackingEnabled);
+            Assert.Equal("Programming", Assert.Single(onTheServer.AutotrackingRules).Description);
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
