@@ -12,6 +12,7 @@ using ReactiveUI.Validation.States;
 using Weldeza.Shared;
 using Microsoft.Reactive.Testing;
 using Weldeza.Core.Services;
+using Weldeza.Core.Services.Autotracking;
 using Weldeza.Shared.Models.Pomodoro;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Autotracking;
@@ -269,6 +270,45 @@ namespace Weldeza.Tests
             var onTheServer = (await onServer(app)).Preferences;
             Assert.True(onTheServer.AutotrackingEnabled);
             Assert.Equal("Programming", Assert.Single(onTheServer.AutotrackingRules).Description);
+        }
+
+        [Fact]
+        public async Task Job23AutotrackingStartsEntriesWhenAWindowMatchesOrTheTimeComes()
+        {
+            var clock = new TestScheduler();
+            clock.AdvanceTo(DateTimeOffset.Now.Date.AddHours(DateTimeOffset.Now.Hour).ToUniversalTime().Ticks);
+            using var app = await TestContainer.SignedInOn(clock);
+            var standupAt = clock.Now.ToLocalTime().AddMinutes(10);
+            // As the preferences window saves them (job 22).
+            await app.InteractorFactory.Autotracking.UpdateAutotrackingRules(new AutotrackingRule[]
+            {
+                new AppTitleKeywordRule(0, "Visual Studio", AutotrackingKeywordMode.Contains) { Description = "Coding", StartWithoutConfirmation = true },
+                new AppTitleKeywordRule(0, "figma design", AutotrackingKeywordMode.AllWords) { Description = "Design" },
+                new AtSpecificTimeRule(0, standupAt.TimeOfDay, WeekDaysCollection.Parse(standupAt.DayOfWeek.ToString()), TimeSpan.FromMinutes(15))
+                    { Description = "Standup", StartWithoutConfirmation = true }
+            }).Execute();
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { AutotrackingEnabled = true, AutotrackingRulesUpdated = true }).Execute();
+
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            await app.AutotrackingService.IsInitialized.Until(_ => true);
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+
+            app.WindowInFront.OnNext(new WindowInfo("outlook.exe", "Inbox - Mail", null));
+            app.WindowInFront.OnNext(new WindowInfo("devenv.exe", "Program.cs - Visual Studio", null));
+            Assert.Equal("Coding", (await running.Until(entry => entry != null)).Description);
+
+            app.WindowInFront.OnNext(new WindowInfo("figma.exe", "Home - Design in Figma", null));
+            var asked = await main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
+            Assert.Equal("Design", asked.CreationRequest.Description);
+            asked.ReportResult(true);
+            Assert.Equal("Design", (await running.Until(entry => entry?.Description == "Design")).Description);
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks + TimeSpan.TicksPerSecond));
+            var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Until(entries => entries.Any(entry => entry.Description == "Standup"));
+            var standup = all.Single(entry => entry.Description == "Standup");
+            Assert.Equal((standupAt.ToUnixTimeSeconds() / 60, 15 * 60L), (standup.Start.ToUnixTimeSeconds() / 60, standup.Duration));
+            Assert.Equal(new[] { "Coding", "Design", "Standup" }, all.Select(entry => entry.Description).OrderBy(d => d));
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>

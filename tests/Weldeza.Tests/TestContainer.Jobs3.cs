@@ -1,5 +1,10 @@
+using System;
 using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Weldeza.Core;
+using Weldeza.Core.Services;
+using Weldeza.Core.Services.Autotracking;
 
 namespace Weldeza.Tests
 {
@@ -7,7 +12,8 @@ namespace Weldeza.Tests
     {
         /// <summary>
         /// What jobs 18-27 need of the test container: a clock the test moves, where a job waits
-        /// (pomodoro, reminders, idle, autotracking at a set time).
+        /// (pomodoro, reminders, idle, autotracking at a set time), and the windows the test brings
+        /// to the front.
         /// </summary>
         internal sealed partial class TestContainer
         {
@@ -23,7 +29,20 @@ namespace Weldeza.Tests
                 finally { clockForNextContainer = null; }
             }
 
+            /// <summary>The window titles the platform reports as they come to the front.</summary>
+            public BehaviorSubject<WindowInfo> WindowInFront { get; } = new BehaviorSubject<WindowInfo>(null);
+
             protected override ITimeService CreateTimeService() => new TimeService(testClock ?? SchedulerProvider.DefaultScheduler);
+
+            protected override IAutotrackingService CreateAutotrackingService()
+                => new AutotrackingService(InteractorFactory, DatabaseQueryFactory, SchedulerProvider, new WindowsInFront(WindowInFront),
+                    TimeService, PomodoroTimerService, AnalyticsService);
+
+            private sealed class WindowsInFront(BehaviorSubject<WindowInfo> window) : IForegroundWindowInfoProvider
+            {
+                public WindowInfo GetForegroundWindowInfo() => window.Value;
+                public IObservable<WindowInfo> ForegroundWindowChanged => window.Where(info => info != null);
+            }
         }
     }
 }

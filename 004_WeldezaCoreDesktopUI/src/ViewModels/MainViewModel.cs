@@ -275,6 +275,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             TriggerAutotrackingCreateTimeEntryConfirmation = autotrackingService
                 .AskForConfirmation;
+            // The signed-in user's rules start watching windows and the clock with the main screen.
+            autotrackingService.Initialize();
 
             ShowIdleNotification = interactorFactory
                 .Reminders
