@@ -311,6 +311,46 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { "Coding", "Design", "Standup" }, all.Select(entry => entry.Description).OrderBy(d => d));
         }
 
+        [Fact]
+        public async Task Job24IdleTimeIsDiscardedFromTheRunningEntry()
+        {
+            var clock = new TestScheduler();
+            clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
+            using var app = await TestContainer.SignedInOn(clock);
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { IdleDetectionEnabled = true, IdleDetectionIntervalInMinutes = 5 }).Execute();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var report = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Report", clock.Now.AddMinutes(-10)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var shown = new System.Collections.Generic.List<IdleNotificationViewModel>();
+            using var notifications = main.ShowIdleNotification.Subscribe(shown.Add);
+
+            async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true)
+            {
+                var count = shown.Count;
+                onMain(app, () => clock.AdvanceBy(idle.Ticks));
+                app.SecondsIdle.OnNext((long)idle.TotalSeconds);
+                app.SecondsIdle.OnNext(0);
+                for (var waited = 0; shown.Count == count && waited < (expected ? 20000 : 1000); waited += 50)
+                    await Task.Delay(50);
+                return shown.Count > count ? shown.Last() : null;
+            }
+            // A short pause, under the five minutes, asks nothing.
+            Assert.Null(await idleFor(TimeSpan.FromMinutes(2), expected: false));
+
+            var first = await idleFor(TimeSpan.FromMinutes(20));
+            Assert.Equal((report.Id, TimeSpan.FromMinutes(20)), (first.RunningEntry.Id, first.IdleTime));
+            await onMain(app, () => first.DiscardAndContinue.Execute());
+            var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null && entry.Id != report.Id);
+            Assert.Equal(("Report", clock.Now.ToUnixTimeSeconds()), (continued.Description, continued.Start.ToUnixTimeSeconds()));
+
+            var second = await idleFor(TimeSpan.FromMinutes(6));
+            await onMain(app, () => second.DiscardTime.Execute());
+            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
+            Assert.Equal(12 * 60L, entries.Single(entry => entry.Id == report.Id).Duration);
+            Assert.Equal(0L, entries.Single(entry => entry.Id == continued.Id).Duration);
+        }
+
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 

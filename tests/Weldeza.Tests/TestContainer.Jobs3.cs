@@ -12,8 +12,8 @@ namespace Weldeza.Tests
     {
         /// <summary>
         /// What jobs 18-27 need of the test container: a clock the test moves, where a job waits
-        /// (pomodoro, reminders, idle, autotracking at a set time), and the windows the test brings
-        /// to the front.
+        /// (pomodoro, reminders, idle, autotracking at a set time), the windows the test brings to
+        /// the front and the idle periods it reports.
         /// </summary>
         internal sealed partial class TestContainer
         {
@@ -32,11 +32,23 @@ namespace Weldeza.Tests
             /// <summary>The window titles the platform reports as they come to the front.</summary>
             public BehaviorSubject<WindowInfo> WindowInFront { get; } = new BehaviorSubject<WindowInfo>(null);
 
+            /// <summary>The seconds since the last input, as the platform reports them.</summary>
+            public Subject<long> SecondsIdle { get; } = new Subject<long>();
+
             protected override ITimeService CreateTimeService() => new TimeService(testClock ?? SchedulerProvider.DefaultScheduler);
 
             protected override IAutotrackingService CreateAutotrackingService()
                 => new AutotrackingService(InteractorFactory, DatabaseQueryFactory, SchedulerProvider, new WindowsInFront(WindowInFront),
                     TimeService, PomodoroTimerService, AnalyticsService);
+
+            protected override IIdleNotificationService CreateIdleNotificationService()
+                => new IdleNotificationService(InteractorFactory, new Idle(SecondsIdle), TimeService, SchedulerProvider);
+
+            private sealed class Idle(IObservable<long> seconds) : IIdleDetectionService
+            {
+                public IObservable<long> IdleSeconds => seconds;
+                public void Dispose() { }
+            }
 
             private sealed class WindowsInFront(BehaviorSubject<WindowInfo> window) : IForegroundWindowInfoProvider
             {
