@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.DTO;
+using Weldeza.Shared.Models.TimeEntrySuggestions;
+using Xunit;
+using static Weldeza.Tests.DesktopUiTests;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Tests
+{
+    /// <summary>
+    /// Jobs 28-54 of the job list, each through the view model the window binds, down to SQLite and
+    /// the stand-in API, or to the interface of the platform service that ends the job on Windows.
+    /// </summary>
+    public sealed class JobTests28to54
+    {
+        private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
+
+        [Fact]
+        public async Task Job28SharedEntrySuggestionIsAcceptedInTheCalendar()
+        {
+            using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
+            using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
+            var ownerServerId = (await owner.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
+            var description = $"Pairing {Guid.NewGuid():N}";
+            var workspaceId = (await teammate.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await teammate.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-1),
+                sharedWithUsersServerIds: new[] { ownerServerId }, duration: TimeSpan.FromMinutes(30)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await teammate.Synced();
+            await owner.Synced();
+
+            var calendar = owner.OnMain(() => owner.RootViewModel.Load<CalendarViewModel>());
+            using var activation = owner.OnMain(() => calendar.Activator.Activate());
+            var suggestion = await eventually(() => owner.OnMain(() => calendar.TimeEntries.SingleOrDefault(block => block.TimeEntry is SharedTimeEntrySuggestion s && s.Description == description)));
+            owner.OnMain(() => calendar.AcceptTimeEntrySuggestionCommand.Execute(suggestion));
+
+            await eventually(async () =>
+            {
+                await owner.Synced();
+                return (await owner.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description && !entry.IsDeleted);
+            });
+            await eventually(() => owner.OnMain(() => calendar.TimeEntries.All(block => block.TimeEntry is not SharedTimeEntrySuggestion s || s.Description != description)) ? calendar : null);
+        }
+
+        private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
+            => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
+
+        private static async System.Threading.Tasks.Task<T> eventually<T>(Func<System.Threading.Tasks.Task<T>> read) where T : class
+        {
+            var deadline = DateTime.UtcNow + patience;
+            while (true)
+            {
+                if (await read() is T value)
+                    return value;
+                Assert.True(DateTime.UtcNow < deadline, "The expected state was not reached in time.");
+                await Task.Delay(100);
+            }
+        }
+    }
+}
