@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using Weldeza.Shared.Models.Analytics;
+using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
@@ -45,6 +46,37 @@ namespace Weldeza.Tests
                 return (await owner.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description && !entry.IsDeleted);
             });
             await eventually(() => owner.OnMain(() => calendar.TimeEntries.All(block => block.TimeEntry is not SharedTimeEntrySuggestion s || s.Description != description)) ? calendar : null);
+        }
+
+        [Fact]
+        public async Task Job29EntryIsSharedWithATeammateFromTheEditDialog()
+        {
+            using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
+            using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
+            var teammateServerId = (await teammate.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
+            var description = $"Review {Guid.NewGuid():N}";
+            var workspaceId = (await owner.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var entry = await owner.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-2),
+                duration: TimeSpan.FromMinutes(45)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var dialog = owner.OnMain(() => owner.RootViewModel.Load<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(new EditTimeEntryDialogViewModelInput(entry, new[] { entry.Id })));
+            using var activation = owner.OnMain(() => dialog.Activator.Activate());
+            var sharing = dialog.EditableTimeEntry.TimeEntrySharingDropDown;
+            using var dropDown = owner.OnMain(() => sharing.Activator.Activate());
+            owner.OnMain(() => sharing.IsDropDownOpen.Accept(true));
+            var teammateItem = await eventually(() => sharing.Results.FirstAsync().Wait()
+                .OfType<TimeEntrySharingUserDropdownItemViewModel>().SingleOrDefault(item => item.User.ServerId == teammateServerId));
+            owner.OnMain(() => teammateItem.Toggle.Execute(null));
+            owner.OnMain(() => sharing.IsDropDownOpen.Accept(false));
+
+            await eventually(async () => (await owner.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).SharedWithServerUserIds.Contains(teammateServerId) ? entry : null);
+            await owner.Synced();
+            await eventually(async () =>
+            {
+                await teammate.Synced();
+                var invitations = await teammate.InteractorFactory.TimeEntrySharing.ObserveSharedTimeEntryInvitations().Execute().FirstAsync();
+                return invitations.SingleOrDefault(invitation => invitation.Description == description);
+            });
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -251,6 +251,8 @@ internal sealed class Store
         }
 
         entity["at"] = Stamp;
+        if (kind == "time_entries" && changesFrom.ContainsKey("shared_with_user_ids"))
+            share(userId, entity, changes);
         // The websocket tells of an update of a workspace, goal or project with the changed
         // properties only (the client fills in the rest from its own data); of others in full.
         var changed = new JsonObject();
@@ -295,10 +297,11 @@ internal sealed class Store
     }
 
     /// <summary>
-    /// Invitees who share the workspace get an invitation, and the entry lists them.
+    /// Invitees who share the workspace get an invitation (once), and the entry lists them.
     /// </summary>
     private void share(long userId, JsonObject timeEntry, List<(string, JsonObject)> changes)
     {
+        var invited = (timeEntry["shared_with"] as JsonArray ?? new JsonArray()).Select(i => ref_((JsonObject)i, "user_server_id")).ToHashSet();
         var sharedWith = new JsonArray();
         foreach (var invitee in (timeEntry["shared_with_user_ids"] as JsonArray ?? new JsonArray()).Select(i => i.GetValue<long>()))
         {
@@ -306,6 +309,8 @@ internal sealed class Store
                 continue;
 
             sharedWith.Add(new JsonObject { ["user_server_id"] = invitee, ["name"] = Users[invitee]["fullname"]?.DeepClone() });
+            if (invited.Contains(invitee))
+                continue;
             var invitation = add("shared_time_entry_invitations", new JsonObject
             {
                 ["user_id"] = invitee, ["workspace_id"] = timeEntry["workspace_id"]?.DeepClone(),
