@@ -193,6 +193,9 @@ namespace Weldeza.Core.Desktop.UI
         private readonly Lazy<IFocusAppService> focusAppService;
         public IFocusAppService FocusAppService => focusAppService.Value;
 
+        private readonly Lazy<ILaunchOnStartupService> launchOnStartupService;
+        public ILaunchOnStartupService LaunchOnStartupService => launchOnStartupService.Value;
+
         #region platform specific dependencies
 
         /// <summary>
@@ -288,6 +291,7 @@ namespace Weldeza.Core.Desktop.UI
             focusPresenceService = new Lazy<IFocusPresenceService>(CreateFocusPresenceService);
             focusWorkspaceService = new Lazy<IFocusWorkspaceService>(CreateFocusWorkspaceService);
             focusAppService = new Lazy<IFocusAppService>(CreateFocusAppService);
+            launchOnStartupService = new Lazy<ILaunchOnStartupService>(CreateLaunchOnStartupService);
 
             //Both API and InteractorFactory have a dependency on each other.
             //One of these has to be lazy.
@@ -472,6 +476,9 @@ namespace Weldeza.Core.Desktop.UI
 
         protected virtual IFocusAppService CreateFocusAppService()
             => new FocusAppService(Log);
+
+        protected virtual ILaunchOnStartupService CreateLaunchOnStartupService()
+            => new RegistryLaunchOnStartupService();
 
         protected virtual void RecreateLazyDependenciesForLogin(LoggedInUser loggedInUser)
         {

@@ -78,6 +78,7 @@ namespace Weldeza.Core.Desktop.UI
         IFocusPresenceService FocusPresenceService { get; }
         IFocusWorkspaceService FocusWorkspaceService { get; }
         IFocusAppService FocusAppService { get; }
+        ILaunchOnStartupService LaunchOnStartupService { get; }
         /// <summary>
         /// Identifies this installation, as opposed to the signed-in user.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
@@ -77,6 +78,43 @@ namespace Weldeza.Tests
                 var invitations = await teammate.InteractorFactory.TimeEntrySharing.ObserveSharedTimeEntryInvitations().Execute().FirstAsync();
                 return invitations.SingleOrDefault(invitation => invitation.Description == description);
             });
+        }
+
+        [Fact]
+        public async Task Job30ActivityTimelineIsRecordedGroupedCopiedAsEntryAndDeleted()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var calendar = main.Tabs.OfType<CalendarViewModel>().Single();
+            using var calendarActivation = app.OnMain(() => calendar.Activator.Activate());
+            app.OnMain(() => calendar.RecordActivity.OnNext(true));
+            await app.Timeline.IsRecording.FirstAsync(isOn => isOn).Timeout(patience);
+
+            // What the recorder does on Windows as apps come to the front.
+            var day = DateTime.Today.AddDays(-1);
+            foreach (var (from, to, app_) in new[] { (10.0, 10.2, "editor.exe"), (10.2, 10.4, "editor.exe"), (14.0, 14.1, "browser.exe") })
+                await app.InteractorFactory.TimelineEvents.Create(new CreateTimelineEventDto(day.AddHours(from), day.AddHours(to), "Notes", app_)).Execute();
+            var opened = new List<EditTimeEntryDialogViewModelInput>();
+            var timeline = app.OnMain(() => app.RootViewModel.Load<ActivityTimelineViewModel, ActivityTimelineViewModel.Input>(
+                new ActivityTimelineViewModel.Input(Observable.Return(60d), Observable.Return(day), opened.Add)));
+            using var timelineActivation = app.OnMain(() => timeline.Activator.Activate());
+            app.Timeline.Recorded.OnNext(Unit.Default);
+
+            var chunks = await eventually(() => app.OnMain(() => timeline.Chunks.Count == 2 ? timeline.Chunks.OrderBy(chunk => chunk.Start).ToList() : null));
+            Assert.Equal(new[] { "editor.exe" }, chunks[0].Items.Select(item => item.Filename));
+            Assert.Equal(TimeSpan.FromMinutes(24), chunks[0].TotalDuration);
+
+            await app.OnMain(() => timeline.CopyAsTimeEntryCommand.Execute(chunks[0])).Timeout(patience);
+            var copy = Assert.Single(opened).TimeEntryToEdit;
+            Assert.Equal((day.AddHours(10), 24 * 60L), (copy.Start.LocalDateTime, copy.Duration));
+
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var preferencesActivation = app.OnMain(() => preferences.Activator.Activate());
+            using var confirm = app.Confirm(preferences.DeleteTimelineDataDialog);
+            using var result = app.Confirm(preferences.TimelineDataDeletionResultDialog);
+            Assert.True(await app.OnMain(() => preferences.DeleteAllTimelineData.Execute()).Timeout(patience));
+            Assert.Empty(await app.InteractorFactory.TimelineEvents.GetAll().Execute());
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -1,6 +1,13 @@
 using System;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
+using Weldeza.Core.Desktop.UI.Services.Win32;
+using Weldeza.Shared;
+using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Core.Desktop.UI;
 using Task = System.Threading.Tasks.Task;
 
@@ -15,6 +22,11 @@ namespace Weldeza.Tests
         /// </summary>
         internal sealed partial class TestContainer : IDependencyContainer
         {
+            public RecordingTimeline Timeline { get; } = new RecordingTimeline();
+            ITimelineRecordingService IDependencyContainer.TimelineRecordingService => Timeline;
+            public RecordingStartup Startup { get; } = new RecordingStartup();
+            protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
+
             /// <summary>
             /// Signs in the given account (the stand-in's owner and teammate share one workspace).
             /// </summary>
@@ -42,6 +54,12 @@ namespace Weldeza.Tests
             public void OnMain(Action action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
 
             /// <summary>
+            /// Answers the dialog as the user does by clicking its primary button.
+            /// </summary>
+            public IDisposable Confirm<TViewModel, TInput>(ViewModelInteraction<TViewModel, TInput, bool?> dialog)
+                => dialog.RegisterHandler(context => context.SetOutput(true));
+
+            /// <summary>
             /// A full sync, as the sync button runs it, awaited to its end.
             /// </summary>
             public async Task Synced()
@@ -49,6 +67,28 @@ namespace Weldeza.Tests
                 await InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
                 await SyncManager.ProgressObservable.FirstAsync(progress => progress != Weldeza.Core.Sync.SyncProgress.Syncing);
             }
+        }
+    
+        /// <summary>
+        /// The recorder of app usage: what it was told, and a way to report a recorded event.
+        /// </summary>
+        internal sealed class RecordingTimeline : ITimelineRecordingService
+        {
+            public Subject<Unit> Recorded { get; } = new Subject<Unit>();
+            public BehaviorSubject<bool> IsRecording { get; } = new BehaviorSubject<bool>(false);
+            public IObservable<Unit> EventRecorded => Recorded;
+            public void SwitchRecording(bool isOn) => IsRecording.OnNext(isOn);
+            public void Dispose() { }
+        }
+
+        /// <summary>
+        /// The Run entry of the registry: whether it is there, and each change asked of it.
+        /// </summary>
+        internal sealed class RecordingStartup : ILaunchOnStartupService
+        {
+            public BehaviorSubject<bool> Saved { get; } = new BehaviorSubject<bool>(false);
+            public bool LaunchOnStartup => Saved.Value;
+            public void SaveLaunchOnStartupRegistry(bool launchOnStartup, IPathProvider pathProvider) => Saved.OnNext(launchOnStartup);
         }
     }
 }

@@ -98,6 +98,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     .Select(p => p.DurationFormat)
                     .Subscribe(durationFormat)
                     .DisposedBy(_);
+                interactorFactory.Workspaces.ObserveDefaultWorkspaceId().Execute()
+                    .Subscribe(defaultWorkspaceId.OnNext)
+                    .DisposedBy(_);
 
                 // CombineLatest emits only after every source has emitted once. The recorded-event
                 // stream starts immediately, so the first layout does not wait for a new

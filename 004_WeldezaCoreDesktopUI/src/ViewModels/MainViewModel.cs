@@ -48,6 +48,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private readonly IFocusPresenceService focusPresenceService;
         private readonly ITimeService timeService;
         private readonly IPathProvider pathProvider;
+        private readonly ILaunchOnStartupService launchOnStartupService;
 
         private readonly Subject<Unit> showOrHideWindow = new Subject<Unit>();
         private readonly BehaviorSubject<string> notificationMessage = new BehaviorSubject<string>("");
@@ -122,7 +123,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             IPomodoroTimerService pomodoroTimerService,
             IOnboardingService onboardingService,
             IFocusPresenceService focusPresenceService,
-            IPathProvider pathProvider)
+            IPathProvider pathProvider,
+            ILaunchOnStartupService launchOnStartupService)
             : base(rootViewModel, "Main")
         {
             Ensure.Argument.IsNotNull(interactorFactory, nameof(interactorFactory));
@@ -150,6 +152,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             this.focusPresenceService = focusPresenceService;
             this.timeService = timeService;
             this.pathProvider = pathProvider;
+            this.launchOnStartupService = launchOnStartupService;
 
             GenerateDummyTimeEntries = ReactiveUI.ReactiveCommand.CreateFromTask(generateDummyTimeEntries);
             PomodoroContinueTimeEntry = ReactiveUI.ReactiveCommand.CreateFromTask<ContinuePomodoroTimeEntryDto>(continuePomodoroTimeEntry);
@@ -363,10 +366,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private void updateRegistry(bool runAppOnStartup)
         {
-            if (RegistryService.LaunchOnStartup == runAppOnStartup)
+            if (launchOnStartupService.LaunchOnStartup == runAppOnStartup)
                 return;
 
-            RegistryService.SaveLaunchOnStartupRegistry(runAppOnStartup, pathProvider);
+            launchOnStartupService.SaveLaunchOnStartupRegistry(runAppOnStartup, pathProvider);
         }
 
         private void switchToListViewIfPomodoroWasOpen(bool isPomodoroEnabled)

@@ -251,7 +251,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     dependencyContainer.PomodoroTimerService,
                     dependencyContainer.OnboardingService,
                     dependencyContainer.FocusPresenceService,
-                    dependencyContainer.PathProvider);
+                    dependencyContainer.PathProvider,
+                    dependencyContainer.LaunchOnStartupService);
 
             if (type == typeof(PreferencesWindowViewModel))
                 return new PreferencesWindowViewModel(

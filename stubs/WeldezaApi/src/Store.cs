@@ -402,6 +402,9 @@ internal sealed class Store
         ["show_hide_weldeza_keyboard_shortcut"] = "", ["pomodoro_focus_interval_in_minutes"] = 25,
         ["pomodoro_break_interval_in_minutes"] = 5, ["pomodoro_countdown_timer"] = true, ["pomodoro_show_notifications"] = true,
         ["pomodoro_global_sound_enabled"] = true, ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
+        ["run_app_on_startup"] = true, ["project_shortcut_enabled"] = true, ["tags_shortcut_enabled"] = true,
+        ["sharing_shortcut_enabled"] = true, ["time_entry_ghost_suggestions_enabled"] = true, ["is_summary_total_view_visible"] = true,
+        ["is_goals_view_expanded"] = true, ["activity_timeline_grouping_method"] = "dynamic",
         ["at"] = Stamp
     };
 
