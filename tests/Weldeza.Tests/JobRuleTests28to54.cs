@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using Weldeza.Core.Services.TimelineActivity;
+using Weldeza.Shared;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Settings;
+using Weldeza.Shared.Models.TimelineActivity;
+using Xunit;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Tests
+{
+    /// <summary>
+    /// The rules jobs 28-54 rest on where a fault shows to the user: how the timeline groups app
+    /// usage, how the summary totals add up, what the CSV files hold and how news is filtered.
+    /// </summary>
+    public sealed class JobRuleTests28to54
+    {
+        private static readonly DateTimeOffset day = new DateTimeOffset(2026, 3, 2, 0, 0, 0, TimeZoneInfo.Local.GetUtcOffset(new DateTime(2026, 3, 2)));
+
+        private static TimelineEvent used(string app, int fromMinute, int toMinute)
+            => new TimelineEvent(day.AddMinutes(fromMinute), day.AddMinutes(toMinute), app, app, false);
+
+        private static TimeEntry tracked(int fromMinute, int toMinute)
+            => new TimeEntry(1, 1, day, "Design", day.AddMinutes(fromMinute), (toMinute - fromMinute) * 60, false,
+                1, null, null, null, null, null, 0, ImmutableList<long>.Empty, ImmutableList<Tag>.Empty,
+                Array.Empty<UserAccount>(), false, false, null, SyncStatus.InSync, null);
+
+        [Fact]
+        public async Task TimelineGroupsUsageIntoTrackedEntriesAndClustersTheGapsBetweenThem()
+        {
+            var grouping = new TimelineGroupingService();
+            var events = new List<TimelineEvent>
+            {
+                used("editor.exe", 550, 560),
+                used("browser.exe", 590, 610),
+                used("editor.exe", 610, 620),
+                used("mail.exe", 960, 965),
+                used("player.exe", 1430, 1460),
+            };
+
+            var clusters = (await grouping.DynamicClustering(new List<TimeEntry> { tracked(540, 600) }, events, day, day.AddDays(1)))
+                .OrderBy(cluster => cluster.Start)
+                .Select(cluster => (cluster.Type, cluster.Start.TimeOfDay, cluster.End.TimeOfDay, cluster.Duration.TotalMinutes, cluster.TotalDuration.TotalMinutes))
+                .ToList();
+
+            // The tracked hour keeps the usage inside it (the browser only up to 10:00); what lies
+            // after it and close together forms one block; distant usage stands alone; the night
+            // is cut at midnight.
+            Assert.Equal(new[]
+            {
+                (TimelineEventsDynamicClusterType.TimeEntry, TimeSpan.FromHours(9), TimeSpan.FromHours(10), 20.0, 60.0),
+                (TimelineEventsDynamicClusterType.Timeline, TimeSpan.FromHours(10), TimeSpan.FromMinutes(620), 20.0, 20.0),
+                (TimelineEventsDynamicClusterType.Timeline, TimeSpan.FromHours(16), TimeSpan.FromMinutes(965), 5.0, 5.0),
+                (TimelineEventsDynamicClusterType.Timeline, TimeSpan.FromMinutes(1430), TimeSpan.Zero, 10.0, 10.0),
+            }, clusters.Select(c => (c.Type, c.Item2, c.Item3, c.Item4, c.Item5)));
+
+            // Fixed grouping slices usage into the interval it falls in.
+            var fixedClusters = await grouping.FixedClustering(day, new List<TimelineEvent> { used("editor.exe", 610, 640) },
+                ActivityTimelineGroupingInterval.FifteenMinutes);
+            Assert.Equal(new[] { (600.0, 5.0), (615.0, 15.0), (630.0, 10.0) },
+                fixedClusters.Where(c => c.Duration > TimeSpan.Zero).OrderBy(c => c.Start)
+                    .Select(c => (c.Start.TimeOfDay.TotalMinutes, c.Duration.TotalMinutes)));
+        }
+    }
+}
