@@ -5,7 +5,13 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
+using Weldeza.Core.Analytics;
+using Weldeza.Core.Desktop.UI;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Shared;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
@@ -115,6 +121,40 @@ namespace Weldeza.Tests
             using var result = app.Confirm(preferences.TimelineDataDeletionResultDialog);
             Assert.True(await app.OnMain(() => preferences.DeleteAllTimelineData.Execute()).Timeout(patience));
             Assert.Empty(await app.InteractorFactory.TimelineEvents.GetAll().Execute());
+        }
+
+        [Fact]
+        public async Task Job31ListGroupsDaysCollapsesAndShowsSummaryTotals()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var now = DateTimeOffset.Now;
+            foreach (var (start, seconds) in new[] { (now.AddMinutes(-5), 60), (now.AddMinutes(-3), 90), (now.AddDays(-1), 1800) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Write", start, duration: TimeSpan.FromSeconds(seconds)),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var activation = app.OnMain(() => list.Activator.Activate());
+            IList<IGroupViewModel> rows(Func<IList<IGroupViewModel>, bool> until)
+                => list.TimeEntries.FirstAsync(until).Timeout(patience).Wait();
+            var days = rows(r => r.OfType<TimeEntryByDateGroupViewModel>().Count() == 2).OfType<TimeEntryByDateGroupViewModel>().ToList();
+            var today = days.Single(group => group.Date == now.LocalDateTime.Date);
+            Assert.Equal(TimeSpan.FromSeconds(150), today.Duration);
+
+            var expandedRows = rows(_ => true).Count;
+            app.OnMain(() => today.CollapseExpand.Execute(today));
+            Assert.True(rows(r => r.Count < expandedRows).OfType<TimeEntryByDateGroupViewModel>().Single(group => group.Date == today.Date).IsExpanded == false);
+
+            var summary = rows(_ => true).OfType<SummaryTotalViewModel>().Single();
+            using var summaryActivation = app.OnMain(() => summary.Activator.Activate());
+            var todayTotal = TimeSpan.FromSeconds(150).ToFormattedString(DurationFormat.Improved);
+            await eventually(() => app.OnMain(() => summary.TodayTotal == todayTotal ? summary : null));
+            app.OnMain(() => summary.SwitchMode.Execute(SummaryTotalMode.BillableHours).Subscribe());
+            await eventually(() => app.OnMain(() => summary.SummaryTotalMode == SummaryTotalMode.BillableHours ? summary : null));
+
+            var reports = await app.OnMain(() => summary.ViewReports.Execute(ExternalLinkElement.TotalsHeaderMenuReports)).Timeout(patience);
+            Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, reports);
+            Assert.True((await new System.Net.Http.HttpClient().GetAsync(reports)).IsSuccessStatusCode);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
