@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using Microsoft.Reactive.Testing;
+using Weldeza.Core;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Shared.Models.DTO;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
@@ -63,6 +69,36 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { (600.0, 5.0), (615.0, 15.0), (630.0, 10.0) },
                 fixedClusters.Where(c => c.Duration > TimeSpan.Zero).OrderBy(c => c.Start)
                     .Select(c => (c.Start.TimeOfDay.TotalMinutes, c.Duration.TotalMinutes)));
+        }
+
+        [Fact]
+        public async Task SummaryTotalsCountEachEntryOnTheDayItStartsAndInTheWeekFromItsFirstDay()
+        {
+            using var app = await DesktopUiTests.TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var wednesday = day.AddDays(2);
+            async Task track(DateTimeOffset start, int? minutes, bool billable = false)
+                => await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Work", start, billable,
+                    duration: minutes.HasValue ? TimeSpan.FromMinutes(minutes.Value) : null), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await track(wednesday.AddHours(-1), 120);
+            await track(wednesday.AddMinutes(10), 10, billable: true);
+            await track(day.AddHours(-2), 60);
+            await track(wednesday.AddMinutes(20), null);
+            var clock = new TestScheduler();
+            clock.AdvanceTo(wednesday.AddMinutes(30).UtcTicks);
+
+            var summary = new SummaryTotalViewModel(app.InteractorFactory, new TimeService(clock), app.SchedulerProvider);
+            using var activation = app.OnMain(() => summary.Activator.Activate());
+
+            // Monday is the user's first day: Tuesday's entry that runs past midnight counts for
+            // Tuesday, Sunday's belongs to the week before, the running one counts until now.
+            string format(int minutes) => TimeSpan.FromMinutes(minutes).ToFormattedString(DurationFormat.Improved);
+            var expected = (format(20), format(140), format(10), format(10));
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            (string, string, string, string) totals() => app.OnMain(() => (summary.TodayTotal, summary.WeekTotal, summary.TodayBillable, summary.WeekBillable));
+            while (totals() != expected && DateTime.UtcNow < deadline)
+                await Task.Delay(100);
+            Assert.Equal(expected, totals());
         }
     }
 }
