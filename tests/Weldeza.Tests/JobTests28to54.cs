@@ -157,6 +157,26 @@ namespace Weldeza.Tests
             Assert.True((await new System.Net.Http.HttpClient().GetAsync(reports)).IsSuccessStatusCode);
         }
 
+        [Fact]
+        public async Task Job32ReportsWebAppMobileAndPlanLinksOpen()
+        {
+            using var app = await TestContainer.SignedIn();
+            var menu = app.OnMain(() => app.RootViewModel.Load<CogwheelMenuViewModel, bool>(true));
+            var browser = new System.Net.Http.HttpClient();
+            await eventually(() => app.OnMain(() => menu.AppsMenuHasNotBeenVisited ? menu : null));
+
+            foreach (var command in new[] { menu.OpenReports, menu.OpenWebApp })
+            {
+                var link = await app.OnMain(() => command.Execute()).Timeout(patience);
+                Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, link);
+                Assert.True((await browser.GetAsync(link)).IsSuccessStatusCode);
+            }
+
+            Assert.StartsWith("https://", await app.OnMain(() => menu.OpenMobileApps.Execute()));
+            Assert.StartsWith("https://", await app.OnMain(() => menu.OpenPlanApp.Execute()));
+            await eventually(() => app.OnMain(() => menu.AppsMenuHasNotBeenVisited ? null : menu));
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
