@@ -177,6 +177,41 @@ namespace Weldeza.Tests
             await eventually(() => app.OnMain(() => menu.AppsMenuHasNotBeenVisited ? null : menu));
         }
 
+        [Fact]
+        public async Task Job33PreferencesAreSavedAppliedAndSynced()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var menu = app.OnMain(() => app.RootViewModel.Load<CogwheelMenuViewModel, bool>(true));
+            var preferences = await app.OnMain(() => menu.OpenPreferences.Execute(false)).Timeout(patience);
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            await eventually(() => app.OnMain(() => preferences.PomodoroFocusInterval == 25 ? preferences : null));
+
+            app.OnMain(() =>
+            {
+                preferences.UiMode = UiMode.Dark;
+                preferences.PomodoroFocusInterval = 40;
+                preferences.KeepWindowOnTop = true;
+                preferences.IgnoreSSL = true;
+                preferences.InstallUpdatesAutomatically = !preferences.InstallUpdatesAutomatically;
+            });
+            Assert.True(await preferences.ConfirmPomodoroStopIfNeeded());
+            var changed = await app.OnMain(() => Observable.FromAsync(preferences.Save)).Timeout(patience);
+
+            Assert.Equal(new[] { SettingsGroup.Proxy, SettingsGroup.InstallUpdatesAutomatically, SettingsGroup.UiMode, SettingsGroup.KeepWindowOnTop, SettingsGroup.Pomodoro }.Order(),
+                changed.Distinct().Order());
+            Assert.True(app.LocalSettings.Proxy.CurrentValue.IgnoreSSL);
+            Assert.Equal(app.OnMain(() => preferences.InstallUpdatesAutomatically), app.LocalSettings.InstallUpdatesAutomatically.CurrentValue);
+            await main.Theme.FirstAsync(theme => theme == UiMode.Dark).Timeout(patience);
+            await main.KeepWindowOnTop.FirstAsync(onTop => onTop).Timeout(patience);
+
+            await app.Synced();
+            using var elsewhere = await TestContainer.SignedInAs((await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString());
+            var synced = await elsewhere.InteractorFactory.Preferences.Get().Execute();
+            Assert.Equal((UiMode.Dark, 40, true), (synced.Theme, synced.PomodoroSettings.FocusIntervalInMinutes, synced.KeepWindowOnTop));
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
