@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 using Weldeza.Core.Analytics;
@@ -210,6 +211,32 @@ namespace Weldeza.Tests
             using var elsewhere = await TestContainer.SignedInAs((await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString());
             var synced = await elsewhere.InteractorFactory.Preferences.Get().Execute();
             Assert.Equal((UiMode.Dark, 40, true), (synced.Theme, synced.PomodoroSettings.FocusIntervalInMinutes, synced.KeepWindowOnTop));
+        }
+
+        [Fact]
+        public async Task Job34GlobalHotkeysAreRegisteredAndRunTheirActions()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.SetTimerViewModel(main.TimerViewModel));
+            using var timerActivation = app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            await eventually(() => app.OnMain(() => preferences.PomodoroFocusInterval == 25 ? preferences : null));
+            var stopStart = new HotKey(KeyboardKey.S, KeyModifier.Control | KeyModifier.Alt);
+            var showHide = new HotKey(KeyboardKey.H, KeyModifier.Control | KeyModifier.Alt);
+
+            app.OnMain(() => (preferences.StopStartGlobalHotKey, preferences.ShowHideGlobalHotKey) = (stopStart, showHide));
+            await app.OnMain(() => Observable.FromAsync(preferences.Save)).Timeout(patience);
+
+            var shown = main.ShowOrHideWindow.FirstAsync().Timeout(patience).ToTask();
+            await eventually(() => app.HotKeys.Press(showHide) ? main : null);
+            await shown;
+            Assert.True(app.HotKeys.Press(stopStart));
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.True(app.HotKeys.Press(stopStart));
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry == null).Timeout(patience);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -7,6 +8,7 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.Services.Win32;
 using Weldeza.Shared;
+using Weldeza.Core.Services;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Core.Desktop.UI;
 using Task = System.Threading.Tasks.Task;
@@ -24,6 +26,8 @@ namespace Weldeza.Tests
         {
             public RecordingTimeline Timeline { get; } = new RecordingTimeline();
             ITimelineRecordingService IDependencyContainer.TimelineRecordingService => Timeline;
+            public RecordingHotKeys HotKeys { get; } = new RecordingHotKeys();
+            IHotKeyService IDependencyContainer.HotKeyService => HotKeys;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
 
@@ -79,6 +83,36 @@ namespace Weldeza.Tests
             public IObservable<Unit> EventRecorded => Recorded;
             public void SwitchRecording(bool isOn) => IsRecording.OnNext(isOn);
             public void Dispose() { }
+        }
+
+        /// <summary>
+        /// The system-wide hotkeys: those registered now, each pressable.
+        /// </summary>
+        internal sealed class RecordingHotKeys : IHotKeyService
+        {
+            private readonly Dictionary<HotKey, Subject<Unit>> registered = new Dictionary<HotKey, Subject<Unit>>();
+
+            public IObservable<Unit> RegisterHotKey(HotKey hotKey)
+            {
+                lock (registered)
+                    return registered[hotKey] = new Subject<Unit>();
+            }
+
+            public void UnregisterAllHotKeys()
+            {
+                lock (registered)
+                    registered.Clear();
+            }
+
+            public bool Press(HotKey hotKey)
+            {
+                Subject<Unit> pressed;
+                lock (registered)
+                    if (!registered.TryGetValue(hotKey, out pressed))
+                        return false;
+                pressed.OnNext(Unit.Default);
+                return true;
+            }
         }
 
         /// <summary>

@@ -540,7 +540,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (RootViewModel is RootViewModel rootVM)
             {
-                rootVM.CogwheelMenuViewModel.StopContinue.Execute();
+                rootVM.CogwheelMenuViewModel.StopContinue.Execute().Subscribe();
             }
         }
 
@@ -548,7 +548,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (RootViewModel is RootViewModel rootVM)
             {
-                rootVM.CogwheelMenuViewModel.StopStart.Execute();
+                rootVM.CogwheelMenuViewModel.StopStart.Execute().Subscribe();
             }
         }
 
