@@ -239,6 +239,34 @@ namespace Weldeza.Tests
             await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry == null).Timeout(patience);
         }
 
+        [Fact]
+        public async Task Job35InAppShortcutsRunTheMenuCommands()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var menu = app.RootViewModel.CogwheelMenuViewModel;
+            app.OnMain(() => menu.SetTimerViewModel(main.TimerViewModel));
+            using var timerActivation = app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+
+            await app.OnMain(() => menu.New.Execute(TimeEntryStartOrigin.KeyboardShortcutNew)).Timeout(patience);
+            var first = await running.FirstAsync(entry => entry != null).Timeout(patience);
+            await eventually(() => app.OnMain(() => main.TimerViewModel.EditableTimeEntry as EditableTimeEntryViewModel));
+            await app.OnMain(() => menu.Stop.Execute(TimeEntryStopOrigin.Keyboard)).Timeout(patience);
+            await running.FirstAsync(entry => entry == null).Timeout(patience);
+            await eventually(() => app.OnMain(() => main.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
+            await app.OnMain(() => menu.Continue.Execute(ContinueTimeEntryMode.KeyboardShortcutContinue)).Timeout(patience);
+            Assert.NotEqual(first.Id, (await running.FirstAsync(entry => entry != null).Timeout(patience)).Id);
+
+            await app.OnMain(() => menu.ForceSync.Execute(ManualForceSyncOrigin.F5Shortcut).DefaultIfEmpty()).Timeout(patience);
+            await eventually(async () => (await app.InteractorFactory.Misc.GetUnsyncedEntities().Execute()).IsEmpty ? menu : null);
+            await app.OnMain(() => menu.SwitchMode.Execute(true)).Timeout(patience);
+            Assert.True(app.OnMain(() => menu.IsManualMode));
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual ? menu : null);
+            Assert.NotNull(await app.OnMain(() => menu.OpenPreferences.Execute(true)).Timeout(patience));
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
