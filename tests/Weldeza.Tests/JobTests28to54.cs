@@ -267,6 +267,30 @@ namespace Weldeza.Tests
             Assert.NotNull(await app.OnMain(() => menu.OpenPreferences.Execute(true)).Timeout(patience));
         }
 
+        [Fact]
+        public async Task Job36MiniTimerOpensStartsAnEntryKeepsItsPlaceAndCloses()
+        {
+            using var app = await TestContainer.SignedIn();
+            var menu = app.RootViewModel.CogwheelMenuViewModel;
+            var miniTimers = menu.MiniTimerViewModel.Replay(1);
+            using var connection = miniTimers.Connect();
+
+            await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
+            var mini = await miniTimers.FirstAsync(vm => vm != null).Timeout(patience);
+            Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+            using var activation = app.OnMain(() => new System.Reactive.Disposables.CompositeDisposable(mini.Activator.Activate(), mini.TimerViewModel.Activator.Activate()));
+            var draft = await eventually(() => app.OnMain(() => mini.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
+            app.OnMain(() => draft.DescriptionUserInput.Accept("Small window"));
+            await app.OnMain(() => mini.TimerViewModel.Start.Execute(TimeEntryStartOrigin.MiniTimerPlayButton)).Timeout(patience);
+            Assert.Equal("Small window", (await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience)).Description);
+
+            mini.MiniTimerWindowState.Save(new WindowStateSettings(left: 40, top: 30));
+            Assert.Equal((40, 30), (app.LocalSettings.MiniTimerWindowState.CurrentValue.Left.ValueOr(0), app.LocalSettings.MiniTimerWindowState.CurrentValue.Top.ValueOr(0)));
+            await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
+            await miniTimers.FirstAsync(vm => vm == null).Timeout(patience);
+            Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
