@@ -291,6 +291,31 @@ namespace Weldeza.Tests
             Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
         }
 
+        [Fact]
+        public async Task Job37TrayShowsTheRunningEntryAndTheWindowFollowsItsPreferences()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            using var timerActivation = app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var tray = app.RootViewModel.TrayToolTipViewModel;
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await main.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "In the tray", DateTimeOffset.Now.AddMinutes(-2)),
+                TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await main.IsRunning.FirstAsync(isRunning => isRunning).Timeout(patience);
+            Assert.Equal("In the tray", (await tray.RunningTimeEntry.FirstAsync(entry => entry != null).Timeout(patience)).Description);
+            Assert.False(string.IsNullOrEmpty(await tray.RunningTimeEntryDuration.FirstAsync().Timeout(patience)));
+            Assert.False(string.IsNullOrEmpty(await tray.TotalTimeTrackedToday.FirstAsync().Timeout(patience)));
+
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { KeepWindowOnTop = true }).Execute();
+            await main.KeepWindowOnTop.FirstAsync(onTop => onTop).Timeout(patience);
+            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
+            await main.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+            await tray.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
