@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -15,6 +16,7 @@ using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
+using Weldeza.Shared.Models.JumpList;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
@@ -314,6 +316,39 @@ namespace Weldeza.Tests
             await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
             await main.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
             await tray.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+        }
+
+        [Fact]
+        public async Task Job38TaskbarButtonsAndJumpListFollowTheEntries()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var now = DateTimeOffset.Now;
+            foreach (var (description, hoursAgo) in new[] { ("Alpha", 5), ("Alpha", 4), ("Beta", 3) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, now.AddHours(-hoursAgo), duration: TimeSpan.FromMinutes(20)),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await app.InteractorFactory.Favorites.Create(new CreateFavoriteDto("Gamma", false, false, workspaceId, null, null, Array.Empty<long>(), FavoriteCreationOrigin.AddFavoriteView)).Execute();
+            var taskbar = app.RootViewModel.TaskbarViewModel;
+            string[] names(IObservable<ImmutableList<TimeEntryJumpListItem>> items, int count)
+                => items.FirstAsync(list => list.Count == count).Timeout(patience).Wait().Select(item => item.Description).ToArray();
+            (bool Stop, bool Continue, bool New) enabled(ImmutableList<TaskbarButton> buttons) => (buttons[0].IsEnabled, buttons[1].IsEnabled, buttons[2].IsEnabled);
+
+            Assert.Equal(new[] { "Beta", "Alpha" }, names(taskbar.RecentTimeEntries, 2));
+            Assert.Equal(new[] { "Alpha", "Beta" }, names(taskbar.FrequentTimeEntries, 2));
+            Assert.Equal(new[] { "Gamma" }, names(taskbar.FavoriteTimeEntries, 1));
+            await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
+
+            await app.OnMain(() => taskbar.Continue.Execute()).Timeout(patience);
+            var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal("Beta", continued.Description);
+            await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (true, false, true)).Timeout(patience);
+
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { StartShortcutMode = StartShortcutMode.StopRunningTimerAndStartNewOne }).Execute();
+            await app.OnMain(() => taskbar.New.Execute()).Timeout(patience);
+            var started = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null && entry.Id != continued.Id).Timeout(patience);
+            await app.OnMain(() => taskbar.Stop.Execute()).Timeout(patience);
+            await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
+            Assert.NotNull((await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(started.Id).Execute()).Duration);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -317,9 +317,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .Get()
                 .Execute();
 
-            // In CreateNew mode, pressing New while a timer runs does nothing. In other modes it
+            // In DoNothing mode, pressing New while a timer runs does nothing. In the other mode it
             // goes on to the checks below.
-            if (isRunning.Value && preferences.StartShortcutMode == StartShortcutMode.StopRunningTimerAndStartNewOne)
+            if (isRunning.Value && preferences.StartShortcutMode == StartShortcutMode.DoNothing)
                 return;
 
             // The comparison with true also covers a null running entry, which counts as having
