@@ -50,12 +50,19 @@ namespace Weldeza.Tests
                 return container;
             }
 
-            /// <summary>
-            /// Runs on the main event loop, where the views drive their view models.
-            /// </summary>
-            public T OnMain<T>(Func<T> action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
+            private int? mainThread;
 
-            public void OnMain(Action action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
+            /// <summary>
+            /// Runs on the main event loop, where the views drive their view models (at once when
+            /// a test continues there after awaiting what a view model delivers on it).
+            /// </summary>
+            public T OnMain<T>(Func<T> action)
+            {
+                mainThread ??= Observable.Start(() => Environment.CurrentManagedThreadId, SchedulerProvider.MainScheduler).Wait();
+                return Environment.CurrentManagedThreadId == mainThread ? action() : Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
+            }
+
+            public void OnMain(Action action) => OnMain(() => { action(); return Unit.Default; });
 
             /// <summary>
             /// Answers the dialog as the user does by clicking its primary button.
