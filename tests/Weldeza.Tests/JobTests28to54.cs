@@ -8,6 +8,10 @@ using System.Reactive.Threading.Tasks;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Interactors.UserAccess;
+using Weldeza.Core.Sync;
+using Weldeza.Shared.Extensions.Reactive;
+using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Desktop.UI;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
@@ -349,6 +353,41 @@ namespace Weldeza.Tests
             await app.OnMain(() => taskbar.Stop.Execute()).Timeout(patience);
             await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
             Assert.NotNull((await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(started.Id).Execute()).Duration);
+        }
+
+        /// <summary>
+        /// CommandLineManager (001) parses the verbs into its options and hands their values to
+        /// these interactors; the test hands them the values the commands below parse into.
+        /// </summary>
+        [Fact]
+        public async Task Job39CommandLineStartStopAndContinue()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
+            await app.InteractorFactory.Tags.Create(new CreateTagDto("red", workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
+            Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+
+            // start -d Deploy -p Website -t red -t blue -b
+            await app.InteractorFactory.TimeEntries.CreateFromCli(new CreateCliTimeEntryDto("Deploy", app.TimeService.CurrentDateTime,
+                "Website", null, null, null, null, new[] { "red", "blue" }, true), origin: TimeEntryStartOrigin.CommandLine).Execute();
+            var started = await running.FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal(("Deploy", "Website", true), (started.Description, started.Project?.Name, started.IsBillable));
+            Assert.Equal(new[] { "red" }, started.Tags.Select(tag => tag.Name));
+
+            // stop: a full sync first, then the stop
+            var synced = app.SyncManager.ProgressObservable.WherePrevious(p => p == SyncProgress.Syncing).Where(p => p == SyncProgress.Synced).Take(1).Timeout(patience).ToTask();
+            app.SyncManager.ForceFullSync(SyncRequestOrigin.Manual);
+            await synced;
+            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.CommandLine).Execute();
+            await running.FirstAsync(entry => entry == null).Timeout(patience);
+
+            // continue
+            await app.InteractorFactory.TimeEntries.Continue(null, ContinueTimeEntryMode.CommandLine).Execute();
+            var continued = await running.FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal(("Deploy", "Website"), (continued.Description, continued.Project?.Name));
+            Assert.NotEqual(started.Id, continued.Id);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
