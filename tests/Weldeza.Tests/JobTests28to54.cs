@@ -390,6 +390,32 @@ namespace Weldeza.Tests
             Assert.NotEqual(started.Id, continued.Id);
         }
 
+        [Fact]
+        public async Task Job40DesktopShortcutsAreCreatedFromPreferencesAndFromAnEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var project = await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Deploy", DateTimeOffset.Now.AddHours(-1), projectId: project.Select(p => p.Id, _ => 0L),
+                duration: TimeSpan.FromMinutes(10)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var preferencesActivation = app.OnMain(() => preferences.Activator.Activate());
+            foreach (var type in new[] { DesktopShortcutType.EmptyTimeEntry, DesktopShortcutType.StopTimeEntry, DesktopShortcutType.ContinueLatestTimeEntry })
+                app.OnMain(() => preferences.CreateDesktopShortcut.Execute(type));
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var listActivation = app.OnMain(() => list.Activator.Activate());
+            var row = list.TimeEntries.Select(rows => rows.OfType<TimeEntryByPropertiesGroupViewModel>().FirstOrDefault(r => r.Description == "Deploy"))
+                .FirstAsync(r => r != null).Timeout(patience).Wait();
+            app.OnMain(() => row.CreateDesktopShortcut.Execute(row));
+
+            Assert.Equal(new[] { DesktopShortcutType.EmptyTimeEntry, DesktopShortcutType.StopTimeEntry, DesktopShortcutType.ContinueLatestTimeEntry, DesktopShortcutType.Session },
+                app.Shortcuts.Created.Select(shortcut => shortcut.Type));
+            var session = app.Shortcuts.Created.Last().TimeEntry;
+            Assert.Equal(("Deploy", "Website"), (session.Description, session.ProjectName));
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 

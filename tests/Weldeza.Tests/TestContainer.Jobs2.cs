@@ -8,6 +8,7 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.Services.Win32;
 using Weldeza.Shared;
+using Weldeza.Shared.Models.DesktopShortcuts;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Core.Desktop.UI;
@@ -28,6 +29,8 @@ namespace Weldeza.Tests
             ITimelineRecordingService IDependencyContainer.TimelineRecordingService => Timeline;
             public RecordingHotKeys HotKeys { get; } = new RecordingHotKeys();
             IHotKeyService IDependencyContainer.HotKeyService => HotKeys;
+            public RecordingShortcuts Shortcuts { get; } = new RecordingShortcuts();
+            IDesktopShortcutsService IDependencyContainer.DesktopShortcutsService => Shortcuts;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
 
@@ -120,6 +123,15 @@ namespace Weldeza.Tests
                 pressed.OnNext(Unit.Default);
                 return true;
             }
+        }
+
+        /// <summary>
+        /// The shortcuts put on the desktop.
+        /// </summary>
+        internal sealed class RecordingShortcuts : IDesktopShortcutsService
+        {
+            public System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut> Created { get; } = new System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut>();
+            public void CreateShortcut(DesktopShortcut shortcut) => Created.Enqueue(shortcut);
         }
 
         /// <summary>
