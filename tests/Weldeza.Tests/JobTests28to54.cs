@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Threading;
+using Microsoft.Reactive.Testing;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 using Weldeza.Core.Analytics;
@@ -414,6 +416,39 @@ namespace Weldeza.Tests
                 app.Shortcuts.Created.Select(shortcut => shortcut.Type));
             var session = app.Shortcuts.Created.Last().TimeEntry;
             Assert.Equal(("Deploy", "Website"), (session.Description, session.ProjectName));
+        }
+
+        [Fact]
+        public async Task Job41SyncRunsOnDemandOverTheWebsocketAndPeriodically()
+        {
+            using var app = await TestContainer.SignedIn();
+            using var elsewhere = await TestContainer.SignedInAs((await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString());
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var description = $"Synced {Guid.NewGuid():N}";
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var listActivation = app.OnMain(() => list.Activator.Activate());
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-1), duration: TimeSpan.FromMinutes(5)),
+                TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            var menu = app.RootViewModel.CogwheelMenuViewModel;
+            await app.OnMain(() => menu.ForceSync.Execute(ManualForceSyncOrigin.Menu).DefaultIfEmpty()).Timeout(patience);
+            await list.TimeEntries.Select(rows => rows.OfType<TimeEntryByPropertiesGroupViewModel>().SingleOrDefault(row => row.Description == description))
+                .FirstAsync(row => row != null && row.SyncStatus is null or SyncStatus.InSync).Timeout(patience);
+
+            // The other installation hears of it over the websocket, without syncing itself.
+            await eventually(async () => (await elsewhere.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description));
+
+            var clock = new TestScheduler();
+            var syncs = 0;
+            using var counting = elsewhere.SyncManager.ProgressObservable.Where(progress => progress == SyncProgress.Syncing).Subscribe(_ => Interlocked.Increment(ref syncs));
+            using var periodic = elsewhere.InteractorFactory.Sync.StartPeriodicSync(clock).Execute();
+            await eventually(() => syncs >= 1 ? elsewhere : null);
+            await elsewhere.SyncManager.ProgressObservable.FirstAsync(progress => progress == SyncProgress.Synced).Timeout(patience);
+            clock.AdvanceBy(TimeSpan.FromMinutes(29).Ticks);
+            await Task.Delay(500);
+            Assert.Equal(1, syncs);
+            clock.AdvanceBy(TimeSpan.FromMinutes(1).Ticks);
+            await eventually(() => syncs >= 2 ? elsewhere : null);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -53,17 +53,15 @@ namespace Weldeza.Tests
                 return container;
             }
 
-            private int? mainThread;
-
             /// <summary>
             /// Runs on the main event loop, where the views drive their view models (at once when
-            /// a test continues there after awaiting what a view model delivers on it).
+            /// a test continues there after awaiting what a view model delivers on it; the loop's
+            /// thread is the one Rx names "Event Loop").
             /// </summary>
             public T OnMain<T>(Func<T> action)
-            {
-                mainThread ??= Observable.Start(() => Environment.CurrentManagedThreadId, SchedulerProvider.MainScheduler).Wait();
-                return Environment.CurrentManagedThreadId == mainThread ? action() : Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
-            }
+                => System.Threading.Thread.CurrentThread.Name?.StartsWith("Event Loop") == true
+                    ? action()
+                    : Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
 
             public void OnMain(Action action) => OnMain(() => { action(); return Unit.Default; });
 
