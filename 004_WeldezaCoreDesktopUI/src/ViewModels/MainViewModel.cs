@@ -49,6 +49,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private readonly IFocusPresenceService focusPresenceService;
         private readonly ITimeService timeService;
         private readonly IPathProvider pathProvider;
+        private readonly ILaunchOnStartupService launchOnStartupService;
 
         private readonly Subject<Unit> showOrHideWindow = new Subject<Unit>();
         private readonly BehaviorSubject<string> notificationMessage = new BehaviorSubject<string>("");
@@ -123,7 +124,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             IPomodoroTimerService pomodoroTimerService,
             IOnboardingService onboardingService,
             IFocusPresenceService focusPresenceService,
-            IPathProvider pathProvider)
+            IPathProvider pathProvider,
+            ILaunchOnStartupService launchOnStartupService)
             : base(rootViewModel, "Main")
         {
             Ensure.Argument.IsNotNull(interactorFactory, nameof(interactorFactory));
@@ -151,6 +153,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             this.focusPresenceService = focusPresenceService;
             this.timeService = timeService;
             this.pathProvider = pathProvider;
+            this.launchOnStartupService = launchOnStartupService;
 
             GenerateDummyTimeEntries = ReactiveUI.ReactiveCommand.CreateFromTask(generateDummyTimeEntries);
             PomodoroContinueTimeEntry = ReactiveUI.ReactiveCommand.CreateFromTask<ContinuePomodoroTimeEntryDto>(continuePomodoroTimeEntry);
@@ -292,8 +295,6 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             TriggerAutotrackingCreateTimeEntryConfirmation = autotrackingService
                 .AskForConfirmation;
-            // The signed-in user's rules start watching windows and the clock with the main screen.
-            autotrackingService.Initialize();
 
             ShowIdleNotification = interactorFactory
                 .Reminders
@@ -382,10 +383,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private void updateRegistry(bool runAppOnStartup)
         {
-            if (RegistryService.LaunchOnStartup == runAppOnStartup)
+            if (launchOnStartupService.LaunchOnStartup == runAppOnStartup)
                 return;
 
-            RegistryService.SaveLaunchOnStartupRegistry(runAppOnStartup, pathProvider);
+            launchOnStartupService.SaveLaunchOnStartupRegistry(runAppOnStartup, pathProvider);
         }
 
         private void switchToListViewIfPomodoroWasOpen(bool isPomodoroEnabled)
@@ -556,7 +557,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (RootViewModel is RootViewModel rootVM)
             {
-                rootVM.CogwheelMenuViewModel.StopContinue.Execute();
+                rootVM.CogwheelMenuViewModel.StopContinue.Execute().Subscribe();
             }
         }
 
@@ -564,7 +565,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (RootViewModel is RootViewModel rootVM)
             {
-                rootVM.CogwheelMenuViewModel.StopStart.Execute();
+                rootVM.CogwheelMenuViewModel.StopStart.Execute().Subscribe();
             }
         }
 

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
+using Weldeza.Core.Desktop.UI.Services.Win32;
+using Weldeza.Shared;
+using Weldeza.Shared.Models.DesktopShortcuts;
+using Weldeza.Core.Services;
+using Weldeza.Core.Services.TimelineActivity;
+using Weldeza.Core.Desktop.UI;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Tests
+{
+    public sealed partial class DesktopUiTests
+    {
+        /// <summary>
+        /// What jobs 28-54 need of the test container: signing in a given account, and the
+        /// platform services whose use the tests assert, as recording stand-ins given through the
+        /// container's interface.
+        /// </summary>
+        internal sealed partial class TestContainer : IDependencyContainer
+        {
+            public RecordingTimeline Timeline { get; } = new RecordingTimeline();
+            ITimelineRecordingService IDependencyContainer.TimelineRecordingService => Timeline;
+            public RecordingHotKeys HotKeys { get; } = new RecordingHotKeys();
+            IHotKeyService IDependencyContainer.HotKeyService => HotKeys;
+            public RecordingShortcuts Shortcuts { get; } = new RecordingShortcuts();
+            IDesktopShortcutsService IDependencyContainer.DesktopShortcutsService => Shortcuts;
+            public RecordingStartup Startup { get; } = new RecordingStartup();
+            protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
+
+            /// <summary>
+            /// Signs in the given account (the stand-in's owner and teammate share one workspace).
+            /// </summary>
+            public static async System.Threading.Tasks.Task<TestContainer> SignedInAs(string email)
+            {
+                _ = WeldezaApiStandIn.Root;
+                var container = new TestContainer();
+                _ = container.RootViewModel;
+                var accounts = container.UnauthenticatedWeldezaApiProvider.Accounts;
+                var verifier = accounts.GetCodeVerifier();
+                var redirect = accounts.GetSuccessRedirectUri("weldeza-ui-tests");
+                var login = accounts.GetLoginUri(accounts.GetState(), accounts.GetCodeChallenge(verifier), redirect);
+                var response = await browser.GetAsync($"{login.AbsoluteUri}&login_hint={Uri.EscapeDataString(email)}");
+                var code = System.Web.HttpUtility.ParseQueryString(response.Headers.Location.Query)["code"];
+                await container.UserAccessManager.Login(await accounts.GetAccessToken(code, verifier, redirect));
+                await container.Synced();
+                return container;
+            }
+
+            /// <summary>
+            /// Runs on the main event loop, where the views drive their view models (at once when
+            /// a test continues there after awaiting what a view model delivers on it; the loop's
+            /// thread is the one Rx names "Event Loop").
+            /// </summary>
+            public T OnMain<T>(Func<T> action)
+                => System.Threading.Thread.CurrentThread.Name?.StartsWith("Event Loop") == true
+                    ? action()
+                    : Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
+
+            public void OnMain(Action action) => OnMain(() => { action(); return Unit.Default; });
+
+            /// <summary>
+            /// Answers the dialog as the user does by clicking its primary button.
+            /// </summary>
+            public IDisposable Confirm<TViewModel, TInput>(ViewModelInteraction<TViewModel, TInput, bool?> dialog)
+                => dialog.RegisterHandler(context => context.SetOutput(true));
+
+            /// <summary>
+            /// A full sync, as the sync button runs it, awaited to its end.
+            /// </summary>
+            public async Task Synced()
+            {
+                await InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+                await SyncManager.ProgressObservable.FirstAsync(progress => progress != Weldeza.Core.Sync.SyncProgress.Syncing);
+            }
+        }
+    
+        /// <summary>
+        /// The recorder of app usage: what it was told, and a way to report a recorded event.
+        /// </summary>
+        internal sealed class RecordingTimeline : ITimelineRecordingService
+        {
+            public Subject<Unit> Recorded { get; } = new Subject<Unit>();
+            public BehaviorSubject<bool> IsRecording { get; } = new BehaviorSubject<bool>(false);
+            public IObservable<Unit> EventRecorded => Recorded;
+            public void SwitchRecording(bool isOn) => IsRecording.OnNext(isOn);
+            public void Dispose() { }
+        }
+
+        /// <summary>
+        /// The system-wide hotkeys: those registered now, each pressable.
+        /// </summary>
+        internal sealed class RecordingHotKeys : IHotKeyService
+        {
+            private readonly Dictionary<HotKey, Subject<Unit>> registered = new Dictionary<HotKey, Subject<Unit>>();
+
+            public IObservable<Unit> RegisterHotKey(HotKey hotKey)
+            {
+                lock (registered)
+                    return registered[hotKey] = new Subject<Unit>();
+            }
+
+            public void UnregisterAllHotKeys()
+            {
+                lock (registered)
+                    registered.Clear();
+            }
+
+            public bool Press(HotKey hotKey)
+            {
+                Subject<Unit> pressed;
+                lock (registered)
+                    if (!registered.TryGetValue(hotKey, out pressed))
+                        return false;
+                pressed.OnNext(Unit.Default);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The shortcuts put on the desktop.
+        /// </summary>
+        internal sealed class RecordingShortcuts : IDesktopShortcutsService
+        {
+            public System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut> Created { get; } = new System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut>();
+            public void CreateShortcut(DesktopShortcut shortcut) => Created.Enqueue(shortcut);
+        }
+
+        /// <summary>
+        /// The Run entry of the registry: whether it is there, and each change asked of it.
+        /// </summary>
+        internal sealed class RecordingStartup : ILaunchOnStartupService
+        {
+            public BehaviorSubject<bool> Saved { get; } = new BehaviorSubject<bool>(false);
+            public bool LaunchOnStartup => Saved.Value;
+            public void SaveLaunchOnStartupRegistry(bool launchOnStartup, IPathProvider pathProvider) => Saved.OnNext(launchOnStartup);
+        }
+    }
+}
