@@ -45,7 +45,7 @@ namespace Weldeza.Tests
     /// The screens through RootViewModel, in a container that gives only the platform services as
     /// stand-ins; storage, interactors and Networking are real, against the API stand-in.
     /// </summary>
-    public sealed class DesktopUiTests
+    public sealed partial class DesktopUiTests
     {
         [Fact]
         public async Task EveryScreenRootViewModelLoadsIsCreated()
@@ -185,7 +185,7 @@ namespace Weldeza.Tests
         /// The container the app builds, with the platform services as plain stand-ins and a
         /// database file of its own.
         /// </summary>
-        private sealed class TestContainer : DependencyContainer, IDisposable
+        internal sealed partial class TestContainer : DependencyContainer, IDisposable
         {
             private static readonly HttpClient browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 

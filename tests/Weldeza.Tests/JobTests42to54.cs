@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Text.Json;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Services.DataManagement;
+using Weldeza.Shared;
+using Xunit;
+using static Weldeza.Tests.DesktopUiTests;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Tests
+{
+    /// <summary>
+    /// Jobs 42-54 of the job list, each through the view model the window binds as RootViewModel
+    /// creates it, down to SQLite and the API stand-in, or to the interface of the platform service
+    /// that ends the job on Windows.
+    /// </summary>
+    public sealed class JobTests42to54
+    {
+        private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
+
+        [Fact]
+        public async Task Job42ExportAndImport()
+        {
+            using var app = await TestContainer.SignedIn();
+            var (window, dialogs) = await openExportImport(app);
+
+            // Within the eight weeks the local database keeps after a sync.
+            var day = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
+            var csv = write(app, "entries.csv", "Description,Project,Client,Start date,Start time,Duration,Billable,Tags",
+                $"Imported,Website,Acme,{day},08:15:00,0:45:00,yes,\"design, review\"");
+            var json = write(app, "entries.json", $"{{\"TimeEntries\":[{{\"Description\":\"From JSON\",\"StartDate\":\"{day}\",\"StartTime\":\"10:00:00\",\"Duration\":\"1:00:00\"}}]}}");
+            foreach (var file in new[] { csv, json })
+            {
+                onMain(app, () => window.ImportFileName = file);
+                await window.Import.Execute();
+            }
+
+            var exported = Path.Combine(Path.GetDirectoryName(csv), "exported");
+            window.SaveExportDialog.RegisterHandler(context => context.SetOutput($"{exported}.{context.Input.FileName.Split('.').Last()}"));
+            foreach (var format in new[] { ExportImportFormat.Csv, ExportImportFormat.Json })
+            {
+                onMain(app, () => (window.Format, window.FromDate, window.ToDate) = (format, DateTime.Today.AddDays(-2), DateTime.Today));
+                await window.Export.Execute();
+            }
+
+            var email = (await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString();
+            Assert.Equal(new[]
+            {
+                "Email,Client,Project,Task,Description,Billable,Start date,Start time,End date,End time,Duration,Tags",
+                $"\"{email}\",\"Acme\",\"Website\",\"\",\"Imported\",\"Yes\",\"{day}\",\"08:15:00\",\"{day}\",\"09:00:00\",\"00:45:00\",\"design,review\"",
+                $"\"{email}\",\"\",\"\",\"\",\"From JSON\",\"No\",\"{day}\",\"10:00:00\",\"{day}\",\"11:00:00\",\"01:00:00\",\"\"",
+            }, File.ReadAllLines($"{exported}.csv"));
+            var jsonEntries = JsonDocument.Parse(File.ReadAllText($"{exported}.json")).RootElement.GetProperty("TimeEntries");
+            Assert.Equal(new[] { "Imported", "From JSON" }, jsonEntries.EnumerateArray().Select(entry => entry.GetProperty("Description").GetString()));
+            Assert.Equal(new[] { Resources.ImportSuccessfulTitle, Resources.ImportSuccessfulTitle, Resources.ExportSuccessfulTitle, Resources.ExportSuccessfulTitle },
+                dialogs.Select(dialog => dialog.title));
+
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            await eventually(async () => (await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()) is var entries
+                && entries.Count == 2 && entries.All(entry => entry.ServerId != null) ? entries : null);
+        }
+
+        [Fact]
+        public async Task ImportRefusesFilesItCannotTakeAndWritesNothing()
+        {
+            using var app = await TestContainer.SignedIn();
+            var (window, dialogs) = await openExportImport(app);
+            var cases = new[]
+            {
+                (write(app, "header.csv", "Description,Start date,Start time,Duration", ",,,"), Resources.ImportNoRecordsFoundMessage),
+                (write(app, "date.csv", "Project,Start date,Start time,Duration", "Website,yesterday,08:00:00,1:00:00"), Resources.ImportFailedMessage),
+                (write(app, "empty.json", "{}"), Resources.ImportFailedMessage),
+                (write(app, "broken.json", "{\"TimeEntries\":"), Resources.ImportFailedMessage),
+                (write(app, "entries.txt", "Description", "Notes"), Resources.ImportFailedMessage),
+            };
+
+            foreach (var (file, _) in cases)
+            {
+                onMain(app, () => window.ImportFileName = file);
+                await window.Import.Execute();
+            }
+
+            Assert.Equal(cases.Select(c => (Resources.ImportFailedTitle, c.Item2)), dialogs);
+            Assert.Empty(await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute());
+            Assert.Empty(await app.InteractorFactory.Projects.GetAllInWorkspace(window.SelectedWorkspace.Id).Execute());
+        }
+
+        private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
+        {
+            var window = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute());
+            onMain(app, () => window.Activator.Activate());
+            await until(window.WhenAnyValue(vm => vm.SelectedWorkspace).WhereNotNull());
+            var dialogs = new System.Collections.Generic.List<(string title, string message)>();
+            window.ExportImportResultDialog.RegisterHandler(context =>
+            {
+                dialogs.Add(context.Input);
+                context.SetOutput(true);
+            });
+            return (window, dialogs);
+        }
+
+        private static string write(TestContainer app, string name, params string[] lines)
+        {
+            var path = Path.Combine(Path.GetDirectoryName(app.PlatformInfo.DatabasePath), name);
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        /// <summary>
+        /// Runs on the main event loop, where the views drive their view models.
+        /// </summary>
+        private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
+
+        /// <summary>
+        /// The first value, awaited off the main event loop where view models often emit it.
+        /// </summary>
+        private static IObservable<T> until<T>(IObservable<T> values) => values.FirstAsync().Timeout(patience).ObserveOn(TaskPoolScheduler.Default);
+
+        private static async System.Threading.Tasks.Task<T> eventually<T>(Func<System.Threading.Tasks.Task<T>> read) where T : class
+        {
+            var deadline = DateTime.UtcNow + patience;
+            while (true)
+            {
+                if (await read() is T value)
+                    return value;
+                Assert.True(DateTime.UtcNow < deadline, "The expected state was not reached in time.");
+                await Task.Delay(100);
+            }
+        }
+    }
+}
