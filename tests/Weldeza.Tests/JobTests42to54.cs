@@ -90,6 +90,30 @@ namespace Weldeza.Tests
             Assert.Empty(await app.InteractorFactory.Projects.GetAllInWorkspace(window.SelectedWorkspace.Id).Execute());
         }
 
+        [Fact]
+        public async Task Job43NewsFeed()
+        {
+            using var app = await TestContainer.SignedIn();
+            var feed = onMain(app, () => app.RootViewModel.NewsFeedViewModel);
+
+            // The stand-in serves news for other channels, versions and times too (see WeldezaApiStandIn).
+            var news = await until(feed.News.Where(items => !items.IsEmpty));
+            Assert.Equal(new[] { "Calendar", "Goals" }, news.Select(item => item.Title));
+            Assert.True(await until(feed.HasUnreadNews));
+
+            await feed.OpenNewsFeedWindow.Execute();
+            var shown = new System.Collections.Generic.List<string>();
+            using (feed.NewsItem.Subscribe(item => shown.Add(item.Title)))
+            {
+                await until(feed.CurrentNewsItemLabel.Where(label => label == string.Format(Resources.NewsPaging, 1, 2)));
+                await feed.ShowNextItem.Execute();
+                await until(feed.CurrentNewsItemLabel.Where(label => label == string.Format(Resources.NewsPaging, 2, 2)));
+                await until(feed.HasUnreadNews.Where(unread => !unread));
+            }
+
+            Assert.Equal(new[] { "Calendar", "Goals" }, shown);
+        }
+
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
         {
             var window = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute());

@@ -43,7 +43,14 @@ namespace Weldeza.Tests
         {
             var news = Path.GetTempFileName();
             File.WriteAllText(news, new JArray(
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" }).ToString());
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" },
+                // Of these only "Calendar" and "Goals" are for the tests' installation (version 1.0.0, stable channel).
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Calendar", ["url"] = "https://news.example/calendar", ["channels"] = new JArray("Stable"), ["max_version"] = "1.0.0", ["start"] = "2020-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Goals", ["url"] = "https://news.example/goals", ["min_version"] = "1.0.0" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Beta", ["url"] = "https://news.example/beta", ["channels"] = new JArray("beta") },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Old", ["url"] = "https://news.example/old", ["max_version"] = "0.9" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Ended", ["url"] = "https://news.example/ended", ["end"] = "2021-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Coming", ["url"] = "https://news.example/coming", ["start"] = "2999-01-01T00:00:00Z" }).ToString());
             var calendar = Path.GetTempFileName();
             File.WriteAllText(calendar, new JObject
             {
@@ -344,7 +351,7 @@ namespace Weldeza.Tests
         {
             _ = WeldezaApiStandIn.Root;
 
-            var item = Assert.Single(await INewsApi.Create(ApiEnvironment.Production).FetchNews());
+            var item = (await INewsApi.Create(ApiEnvironment.Production).FetchNews()).Single(news => news.Title == "Pomodoro");
 
             Assert.True(item.IsActiveForChannel(ReleaseChannel.Stable));
             Assert.False(item.IsActiveForVersion(new Version(1, 9)));
