@@ -114,6 +114,32 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { "Calendar", "Goals" }, shown);
         }
 
+        [Fact]
+        public async Task Job44SendFeedback()
+        {
+            using var app = await TestContainer.SignedIn();
+            var feedback = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenFeedback.Execute());
+            var screenshot = write(app, "screenshot.png", "not really a picture");
+            feedback.AttachFileDialog.RegisterHandler(context => context.SetOutput(screenshot));
+            var sentDialogs = 0;
+            feedback.SuccessfullySentMessageDialog.RegisterHandler(context =>
+            {
+                sentDialogs++;
+                context.SetOutput(true);
+            });
+            var closed = false;
+            using var closing = feedback.TriggerClose.Subscribe(_ => closed = true);
+
+            await feedback.AttachFile.Execute();
+            (feedback.Topic, feedback.FeedbackText) = (feedback.PossibleTopics[0], "The export button does nothing.");
+            await feedback.Send.Execute();
+
+            Assert.Equal(screenshot, feedback.AttachedFileName);
+            Assert.False(feedback.IsSendingError);
+            Assert.Equal(1, sentDialogs);
+            Assert.True(closed);
+        }
+
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
         {
             var window = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute());
