@@ -8,6 +8,8 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Shared;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Settings;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
 using Task = System.Threading.Tasks.Task;
@@ -138,6 +140,28 @@ namespace Weldeza.Tests
             Assert.False(feedback.IsSendingError);
             Assert.Equal(1, sentDialogs);
             Assert.True(closed);
+        }
+
+        [Fact]
+        public async Task Job45WelcomeOnboarding()
+        {
+            using var app = await TestContainer.SignedIn();
+            await app.OnboardingNavigation.NavigateToOnboardingOrProceed();
+            var welcome = Assert.IsType<WelcomeWindowViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
+            using var activation = onMain(app, () => welcome.Activator.Activate());
+            var finished = 0;
+            using var finishing = welcome.FinishOnboarding.Subscribe(_ => finished++);
+
+            await welcome.SelectIntentCommand.Execute(TimeTrackingIntent.Freelancing);
+            Assert.Equal((WelcomeOnboardingStep.ThemeChoice, Resources.Finish), (welcome.CurrentStep, welcome.PrimaryButtonText));
+            welcome.Theme = UiMode.Dark;
+            await welcome.PrimaryButtonCommand.Execute();
+
+            Assert.Equal(1, finished);
+            Assert.Equal(TimeTrackingIntent.Freelancing, app.LocalSettings.TimeTrackingIntent.CurrentValue);
+            Assert.Equal(UiMode.Dark, (await app.DatabaseQueryFactory.Preferences.Get().Execute()).Theme);
+            await app.OnboardingNavigation.NavigateToOnboardingOrProceed();
+            Assert.IsType<MainViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
         }
 
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
