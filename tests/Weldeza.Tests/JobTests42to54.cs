@@ -9,6 +9,7 @@ using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Onboarding;
 using Weldeza.Shared.Models.Settings;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
@@ -164,6 +165,27 @@ namespace Weldeza.Tests
             Assert.IsType<MainViewModel>(app.RootViewModel.Router.GetCurrentViewModel());
         }
 
+        [Fact]
+        public async Task Job46OnboardingHints()
+        {
+            using var app = await TestContainer.SignedIn();
+            var timer = onMain(app, () => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var activation = onMain(app, () => timer.Activator.Activate());
+            var hints = timer.TimerOnboardingViewModel;
+
+            await until(hints.ShowDescriptionHint.Where(shown => shown));
+            onMain(app, () => ((NonRunningTimerViewModel)timer.EditableTimeEntry).DescriptionUserInput.Accept("Plan the week"));
+            await until(hints.ShowStartButtonHint.Where(shown => shown));
+            await hints.SkipStartHint.Execute();
+            await until(hints.ShowProjectButtonHint.Where(shown => shown));
+            await hints.DismissBasicOnboarding.Execute();
+
+            await until(hints.ShowProjectButtonHint.Where(shown => !shown));
+            var user = await app.DatabaseQueryFactory.User.Get().Execute();
+            var stored = await app.DatabaseQueryFactory.UserOnboarding.GetUserOnboardingForFlow(user.ServerId.Value, OnboardingFlowType.Basic).Execute();
+            Assert.Equal(OnboardingElement.ListViewEntry, stored.LastFinishedStep.Element);
+        }
+
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
         {
             var window = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute());
@@ -189,6 +211,8 @@ namespace Weldeza.Tests
         /// Runs on the main event loop, where the views drive their view models.
         /// </summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
+
+        private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
         /// <summary>
         /// The first value, awaited off the main event loop where view models often emit it.
