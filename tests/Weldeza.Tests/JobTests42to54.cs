@@ -3,13 +3,16 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Text.Json;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Onboarding;
+using Weldeza.Shared.Models.SetupAssistant;
 using Weldeza.Shared.Models.Settings;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
@@ -184,6 +187,38 @@ namespace Weldeza.Tests
             var user = await app.DatabaseQueryFactory.User.Get().Execute();
             var stored = await app.DatabaseQueryFactory.UserOnboarding.GetUserOnboardingForFlow(user.ServerId.Value, OnboardingFlowType.Basic).Execute();
             Assert.Equal(OnboardingElement.ListViewEntry, stored.LastFinishedStep.Element);
+        }
+
+        [Fact]
+        public async Task Job47SetupAssistant()
+        {
+            using var app = await TestContainer.SignedIn();
+            // What the Windows setup assistant service stores for a personal user at the start.
+            app.LocalSettings.TimeTrackingIntent.Save(TimeTrackingIntent.Personal);
+            var state = SetupItemsStateSettings.Initial;
+            state.SetState(SetupAssistantItemType.ManualMode, SetupAssistantItemState.Active);
+            state.SetState(SetupAssistantItemType.Reports, SetupAssistantItemState.Pending);
+            state.SetState(SetupAssistantItemType.Minitimer, SetupAssistantItemState.Active);
+            state.SetState(SetupAssistantItemType.Tags, SetupAssistantItemState.Irrelevant);
+            app.LocalSettings.SetupItemsState.Save(state);
+
+            var assistant = onMain(app, () => app.RootViewModel.Load<SetupAssistantViewModel>());
+            using var activation = onMain(app, () => assistant.Activator.Activate());
+            await until(assistant.ActiveSetupItems.Where(items => items.SequenceEqual(new[]
+                { SetupAssistantItem.ManualModeGeneric, SetupAssistantItem.ReportsGeneric, SetupAssistantItem.MinitimerGeneric })));
+
+            var reportsLink = until(assistant.OpenUrl).ToTask();
+            foreach (var (item, command) in new[]
+                { (SetupAssistantItem.ManualModeGeneric, assistant.CardAction), (SetupAssistantItem.ReportsGeneric, assistant.CardAction), (SetupAssistantItem.MinitimerGeneric, assistant.CardSkip) })
+            {
+                await assistant.OpenSetupCard.Execute(item);
+                await command.Execute();
+            }
+
+            Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, await reportsLink);
+            Assert.Equal(TimeEntryStartStopInputMode.Manual, (await app.DatabaseQueryFactory.Preferences.Get().Execute()).TimeEntryStartStopInputMode);
+            await until(assistant.ActiveSetupItems.Where(items => !items.Any()));
+            await until(assistant.PreviouslyViewedSetupItems.Where(items => items.SequenceEqual(new[] { SetupAssistantItem.MinitimerGeneric })));
         }
 
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
