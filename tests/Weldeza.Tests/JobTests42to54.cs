@@ -221,6 +221,27 @@ namespace Weldeza.Tests
             await until(assistant.PreviouslyViewedSetupItems.Where(items => items.SequenceEqual(new[] { SetupAssistantItem.MinitimerGeneric })));
         }
 
+        [Fact]
+        public async Task Job48TryWeldezaModal()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var modal = main.TryWeldezaModal.GetViewModel(System.Reactive.Unit.Default);
+            var opened = new System.Collections.Generic.List<string>();
+            using var opening = modal.OpenUrl.Subscribe(opened.Add);
+
+            await modal.ExploreWeldeza20.Execute();
+            Assert.Equal(TryWeldezaModalViewModel.DetailsSlide, modal.CurrentSlide);
+            await modal.OpenMobileAppPage.Execute();
+            await modal.OpenBrowserExtensionPage.Execute();
+            await modal.Back.Execute();
+            Assert.Equal(TryWeldezaModalViewModel.HookSlide, modal.CurrentSlide);
+            await modal.GetDesktopApp.Execute();
+            await modal.Dismiss.Execute();
+
+            Assert.Equal(3, opened.Distinct().Count(url => Uri.IsWellFormedUriString(url, UriKind.Absolute)));
+        }
+
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)
         {
             var window = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute());
