@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Text.Json;
 using ReactiveUI;
+using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Services.DataManagement;
@@ -240,6 +241,31 @@ namespace Weldeza.Tests
             await modal.Dismiss.Execute();
 
             Assert.Equal(3, opened.Distinct().Count(url => Uri.IsWellFormedUriString(url, UriKind.Absolute)));
+        }
+
+        [Fact]
+        public async Task Job49AppUpdate()
+        {
+            using var app = await TestContainer.SignedIn();
+            var root = app.RootViewModel;
+            Assert.True(app.Updates.PeriodicChecksStarted);
+
+            var preferences = await onMain(app, () => root.CogwheelMenuViewModel.CheckForUpdates.Execute());
+            Assert.Equal(1, app.Updates.Checks);
+            using var activation = onMain(app, () => preferences.Activator.Activate());
+            onMain(app, () => preferences.InstallUpdatesAutomatically = false);
+            await onMain(app, preferences.Save);
+            Assert.False(app.LocalSettings.InstallUpdatesAutomatically.CurrentValue);
+
+            var main = onMain(app, () => root.Load<MainViewModel>());
+            app.Updates.Status.OnNext(UpdateCheckStatus.UpdateAvailable("2.0.0"));
+            Assert.True(await until(root.IsUpdateAvailable));
+            Assert.Equal(Resources.Version + " 2.0.0", await until(preferences.LatestVersionText));
+            await until(preferences.UpdateAndRestart.CanExecute.Where(can => can));
+            await preferences.UpdateAndRestart.Execute();
+            await until(main.UpdateAndRestart.CanExecute.Where(can => can));
+            await main.UpdateAndRestart.Execute();
+            Assert.Equal(2, app.Updates.Restarts);
         }
 
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)

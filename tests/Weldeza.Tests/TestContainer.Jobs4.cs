@@ -1,4 +1,9 @@
+using System;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Weldeza.Core.Desktop.UI;
+using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Services.Onboarding;
 
 namespace Weldeza.Tests
@@ -6,15 +11,39 @@ namespace Weldeza.Tests
     public sealed partial class DesktopUiTests
     {
         /// <summary>
-        /// What jobs 42-54 need of the test container beyond the shared part.
+        /// What jobs 42-54 need of the test container beyond the shared part: the onboarding hints
+        /// as the Windows container gives them, and the installer's update service as a recording
+        /// stand-in given through the container's interface.
         /// </summary>
         internal sealed partial class TestContainer : IDependencyContainer
         {
-            /// <summary>
-            /// The onboarding hints, as the Windows container gives them.
-            /// </summary>
+            public RecordingUpdates Updates { get; } = new RecordingUpdates();
+            IUpdateService IDependencyContainer.UpdateService => Updates;
+
             protected override IOnboardingService CreateOnboardingService()
                 => new OnboardingService(InteractorFactory, AnalyticsService, DatabaseQueryFactory, TimeService, SchedulerProvider);
+        }
+
+        /// <summary>
+        /// The installer's update service: what was asked of it, and the status the test makes it
+        /// report.
+        /// </summary>
+        internal sealed class RecordingUpdates : IUpdateService
+        {
+            public BehaviorSubject<UpdateCheckStatus> Status { get; } = new BehaviorSubject<UpdateCheckStatus>(UpdateCheckStatus.NoUpdatesAvailable);
+            public int Checks { get; private set; }
+            public int Restarts { get; private set; }
+            public bool PeriodicChecksStarted { get; private set; }
+
+            public bool IsUpdateCheckEnabled => true;
+            public IObservable<UpdateCheckStatus> UpdateStatus => Status;
+            public void CheckForUpdates() => Checks++;
+            public void RestartAndUpdate() => Restarts++;
+            public IObservable<Unit> StartPeriodicUpdateChecks() => Observable.Defer(() =>
+            {
+                PeriodicChecksStarted = true;
+                return Observable.Never<Unit>();
+            });
         }
     }
 }
