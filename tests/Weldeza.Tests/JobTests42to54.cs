@@ -12,6 +12,8 @@ using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Onboarding;
 using Weldeza.Shared.Models.SetupAssistant;
 using Weldeza.Shared.Models.Settings;
@@ -266,6 +268,32 @@ namespace Weldeza.Tests
             await until(main.UpdateAndRestart.CanExecute.Where(can => can));
             await main.UpdateAndRestart.Execute();
             Assert.Equal(2, app.Updates.Restarts);
+        }
+
+        [Fact]
+        public async Task Job51StopTimerOnShutdown()
+        {
+            using var app = await TestContainer.SignedIn();
+            var timer = onMain(app, () => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var activation = onMain(app, () => timer.Activator.Activate());
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Late work", DateTimeOffset.Now.AddMinutes(-30)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await until(timer.WhenAnyValue(vm => vm.EditableTimeEntry).Where(editor => editor is EditableTimeEntryViewModel));
+
+            // The preference is off for a new account: the session ends with the entry running.
+            app.Shutdown.Events.OnNext(System.Reactive.Unit.Default);
+            Assert.Equal(0, app.Shutdown.Waits);
+
+            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var preferencesActivation = onMain(app, () => preferences.Activator.Activate());
+            await until(preferences.WhenAnyValue(vm => vm.ReminderFrom).Where(from => !string.IsNullOrEmpty(from)));
+            onMain(app, () => preferences.StopEntryOnShutdownEnabled = true);
+            await onMain(app, preferences.Save);
+            await until(app.InteractorFactory.Preferences.ObserveChanges().Execute().Where(p => p.StopEntryOnShutdown));
+
+            app.Shutdown.Events.OnNext(System.Reactive.Unit.Default);
+            Assert.Equal(1, app.Shutdown.Waits);
+            await until(app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Where(entry => entry == null));
         }
 
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)

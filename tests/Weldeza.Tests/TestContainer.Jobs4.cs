@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Weldeza.Core.Desktop.UI;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
+using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;
 
 namespace Weldeza.Tests
@@ -19,6 +20,8 @@ namespace Weldeza.Tests
         {
             public RecordingUpdates Updates { get; } = new RecordingUpdates();
             IUpdateService IDependencyContainer.UpdateService => Updates;
+            public RecordingShutdown Shutdown { get; } = new RecordingShutdown();
+            IShutdownDetectionService IDependencyContainer.ShutdownDetectionService => Shutdown;
 
             protected override IOnboardingService CreateOnboardingService()
                 => new OnboardingService(InteractorFactory, AnalyticsService, DatabaseQueryFactory, TimeService, SchedulerProvider);
@@ -44,6 +47,19 @@ namespace Weldeza.Tests
                 PeriodicChecksStarted = true;
                 return Observable.Never<Unit>();
             });
+        }
+
+        /// <summary>
+        /// Windows' end of the session, as the test raises it, and how often shutdown was held
+        /// back for the running entry to stop.
+        /// </summary>
+        internal sealed class RecordingShutdown : IShutdownDetectionService
+        {
+            public Subject<Unit> Events { get; } = new Subject<Unit>();
+            public int Waits { get; private set; }
+
+            public IObservable<Unit> ShutdownEvents => Events;
+            public void WaitWithShutdownUntilTimeEntryIsStopped() => Waits++;
         }
     }
 }

@@ -212,8 +212,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     .Subscribe(updateEditableTimeEntryViewModel)
                     .DisposeWith(disposables);
 
+                // The entry is stopped only when the user has asked for it in the preferences.
                 shutdownDetectionService
                     .ShutdownEvents
+                    .WithLatestFrom(interactorFactory.Preferences.ObserveChanges().Execute(), (_, preferences) => preferences.StopEntryOnShutdown)
+                    .Where(stopEntryOnShutdown => stopEntryOnShutdown)
                     .SubscribeOn(schedulerProvider.MainScheduler)
                     .Subscribe(
                         _ => onShutdown(shutdownDetectionService)
