@@ -10,7 +10,10 @@ using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Core.Services.DataManagement;
+using Weldeza.Core.Analytics;
+using Weldeza.Core.Analytics.Events;
 using Weldeza.Shared;
+using Weldeza.Shared.Analytics.PostHog;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
@@ -294,6 +297,36 @@ namespace Weldeza.Tests
             app.Shutdown.Events.OnNext(System.Reactive.Unit.Default);
             Assert.Equal(1, app.Shutdown.Waits);
             await until(app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Where(entry => entry == null));
+        }
+
+        [Fact]
+        public async Task Job52Quit()
+        {
+            using var app = await TestContainer.SignedIn();
+
+            app.RootViewModel.OnQuit(originatesFromKeyboardShortcut: false);
+            app.RootViewModel.OnQuit(originatesFromKeyboardShortcut: true);
+
+            Assert.Single(app.Analytics.Events.OfType<KeyboardShortcutEvent>(), e => e.Shortcut == KeyboardShortcut.Quit);
+        }
+
+        [Fact]
+        public async Task Job54Analytics()
+        {
+            using var app = await TestContainer.SignedIn();
+            var analytics = app.InteractorFactory.Analytics;
+            PostHogEvent named(string name) => new PostHogEvent(null, name, DateTimeOffset.UtcNow, new System.Collections.Generic.Dictionary<string, string> { ["os"] = "windows" });
+
+            // Taken by the stand-in, or refused by it for good: neither is kept.
+            await analytics.SendPostHogMessage(named("app_started")).Execute();
+            await analytics.SendPostHogMessage(named("")).Execute();
+            Assert.Empty(await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute());
+
+            // What a send without a network leaves behind goes out with the next flush.
+            foreach (var name in new[] { "timer_started", "timer_stopped" })
+                await app.DatabaseQueryFactory.Analytics.StoreUnsentPostHogMessage(named(name)).Execute();
+            using (analytics.StartPeriodicPostHogAnalyticsFlush().Execute())
+                await eventually(async () => (await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute()).IsEmpty ? app : null);
         }
 
         private static async System.Threading.Tasks.Task<(ExportImportWindowViewModel, System.Collections.Generic.List<(string title, string message)>)> openExportImport(TestContainer app)

@@ -6,6 +6,7 @@ using Weldeza.Core.Desktop.UI;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;
+using Weldeza.Shared.Analytics;
 
 namespace Weldeza.Tests
 {
@@ -22,6 +23,8 @@ namespace Weldeza.Tests
             IUpdateService IDependencyContainer.UpdateService => Updates;
             public RecordingShutdown Shutdown { get; } = new RecordingShutdown();
             IShutdownDetectionService IDependencyContainer.ShutdownDetectionService => Shutdown;
+            public RecordingAnalytics Analytics { get; } = new RecordingAnalytics();
+            IAnalyticsService IDependencyContainer.AnalyticsService => Analytics;
 
             protected override IOnboardingService CreateOnboardingService()
                 => new OnboardingService(InteractorFactory, AnalyticsService, DatabaseQueryFactory, TimeService, SchedulerProvider);
@@ -47,6 +50,18 @@ namespace Weldeza.Tests
                 PeriodicChecksStarted = true;
                 return Observable.Never<Unit>();
             });
+        }
+
+        /// <summary>
+        /// The analytics the view models report, as the Windows container hands them to its
+        /// providers.
+        /// </summary>
+        internal sealed class RecordingAnalytics : IAnalyticsService
+        {
+            public System.Collections.Concurrent.ConcurrentQueue<IAnalyticsEvent> Events { get; } = new();
+
+            public void Track(IAnalyticsEvent analyticsEvent) => Events.Enqueue(analyticsEvent);
+            public void Track(Exception exception) { }
         }
 
         /// <summary>
