@@ -310,6 +310,20 @@ namespace Weldeza.Tests
             Assert.Single(app.Analytics.Events.OfType<KeyboardShortcutEvent>(), e => e.Shortcut == KeyboardShortcut.Quit);
         }
 
+        /// <summary>
+        /// The change log itself is read and shown by the Windows project only (ChangeLogManager,
+        /// WebView2); the about section's version comes from the view model.
+        /// </summary>
+        [Fact]
+        public async Task Job53AboutShowsTheVersion()
+        {
+            using var app = await TestContainer.SignedIn();
+
+            var preferences = await onMain(app, () => app.RootViewModel.CogwheelMenuViewModel.OpenPreferences.Execute(false));
+
+            Assert.Equal($"1.0.0 {(Environment.Is64BitProcess ? "64" : "32")}", preferences.VersionText);
+        }
+
         [Fact]
         public async Task Job54Analytics()
         {
