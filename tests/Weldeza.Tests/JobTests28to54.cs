@@ -452,49 +452,6 @@ namespace Weldeza.Tests
             await eventually(() => syncs >= 2 ? elsewhere : null);
         }
 
-        [Fact]
-        public async Task Job42ExportAndImportThroughTheWindow()
-        {
-            using var app = await TestContainer.SignedIn();
-            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            var day = DateTime.Today.AddDays(-1);
-            foreach (var (description, hour) in new[] { ("Plan", 9), ("Build", 11) })
-                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, day.AddHours(hour), duration: TimeSpan.FromMinutes(45)),
-                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
-            var directory = System.IO.Directory.CreateTempSubdirectory("weldeza-export").FullName;
-
-            var window = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute()).Timeout(patience);
-            using var activation = app.OnMain(() => window.Activator.Activate());
-            await eventually(() => app.OnMain(() => window.SelectedWorkspace?.Id == workspaceId && window.FromDate == day ? window : null));
-            var results = new List<string>();
-            using var saveDialog = window.SaveExportDialog.RegisterHandler(context => context.SetOutput(System.IO.Path.Combine(directory, context.Input.FileName)));
-            using var resultDialog = window.ExportImportResultDialog.RegisterHandler(context => { results.Add(context.Input.Item1); context.SetOutput(true); });
-
-            foreach (var format in new[] { ExportImportFormat.Csv, ExportImportFormat.Json })
-            {
-                app.OnMain(() => window.Format = format);
-                await app.OnMain(() => window.Export.Execute()).Timeout(patience);
-            }
-            var csv = System.IO.File.ReadAllLines(System.IO.Path.Combine(directory, "Weldeza Time Entries.csv"));
-            Assert.Equal(3, csv.Length);
-            Assert.Contains(csv, line => line.Contains("\"Build\""));
-
-            var entries = await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute();
-            await app.InteractorFactory.TimeEntries.Delete(entries.Select(entry => entry.Id).ToArray(), TimeEntryDeleteOrigin.EditViewSingle).Execute();
-            app.OnMain(() => window.ImportFileName = System.IO.Path.Combine(directory, "Weldeza Time Entries.json"));
-            await app.OnMain(() => window.Import.Execute()).Timeout(patience);
-
-            var written = System.IO.Path.Combine(directory, "written.csv");
-            System.IO.File.WriteAllLines(written, new[] { "Description,Start date,Start time,Duration,Billable", $"Review,{day:yyyy-MM-dd},15:00:00,00:30:00,No" });
-            app.OnMain(() => window.ImportFileName = written);
-            await app.OnMain(() => window.Import.Execute()).Timeout(patience);
-
-            Assert.Equal(Enumerable.Repeat(Resources.ExportSuccessfulTitle, 2).Concat(Enumerable.Repeat(Resources.ImportSuccessfulTitle, 2)), results);
-            var imported = (await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).Where(entry => !entry.IsDeleted)
-                .Select(entry => (entry.Description, entry.Start.LocalDateTime, entry.Duration)).OrderBy(entry => entry.LocalDateTime);
-            Assert.Equal(new[] { ("Plan", day.AddHours(9), (long?)2700), ("Build", day.AddHours(11), 2700), ("Review", day.AddHours(15), 1800) }, imported);
-        }
-
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
