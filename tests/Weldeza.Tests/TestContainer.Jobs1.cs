@@ -48,9 +48,7 @@ namespace Weldeza.Tests
             }
 
             /// <summary>Runs on the main event loop, as the view drives the view models.</summary>
-            public T OnMain<T>(Func<T> action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
 
-            public void OnMain(Action action) => Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
 
             /// <summary>Runs on the main event loop and waits off it for the task to end.</summary>
             public async Task OnMain(Func<Task> action) => await offMain(Observable.FromAsync(action, SchedulerProvider.MainScheduler));
@@ -94,11 +92,6 @@ namespace Weldeza.Tests
                 await OnMain(() => screen.HandleAuthenticationResponse(query["code"], query["state"]));
             }
 
-            public async Task Synced()
-            {
-                await InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
-                await SyncManager.ProgressObservable.FirstAsync(progress => progress != SyncProgress.Syncing);
-            }
 
             /// <summary>What the stand-in holds for the signed-in user.</summary>
             public System.Threading.Tasks.Task<ISyncPullResponse> OnServer()
