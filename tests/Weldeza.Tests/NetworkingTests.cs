@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
@@ -19,6 +20,7 @@ using Weldeza.Shared;
 using Weldeza.Shared.Analytics.PostHog;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Networking;
+using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.Sync;
 using WeldezaApi;
 using Task = System.Threading.Tasks.Task;
@@ -43,7 +45,14 @@ namespace Weldeza.Tests
         {
             var news = Path.GetTempFileName();
             File.WriteAllText(news, new JArray(
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" }).ToString());
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" },
+                // Of these only "Calendar" and "Goals" are for the tests' installation (version 1.0.0, stable channel).
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Calendar", ["url"] = "https://news.example/calendar", ["channels"] = new JArray("Stable"), ["max_version"] = "1.0.0", ["start"] = "2020-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Goals", ["url"] = "https://news.example/goals", ["min_version"] = "1.0.0" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Beta", ["url"] = "https://news.example/beta", ["channels"] = new JArray("beta") },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Old", ["url"] = "https://news.example/old", ["max_version"] = "0.9" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Ended", ["url"] = "https://news.example/ended", ["end"] = "2021-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Coming", ["url"] = "https://news.example/coming", ["start"] = "2999-01-01T00:00:00Z" }).ToString());
             var calendar = Path.GetTempFileName();
             File.WriteAllText(calendar, new JObject
             {
@@ -75,6 +84,8 @@ namespace Weldeza.Tests
             {
             }
         }
+
+        private sealed class ProxySettingsValue(ProxySettings settings) : RelayObservableValue<ProxySettings>(Observable.Return(settings));
 
         private static ApiConfiguration configuration(Credentials credentials)
         {
@@ -250,6 +261,24 @@ namespace Weldeza.Tests
         }
 
         [Fact]
+        public async Task TheWebsocketGoesThroughTheCustomProxy()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var settings = new ProxySettings(ProxyMethod.CustomProxy, new ProxyCredentials("127.0.0.1", ((IPEndPoint)proxy.LocalEndpoint).Port, "", ""), false);
+            var api = WeldezaApiFactory.With(configuration(Credentials.None), new HttpClientValue(),
+                new ProxySettingsValue(settings));
+
+            using var subscription = api.WebSocketApi.ObserveMessagesReceived().Subscribe(_ => { });
+            using var connection = await proxy.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            var request = await new StreamReader(connection.GetStream()).ReadLineAsync();
+
+            Assert.Contains(WeldezaApiStandIn.Root.Authority, request);
+            await api.WebSocketApi.Disconnect();
+            proxy.Stop();
+        }
+
+        [Fact]
         public async Task ARevokedTokenRaisesUnauthorized()
         {
             var (_, signedIn) = await signIn(newEmail());
@@ -344,7 +373,7 @@ namespace Weldeza.Tests
         {
             _ = WeldezaApiStandIn.Root;
 
-            var item = Assert.Single(await INewsApi.Create(ApiEnvironment.Production).FetchNews());
+            var item = (await INewsApi.Create(ApiEnvironment.Production).FetchNews()).Single(news => news.Title == "Pomodoro");
 
             Assert.True(item.IsActiveForChannel(ReleaseChannel.Stable));
             Assert.False(item.IsActiveForVersion(new Version(1, 9)));

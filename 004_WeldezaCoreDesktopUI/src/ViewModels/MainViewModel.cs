@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Shared.Analytics;
+using Weldeza.Core.Analytics;
 using ReactiveUI.Fody.Helpers;
 using Weldeza.Core.Interactors;
 using Weldeza.Shared.Models.Settings;
@@ -48,6 +49,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private readonly IFocusPresenceService focusPresenceService;
         private readonly ITimeService timeService;
         private readonly IPathProvider pathProvider;
+        private readonly ILaunchOnStartupService launchOnStartupService;
 
         private readonly Subject<Unit> showOrHideWindow = new Subject<Unit>();
         private readonly BehaviorSubject<string> notificationMessage = new BehaviorSubject<string>("");
@@ -122,7 +124,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             IPomodoroTimerService pomodoroTimerService,
             IOnboardingService onboardingService,
             IFocusPresenceService focusPresenceService,
-            IPathProvider pathProvider)
+            IPathProvider pathProvider,
+            ILaunchOnStartupService launchOnStartupService)
             : base(rootViewModel, "Main")
         {
             Ensure.Argument.IsNotNull(interactorFactory, nameof(interactorFactory));
@@ -150,6 +153,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             this.focusPresenceService = focusPresenceService;
             this.timeService = timeService;
             this.pathProvider = pathProvider;
+            this.launchOnStartupService = launchOnStartupService;
 
             GenerateDummyTimeEntries = ReactiveUI.ReactiveCommand.CreateFromTask(generateDummyTimeEntries);
             PomodoroContinueTimeEntry = ReactiveUI.ReactiveCommand.CreateFromTask<ContinuePomodoroTimeEntryDto>(continuePomodoroTimeEntry);
@@ -207,6 +211,22 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 pomodoroTimerService.IsRunning
                     .Subscribe(isPomodoroRunning.OnNext)
                     .DisposedBy(disposable);
+
+                analyticsService.InitializeProperties(interactorFactory, schedulerProvider)
+                    .DisposedBy(disposable);
+
+                // The periodic jobs run while the signed-in user's main screen is up.
+                new[]
+                {
+                    interactorFactory.Sync.StartPeriodicSync(schedulerProvider.BackgroundScheduler).Execute(),
+                    interactorFactory.TimelineEvents.StartPeriodicUpload(schedulerProvider.BackgroundScheduler).Execute(),
+                    interactorFactory.TimelineEvents.StartPeriodicCleanup(schedulerProvider.BackgroundScheduler).Execute(),
+                    interactorFactory.ExternalCalendar.StartPeriodicPull().Execute(),
+                    interactorFactory.Analytics.StartPeriodicPostHogAnalyticsFlush().Execute(),
+                    interactorFactory.Analytics.StartPeriodicSettingsSnapshot().Execute(),
+                    interactorFactory.Analytics.StartPeriodicUptime().Execute(),
+                    interactorFactory.Analytics.StartPeriodicMemoryUsage().Execute()
+                }.ForEach(job => job.DisposedBy(disposable));
 
                 // Each shortcut change re-registers all three hotkeys, because registerHotKeys
                 // clears every registration first. The async lambda makes this fire-and-forget, so
@@ -363,10 +383,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// </summary>
         private void updateRegistry(bool runAppOnStartup)
         {
-            if (RegistryService.LaunchOnStartup == runAppOnStartup)
+            if (launchOnStartupService.LaunchOnStartup == runAppOnStartup)
                 return;
 
-            RegistryService.SaveLaunchOnStartupRegistry(runAppOnStartup, pathProvider);
+            launchOnStartupService.SaveLaunchOnStartupRegistry(runAppOnStartup, pathProvider);
         }
 
         private void switchToListViewIfPomodoroWasOpen(bool isPomodoroEnabled)
@@ -537,7 +557,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (RootViewModel is RootViewModel rootVM)
             {
-                rootVM.CogwheelMenuViewModel.StopContinue.Execute();
+                rootVM.CogwheelMenuViewModel.StopContinue.Execute().Subscribe();
             }
         }
 
@@ -545,7 +565,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             if (RootViewModel is RootViewModel rootVM)
             {
-                rootVM.CogwheelMenuViewModel.StopStart.Execute();
+                rootVM.CogwheelMenuViewModel.StopStart.Execute().Subscribe();
             }
         }
 

@@ -251,6 +251,8 @@ internal sealed class Store
         }
 
         entity["at"] = Stamp;
+        if (kind == "time_entries" && changesFrom.ContainsKey("shared_with_user_ids"))
+            share(userId, entity, changes);
         // The websocket tells of an update of a workspace, goal or project with the changed
         // properties only (the client fills in the rest from its own data); of others in full.
         var changed = new JsonObject();
@@ -295,10 +297,11 @@ internal sealed class Store
     }
 
     /// <summary>
-    /// Invitees who share the workspace get an invitation, and the entry lists them.
+    /// Invitees who share the workspace get an invitation (once), and the entry lists them.
     /// </summary>
     private void share(long userId, JsonObject timeEntry, List<(string, JsonObject)> changes)
     {
+        var invited = (timeEntry["shared_with"] as JsonArray ?? new JsonArray()).Select(i => ref_((JsonObject)i, "user_server_id")).ToHashSet();
         var sharedWith = new JsonArray();
         foreach (var invitee in (timeEntry["shared_with_user_ids"] as JsonArray ?? new JsonArray()).Select(i => i.GetValue<long>()))
         {
@@ -306,6 +309,8 @@ internal sealed class Store
                 continue;
 
             sharedWith.Add(new JsonObject { ["user_server_id"] = invitee, ["name"] = Users[invitee]["fullname"]?.DeepClone() });
+            if (invited.Contains(invitee))
+                continue;
             var invitation = add("shared_time_entry_invitations", new JsonObject
             {
                 ["user_id"] = invitee, ["workspace_id"] = timeEntry["workspace_id"]?.DeepClone(),
@@ -396,7 +401,10 @@ internal sealed class Store
         ["idle_detection_interval_in_minutes"] = 5, ["stop_continue_keyboard_shortcut"] = "", ["stop_start_keyboard_shortcut"] = "",
         ["show_hide_weldeza_keyboard_shortcut"] = "", ["pomodoro_focus_interval_in_minutes"] = 25,
         ["pomodoro_break_interval_in_minutes"] = 5, ["pomodoro_countdown_timer"] = true, ["pomodoro_show_notifications"] = true,
-        ["pomodoro_global_sound_enabled"] = true, ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
+        ["pomodoro_global_sound_enabled"] = true, ["pomodoro_focus_sound"] = "Ticking", ["is_goals_view_visible"] = true, ["autotracking_rules"] = new JsonArray(),
+        ["run_app_on_startup"] = true, ["project_shortcut_enabled"] = true, ["tags_shortcut_enabled"] = true,
+        ["sharing_shortcut_enabled"] = true, ["time_entry_ghost_suggestions_enabled"] = true, ["is_summary_total_view_visible"] = true,
+        ["is_goals_view_expanded"] = true, ["activity_timeline_grouping_method"] = "dynamic",
         ["at"] = Stamp
     };
 

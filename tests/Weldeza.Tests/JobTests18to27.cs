@@ -1,0 +1,382 @@
+using System;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using ReactiveUI;
+using Weldeza.Core.Desktop.UI.DropDowns;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
+using Weldeza.Networking.Network;
+using ReactiveUI.Validation.States;
+using Weldeza.Shared;
+using Microsoft.Reactive.Testing;
+using Weldeza.Core.Services;
+using Weldeza.Core.Services.Autotracking;
+using Weldeza.Shared.Models.Pomodoro;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Autotracking;
+using Weldeza.Core.Desktop.UI.ViewModels.Autotracking;
+using Weldeza.Shared.Models.Sync;
+using Weldeza.Core.Desktop.UI.ViewModels.Controls;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Shared.Models.DTO;
+using Xunit;
+using Task = System.Threading.Tasks.Task;
+using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
+
+namespace Weldeza.Tests
+{
+    /// <summary>
+    /// Jobs 18-27 of the job list, each driven from the view model its window binds, as
+    /// RootViewModel creates it, down to the SQLite file and the API stand-in.
+    /// </summary>
+    public sealed class JobTests18to27
+    {
+        [Fact]
+        public async Task Job18AutocompleteFillsTheDraftFromAnEarlierEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var project = (await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", Color = "#06aaf5", WorkspaceId = workspaceId }).Execute()).Select(created => created, _ => null);
+            foreach (var (description, projectId) in new[] { ("Write the report", (long?)project.Id), ("Write tests", null), ("Read mail", null) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-3),
+                    projectId: projectId, duration: TimeSpan.FromMinutes(10)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var timer = onMain(app, () => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var timerActivation = onMain(app, () => timer.Activator.Activate());
+            var draft = Assert.IsType<NonRunningTimerViewModel>(timer.EditableTimeEntry);
+            var dropDown = draft.DescriptionDropDown;
+            using var dropDownActivation = onMain(app, () => dropDown.Activator.Activate());
+
+            // Focus opens the drop-down, typing narrows it.
+            onMain(app, () => dropDown.TryOpeningDropDown.Accept());
+            onMain(app, () => draft.DescriptionUserInput.Accept("Write"));
+            var suggestions = await dropDown.Results
+                .Select(items => items.OfType<SuggestionsModeTimeEntryViewModel>().Select(item => item.Description).OrderBy(d => d).ToArray())
+                .Until(found => found.Length == 2);
+            Assert.Equal(new[] { "Write tests", "Write the report" }, suggestions);
+
+            // A text nothing matches closes it.
+            onMain(app, () => draft.DescriptionUserInput.Accept("Zebra"));
+            await dropDown.IsDropDownOpen.Until(isOpen => !isOpen);
+
+            onMain(app, () => draft.DescriptionUserInput.Accept("Write the"));
+            onMain(app, () => dropDown.TryOpeningDropDown.Accept());
+            await dropDown.Results.Until(items => items.OfType<SuggestionsModeTimeEntryViewModel>().Count() == 1);
+            onMain(app, () => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Down));
+            onMain(app, () => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Select));
+            await draft.WhenAnyValue(vm => vm.ProjectName).Until(name => name == "Website");
+            Assert.Equal("Write the report", draft.Description.Value);
+
+            await onMain(app, () => timer.Start.Execute(TimeEntryStartOrigin.TimerPlayButton));
+            var running = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
+            Assert.Equal(("Write the report", project.Id), (running.Description, running.ProjectId));
+        }
+
+        [Fact]
+        public async Task Job19FavouritesArePinnedStartedAndRemoved()
+        {
+            using var app = await TestContainer.SignedIn();
+            var favorites = onMain(app, () => app.RootViewModel.Load<FavoritesViewModel>());
+            using var activation = onMain(app, () => favorites.Activator.Activate());
+            CreateFavoriteViewModel dialog = null;
+            using var dialogHandler = favorites.CreateFavoriteDialog.RegisterHandler(context =>
+            {
+                dialog = favorites.CreateFavoriteDialog.GetViewModel(context.Input);
+                context.SetOutput(Unit.Default);
+            });
+
+            async System.Threading.Tasks.Task<(long? id, IValidationState state)> add(string description)
+            {
+                await onMain(app, () => favorites.AddFavorite.Execute());
+                using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
+                onMain(app, () => dialog.Description = description);
+                await dialog.CreateFavorite.CanExecute.Until(can => can);
+                var id = await onMain(app, () => dialog.CreateFavorite.Execute());
+                return (id, await dialog.FavoriteValidation.ValidationChanged.Until(_ => true));
+            }
+            Assert.NotNull((await add("Standup")).id);
+            Assert.NotNull((await add("Code review")).id);
+            var duplicate = await add("Standup");
+            Assert.Null(duplicate.id);
+            Assert.Equal(new[] { Resources.FavoriteAlreadyExists }, duplicate.state.Text);
+
+            var pills = await favorites.Favorites.Until(list => list.Count == 2);
+            var standup = pills.Single(pill => pill.GetFormattedDescription(new Color(0, 0, 0)) == "Standup");
+            await onMain(app, () => standup.Start.Execute(TimeEntryStartOrigin.FavoriteClick));
+            var running = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
+            Assert.Equal("Standup", running.Description);
+
+            await onMain(app, () => standup.RemoveFavorite.Execute());
+            var left = await favorites.Favorites.Until(list => list.Count == 1);
+            Assert.Equal("Code review", left.Single().GetFormattedDescription(new Color(0, 0, 0)));
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            Assert.Equal(new[] { "Code review" }, (await onServer(app)).Favorites.Select(favorite => favorite.Description));
+        }
+
+        [Fact]
+        public async Task Job20GoalsAreCreatedEditedReportedAndDeleted()
+        {
+            using var app = await TestContainer.SignedIn();
+            var goals = onMain(app, () => app.RootViewModel.Load<GoalsViewModel>());
+            using var activation = onMain(app, () => goals.Activator.Activate());
+            EditGoalViewModel dialog = null;
+            using var createHandler = goals.CreateGoalDialog.RegisterHandler(context =>
+            {
+                dialog = goals.CreateGoalDialog.GetViewModel(context.Input);
+                context.SetOutput(Unit.Default);
+            });
+
+            async System.Threading.Tasks.Task<long?> save(Func<System.Threading.Tasks.Task> open, string name, double? hours)
+            {
+                await open();
+                using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
+                onMain(app, () => { dialog.Name = name; dialog.DurationInHours = hours; });
+                if (!await dialog.SaveGoal.CanExecute.Until(_ => true))
+                    return null;
+                return await onMain(app, () => dialog.SaveGoal.Execute());
+            }
+            Func<System.Threading.Tasks.Task> add = async () => await onMain(app, () => goals.AddGoal.Execute());
+            Assert.NotNull(await save(add, "Read", 1));
+            Assert.NotNull(await save(add, "Exercise", 0.5));
+            Assert.Null(await save(add, "  ", 2));
+            await observe(goals.Goals).Until(list => list.Count == 2);
+            Assert.Equal(new[] { ("Read", "0:00:00 / 1:00:00"), ("Exercise", "0:00:00 / 0:30:00") },
+                goals.Goals.Select(goal => (goal.Name, goal.ProgressText)));
+
+            var read = goals.Goals.First();
+            using var editHandler = read.EditGoalDialog.RegisterHandler(context =>
+            {
+                dialog = read.EditGoalDialog.GetViewModel(context.Input);
+                context.SetOutput(Unit.Default);
+            });
+            Assert.NotNull(await save(async () => await onMain(app, () => read.EditGoal.Execute()), "Read books", 2));
+            await observe(goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
+
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            Assert.Equal(new[] { "Exercise", "Read books" }, (await onServer(app)).Goals.Select(goal => goal.Name).OrderBy(name => name));
+            var readBooks = goals.Goals.Single(goal => goal.Name == "Read books");
+            Assert.Contains("/reports/", await onMain(app, () => readBooks.ViewReports.Execute()));
+
+            using var deleteHandler = readBooks.DeleteGoalDialog.RegisterHandler(context => context.SetOutput(true));
+            await onMain(app, () => readBooks.DeleteGoal.Execute());
+            await observe(goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
+        }
+
+        [Fact]
+        public async Task Job21PomodoroRunsAFocusSessionAndABreak()
+        {
+            var clock = new TestScheduler();
+            clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
+            using var app = await TestContainer.SignedInOn(clock);
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { PomodoroEnabled = true, PomodoroCountdownTimer = false,
+                PomodoroAutoStartBreak = true, PomodoroTrackBreaksAsTimeEntries = true, PomodoroShowNotifications = true }).Execute();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var email = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Email", clock.Now.AddMinutes(-5)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var pomodoro = main.Tabs.OfType<PomodoroViewModel>().Single();
+            using var activation = onMain(app, () => pomodoro.Activator.Activate());
+            await pomodoro.WhenAnyValue(vm => vm.IsHidden).Until(isHidden => !isHidden);
+            var notifications = new System.Collections.Generic.List<PomodoroNotificationMessage>();
+            using var notified = main.TriggerPomodoroNotification.Subscribe(notifications.Add);
+
+            // Starting while an entry runs asks first; a "no" leaves the entry running.
+            var answer = false;
+            using var confirmation = pomodoro.PomodoroStartNewSessionConfirmationDialog.RegisterHandler(context => context.SetOutput(answer));
+            await onMain(app, () => pomodoro.StartFocus.Execute());
+            Assert.Equal(PomodoroState.FocusIdle, await pomodoro.CurrentState.Until(_ => true));
+            answer = true;
+            await onMain(app, () => pomodoro.StartFocus.Execute());
+            await pomodoro.CurrentState.Until(state => state == PomodoroState.Focus);
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry == null);
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks));
+            Assert.InRange(await pomodoro.ProgressPercentage.Until(percentage => percentage < 100), 59.5, 60.5);
+            Assert.Equal(10, (await pomodoro.ProgressTime.Until(_ => true)).TotalMinutes, 0.05);
+
+            // The focus session ends on its own: a balloon, and the break is tracked.
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(15).Ticks + TimeSpan.TicksPerSecond));
+            Assert.Equal(PomodoroState.Break, await pomodoro.CurrentState.Until(_ => true));
+            var breakEntry = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
+            Assert.Equal((PomodoroBreakTimeEntrySettings.Description, PomodoroBreakTimeEntrySettings.TagName), (breakEntry.Description, breakEntry.Tags.Single().Name));
+            Assert.Equal((PomodoroSessionType.Focus, TimeSpan.FromMinutes(25)), (notifications.Single().SessionType, notifications.Single().Duration));
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(2).Ticks));
+            Assert.True(await onMain(app, () => pomodoro.StopSession.Execute()));
+            await pomodoro.CurrentState.Until(state => state == PomodoroState.FocusIdle);
+            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
+            Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, 1);
+            Assert.True(entries.Single(entry => entry.Id == email.Id).Duration.HasValue);
+        }
+
+        [Fact]
+        public async Task Job22AutotrackingRulesAreAddedEditedRemovedAndSaved()
+        {
+            using var app = await TestContainer.SignedIn();
+            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = onMain(app, () => preferences.Activator.Activate());
+            var autotracking = preferences.AutotrackingViewModel;
+            onMain(app, () => autotracking.IsEnabled = true);
+
+            async System.Threading.Tasks.Task<AutotrackingRuleEditorViewModel> open(AutotrackingRuleEditorViewModelInput input, bool edit = false)
+            {
+                var editor = await onMain(app, () => (edit ? autotracking.Edit : autotracking.Add).Execute(input));
+                onMain(app, () => editor.Activator.Activate());
+                return editor;
+            }
+
+            var keywordEditor = await open(new AutotrackingRuleEditorViewModelInput());
+            onMain(app, () => keywordEditor.RuleType.Accept(AutotrackingRuleType.AppTitleKeyword));
+            var keyword = (AppTitleKeywordRuleViewModel)await keywordEditor.WhenAnyValue(vm => vm.RuleViewModel).Until(rule => rule is AppTitleKeywordRuleViewModel);
+            onMain(app, () => { keyword.Keyword.Set("Visual Studio"); keywordEditor.Description = "Coding"; });
+            await keywordEditor.Save.CanExecute.Until(can => can);
+            await onMain(app, () => keywordEditor.Save.Execute());
+
+            var timeEditor = await open(new AutotrackingRuleEditorViewModelInput());
+            var atTime = (AtSpecificTimeRuleViewModel)await timeEditor.WhenAnyValue(vm => vm.RuleViewModel).Until(rule => rule is AtSpecificTimeRuleViewModel);
+            onMain(app, () =>
+            {
+                atTime.TimeOfDayUserInput.Accept("9:30");
+                atTime.WeekDays.Accept(WeekDaysCollection.Default);
+                atTime.IsRunning = false;
+                atTime.DurationUserInput.Accept("a quarter");
+                timeEditor.Description = "Standup";
+            });
+            Assert.False(await timeEditor.Save.CanExecute.Until(_ => true));
+            onMain(app, () => atTime.DurationUserInput.Accept("15m"));
+            await timeEditor.Save.CanExecute.Until(can => can);
+            await onMain(app, () => timeEditor.Save.Execute());
+            Assert.Equal(new[] { "Coding", "Standup" }, autotracking.RulesViewModels.Select(rule => rule.Rule.Description));
+
+            var coding = await open(new AutotrackingRuleEditorViewModelInput(autotracking.RulesViewModels[0]), edit: true);
+            onMain(app, () => coding.Description = "Programming");
+            await onMain(app, () => coding.Save.Execute());
+            var standup = await open(new AutotrackingRuleEditorViewModelInput(autotracking.RulesViewModels[1]), edit: true);
+            using var confirm = standup.RemoveAutotrackingRuleDialog.RegisterHandler(context => context.SetOutput(true));
+            Assert.True(await onMain(app, () => standup.Remove.Execute()));
+            var shown = Assert.Single(autotracking.RulesViewModels);
+            Assert.Equal(("Programming", "Visual Studio"), (shown.Rule.Description, ((AppTitleKeywordRule)shown.Rule).Keyword));
+
+            await onMain(app, () => preferences.Save());
+            await app.AutotrackingService.RefreshAutotrackingRules();
+            var stored = Assert.IsType<AppTitleKeywordRule>(Assert.Single(app.AutotrackingService.Rules));
+            Assert.Equal(("Programming", "Visual Studio"), (stored.Description, stored.Keyword));
+            Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).AutotrackingEnabled);
+            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            var onTheServer = (await onServer(app)).Preferences;
+            Assert.True(onTheServer.AutotrackingEnabled);
+            Assert.Equal("Programming", Assert.Single(onTheServer.AutotrackingRules).Description);
+        }
+
+        [Fact]
+        public async Task Job23AutotrackingStartsEntriesWhenAWindowMatchesOrTheTimeComes()
+        {
+            var clock = new TestScheduler();
+            clock.AdvanceTo(DateTimeOffset.Now.Date.AddHours(DateTimeOffset.Now.Hour).ToUniversalTime().Ticks);
+            using var app = await TestContainer.SignedInOn(clock);
+            var standupAt = clock.Now.ToLocalTime().AddMinutes(10);
+            // As the preferences window saves them (job 22).
+            await app.InteractorFactory.Autotracking.UpdateAutotrackingRules(new AutotrackingRule[]
+            {
+                new AppTitleKeywordRule(0, "Visual Studio", AutotrackingKeywordMode.Contains) { Description = "Coding", StartWithoutConfirmation = true },
+                new AppTitleKeywordRule(0, "figma design", AutotrackingKeywordMode.AllWords) { Description = "Design" },
+                new AtSpecificTimeRule(0, standupAt.TimeOfDay, WeekDaysCollection.Parse(standupAt.DayOfWeek.ToString()), TimeSpan.FromMinutes(15))
+                    { Description = "Standup", StartWithoutConfirmation = true }
+            }).Execute();
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { AutotrackingEnabled = true, AutotrackingRulesUpdated = true }).Execute();
+
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            await app.AutotrackingService.IsInitialized.Until(_ => true);
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+
+            app.WindowInFront.OnNext(new WindowInfo("outlook.exe", "Inbox - Mail", null));
+            app.WindowInFront.OnNext(new WindowInfo("devenv.exe", "Program.cs - Visual Studio", null));
+            Assert.Equal("Coding", (await running.Until(entry => entry != null)).Description);
+
+            app.WindowInFront.OnNext(new WindowInfo("figma.exe", "Home - Design in Figma", null));
+            var asked = await main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
+            Assert.Equal("Design", asked.CreationRequest.Description);
+            asked.ReportResult(true);
+            Assert.Equal("Design", (await running.Until(entry => entry?.Description == "Design")).Description);
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks + TimeSpan.TicksPerSecond));
+            var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Until(entries => entries.Any(entry => entry.Description == "Standup"));
+            var standup = all.Single(entry => entry.Description == "Standup");
+            Assert.Equal((standupAt.ToUnixTimeSeconds() / 60, 15 * 60L), (standup.Start.ToUnixTimeSeconds() / 60, standup.Duration));
+            Assert.Equal(new[] { "Coding", "Design", "Standup" }, all.Select(entry => entry.Description).OrderBy(d => d));
+        }
+
+        [Fact]
+        public async Task Job24IdleTimeIsDiscardedFromTheRunningEntry()
+        {
+            var clock = new TestScheduler();
+            clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
+            using var app = await TestContainer.SignedInOn(clock);
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { IdleDetectionEnabled = true, IdleDetectionIntervalInMinutes = 5 }).Execute();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var report = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Report", clock.Now.AddMinutes(-10)), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var shown = new System.Collections.Generic.List<IdleNotificationViewModel>();
+            using var notifications = main.ShowIdleNotification.Subscribe(shown.Add);
+
+            async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true)
+            {
+                var count = shown.Count;
+                onMain(app, () => clock.AdvanceBy(idle.Ticks));
+                app.SecondsIdle.OnNext((long)idle.TotalSeconds);
+                app.SecondsIdle.OnNext(0);
+                for (var waited = 0; shown.Count == count && waited < (expected ? 20000 : 1000); waited += 50)
+                    await Task.Delay(50);
+                return shown.Count > count ? shown.Last() : null;
+            }
+            // A short pause, under the five minutes, asks nothing.
+            Assert.Null(await idleFor(TimeSpan.FromMinutes(2), expected: false));
+
+            var first = await idleFor(TimeSpan.FromMinutes(20));
+            Assert.Equal((report.Id, TimeSpan.FromMinutes(20)), (first.RunningEntry.Id, first.IdleTime));
+            await onMain(app, () => first.DiscardAndContinue.Execute());
+            var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null && entry.Id != report.Id);
+            Assert.Equal(("Report", clock.Now.ToUnixTimeSeconds()), (continued.Description, continued.Start.ToUnixTimeSeconds()));
+
+            var second = await idleFor(TimeSpan.FromMinutes(6));
+            await onMain(app, () => second.DiscardTime.Execute());
+            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+                .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
+            Assert.Equal(12 * 60L, entries.Single(entry => entry.Id == report.Id).Duration);
+            Assert.Equal(0L, entries.Single(entry => entry.Id == continued.Id).Duration);
+        }
+
+        /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
+        private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
+
+        private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
+
+        /// <summary>The list each time the bound collection changes.</summary>
+        private static IObservable<System.Collections.Generic.IReadOnlyList<T>> observe<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
+            => Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
+                    handler => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += handler,
+                    handler => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= handler)
+                .Select(_ => (System.Collections.Generic.IReadOnlyList<T>)list.ToList()).StartWith(list.ToList());
+
+        /// <summary>What the stand-in holds for the signed-in user.</summary>
+        private static System.Threading.Tasks.Task<ISyncPullResponse> onServer(TestContainer app)
+            => app.ApiFactory.CreateApiWith(Credentials.WithAccessToken(app.UserAccessManager.GetSavedAccessToken), app.Log, app.TimeService).SyncApi.Pull();
+    }
+
+    internal static class JobTestsObservableExtensions
+    {
+        private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
+
+        /// <summary>
+        /// The first value that passes, awaited off the main loop (values the view model publishes
+        /// there would otherwise continue the test on it).
+        /// </summary>
+        public static System.Threading.Tasks.Task<T> Until<T>(this IObservable<T> values, Func<T, bool> predicate)
+            => values.FirstAsync(predicate).Timeout(patience).ObserveOn(System.Reactive.Concurrency.TaskPoolScheduler.Default).ToTask();
+    }
+}
