@@ -47,9 +47,6 @@ namespace Weldeza.Tests
                 finally { nextClock = null; }
             }
 
-            /// <summary>Runs on the main event loop, as the view drives the view models.</summary>
-
-
             /// <summary>Runs on the main event loop and waits off it for the task to end.</summary>
             public async Task OnMain(Func<Task> action) => await offMain(Observable.FromAsync(action, SchedulerProvider.MainScheduler));
 
@@ -91,7 +88,6 @@ namespace Weldeza.Tests
                 var query = HttpUtility.ParseQueryString(redirect.Query);
                 await OnMain(() => screen.HandleAuthenticationResponse(query["code"], query["state"]));
             }
-
 
             /// <summary>What the stand-in holds for the signed-in user.</summary>
             public System.Threading.Tasks.Task<ISyncPullResponse> OnServer()
