@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -402,6 +403,45 @@ namespace Weldeza.Tests
             Assert.Empty(answers);
             await app.Synced();
             Assert.Equal("Coffee", Assert.Single((await app.OnServer()).TimeEntries).Description);
+        }
+
+        [Fact]
+        public async Task SplitAnEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var planning = await create(app, "Sprint planning", DateTimeOffset.Now.AddHours(-4), TimeSpan.FromMinutes(90));
+            await create(app, "Stand-up", DateTimeOffset.Now.AddHours(-2), TimeSpan.FromSeconds(20));
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var activation = app.OnMain(() => list.Activator.Activate());
+            var dialogs = opens(list.OpenSplitDialog);
+            var refused = 0;
+            list.SplitTimeEntryRestrictionDialog.RegisterHandler(dialog => { refused++; dialog.SetOutput(true); });
+
+            // Twenty seconds are too short to split.
+            var rowsBefore = await rows(list, count: 2);
+            var standUp = rowsBefore.Single(row => row.Description == "Stand-up");
+            await app.Execute(() => standUp.SplitTimeEntry.Execute(standUp));
+            Assert.Equal(1, refused);
+
+            var row = rowsBefore.Single(r => r.Description == "Sprint planning");
+            await app.Execute(() => row.SplitTimeEntry.Execute(row));
+            var dialog = await TestContainer.First(dialogs, _ => true);
+            using var dialogActivation = app.OnMain(() => dialog.Activator.Activate());
+            app.OnMain(() => { dialog.FirstPartHeight = 100; dialog.SecondPartHeight = 200; });
+            Assert.Equal("0:30:00", await TestContainer.First(dialog.WhenAnyValue(vm => vm.FirstPartDurationString), text => text != null));
+            Assert.Equal("1:00:00", dialog.SecondPartDurationString);
+            await app.Execute(() => dialog.Split.Execute());
+
+            // The two parts show as one group of the day.
+            Assert.Equal(2, (await TestContainer.First(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>()
+                .SingleOrDefault(r => r.Description == "Sprint planning")), group => group?.TimeEntriesCount == 2)).TimeEntriesCount);
+            var parts = (await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().FirstAsync())
+                .Where(r => r.Description == "Sprint planning").OrderBy(r => r.Start).ToList();
+            Assert.Equal(new long?[] { 30 * 60, 60 * 60 }, parts.Select(part => part.Duration));
+            Assert.Equal(planning.Start.AddMinutes(30).ToUnixTimeSeconds(), parts[1].Start.ToUnixTimeSeconds());
+            await app.Synced();
+            Assert.Equal(new long?[] { 30 * 60, 60 * 60 }, (await app.OnServer()).TimeEntries
+                .Where(e => e.Description == "Sprint planning").OrderBy(e => e.Start).Select(e => e.Duration));
         }
     }
 }
