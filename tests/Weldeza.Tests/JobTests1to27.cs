@@ -7,6 +7,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Desktop.UI.DropDowns.Project;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
@@ -72,6 +73,30 @@ namespace Weldeza.Tests
             {
                 opened.OnNext(interaction.GetViewModel(context.Input));
                 context.SetOutput(default);
+            });
+            return opened;
+        }
+
+        /// <summary>The timer's draft, shown on the main screen.</summary>
+        private static async System.Threading.Tasks.Task<NonRunningTimerViewModel> draftOf(TestContainer app)
+        {
+            var shown = timer(app);
+            app.OnMain(() => shown.Activator.Activate());
+            return (NonRunningTimerViewModel)await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+        }
+
+        /// <summary>
+        /// The project dialogs a drop-down opens; as the dialog window does, each closes when its view
+        /// model says so and hands back what it saved.
+        /// </summary>
+        private static IObservable<CreateProjectViewModel> projectDialogs(ProjectDropDownViewModel projects)
+        {
+            var opened = new ReplaySubject<CreateProjectViewModel>();
+            projects.CreateProjectDialog.RegisterHandler(context =>
+            {
+                var dialog = projects.CreateProjectDialog.GetViewModel(context.Input);
+                opened.OnNext(dialog);
+                return dialog.CloseDialog.Take(1).Do(_ => context.SetOutput(dialog.Output));
             });
             return opened;
         }
@@ -442,6 +467,47 @@ namespace Weldeza.Tests
             await app.Synced();
             Assert.Equal(new long?[] { 30 * 60, 60 * 60 }, (await app.OnServer()).TimeEntries
                 .Where(e => e.Description == "Sprint planning").OrderBy(e => e.Start).Select(e => e.Duration));
+        }
+
+        [Fact]
+        public async Task CreateAProject()
+        {
+            using var app = await TestContainer.SignedIn();
+            var draft = await draftOf(app);
+            var projects = draft.ProjectDropDown;
+            using var dropDownShown = app.OnMain(() => projects.Activator.Activate());
+            var dialogs = projectDialogs(projects);
+
+            var opened = 0;
+            async System.Threading.Tasks.Task<CreateProjectViewModel> openFor(string searched)
+            {
+                app.OnMain(() => projects.IsDropDownOpen.Accept(true));
+                await TestContainer.First(projects.WhenAnyValue(vm => vm.SelectedWorkspace), workspace => workspace != null);
+                app.OnMain(() => projects.SearchedName = searched);
+                app.OnMain(() => projects.CreateProjectClick.Execute(EntityCreationAction.ButtonClick).Subscribe());
+                return await TestContainer.First(dialogs.Skip(opened++), dialog => dialog.Name == searched);
+            }
+
+            var first = await openFor("Website");
+            using (app.OnMain(() => first.Activator.Activate()))
+                await app.Execute(() => first.Save.Execute());
+            Assert.Equal("Website", await TestContainer.First(draft.WhenAnyValue(vm => vm.ProjectName), name => name != null));
+
+            // The same name again is refused and the dialog stays until the name is changed.
+            var second = await openFor("Website");
+            using (app.OnMain(() => second.Activator.Activate()))
+            {
+                await app.Execute(() => second.Save.Execute());
+                var refusal = await TestContainer.First(second.ProjectNameValidation.ValidationChanged, state => !state.IsValid);
+                Assert.Equal(Resources.ProjectAlreadyExists, refusal.Text.FirstOrDefault());
+                Assert.Null(second.Output);
+                app.OnMain(() => second.Name = "Website redesign");
+                await app.Execute(() => second.Save.Execute());
+            }
+
+            Assert.Equal("Website redesign", await TestContainer.First(draft.WhenAnyValue(vm => vm.ProjectName), name => name != "Website"));
+            await app.Synced();
+            Assert.Equal(new[] { "Website", "Website redesign" }, (await app.OnServer()).Projects.Select(p => p.Name).OrderBy(n => n));
         }
     }
 }
