@@ -509,5 +509,41 @@ namespace Weldeza.Tests
             await app.Synced();
             Assert.Equal(new[] { "Website", "Website redesign" }, (await app.OnServer()).Projects.Select(p => p.Name).OrderBy(n => n));
         }
+
+        [Fact]
+        public async Task ArchiveAndPinAProject()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            foreach (var name in new[] { "Alpha", "Beta", "Gamma" })
+                await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = name, Color = "#0B83D9", WorkspaceId = workspaceId }).Execute();
+            var projects = (await draftOf(app)).ProjectDropDown;
+            using var dropDownShown = app.OnMain(() => projects.Activator.Activate());
+            app.OnMain(() => projects.IsDropDownOpen.Accept(true));
+            IObservable<List<string>> shownProjects = projects.Results.Select(items => items.OfType<ProjectItemViewModel>().Select(p => p.Name).ToList());
+            ProjectItemViewModel row(string name) => app.OnMain(() => projects.Results.FirstAsync().Wait().OfType<ProjectItemViewModel>().First(p => p.Name == name));
+            await TestContainer.First(shownProjects, names => names.Count == 3);
+
+            var gamma = row("Gamma");
+            app.OnMain(() => gamma.TogglePin.Execute(gamma));
+            // Pinned, it heads the list.
+            Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, await TestContainer.First(shownProjects, names => names[0] == "Gamma"));
+
+            var answers = new Queue<bool?>(new bool?[] { null, true });
+            projects.ArchiveProjectDialog.RegisterHandler(dialog => dialog.SetOutput(answers.Dequeue()));
+            var alpha = row("Alpha");
+            app.OnMain(() => alpha.Archive.Execute(alpha));
+            app.OnMain(() => projects.IsDropDownOpen.Accept(true));
+            app.OnMain(() => alpha.Archive.Execute(alpha));
+            app.OnMain(() => projects.IsDropDownOpen.Accept(true));
+            await TestContainer.First(shownProjects, names => !names.Contains("Alpha"));
+            Assert.Empty(answers);
+
+            var page = await app.Execute(() => projects.OpenProjects.Execute());
+            Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, page);
+            await app.Synced();
+            var onServer = (await app.OnServer()).Projects.ToDictionary(p => p.Name);
+            Assert.Equal((false, false, true), (onServer["Alpha"].Active, onServer["Alpha"].Pinned, onServer["Gamma"].Pinned));
+        }
     }
 }
