@@ -7,6 +7,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Desktop.UI.DropDowns.Clients;
 using Weldeza.Core.Desktop.UI.DropDowns.Project;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
@@ -544,6 +545,42 @@ namespace Weldeza.Tests
             await app.Synced();
             var onServer = (await app.OnServer()).Projects.ToDictionary(p => p.Name);
             Assert.Equal((false, false, true), (onServer["Alpha"].Active, onServer["Alpha"].Pinned, onServer["Gamma"].Pinned));
+        }
+
+        [Fact]
+        public async Task CreateAClient()
+        {
+            using var app = await TestContainer.SignedIn();
+            var draft = await draftOf(app);
+            var projects = draft.ProjectDropDown;
+            using var dropDownShown = app.OnMain(() => projects.Activator.Activate());
+            var dialogs = projectDialogs(projects);
+            app.OnMain(() => projects.IsDropDownOpen.Accept(true));
+            await TestContainer.First(projects.WhenAnyValue(vm => vm.SelectedWorkspace), workspace => workspace != null);
+            app.OnMain(() => projects.SearchedName = "Onboarding");
+            app.OnMain(() => projects.CreateProjectClick.Execute(EntityCreationAction.ButtonClick).Subscribe());
+            var dialog = await TestContainer.First(dialogs, _ => true);
+            using var activation = app.OnMain(() => dialog.Activator.Activate());
+            var clients = dialog.ClientsDropDown;
+
+            app.OnMain(() => dialog.ClientName = "Acme");
+            await TestContainer.First(clients.IsClientCreationAllowed, allowed => allowed);
+            await app.Execute(() => clients.CreateNewClient.Execute(EntityCreationAction.ButtonClick));
+            Assert.Equal("Acme", (await TestContainer.First(clients.ClientSelected, client => client != null)).Name);
+
+            // Another spelling of a client that exists offers no creation.
+            app.OnMain(() => dialog.ClientName = "acme");
+            await TestContainer.First(clients.SearchTerm, term => term == "acme");
+            await TestContainer.First(clients.Results, items => items.OfType<ClientDropDownItemViewModel>().Any(c => c.Name == "Acme"));
+            Assert.False(await clients.IsCreateNewClientButtonEnabled.FirstAsync());
+            app.OnMain(() => dialog.ClientName = "Acme");
+            await app.Execute(() => dialog.Save.Execute());
+
+            Assert.Equal("Acme", await TestContainer.First(draft.WhenAnyValue(vm => vm.ClientName), name => name != null));
+            await app.Synced();
+            var onServer = await app.OnServer();
+            var acme = Assert.Single(onServer.Clients);
+            Assert.Equal(("Acme", acme.Id), (acme.Name, Assert.Single(onServer.Projects).ClientId));
         }
     }
 }

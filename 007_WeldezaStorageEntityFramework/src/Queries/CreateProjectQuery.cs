@@ -59,9 +59,10 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 project.NormalizeBackupAndSyncStatusOnCreation();
                 db.Projects.Add(project);
                 db.SaveChanges();
-                // The workspace navigation is loaded explicitly so the mapped model can include
-                // workspace data. Without it the reference would be null after the insert.
+                // The workspace and client navigations are loaded explicitly so the mapped model can
+                // include their data. Without it the references would be null after the insert.
                 db.Entry(project).Reference(c => c.Workspace).Load();
+                db.Entry(project).Reference(c => c.Client).Load();
 
                 return project.ProjectTo<Weldeza.Shared.Models.Project>();
             }
