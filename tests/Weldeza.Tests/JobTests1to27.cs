@@ -9,6 +9,7 @@ using ReactiveUI;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.Clients;
 using Weldeza.Core.Desktop.UI.DropDowns.Project;
+using Weldeza.Core.Desktop.UI.DropDowns.Tags;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
@@ -62,8 +63,8 @@ namespace Weldeza.Tests
         }
 
         /// <summary>The entry rows the list shows, once there are as many as expected.</summary>
-        private static async System.Threading.Tasks.Task<IList<TimeEntryByPropertiesGroupViewModel>> rows(ListViewModel list, int count)
-            => (await TestContainer.First(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>().ToList()),
+        private static async System.Threading.Tasks.Task<IList<TimeEntryByPropertiesGroupViewModel>> rows(TestContainer app, ListViewModel list, int count)
+            => (await app.Seen(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>().ToList()),
                 items => items.Count == count)).ToList();
 
         /// <summary>The view models a dialog interaction opens, as the view that handles it shows them.</summary>
@@ -83,7 +84,7 @@ namespace Weldeza.Tests
         {
             var shown = timer(app);
             app.OnMain(() => shown.Activator.Activate());
-            return (NonRunningTimerViewModel)await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+            return (NonRunningTimerViewModel)await app.Seen(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
         }
 
         /// <summary>
@@ -106,7 +107,7 @@ namespace Weldeza.Tests
             => app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(id).Execute();
 
         private static System.Threading.Tasks.Task<TimeEntry> running(TestContainer app, Func<TimeEntry, bool> predicate)
-            => TestContainer.First(app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute(), predicate);
+            => app.Seen(app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute(), predicate);
 
         [Fact]
         public async Task LogIn()
@@ -150,8 +151,8 @@ namespace Weldeza.Tests
             var shown = timer(app);
             using (app.OnMain(() => shown.Activator.Activate()))
             {
-                var editor = await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is EditableTimeEntryViewModel);
-                Assert.Equal("Left running", await TestContainer.First(editor.Description, description => description != ""));
+                var editor = await app.Seen(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is EditableTimeEntryViewModel);
+                Assert.Equal("Left running", await app.Seen(editor.Description, description => description != ""));
             }
 
             await app.Synced();
@@ -172,7 +173,7 @@ namespace Weldeza.Tests
 
             var reset = app.OnMain(() => app.RootViewModel.Load<TokenResetViewModel>());
             using var activation = app.OnMain(() => reset.Activator.Activate());
-            Assert.Contains(email, await TestContainer.First(reset.WhenAnyValue(vm => vm.InstructionText), text => text != null));
+            Assert.Contains(email, await app.Seen(reset.WhenAnyValue(vm => vm.InstructionText), text => text != null));
             await app.SignInThrough(reset, reset.LogIn, email);
 
             Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
@@ -191,7 +192,7 @@ namespace Weldeza.Tests
             Assert.Empty(await app.InteractorFactory.Workspaces.Get().Execute());
 
             var screen = app.OnMain(() => app.RootViewModel.Load<NoWorkspaceViewModel>());
-            await TestContainer.First(screen.ShowRefreshBranch, shown => shown);
+            await app.Seen(screen.ShowRefreshBranch, shown => shown);
             await app.Execute(() => screen.Refresh.Execute());
 
             Assert.False(await screen.RefreshFoundNothing.FirstAsync());
@@ -250,7 +251,7 @@ namespace Weldeza.Tests
             using var app = await TestContainer.SignedIn();
             var shown = timer(app);
             using var activation = app.OnMain(() => shown.Activator.Activate());
-            var draft = (NonRunningTimerViewModel)await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+            var draft = (NonRunningTimerViewModel)await app.Seen(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
 
             // A duration that is no duration leaves the start at now.
             app.OnMain(() =>
@@ -263,8 +264,8 @@ namespace Weldeza.Tests
             var entry = await running(app, e => e != null);
             Assert.Equal("Write the report", entry.Description);
             Assert.InRange(DateTimeOffset.Now - entry.Start, TimeSpan.Zero, TimeSpan.FromMinutes(1));
-            var editor = await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is EditableTimeEntryViewModel);
-            Assert.Equal("Write the report", await TestContainer.First(((EditableTimeEntryViewModel)editor).Description, d => d != ""));
+            var editor = await app.Seen(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is EditableTimeEntryViewModel);
+            Assert.Equal("Write the report", await app.Seen(((EditableTimeEntryViewModel)editor).Description, d => d != ""));
             Assert.True(await shown.IsRunning.FirstAsync());
 
             await app.Synced();
@@ -279,12 +280,12 @@ namespace Weldeza.Tests
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             var started = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Call with the team", DateTimeOffset.Now.AddMinutes(-30)), TimeEntryStartOrigin.TimerPlayButton).Execute();
             var (menu, shown) = mainScreen(app);
-            await TestContainer.First(shown.IsRunning, isRunning => isRunning);
+            await app.Seen(shown.IsRunning, isRunning => isRunning);
 
             await app.Execute(() => menu.Stop.Execute(TimeEntryStopOrigin.Keyboard));
 
             await running(app, entry => entry == null);
-            await TestContainer.First(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+            await app.Seen(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
             var stopped = await stored(app, started.Id);
             Assert.InRange(stopped.Duration.Value, 29 * 60, 31 * 60);
 
@@ -306,7 +307,7 @@ namespace Weldeza.Tests
             var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
             using var activation = app.OnMain(() => list.Activator.Activate());
 
-            var row = (await rows(list, count: 2)).Single(r => r.Description == "Design review");
+            var row = (await rows(app, list, count: 2)).Single(r => r.Description == "Design review");
             app.OnMain(() => row.Continue.Execute(row));
 
             var continued = await running(app, entry => entry != null);
@@ -331,24 +332,24 @@ namespace Weldeza.Tests
             var dialogs = opens(list.OpenEditTimeEntryDialog);
 
             // As a click on the row's description does.
-            var row = Assert.Single(await rows(list, count: 1));
+            var row = Assert.Single(await rows(app, list, count: 1));
             app.OnMain(() => row.OpenEditDialog.Execute(new EditTimeEntryDialogViewModelInput(row.TimeEntry, row.TimeEntryIds, false,
                 EditTimeEntryUiElement.Description, EditTimeEntryDialogMode.EditExistingTimeEntry, true, row.SyncStatus)));
-            var dialog = await TestContainer.First(dialogs, _ => true);
+            var dialog = await app.Seen(dialogs, _ => true);
             using var dialogActivation = app.OnMain(() => dialog.Activator.Activate());
             var editor = dialog.EditableTimeEntry;
 
             void type(BehaviorRelay<bool> focus, Action typing)
                 => app.OnMain(() => { focus.Accept(true); typing(); focus.Accept(false); });
             type(editor.IsDescriptionFocused, () => editor.DescriptionUserInput.Accept("Draft the quarterly plan"));
-            await TestContainer.First(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute(),
+            await app.Seen(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute(),
                 entries => entries.Any(e => e.Description == "Draft the quarterly plan"));
             // Seventy-five minutes is no clock time; the duration stays.
             type(editor.IsDurationFocused, () => editor.Duration = "1:75");
             type(editor.IsDurationFocused, () => editor.Duration = "1:15");
             await app.Execute(() => dialog.Save.Execute());
 
-            var edited = await TestContainer.First(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
+            var edited = await app.Seen(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Select(entries => entries.Single(e => e.Id == entry.Id)), e => e.Duration != 30 * 60);
             Assert.Equal(75 * 60, edited.Duration);
             Assert.Equal("Draft the quarterly plan", edited.Description);
@@ -366,17 +367,17 @@ namespace Weldeza.Tests
         {
             using var app = await TestContainer.SignedIn();
             var (menu, shown) = mainScreen(app);
-            await TestContainer.First(app.InteractorFactory.Preferences.ObserveChanges().Execute(), p => p != null);
+            await app.Seen(app.InteractorFactory.Preferences.ObserveChanges().Execute(), p => p != null);
 
             await app.Execute(() => menu.SwitchMode.Execute(true));
-            await TestContainer.First(app.InteractorFactory.Preferences.ObserveChanges().Execute(),
+            await app.Seen(app.InteractorFactory.Preferences.ObserveChanges().Execute(),
                 p => p.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual);
             Assert.True(app.OnMain(() => menu.IsManualMode));
 
             // In manual mode "New" opens the add dialog on a stopped draft of the last half hour.
             var dialogs = opens(shown.OpenEditTimeEntryDialog);
             await app.Execute(() => shown.ManualAddEntryCommand.Execute());
-            var dialog = await TestContainer.First(dialogs, _ => true);
+            var dialog = await app.Seen(dialogs, _ => true);
             Assert.True(dialog.IsAddNewTimeEntryMode);
             using var activation = app.OnMain(() => dialog.Activator.Activate());
             var editor = dialog.EditableTimeEntry;
@@ -393,10 +394,10 @@ namespace Weldeza.Tests
                 editor.Duration = "45";
                 editor.IsDurationFocused.Accept(false);
             });
-            await TestContainer.First(editor.WhenAnyValue(vm => vm.StopTime), stop => stop - editor.StartTime == TimeSpan.FromMinutes(45));
+            await app.Seen(editor.WhenAnyValue(vm => vm.StopTime), stop => stop - editor.StartTime == TimeSpan.FromMinutes(45));
             await app.Execute(() => dialog.Save.Execute());
 
-            var added = Assert.Single(await TestContainer.First(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute(), entries => entries.Any()));
+            var added = Assert.Single(await app.Seen(app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute(), entries => entries.Any()));
             Assert.Equal(("Workshop notes", 45L * 60), (added.Description, added.Duration));
             Assert.Null(await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync());
             await app.Synced();
@@ -412,7 +413,7 @@ namespace Weldeza.Tests
             await create(app, "Started by mistake", DateTimeOffset.Now.AddMinutes(-1));
             await app.Synced();
             var (_, shown) = mainScreen(app);
-            await TestContainer.First(shown.IsRunning, isRunning => isRunning);
+            await app.Seen(shown.IsRunning, isRunning => isRunning);
 
             await app.Execute(() => shown.Delete.Execute());
             await running(app, entry => entry == null);
@@ -421,11 +422,11 @@ namespace Weldeza.Tests
             using var activation = app.OnMain(() => list.Activator.Activate());
             var answers = new Queue<bool?>(new bool?[] { false, true });
             list.DeleteTimeEntryDialog.RegisterHandler(dialog => dialog.SetOutput(answers.Dequeue()));
-            var lunch = (await rows(list, count: 2)).Single(row => row.Description == "Lunch");
+            var lunch = (await rows(app, list, count: 2)).Single(row => row.Description == "Lunch");
             app.OnMain(() => lunch.RemoveTimeEntry.Execute(lunch));
             app.OnMain(() => lunch.RemoveTimeEntry.Execute(lunch));
 
-            Assert.Equal("Coffee", Assert.Single(await rows(list, count: 1)).Description);
+            Assert.Equal("Coffee", Assert.Single(await rows(app, list, count: 1)).Description);
             Assert.Empty(answers);
             await app.Synced();
             Assert.Equal("Coffee", Assert.Single((await app.OnServer()).TimeEntries).Description);
@@ -444,22 +445,22 @@ namespace Weldeza.Tests
             list.SplitTimeEntryRestrictionDialog.RegisterHandler(dialog => { refused++; dialog.SetOutput(true); });
 
             // Twenty seconds are too short to split.
-            var rowsBefore = await rows(list, count: 2);
+            var rowsBefore = await rows(app, list, count: 2);
             var standUp = rowsBefore.Single(row => row.Description == "Stand-up");
             await app.Execute(() => standUp.SplitTimeEntry.Execute(standUp));
             Assert.Equal(1, refused);
 
             var row = rowsBefore.Single(r => r.Description == "Sprint planning");
             await app.Execute(() => row.SplitTimeEntry.Execute(row));
-            var dialog = await TestContainer.First(dialogs, _ => true);
+            var dialog = await app.Seen(dialogs, _ => true);
             using var dialogActivation = app.OnMain(() => dialog.Activator.Activate());
             app.OnMain(() => { dialog.FirstPartHeight = 100; dialog.SecondPartHeight = 200; });
-            Assert.Equal("0:30:00", await TestContainer.First(dialog.WhenAnyValue(vm => vm.FirstPartDurationString), text => text != null));
+            Assert.Equal("0:30:00", await app.Seen(dialog.WhenAnyValue(vm => vm.FirstPartDurationString), text => text != null));
             Assert.Equal("1:00:00", dialog.SecondPartDurationString);
             await app.Execute(() => dialog.Split.Execute());
 
             // The two parts show as one group of the day.
-            Assert.Equal(2, (await TestContainer.First(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>()
+            Assert.Equal(2, (await app.Seen(list.TimeEntries.Select(items => items.OfType<TimeEntryByPropertiesGroupViewModel>()
                 .SingleOrDefault(r => r.Description == "Sprint planning")), group => group?.TimeEntriesCount == 2)).TimeEntriesCount);
             var parts = (await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().FirstAsync())
                 .Where(r => r.Description == "Sprint planning").OrderBy(r => r.Start).ToList();
@@ -483,30 +484,30 @@ namespace Weldeza.Tests
             async System.Threading.Tasks.Task<CreateProjectViewModel> openFor(string searched)
             {
                 app.OnMain(() => projects.IsDropDownOpen.Accept(true));
-                await TestContainer.First(projects.WhenAnyValue(vm => vm.SelectedWorkspace), workspace => workspace != null);
+                await app.Seen(projects.WhenAnyValue(vm => vm.SelectedWorkspace), workspace => workspace != null);
                 app.OnMain(() => projects.SearchedName = searched);
                 app.OnMain(() => projects.CreateProjectClick.Execute(EntityCreationAction.ButtonClick).Subscribe());
-                return await TestContainer.First(dialogs.Skip(opened++), dialog => dialog.Name == searched);
+                return await app.Seen(dialogs.Skip(opened++), dialog => dialog.Name == searched);
             }
 
             var first = await openFor("Website");
             using (app.OnMain(() => first.Activator.Activate()))
                 await app.Execute(() => first.Save.Execute());
-            Assert.Equal("Website", await TestContainer.First(draft.WhenAnyValue(vm => vm.ProjectName), name => name != null));
+            Assert.Equal("Website", await app.Seen(draft.WhenAnyValue(vm => vm.ProjectName), name => name != null));
 
             // The same name again is refused and the dialog stays until the name is changed.
             var second = await openFor("Website");
             using (app.OnMain(() => second.Activator.Activate()))
             {
                 await app.Execute(() => second.Save.Execute());
-                var refusal = await TestContainer.First(second.ProjectNameValidation.ValidationChanged, state => !state.IsValid);
+                var refusal = await app.Seen(second.ProjectNameValidation.ValidationChanged, state => !state.IsValid);
                 Assert.Equal(Resources.ProjectAlreadyExists, refusal.Text.FirstOrDefault());
                 Assert.Null(second.Output);
                 app.OnMain(() => second.Name = "Website redesign");
                 await app.Execute(() => second.Save.Execute());
             }
 
-            Assert.Equal("Website redesign", await TestContainer.First(draft.WhenAnyValue(vm => vm.ProjectName), name => name != "Website"));
+            Assert.Equal("Website redesign", await app.Seen(draft.WhenAnyValue(vm => vm.ProjectName), name => name != "Website"));
             await app.Synced();
             Assert.Equal(new[] { "Website", "Website redesign" }, (await app.OnServer()).Projects.Select(p => p.Name).OrderBy(n => n));
         }
@@ -523,12 +524,12 @@ namespace Weldeza.Tests
             app.OnMain(() => projects.IsDropDownOpen.Accept(true));
             IObservable<List<string>> shownProjects = projects.Results.Select(items => items.OfType<ProjectItemViewModel>().Select(p => p.Name).ToList());
             ProjectItemViewModel row(string name) => app.OnMain(() => projects.Results.FirstAsync().Wait().OfType<ProjectItemViewModel>().First(p => p.Name == name));
-            await TestContainer.First(shownProjects, names => names.Count == 3);
+            await app.Seen(shownProjects, names => names.Count == 3);
 
             var gamma = row("Gamma");
             app.OnMain(() => gamma.TogglePin.Execute(gamma));
             // Pinned, it heads the list.
-            Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, await TestContainer.First(shownProjects, names => names[0] == "Gamma"));
+            Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, await app.Seen(shownProjects, names => names[0] == "Gamma"));
 
             var answers = new Queue<bool?>(new bool?[] { null, true });
             projects.ArchiveProjectDialog.RegisterHandler(dialog => dialog.SetOutput(answers.Dequeue()));
@@ -537,7 +538,7 @@ namespace Weldeza.Tests
             app.OnMain(() => projects.IsDropDownOpen.Accept(true));
             app.OnMain(() => alpha.Archive.Execute(alpha));
             app.OnMain(() => projects.IsDropDownOpen.Accept(true));
-            await TestContainer.First(shownProjects, names => !names.Contains("Alpha"));
+            await app.Seen(shownProjects, names => !names.Contains("Alpha"));
             Assert.Empty(answers);
 
             var page = await app.Execute(() => projects.OpenProjects.Execute());
@@ -556,31 +557,70 @@ namespace Weldeza.Tests
             using var dropDownShown = app.OnMain(() => projects.Activator.Activate());
             var dialogs = projectDialogs(projects);
             app.OnMain(() => projects.IsDropDownOpen.Accept(true));
-            await TestContainer.First(projects.WhenAnyValue(vm => vm.SelectedWorkspace), workspace => workspace != null);
+            await app.Seen(projects.WhenAnyValue(vm => vm.SelectedWorkspace), workspace => workspace != null);
             app.OnMain(() => projects.SearchedName = "Onboarding");
             app.OnMain(() => projects.CreateProjectClick.Execute(EntityCreationAction.ButtonClick).Subscribe());
-            var dialog = await TestContainer.First(dialogs, _ => true);
+            var dialog = await app.Seen(dialogs, _ => true);
             using var activation = app.OnMain(() => dialog.Activator.Activate());
             var clients = dialog.ClientsDropDown;
 
             app.OnMain(() => dialog.ClientName = "Acme");
-            await TestContainer.First(clients.IsClientCreationAllowed, allowed => allowed);
+            await app.Seen(clients.IsClientCreationAllowed, allowed => allowed);
             await app.Execute(() => clients.CreateNewClient.Execute(EntityCreationAction.ButtonClick));
-            Assert.Equal("Acme", (await TestContainer.First(clients.ClientSelected, client => client != null)).Name);
+            Assert.Equal("Acme", (await app.Seen(clients.ClientSelected, client => client != null)).Name);
 
             // Another spelling of a client that exists offers no creation.
             app.OnMain(() => dialog.ClientName = "acme");
-            await TestContainer.First(clients.SearchTerm, term => term == "acme");
-            await TestContainer.First(clients.Results, items => items.OfType<ClientDropDownItemViewModel>().Any(c => c.Name == "Acme"));
+            await app.Seen(clients.SearchTerm, term => term == "acme");
+            await app.Seen(clients.Results, items => items.OfType<ClientDropDownItemViewModel>().Any(c => c.Name == "Acme"));
             Assert.False(await clients.IsCreateNewClientButtonEnabled.FirstAsync());
             app.OnMain(() => dialog.ClientName = "Acme");
             await app.Execute(() => dialog.Save.Execute());
 
-            Assert.Equal("Acme", await TestContainer.First(draft.WhenAnyValue(vm => vm.ClientName), name => name != null));
+            Assert.Equal("Acme", await app.Seen(draft.WhenAnyValue(vm => vm.ClientName), name => name != null));
             await app.Synced();
             var onServer = await app.OnServer();
             var acme = Assert.Single(onServer.Clients);
             Assert.Equal(("Acme", acme.Id), (acme.Name, Assert.Single(onServer.Projects).ClientId));
+        }
+
+        [Fact]
+        public async Task CreateAndSelectTags()
+        {
+            using var app = await TestContainer.SignedIn();
+            var shown = timer(app);
+            using var activation = app.OnMain(() => shown.Activator.Activate());
+            var draft = (NonRunningTimerViewModel)await app.Seen(shown.WhenAnyValue(vm => vm.EditableTimeEntry), vm => vm is NonRunningTimerViewModel);
+            var tags = draft.TagsDropDown;
+            await app.Seen(tags.HasTagCreationPermission, allowed => allowed);
+            app.OnMain(() => tags.IsDropDownOpen.Accept(true));
+
+            foreach (var name in new[] { "urgent", "client work" })
+            {
+                app.OnMain(() => tags.SearchTerm = name);
+                await app.Execute(() => tags.CreateNewTag.Execute(EntityCreationAction.ButtonClick));
+                await app.Seen(draft.WhenAnyValue(vm => vm.Tags), chosen => chosen.ContainsValue(name));
+            }
+
+            // The name of a tag that exists is offered to be chosen, not created again; its row
+            // takes it off the entry and puts it back.
+            app.OnMain(() => tags.SearchTerm = "Urgent");
+            var urgent = (await app.Seen(tags.Results, items => items.OfType<TagItemViewModel>().Count() == 1)).OfType<TagItemViewModel>().Single();
+            Assert.False(await tags.IsCreateNewTagButtonEnabled.FirstAsync());
+            app.OnMain(() => urgent.Toggle.Execute(null));
+            await app.Seen(draft.WhenAnyValue(vm => vm.Tags), chosen => !chosen.ContainsValue("urgent"));
+            app.OnMain(() => urgent.Toggle.Execute(null));
+            await app.Seen(draft.WhenAnyValue(vm => vm.Tags), chosen => chosen.Count == 2);
+            app.OnMain(() => tags.IsDropDownOpen.Accept(false));
+
+            app.OnMain(() => draft.DescriptionUserInput.Accept("Fix the login page"));
+            await app.Execute(() => shown.StartStop.Execute());
+            var entry = await running(app, e => e != null);
+            Assert.Equal(new[] { "client work", "urgent" }, entry.Tags.Select(tag => tag.Name).OrderBy(n => n));
+            await app.Synced();
+            var onServer = await app.OnServer();
+            Assert.Equal(onServer.Tags.Select(tag => tag.Id).OrderBy(id => id), Assert.Single(onServer.TimeEntries).TagIds.OrderBy(id => id));
+            Assert.Equal(2, onServer.Tags.Count);
         }
     }
 }

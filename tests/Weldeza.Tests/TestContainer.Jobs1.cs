@@ -54,9 +54,12 @@ namespace Weldeza.Tests
             public async System.Threading.Tasks.Task<T> Execute<T>(Func<IObservable<T>> execute)
                 => await offMain(Observable.Defer(execute).SubscribeOn(SchedulerProvider.MainScheduler).LastOrDefaultAsync());
 
-            /// <summary>Waits for the first value that satisfies the predicate.</summary>
-            public static async System.Threading.Tasks.Task<T> First<T>(IObservable<T> source, Func<T, bool> predicate)
-                => await offMain(source.Where(predicate).FirstAsync());
+            /// <summary>
+            /// Waits for the first value that satisfies the predicate, watching from the main event
+            /// loop, where the view models change.
+            /// </summary>
+            public async System.Threading.Tasks.Task<T> Seen<T>(IObservable<T> source, Func<T, bool> predicate)
+                => await offMain(source.SubscribeOn(SchedulerProvider.MainScheduler).Where(predicate).FirstAsync());
 
             // The test goes on off the main event loop, so that it can wait for it.
             private static IObservable<T> offMain<T>(IObservable<T> source)
