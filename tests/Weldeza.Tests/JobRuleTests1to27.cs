@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Conversions;
 using Weldeza.Networking.Network;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
@@ -51,5 +52,26 @@ namespace Weldeza.Tests
             Assert.Equal(("Plan the week", 45L * 60), (onServer.Description, onServer.Duration));
             Assert.Equal(SyncStatus.InSync, (await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).SyncStatus);
         }
+
+        [Theory]
+        [InlineData("1:15", 75 * 60)]
+        [InlineData("0:45:30", 45 * 60 + 30)]
+        [InlineData("27:05:00", 27 * 3600 + 5 * 60)]
+        [InlineData("1.02:00:00", 26 * 3600)]
+        [InlineData("45", 45 * 60)]
+        [InlineData("1,5", 90)]
+        [InlineData(" 1h 30m ", 90 * 60)]
+        [InlineData("2 hours 5 minutes", 125 * 60)]
+        [InlineData("1.5h", 90 * 60)]
+        [InlineData("90s", 90)]
+        [InlineData("10 min 30 sec", 10 * 60 + 30)]
+        [InlineData("1:75", null)]
+        [InlineData("0:30:61", null)]
+        [InlineData("-5", null)]
+        [InlineData("half an hour", null)]
+        [InlineData("h", null)]
+        [InlineData("", null)]
+        public void TypedDurationsAreReadOrRefused(string typed, int? seconds)
+            => Assert.Equal(seconds, (int?)typed.TryConvertToTimeSpan()?.TotalSeconds);
     }
 }
