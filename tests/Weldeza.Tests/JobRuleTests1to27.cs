@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Immutable;
 using System.Linq;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Conversions;
 using Weldeza.Networking.Network;
+using Weldeza.Networking.Sync.Push;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
@@ -51,6 +53,36 @@ namespace Weldeza.Tests
             var onServer = Assert.Single((await api.SyncApi.Pull()).TimeEntries);
             Assert.Equal(("Plan the week", 45L * 60), (onServer.Description, onServer.Duration));
             Assert.Equal(SyncStatus.InSync, (await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).SyncStatus);
+        }
+
+        [Fact]
+        public async Task AnUpdateTheServerRefusesFailsAloneWithTheServersMessage()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            TimeEntry created(string description) => app.InteractorFactory.TimeEntries.Create(
+                CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-2), duration: TimeSpan.FromMinutes(30)),
+                TimeEntryStartOrigin.TimerPlayButton).Execute().Result;
+            var (report, notes) = (created("Report"), created("Notes"));
+            await app.Synced();
+            var api = app.ApiFactory.CreateApiWith(Credentials.WithAccessToken(app.UserAccessManager.GetSavedAccessToken), app.Log, app.TimeService);
+
+            // Another installation deletes the report before this one's edits reach the server.
+            var elsewhere = new PushRequestBuilder("elsewhere");
+            elsewhere.DeleteTimeEntries(ImmutableList.Create(await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(report.Id).Execute()));
+            await api.SyncApi.Push(Guid.NewGuid(), elsewhere.Build());
+            foreach (var entry in new[] { report, notes })
+                await app.InteractorFactory.TimeEntries.Update(edited(entry, entry.Description + " (final)", 45 * 60), TimeEntryChangeOrigin.SingleTimeEntryEditor,
+                    TimeEntryChangeElement.Description, TimeEntryMode.Stopped, forceSync: false).Execute();
+            var request = await app.InteractorFactory.Sync.PreparePushRequest().Execute();
+            await app.DatabaseQueryFactory.Sync.MarkEntitiesAsSyncing(request).Execute();
+            await app.DatabaseQueryFactory.Sync.ProcessPushResult(await api.SyncApi.Push(Guid.NewGuid(), request)).Execute();
+
+            var refused = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(report.Id).Execute();
+            Assert.Equal((SyncStatus.SyncFailed, "Report (final)"), (refused.SyncStatus, refused.Description));
+            Assert.Contains($"{refused.ServerId}", refused.LastSyncErrorMessage);
+            var taken = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(notes.Id).Execute();
+            Assert.Equal((SyncStatus.InSync, "Notes (final)"), (taken.SyncStatus, taken.Description));
         }
 
         [Theory]
