@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Immutable;
+using System.Collections.Specialized;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Conversions;
 using Weldeza.Networking.Network;
@@ -84,6 +88,40 @@ namespace Weldeza.Tests
             var taken = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(notes.Id).Execute();
             Assert.Equal((SyncStatus.InSync, "Notes (final)"), (taken.SyncStatus, taken.Description));
         }
+
+        [Fact]
+        public async Task CalendarBlocksShareColumnsOnlyWhileTheyOverlapAndGapsSkipNestedEntries()
+        {
+            using var app = await TestContainer.SignedIn();
+            var day = DateTime.Today.AddDays(-1);
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            // A call inside the morning; a sync ending within the minute the writing starts; the
+            // afternoon after a free hour.
+            foreach (var (description, start, end) in new[] { ("Morning", "8:00", "12:00"), ("Call", "9:00", "9:30"),
+                ("Sync", "13:00", "14:00:40"), ("Write", "14:00:10", "15:00"), ("Late", "16:00", "17:00") })
+            {
+                var from = new DateTimeOffset(day + TimeSpan.Parse(start));
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, from,
+                    duration: day + TimeSpan.Parse(end) - from.LocalDateTime), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            }
+
+            var calendar = app.OnMain(() => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = app.OnMain(() => calendar.Activator.Activate());
+            app.OnMain(() => calendar.SelectedDate.Accept(day));
+            var hour = await app.Seen(calendar.HourHeight, _ => true);
+
+            var blocks = await app.Seen(shown(calendar.TimeEntries), list => list.Count == 5);
+            Assert.Equal(new[] { ("Morning", 0, true), ("Call", 1, true), ("Sync", 0, false), ("Write", 0, false), ("Late", 0, false) },
+                blocks.OrderBy(b => b.VerticalOffset).Select(b => (b.Description, b.ColumnIndex, b.IsOverlapping)));
+            var gaps = await app.Seen(shown(calendar.Gaps), list => list.Count > 0);
+            Assert.Equal(new[] { 12.0, 15.0 }, gaps.Select(gap => Math.Round((gap.VerticalOffset - 1) / hour, 2)).OrderBy(at => at));
+        }
+
+        /// <summary>What a bound list shows, now and after each change.</summary>
+        private static IObservable<List<T>> shown<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
+            => Observable.Defer(() => Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                    handler => ((INotifyCollectionChanged)list).CollectionChanged += handler, handler => ((INotifyCollectionChanged)list).CollectionChanged -= handler)
+                .Select(_ => list.ToList()).StartWith(list.ToList()));
 
         [Theory]
         [InlineData("1:15", 75 * 60)]
