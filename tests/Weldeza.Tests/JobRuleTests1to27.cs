@@ -60,6 +60,46 @@ namespace Weldeza.Tests
         }
 
         [Fact]
+        public async Task EditsFromTwoInstallationsMergeByPropertyAndTheServerWinsTheSameOne()
+        {
+            using var here = await TestContainer.SignedIn();
+            var workspaceId = (await here.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var entry = await here.InteractorFactory.TimeEntries.Create(
+                CreateTimeEntryDto.From(workspaceId, "Draft", DateTimeOffset.Now.AddHours(-2), duration: TimeSpan.FromMinutes(30)),
+                TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await here.Synced();
+            using var there = TestContainer.Restarted(here);
+            await there.UserAccessManager.LoginWithSavedCredentials();
+            async System.Threading.Tasks.Task edit(TestContainer app, Func<TimeEntry, UpdateTimeEntryDto> change)
+            {
+                var current = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute();
+                await app.InteractorFactory.TimeEntries.Update(change(current), TimeEntryChangeOrigin.SingleTimeEntryEditor,
+                    TimeEntryChangeElement.Description, TimeEntryMode.Stopped, forceSync: false).Execute();
+            }
+            async System.Threading.Tasks.Task<(string, long?)> seenBy(TestContainer app)
+            {
+                var seen = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute();
+                return (seen.Description, seen.Duration);
+            }
+
+            // Different properties: both edits stay.
+            await edit(here, te => edited(te, te.Description, 45 * 60));
+            await edit(there, te => edited(te, "Draft, reviewed", te.Duration.Value));
+            await there.Synced();
+            await here.Synced();
+            await there.Synced();
+            Assert.Equal(("Draft, reviewed", 45L * 60), await seenBy(here));
+            Assert.Equal(("Draft, reviewed", 45L * 60), await seenBy(there));
+
+            // The same property: the edit the server took first stays.
+            await edit(here, te => edited(te, "Draft, final", te.Duration.Value));
+            await edit(there, te => edited(te, "Draft, approved", te.Duration.Value));
+            await there.Synced();
+            await here.Synced();
+            Assert.Equal(("Draft, approved", 45L * 60), await seenBy(here));
+        }
+
+        [Fact]
         public async Task AnUpdateTheServerRefusesFailsAloneWithTheServersMessage()
         {
             using var app = await TestContainer.SignedIn();
