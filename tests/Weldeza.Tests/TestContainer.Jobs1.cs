@@ -1,22 +1,21 @@
-using System;
 using System.IO;
-using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Reactive;
-using System.Web;
-using ReactiveUI;
-using Weldeza.Core.Desktop.UI.ViewModels;
-using Weldeza.Core.Sync;
-using Weldeza.Networking.Network;
-using Weldeza.Shared.Extensions;
-using Weldeza.Shared.Models.Sync;
+using System.Net.Http;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Weldeza.Core;
+using System.Reactive;
+using System.Web;
+using System;
+using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Services.Autotracking;
-using Weldeza.Core.Services;
+using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Services.Autotracking;
+using Weldeza.Core.Services;
+using Weldeza.Core;
+using Weldeza.Networking.Network;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models.Sync;
 using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
