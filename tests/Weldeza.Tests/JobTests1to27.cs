@@ -356,8 +356,6 @@ namespace Weldeza.Tests
             Assert.Equal(entry.Start.ToUnixTimeSeconds(), edited.Start.ToUnixTimeSeconds());
 
             await app.Synced();
-            var dbg = await stored(app, entry.Id);
-            Console.WriteLine($"DBG {dbg.SyncStatus} {dbg.Duration} {dbg.ServerId} {dbg.LastSyncErrorMessage}");
             var onServer = Assert.Single((await app.OnServer()).TimeEntries);
             Assert.Equal(("Draft the quarterly plan", 75L * 60), (onServer.Description, onServer.Duration));
         }
