@@ -184,6 +184,7 @@ namespace Weldeza.Tests
             using var notified = main.TriggerPomodoroNotification.Subscribe(notifications.Add);
 
             // Starting while an entry runs asks first; a "no" leaves the entry running.
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(false).Execute().Until(entry => entry != null);
             var answer = false;
             using var confirmation = pomodoro.PomodoroStartNewSessionConfirmationDialog.RegisterHandler(context => context.SetOutput(answer));
             await onMain(app, () => pomodoro.StartFocus.Execute());
@@ -297,8 +298,9 @@ namespace Weldeza.Tests
             app.WindowInFront.OnNext(new WindowInfo("devenv.exe", "Program.cs - Visual Studio", null));
             Assert.Equal("Coding", (await running.Until(entry => entry != null)).Description);
 
+            var balloon = main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
             app.WindowInFront.OnNext(new WindowInfo("figma.exe", "Home - Design in Figma", null));
-            var asked = await main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
+            var asked = await balloon;
             Assert.Equal("Design", asked.CreationRequest.Description);
             asked.ReportResult(true);
             Assert.Equal("Design", (await running.Until(entry => entry?.Description == "Design")).Description);
