@@ -4,6 +4,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
+using Weldeza.Core.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
@@ -351,6 +352,54 @@ namespace Weldeza.Tests
                 .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
             Assert.Equal(12 * 60L, entries.Single(entry => entry.Id == report.Id).Duration);
             Assert.Equal(0L, entries.Single(entry => entry.Id == continued.Id).Duration);
+        }
+
+        [Fact]
+        public async Task Job25RemindersToTrackComeWhileNothingRunsWithinTheHours()
+        {
+            // A morning that has passed, so the clock never runs ahead of the server.
+            var morning = DateTime.Today.AddDays(DateTime.Now.Hour < 12 ? -1 : 0).AddHours(10);
+            var clock = new TestScheduler();
+            clock.AdvanceTo(new DateTimeOffset(morning).UtcTicks);
+            using var app = await TestContainer.SignedInOn(clock);
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var reminders = new System.Collections.Generic.List<DateTimeOffset>();
+            using var popups = main.TriggerReminderPopup.Subscribe(reminders.Add);
+
+            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using (onMain(app, () => preferences.Activator.Activate()))
+            {
+                await preferences.WhenAnyValue(vm => vm.ReminderFrom).Until(from => !string.IsNullOrEmpty(from));
+                onMain(app, () =>
+                {
+                    preferences.ReminderEnabled = true;
+                    preferences.ReminderInterval = 30;
+                    preferences.ReminderDays = WeekDaysCollection.Parse(morning.DayOfWeek.ToString());
+                    preferences.ReminderFrom = "8:00";
+                    preferences.ReminderTo = "11:70";
+                });
+                Assert.Empty(await onMain(app, () => preferences.Save()));
+                Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).ReminderSettings.Enabled);
+                onMain(app, () => preferences.ReminderTo = "11:00");
+                Assert.Contains(SettingsGroup.Reminder, await onMain(app, () => preferences.Save()));
+            }
+            var settings = (await app.InteractorFactory.Preferences.Get().Execute()).ReminderSettings;
+            Assert.True(settings.Enabled && settings.Interval == 30);
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(31).Ticks));
+            await System.Threading.Tasks.Task.Run(async () => { while (reminders.Count == 0) await Task.Delay(50); }).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.Equal(morning.AddMinutes(30), Assert.Single(reminders).LocalDateTime, TimeSpan.FromSeconds(2));
+
+            // Nothing while an entry runs, nor after the hours.
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Plan", clock.Now), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(false).Execute().Until(all => all.Any(entry => entry.Description == "Plan"));
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(40).Ticks));
+            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
+            await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(false).Execute().Until(all => all.All(entry => entry.Duration.HasValue));
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(90).Ticks));
+            await Task.Delay(500);
+            Assert.Single(reminders);
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
