@@ -5,7 +5,9 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Desktop.UI.CalendarUI;
 using Weldeza.Core.Desktop.UI.DropDowns;
+using Weldeza.Core.Desktop.UI.Models;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
 using Weldeza.Networking.Network;
@@ -400,6 +402,55 @@ namespace Weldeza.Tests
             onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(90).Ticks));
             await Task.Delay(500);
             Assert.Single(reminders);
+        }
+
+        [Fact]
+        public async Task Job26CalendarLaysOutBlocksAndGapsAndEditsByDragging()
+        {
+            using var app = await TestContainer.SignedIn();
+            var day = DateTime.Today.AddDays(-1);
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            foreach (var (description, at, minutes) in new[] { ("Design", 9.0, 60), ("Review", 9.5, 60), ("Lunch", 12.0, 30) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(at)),
+                    duration: TimeSpan.FromMinutes(minutes)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = onMain(app, () => calendar.Activator.Activate());
+            var edited = new System.Collections.Generic.List<string>();
+            using var editor = calendar.OpenEditDialog.RegisterHandler(context => { edited.Add(context.Input.TimeEntryToEdit.Description); context.SetOutput(Unit.Default); });
+            onMain(app, () => calendar.SelectedDate.Accept(day));
+            var hour = await calendar.HourHeight.Until(_ => true);
+            TimeEntryBlockViewModel block(string description) => onMain(app, () => calendar.TimeEntries.SingleOrDefault(b => b.Description == description));
+            async System.Threading.Tasks.Task<System.Collections.Generic.List<(string, double, double, int)>> blocks(int count)
+                => await observe(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
+                    .Until(list => list.Count == count);
+
+            // The overlapping pair stands side by side; the free stretch before lunch is a gap.
+            Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 0.5, 0) }, await blocks(3));
+            Assert.Equal(2, calendar.TimeEntriesColumnsCount);
+            var gap = (await observe(calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
+            Assert.Equal((10.5 * hour + 1, 1.5 * hour - 2), (gap.VerticalOffset, gap.Height));
+
+            // Review now starts where design ends; lunch is dragged to one o'clock.
+            var review = block("Review");
+            await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(review));
+            await observe(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
+            var lunch = block("Lunch");
+            await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(lunch)); // overlaps nothing: left as it is
+            onMain(app, () => { lunch.DragMove(13 * hour); lunch.SaveDurationChange(TimeEntryChangeElement.StartTime); });
+            await observe(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Lunch" && b.VerticalOffset == 13 * hour));
+
+            // The gap fills, and a drag over the afternoon makes an entry; both open in the editor.
+            var longerGap = (await observe(calendar.Gaps).Until(gaps => gaps.Count == 1 && gaps[0].Height == 2.5 * hour - 2)).Single();
+            await onMain(app, () => longerGap.CreateTimeEntryAndEdit.Execute());
+            onMain(app, () => calendar.DragToCreateTimeEntry.DragCompleted.Accept(new DragActionPositioning(14 * hour, 15.5 * hour)));
+            var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(entries => entries.Count() == 5);
+            Assert.Equal(new[] { ("Design", 9.0, 60.0), ("Review", 10.0, 30.0), ("", 10.5, 150.0), ("Lunch", 13.0, 30.0), ("", 14.0, 90.0) },
+                all.OrderBy(entry => entry.Start).Select(entry => (entry.Description, (entry.Start.LocalDateTime - day).TotalHours, entry.Duration.Value / 60.0)));
+            Assert.Equal(new[] { "", "" }, edited);
+
+            await onMain(app, () => calendar.ZoomInCommand.Execute());
+            Assert.Equal(hour * 4, await calendar.HourHeight.Until(height => height != hour));
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>

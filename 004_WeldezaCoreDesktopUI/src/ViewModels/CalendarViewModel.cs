@@ -376,6 +376,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             setupTimeEntriesLayout(disposeBag);
             setupExternalCalendar(disposeBag);
 
+            // Dragging over empty hours creates an entry there and opens it in the editor.
+            DragToCreateTimeEntry = new DragToCreateTimeEntryBehavior(
+                input => openEditDialogCommand.Execute(input).Subscribe(),
+                createTimeEntry,
+                hourHeight,
+                preferences,
+                defaultWorkspaceId.Select(observeHideStartAndEndTimesPreference).Switch(),
+                disposeBag);
+
             SelectedDate
                 .CombineLatest(beginningOfWeek, preferences, (date, beginningOfWeek, preferences) =>
                     date.ToFormattedWeekString(timeService.CurrentDateTime.DateTime, beginningOfWeek, preferences.DateFormat))
