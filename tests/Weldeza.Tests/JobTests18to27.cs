@@ -453,6 +453,38 @@ namespace Weldeza.Tests
             Assert.Equal(hour * 4, await calendar.HourHeight.Until(height => height != hour));
         }
 
+        [Fact]
+        public async Task Job27ExternalCalendarEventsArePulledShownAndTurnedIntoEntries()
+        {
+            using var app = await TestContainer.SignedIn();
+            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = onMain(app, () => calendar.Activator.Activate());
+            var tomorrow = DateTime.Today.AddDays(1);
+            onMain(app, () => { calendar.ShowCalendarEvents = true; calendar.SelectedDate.Accept(tomorrow); });
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => preferences.ShowEventsInCalendar);
+            // As the window does each time it comes to the front.
+            onMain(app, () => calendar.ExternalCalendarsPullTrigger.Accept());
+
+            // The stand-in's calendar has a half-hour meeting every hour.
+            var events = await observe(calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
+            Assert.All(events, block => Assert.True(block.StartTime.LocalDateTime < tomorrow.AddDays(1) && block.EndTime.LocalDateTime >= tomorrow));
+            Assert.All(events, block => Assert.StartsWith("Meeting ", block.Event.Title));
+            var (first, second, third) = (events[0], events[1], events[2]);
+            onMain(app, () => calendar.CreateTimeEntryFromCalendarEventCommand.Execute(first));
+            onMain(app, () => calendar.DropCalendarEventCommand.Execute(second));
+            onMain(app, () => calendar.StartTimeEntryFromCalendarEventCommand.Execute(third));
+
+            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(all => all.Count() == 3);
+            Assert.Equal(new[] { (first.Event.Title, first.StartTime, (long?)1800), (second.Event.Title, second.StartTime, 1800) },
+                entries.Where(entry => entry.Duration.HasValue).OrderBy(entry => entry.Start).Select(entry => (entry.Description, entry.Start, entry.Duration)));
+            Assert.Equal(third.Event.Title, (await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null)).Description);
+
+            // Hidden again, the column empties and the choice is kept.
+            onMain(app, () => calendar.ShowCalendarEvents = false);
+            await observe(calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => !preferences.ShowEventsInCalendar);
+        }
+
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
