@@ -168,10 +168,6 @@ namespace Weldeza.Storage.EntityFramework.Entities
         /// </summary>
         public void SaveSyncResult(INetworkingTimeEntry entity, SyncTransientEntitiesCache syncCache)
         {
-            // Syncing counts too: an edit made between preparing a push and marking its entries
-            // is marked Syncing without being sent, and the merge below finds it still unsent.
-            var wasEditedDuringSync = SyncStatus is SyncStatus.SyncNeeded or SyncStatus.Syncing;
-
             ServerId = entity.Id;
             At = entity.At;
             UserServerId = entity.UserId;
@@ -204,7 +200,8 @@ namespace Weldeza.Storage.EntityFramework.Entities
             (ReferencesUnknownUsers, Invitees) = syncCache.GetWorkspaceUsers(WorkspaceId, SharedWithServerUserIds);
 
             LastSyncErrorMessage = null;
-            SyncStatus = wasEditedDuringSync && hasAtLeastOneDirtyProperty
+            // A property still differing from the server copy is pushed again.
+            SyncStatus = hasAtLeastOneDirtyProperty
                 ? SyncStatus.SyncNeeded
                 : SyncStatus.InSync;
         }

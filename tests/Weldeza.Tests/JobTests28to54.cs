@@ -1,0 +1,470 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading;
+using Microsoft.Reactive.Testing;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
+using Weldeza.Core.Analytics;
+using Weldeza.Core.Services.DataManagement;
+using Weldeza.Core.Interactors.UserAccess;
+using Weldeza.Core.Sync;
+using Weldeza.Shared.Extensions.Reactive;
+using Weldeza.Shared.Models.Sync;
+using Weldeza.Core.Desktop.UI;
+using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
+using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Shared;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models.Settings;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.DTO;
+using Weldeza.Shared.Models.JumpList;
+using Weldeza.Shared.Models.TimeEntrySuggestions;
+using Xunit;
+using static Weldeza.Tests.DesktopUiTests;
+using Task = System.Threading.Tasks.Task;
+
+namespace Weldeza.Tests
+{
+    /// <summary>
+    /// Jobs 28-54 of the job list, each through the view model the window binds, down to SQLite and
+    /// the stand-in API, or to the interface of the platform service that ends the job on Windows.
+    /// </summary>
+    public sealed class JobTests28to54
+    {
+        private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
+
+        [Fact]
+        public async Task Job28SharedEntrySuggestionIsAcceptedInTheCalendar()
+        {
+            using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
+            using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
+            var ownerServerId = (await owner.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
+            var description = $"Pairing {Guid.NewGuid():N}";
+            var workspaceId = (await teammate.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await teammate.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-1),
+                sharedWithUsersServerIds: new[] { ownerServerId }, duration: TimeSpan.FromMinutes(30)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await teammate.Synced();
+            await owner.Synced();
+
+            var calendar = owner.OnMain(() => owner.RootViewModel.Load<CalendarViewModel>());
+            using var activation = owner.OnMain(() => calendar.Activator.Activate());
+            var suggestion = await eventually(() => owner.OnMain(() => calendar.TimeEntries.SingleOrDefault(block => block.TimeEntry is SharedTimeEntrySuggestion s && s.Description == description)));
+            owner.OnMain(() => calendar.AcceptTimeEntrySuggestionCommand.Execute(suggestion));
+
+            await eventually(async () =>
+            {
+                await owner.Synced();
+                return (await owner.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description && !entry.IsDeleted);
+            });
+            await eventually(() => owner.OnMain(() => calendar.TimeEntries.All(block => block.TimeEntry is not SharedTimeEntrySuggestion s || s.Description != description)) ? calendar : null);
+        }
+
+        [Fact]
+        public async Task Job29EntryIsSharedWithATeammateFromTheEditDialog()
+        {
+            using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
+            using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
+            var teammateServerId = (await teammate.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
+            var description = $"Review {Guid.NewGuid():N}";
+            var workspaceId = (await owner.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var entry = await owner.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-2),
+                duration: TimeSpan.FromMinutes(45)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var dialog = owner.OnMain(() => owner.RootViewModel.Load<EditTimeEntryDialogViewModel, EditTimeEntryDialogViewModelInput>(new EditTimeEntryDialogViewModelInput(entry, new[] { entry.Id })));
+            using var activation = owner.OnMain(() => dialog.Activator.Activate());
+            var sharing = dialog.EditableTimeEntry.TimeEntrySharingDropDown;
+            using var dropDown = owner.OnMain(() => sharing.Activator.Activate());
+            owner.OnMain(() => sharing.IsDropDownOpen.Accept(true));
+            var teammateItem = await eventually(() => sharing.Results.FirstAsync().Wait()
+                .OfType<TimeEntrySharingUserDropdownItemViewModel>().SingleOrDefault(item => item.User.ServerId == teammateServerId));
+            owner.OnMain(() => teammateItem.Toggle.Execute(null));
+            owner.OnMain(() => sharing.IsDropDownOpen.Accept(false));
+
+            await eventually(async () => (await owner.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).SharedWithServerUserIds.Contains(teammateServerId) ? entry : null);
+            await owner.Synced();
+            await eventually(async () =>
+            {
+                await teammate.Synced();
+                var invitations = await teammate.InteractorFactory.TimeEntrySharing.ObserveSharedTimeEntryInvitations().Execute().FirstAsync();
+                return invitations.SingleOrDefault(invitation => invitation.Description == description);
+            });
+        }
+
+        [Fact]
+        public async Task Job30ActivityTimelineIsRecordedGroupedCopiedAsEntryAndDeleted()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var calendar = main.Tabs.OfType<CalendarViewModel>().Single();
+            using var calendarActivation = app.OnMain(() => calendar.Activator.Activate());
+            app.OnMain(() => calendar.RecordActivity.OnNext(true));
+            await app.Timeline.IsRecording.FirstAsync(isOn => isOn).Timeout(patience);
+
+            // What the recorder does on Windows as apps come to the front.
+            var day = DateTime.Today.AddDays(-1);
+            foreach (var (from, to, app_) in new[] { (10.0, 10.2, "editor.exe"), (10.2, 10.4, "editor.exe"), (14.0, 14.1, "browser.exe") })
+                await app.InteractorFactory.TimelineEvents.Create(new CreateTimelineEventDto(day.AddHours(from), day.AddHours(to), "Notes", app_)).Execute();
+            var opened = new List<EditTimeEntryDialogViewModelInput>();
+            var timeline = app.OnMain(() => app.RootViewModel.Load<ActivityTimelineViewModel, ActivityTimelineViewModel.Input>(
+                new ActivityTimelineViewModel.Input(Observable.Return(60d), Observable.Return(day), opened.Add)));
+            using var timelineActivation = app.OnMain(() => timeline.Activator.Activate());
+            app.Timeline.Recorded.OnNext(Unit.Default);
+
+            var chunks = await eventually(() => app.OnMain(() => timeline.Chunks.Count == 2 ? timeline.Chunks.OrderBy(chunk => chunk.Start).ToList() : null));
+            Assert.Equal(new[] { "editor.exe" }, chunks[0].Items.Select(item => item.Filename));
+            Assert.Equal(TimeSpan.FromMinutes(24), chunks[0].TotalDuration);
+
+            await app.OnMain(() => timeline.CopyAsTimeEntryCommand.Execute(chunks[0])).Timeout(patience);
+            var copy = Assert.Single(opened).TimeEntryToEdit;
+            Assert.Equal((day.AddHours(10), 24 * 60L), (copy.Start.LocalDateTime, copy.Duration));
+
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var preferencesActivation = app.OnMain(() => preferences.Activator.Activate());
+            using var confirm = app.Confirm(preferences.DeleteTimelineDataDialog);
+            using var result = app.Confirm(preferences.TimelineDataDeletionResultDialog);
+            Assert.True(await app.OnMain(() => preferences.DeleteAllTimelineData.Execute()).Timeout(patience));
+            Assert.Empty(await app.InteractorFactory.TimelineEvents.GetAll().Execute());
+        }
+
+        [Fact]
+        public async Task Job31ListGroupsDaysCollapsesAndShowsSummaryTotals()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var now = DateTimeOffset.Now;
+            foreach (var (start, seconds) in new[] { (now.AddMinutes(-5), 60), (now.AddMinutes(-3), 90), (now.AddDays(-1), 1800) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Write", start, duration: TimeSpan.FromSeconds(seconds)),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var activation = app.OnMain(() => list.Activator.Activate());
+            IList<IGroupViewModel> rows(Func<IList<IGroupViewModel>, bool> until)
+                => list.TimeEntries.FirstAsync(until).Timeout(patience).Wait();
+            var days = rows(r => r.OfType<TimeEntryByDateGroupViewModel>().Count() == 2).OfType<TimeEntryByDateGroupViewModel>().ToList();
+            var today = days.Single(group => group.Date == now.LocalDateTime.Date);
+            Assert.Equal(TimeSpan.FromSeconds(150), today.Duration);
+
+            var expandedRows = rows(_ => true).Count;
+            app.OnMain(() => today.CollapseExpand.Execute(today));
+            Assert.True(rows(r => r.Count < expandedRows).OfType<TimeEntryByDateGroupViewModel>().Single(group => group.Date == today.Date).IsExpanded == false);
+
+            var summary = rows(_ => true).OfType<SummaryTotalViewModel>().Single();
+            using var summaryActivation = app.OnMain(() => summary.Activator.Activate());
+            var todayTotal = TimeSpan.FromSeconds(150).ToFormattedString(DurationFormat.Improved);
+            await eventually(() => app.OnMain(() => summary.TodayTotal == todayTotal ? summary : null));
+            app.OnMain(() => summary.SwitchMode.Execute(SummaryTotalMode.BillableHours).Subscribe());
+            await eventually(() => app.OnMain(() => summary.SummaryTotalMode == SummaryTotalMode.BillableHours ? summary : null));
+
+            var reports = await app.OnMain(() => summary.ViewReports.Execute(ExternalLinkElement.TotalsHeaderMenuReports)).Timeout(patience);
+            Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, reports);
+            Assert.True((await new System.Net.Http.HttpClient().GetAsync(reports)).IsSuccessStatusCode);
+        }
+
+        [Fact]
+        public async Task Job32ReportsWebAppMobileAndPlanLinksOpen()
+        {
+            using var app = await TestContainer.SignedIn();
+            var menu = app.OnMain(() => app.RootViewModel.Load<CogwheelMenuViewModel, bool>(true));
+            var browser = new System.Net.Http.HttpClient();
+            await eventually(() => app.OnMain(() => menu.AppsMenuHasNotBeenVisited ? menu : null));
+
+            foreach (var command in new[] { menu.OpenReports, menu.OpenWebApp })
+            {
+                var link = await app.OnMain(() => command.Execute()).Timeout(patience);
+                Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, link);
+                Assert.True((await browser.GetAsync(link)).IsSuccessStatusCode);
+            }
+
+            Assert.StartsWith("https://", await app.OnMain(() => menu.OpenMobileApps.Execute()));
+            Assert.StartsWith("https://", await app.OnMain(() => menu.OpenPlanApp.Execute()));
+            await eventually(() => app.OnMain(() => menu.AppsMenuHasNotBeenVisited ? null : menu));
+        }
+
+        [Fact]
+        public async Task Job33PreferencesAreSavedAppliedAndSynced()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var menu = app.OnMain(() => app.RootViewModel.Load<CogwheelMenuViewModel, bool>(true));
+            var preferences = await app.OnMain(() => menu.OpenPreferences.Execute(false)).Timeout(patience);
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            await eventually(() => app.OnMain(() => preferences.PomodoroFocusInterval == 25 ? preferences : null));
+
+            app.OnMain(() =>
+            {
+                preferences.UiMode = UiMode.Dark;
+                preferences.PomodoroFocusInterval = 40;
+                preferences.KeepWindowOnTop = true;
+                preferences.IgnoreSSL = true;
+                preferences.InstallUpdatesAutomatically = !preferences.InstallUpdatesAutomatically;
+            });
+            Assert.True(await preferences.ConfirmPomodoroStopIfNeeded());
+            var changed = await app.OnMain(() => Observable.FromAsync(preferences.Save)).Timeout(patience);
+
+            Assert.Equal(new[] { SettingsGroup.Proxy, SettingsGroup.InstallUpdatesAutomatically, SettingsGroup.UiMode, SettingsGroup.KeepWindowOnTop, SettingsGroup.Pomodoro }.Order(),
+                changed.Distinct().Order());
+            Assert.True(app.LocalSettings.Proxy.CurrentValue.IgnoreSSL);
+            Assert.Equal(app.OnMain(() => preferences.InstallUpdatesAutomatically), app.LocalSettings.InstallUpdatesAutomatically.CurrentValue);
+            await main.Theme.FirstAsync(theme => theme == UiMode.Dark).Timeout(patience);
+            await main.KeepWindowOnTop.FirstAsync(onTop => onTop).Timeout(patience);
+
+            await app.Synced();
+            using var elsewhere = await TestContainer.SignedInAs((await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString());
+            var synced = await elsewhere.InteractorFactory.Preferences.Get().Execute();
+            Assert.Equal((UiMode.Dark, 40, true), (synced.Theme, synced.PomodoroSettings.FocusIntervalInMinutes, synced.KeepWindowOnTop));
+        }
+
+        [Fact]
+        public async Task Job34GlobalHotkeysAreRegisteredAndRunTheirActions()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.SetTimerViewModel(main.TimerViewModel));
+            using var timerActivation = app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            await eventually(() => app.OnMain(() => preferences.PomodoroFocusInterval == 25 ? preferences : null));
+            var stopStart = new HotKey(KeyboardKey.S, KeyModifier.Control | KeyModifier.Alt);
+            var showHide = new HotKey(KeyboardKey.H, KeyModifier.Control | KeyModifier.Alt);
+
+            app.OnMain(() => (preferences.StopStartGlobalHotKey, preferences.ShowHideGlobalHotKey) = (stopStart, showHide));
+            await app.OnMain(() => Observable.FromAsync(preferences.Save)).Timeout(patience);
+
+            var shown = main.ShowOrHideWindow.FirstAsync().Timeout(patience).ToTask();
+            await eventually(() => app.HotKeys.Press(showHide) ? main : null);
+            await shown;
+            Assert.True(app.HotKeys.Press(stopStart));
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.True(app.HotKeys.Press(stopStart));
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry == null).Timeout(patience);
+        }
+
+        [Fact]
+        public async Task Job35InAppShortcutsRunTheMenuCommands()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var menu = app.RootViewModel.CogwheelMenuViewModel;
+            app.OnMain(() => menu.SetTimerViewModel(main.TimerViewModel));
+            using var timerActivation = app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+
+            await app.OnMain(() => menu.New.Execute(TimeEntryStartOrigin.KeyboardShortcutNew)).Timeout(patience);
+            var first = await running.FirstAsync(entry => entry != null).Timeout(patience);
+            await eventually(() => app.OnMain(() => main.TimerViewModel.EditableTimeEntry as EditableTimeEntryViewModel));
+            await app.OnMain(() => menu.Stop.Execute(TimeEntryStopOrigin.Keyboard)).Timeout(patience);
+            await running.FirstAsync(entry => entry == null).Timeout(patience);
+            await eventually(() => app.OnMain(() => main.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
+            await app.OnMain(() => menu.Continue.Execute(ContinueTimeEntryMode.KeyboardShortcutContinue)).Timeout(patience);
+            Assert.NotEqual(first.Id, (await running.FirstAsync(entry => entry != null).Timeout(patience)).Id);
+
+            await app.OnMain(() => menu.ForceSync.Execute(ManualForceSyncOrigin.F5Shortcut).DefaultIfEmpty()).Timeout(patience);
+            await eventually(async () => (await app.InteractorFactory.Misc.GetUnsyncedEntities().Execute()).IsEmpty ? menu : null);
+            await app.OnMain(() => menu.SwitchMode.Execute(true)).Timeout(patience);
+            Assert.True(app.OnMain(() => menu.IsManualMode));
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual ? menu : null);
+            Assert.NotNull(await app.OnMain(() => menu.OpenPreferences.Execute(true)).Timeout(patience));
+        }
+
+        [Fact]
+        public async Task Job36MiniTimerOpensStartsAnEntryKeepsItsPlaceAndCloses()
+        {
+            using var app = await TestContainer.SignedIn();
+            var menu = app.RootViewModel.CogwheelMenuViewModel;
+            var miniTimers = menu.MiniTimerViewModel.Replay(1);
+            using var connection = miniTimers.Connect();
+
+            await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
+            var mini = await miniTimers.FirstAsync(vm => vm != null).Timeout(patience);
+            Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+            using var activation = app.OnMain(() => new System.Reactive.Disposables.CompositeDisposable(mini.Activator.Activate(), mini.TimerViewModel.Activator.Activate()));
+            var draft = await eventually(() => app.OnMain(() => mini.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
+            app.OnMain(() => draft.DescriptionUserInput.Accept("Small window"));
+            await app.OnMain(() => mini.TimerViewModel.Start.Execute(TimeEntryStartOrigin.MiniTimerPlayButton)).Timeout(patience);
+            Assert.Equal("Small window", (await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience)).Description);
+
+            mini.MiniTimerWindowState.Save(new WindowStateSettings(left: 40, top: 30));
+            Assert.Equal((40, 30), (app.LocalSettings.MiniTimerWindowState.CurrentValue.Left.ValueOr(0), app.LocalSettings.MiniTimerWindowState.CurrentValue.Top.ValueOr(0)));
+            await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
+            await miniTimers.FirstAsync(vm => vm == null).Timeout(patience);
+            Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+        }
+
+        [Fact]
+        public async Task Job37TrayShowsTheRunningEntryAndTheWindowFollowsItsPreferences()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            using var timerActivation = app.OnMain(() => main.TimerViewModel.Activator.Activate());
+            var tray = app.RootViewModel.TrayToolTipViewModel;
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await main.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "In the tray", DateTimeOffset.Now.AddMinutes(-2)),
+                TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await main.IsRunning.FirstAsync(isRunning => isRunning).Timeout(patience);
+            Assert.Equal("In the tray", (await tray.RunningTimeEntry.FirstAsync(entry => entry != null).Timeout(patience)).Description);
+            Assert.False(string.IsNullOrEmpty(await tray.RunningTimeEntryDuration.FirstAsync().Timeout(patience)));
+            Assert.False(string.IsNullOrEmpty(await tray.TotalTimeTrackedToday.FirstAsync().Timeout(patience)));
+
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { KeepWindowOnTop = true }).Execute();
+            await main.KeepWindowOnTop.FirstAsync(onTop => onTop).Timeout(patience);
+            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
+            await main.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+            await tray.IsRunning.FirstAsync(isRunning => !isRunning).Timeout(patience);
+        }
+
+        [Fact]
+        public async Task Job38TaskbarButtonsAndJumpListFollowTheEntries()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var now = DateTimeOffset.Now;
+            foreach (var (description, hoursAgo) in new[] { ("Alpha", 5), ("Alpha", 4), ("Beta", 3) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, now.AddHours(-hoursAgo), duration: TimeSpan.FromMinutes(20)),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await app.InteractorFactory.Favorites.Create(new CreateFavoriteDto("Gamma", false, false, workspaceId, null, null, Array.Empty<long>(), FavoriteCreationOrigin.AddFavoriteView)).Execute();
+            var taskbar = app.RootViewModel.TaskbarViewModel;
+            string[] names(IObservable<ImmutableList<TimeEntryJumpListItem>> items, int count)
+                => items.FirstAsync(list => list.Count == count).Timeout(patience).Wait().Select(item => item.Description).ToArray();
+            (bool Stop, bool Continue, bool New) enabled(ImmutableList<TaskbarButton> buttons) => (buttons[0].IsEnabled, buttons[1].IsEnabled, buttons[2].IsEnabled);
+
+            Assert.Equal(new[] { "Beta", "Alpha" }, names(taskbar.RecentTimeEntries, 2));
+            Assert.Equal(new[] { "Alpha", "Beta" }, names(taskbar.FrequentTimeEntries, 2));
+            Assert.Equal(new[] { "Gamma" }, names(taskbar.FavoriteTimeEntries, 1));
+            await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
+
+            await app.OnMain(() => taskbar.Continue.Execute()).Timeout(patience);
+            var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal("Beta", continued.Description);
+            await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (true, false, true)).Timeout(patience);
+
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { StartShortcutMode = StartShortcutMode.StopRunningTimerAndStartNewOne }).Execute();
+            await app.OnMain(() => taskbar.New.Execute()).Timeout(patience);
+            var started = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null && entry.Id != continued.Id).Timeout(patience);
+            await app.OnMain(() => taskbar.Stop.Execute()).Timeout(patience);
+            await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
+            Assert.NotNull((await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(started.Id).Execute()).Duration);
+        }
+
+        /// <summary>
+        /// CommandLineManager (001) parses the verbs into its options and hands their values to
+        /// these interactors; the test hands them the values the commands below parse into.
+        /// </summary>
+        [Fact]
+        public async Task Job39CommandLineStartStopAndContinue()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
+            await app.InteractorFactory.Tags.Create(new CreateTagDto("red", workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
+            Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+
+            // start -d Deploy -p Website -t red -t blue -b
+            await app.InteractorFactory.TimeEntries.CreateFromCli(new CreateCliTimeEntryDto("Deploy", app.TimeService.CurrentDateTime,
+                "Website", null, null, null, null, new[] { "red", "blue" }, true), origin: TimeEntryStartOrigin.CommandLine).Execute();
+            var started = await running.FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal(("Deploy", "Website", true), (started.Description, started.Project?.Name, started.IsBillable));
+            Assert.Equal(new[] { "red" }, started.Tags.Select(tag => tag.Name));
+
+            // stop: a full sync first, then the stop
+            var synced = app.SyncManager.ProgressObservable.WherePrevious(p => p == SyncProgress.Syncing).Where(p => p == SyncProgress.Synced).Take(1).Timeout(patience).ToTask();
+            app.SyncManager.ForceFullSync(SyncRequestOrigin.Manual);
+            await synced;
+            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.CommandLine).Execute();
+            await running.FirstAsync(entry => entry == null).Timeout(patience);
+
+            // continue
+            await app.InteractorFactory.TimeEntries.Continue(null, ContinueTimeEntryMode.CommandLine).Execute();
+            var continued = await running.FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal(("Deploy", "Website"), (continued.Description, continued.Project?.Name));
+            Assert.NotEqual(started.Id, continued.Id);
+        }
+
+        [Fact]
+        public async Task Job40DesktopShortcutsAreCreatedFromPreferencesAndFromAnEntry()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var project = await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Deploy", DateTimeOffset.Now.AddHours(-1), projectId: project.Select(p => p.Id, _ => 0L),
+                duration: TimeSpan.FromMinutes(10)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var preferencesActivation = app.OnMain(() => preferences.Activator.Activate());
+            foreach (var type in new[] { DesktopShortcutType.EmptyTimeEntry, DesktopShortcutType.StopTimeEntry, DesktopShortcutType.ContinueLatestTimeEntry })
+                app.OnMain(() => preferences.CreateDesktopShortcut.Execute(type));
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var listActivation = app.OnMain(() => list.Activator.Activate());
+            var row = list.TimeEntries.Select(rows => rows.OfType<TimeEntryByPropertiesGroupViewModel>().FirstOrDefault(r => r.Description == "Deploy"))
+                .FirstAsync(r => r != null).Timeout(patience).Wait();
+            app.OnMain(() => row.CreateDesktopShortcut.Execute(row));
+
+            Assert.Equal(new[] { DesktopShortcutType.EmptyTimeEntry, DesktopShortcutType.StopTimeEntry, DesktopShortcutType.ContinueLatestTimeEntry, DesktopShortcutType.Session },
+                app.Shortcuts.Created.Select(shortcut => shortcut.Type));
+            var session = app.Shortcuts.Created.Last().TimeEntry;
+            Assert.Equal(("Deploy", "Website"), (session.Description, session.ProjectName));
+        }
+
+        [Fact]
+        public async Task Job41SyncRunsOnDemandOverTheWebsocketAndPeriodically()
+        {
+            using var app = await TestContainer.SignedIn();
+            using var elsewhere = await TestContainer.SignedInAs((await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString());
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var description = $"Synced {Guid.NewGuid():N}";
+
+            var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
+            using var listActivation = app.OnMain(() => list.Activator.Activate());
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-1), duration: TimeSpan.FromMinutes(5)),
+                TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            var menu = app.RootViewModel.CogwheelMenuViewModel;
+            await app.OnMain(() => menu.ForceSync.Execute(ManualForceSyncOrigin.Menu).DefaultIfEmpty()).Timeout(patience);
+            await list.TimeEntries.Select(rows => rows.OfType<TimeEntryByPropertiesGroupViewModel>().SingleOrDefault(row => row.Description == description))
+                .FirstAsync(row => row != null && row.SyncStatus is null or SyncStatus.InSync).Timeout(patience);
+
+            // The other installation hears of it over the websocket, without syncing itself.
+            await eventually(async () => (await elsewhere.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description));
+
+            var clock = new TestScheduler();
+            var syncs = 0;
+            using var counting = elsewhere.SyncManager.ProgressObservable.Where(progress => progress == SyncProgress.Syncing).Subscribe(_ => Interlocked.Increment(ref syncs));
+            using var periodic = elsewhere.InteractorFactory.Sync.StartPeriodicSync(clock).Execute();
+            await eventually(() => syncs >= 1 ? elsewhere : null);
+            await elsewhere.SyncManager.ProgressObservable.FirstAsync(progress => progress == SyncProgress.Synced).Timeout(patience);
+            clock.AdvanceBy(TimeSpan.FromMinutes(29).Ticks);
+            await Task.Delay(500);
+            Assert.Equal(1, syncs);
+            clock.AdvanceBy(TimeSpan.FromMinutes(1).Ticks);
+            await eventually(() => syncs >= 2 ? elsewhere : null);
+        }
+
+        private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
+            => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
+
+        private static async System.Threading.Tasks.Task<T> eventually<T>(Func<System.Threading.Tasks.Task<T>> read) where T : class
+        {
+            var deadline = DateTime.UtcNow + patience;
+            while (true)
+            {
+                if (await read() is T value)
+                    return value;
+                Assert.True(DateTime.UtcNow < deadline, "The expected state was not reached in time.");
+                await Task.Delay(100);
+            }
+        }
+    }
+}
