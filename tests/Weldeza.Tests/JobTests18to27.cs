@@ -328,6 +328,10 @@ namespace Weldeza.Tests
             var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
             var shown = new System.Collections.Generic.List<IdleNotificationViewModel>();
             using var notifications = main.ShowIdleNotification.Subscribe(shown.Add);
+            // The platform reports idle time from start-up on; here it starts once the service has the
+            // running entry and the settings.
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(true).Execute().Until(entry => entry != null);
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => preferences.IdleDetectionSettings.Enabled);
 
             async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true)
             {
@@ -469,7 +473,9 @@ namespace Weldeza.Tests
             var events = await observe(calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
             Assert.All(events, block => Assert.True(block.StartTime.LocalDateTime < tomorrow.AddDays(1) && block.EndTime.LocalDateTime >= tomorrow));
             Assert.All(events, block => Assert.StartsWith("Meeting ", block.Event.Title));
-            var (first, second, third) = (events[0], events[1], events[2]);
+            // Meetings wholly on that day (one reaching over midnight is copied as the part shown).
+            var whole = events.Where(block => block.StartTime == block.Event.StartTime && block.EndTime == block.Event.EndTime).ToList();
+            var (first, second, third) = (whole[0], whole[1], whole[2]);
             onMain(app, () => calendar.CreateTimeEntryFromCalendarEventCommand.Execute(first));
             onMain(app, () => calendar.DropCalendarEventCommand.Execute(second));
             onMain(app, () => calendar.StartTimeEntryFromCalendarEventCommand.Execute(third));
