@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Conversions;
 using Weldeza.Core.Desktop.UI.CalendarUI;
 using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Desktop.UI.Models;
@@ -489,6 +490,16 @@ namespace Weldeza.Tests
             onMain(app, () => calendar.ShowCalendarEvents = false);
             await observe(calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
             await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => !preferences.ShowEventsInCalendar);
+        }
+
+        [Fact]
+        public void DurationTextReadsClockUnitAndMinuteFormsAndRefusesTheRest()
+        {
+            Assert.Equal(new TimeSpan?[] { TimeSpan.FromMinutes(90), TimeSpan.FromMinutes(90), TimeSpan.FromMinutes(25), new TimeSpan(0, 5, 9) },
+                new[] { "1:30", "1h 30m", "25", "0:05:09" }.Select(text => text.TryConvertToTimeSpan()));
+            // Not a duration, or too long for one (a key held down in the duration box).
+            Assert.All(new[] { "", "soon", "1:75", "-5", "99999999999999999999", "9999999999999:00", "99999999999999h" },
+                text => Assert.Null(text.TryConvertToTimeSpan()));
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>

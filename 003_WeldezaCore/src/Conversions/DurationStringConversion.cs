@@ -19,9 +19,15 @@ namespace Weldeza.Core.Conversions
                 RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
-        /// Null when the text is empty, negative or not a duration.
+        /// Null when the text is empty, negative, not a duration or too long for a TimeSpan.
         /// </summary>
         public static TimeSpan? TryConvertToTimeSpan(this string duration)
+        {
+            try { return convert(duration); }
+            catch (OverflowException) { return null; }
+        }
+
+        private static TimeSpan? convert(string duration)
         {
             var text = duration?.Trim();
             if (string.IsNullOrEmpty(text))
