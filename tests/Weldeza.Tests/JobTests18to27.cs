@@ -502,6 +502,33 @@ namespace Weldeza.Tests
                 text => Assert.Null(text.TryConvertToTimeSpan()));
         }
 
+        [Fact]
+        public async Task CalendarColumnsAreTakenOnlyByEntriesThatOverlap()
+        {
+            using var app = await TestContainer.SignedIn();
+            var day = DateTime.Today.AddDays(-1);
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            // Half-minute calls alone and within a meeting, two entries that touch, three that
+            // overlap one another, and one alone after them.
+            foreach (var (description, start, duration) in new[]
+            {
+                ("Call", day.AddHours(8).AddSeconds(10), TimeSpan.FromSeconds(30)),
+                ("Plan", day.AddHours(9), TimeSpan.FromHours(1)), ("Write", day.AddHours(10), TimeSpan.FromHours(1)),
+                ("Meet", day.AddHours(13), TimeSpan.FromHours(2)), ("Ping", day.AddHours(13).AddMinutes(20).AddSeconds(10), TimeSpan.FromSeconds(30)),
+                ("Notes", day.AddHours(13.5), TimeSpan.FromHours(1)), ("Chat", day.AddHours(14), TimeSpan.FromHours(1)), ("Wrap", day.AddHours(16), TimeSpan.FromHours(1))
+            })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(start), duration: duration),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = onMain(app, () => calendar.Activator.Activate());
+            onMain(app, () => calendar.SelectedDate.Accept(day));
+            var blocks = await observe(calendar.TimeEntries).Until(list => list.Count == 8);
+            Assert.Equal(new[] { ("Call", 0, false), ("Plan", 0, false), ("Write", 0, false), ("Meet", 0, true), ("Ping", 1, true), ("Notes", 1, true), ("Chat", 2, true), ("Wrap", 0, false) },
+                blocks.OrderBy(block => block.Start).Select(block => (block.Description, block.ColumnIndex, block.IsOverlapping)));
+            Assert.Equal(3, calendar.TimeEntriesColumnsCount);
+        }
+
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 

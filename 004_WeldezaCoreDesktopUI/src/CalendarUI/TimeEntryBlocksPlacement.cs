@@ -30,9 +30,10 @@ public static class TimeEntryBlocksPlacement
         var timesStamps = new List<TimeStampData>();
         foreach (var blockData in blockDatas)
         {
-            // An entry that is zero-length or ends before it starts, measured against now when
-            // still running, gets a single Empty point, so it takes a column and frees it at once.
-            if (blockData.TimeEntry.Start < blockData.TimeEntry.StopTimeOrNow(() => timeEntryBlockFactory.Now))
+            // An entry that ends within the minute it starts (the points are sorted by whole
+            // minutes) or before it starts, measured against now when still running, gets a
+            // single Empty point, so it takes a column and frees it at once.
+            if (blockData.TimeEntry.Start.RoundDownToMinute() < blockData.TimeEntry.StopTimeOrNow(() => timeEntryBlockFactory.Now).RoundDownToMinute())
             {
                 timesStamps.Add(new TimeStampData(TimeStampType.Start, blockData));
                 timesStamps.Add(new TimeStampData(TimeStampType.End, blockData));
