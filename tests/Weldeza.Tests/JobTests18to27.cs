@@ -4,7 +4,11 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
+using Weldeza.Core.Analytics;
+using Weldeza.Core.Conversions;
+using Weldeza.Core.Desktop.UI.CalendarUI;
 using Weldeza.Core.Desktop.UI.DropDowns;
+using Weldeza.Core.Desktop.UI.Models;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
 using Weldeza.Networking.Network;
@@ -184,6 +188,7 @@ namespace Weldeza.Tests
             using var notified = main.TriggerPomodoroNotification.Subscribe(notifications.Add);
 
             // Starting while an entry runs asks first; a "no" leaves the entry running.
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(false).Execute().Until(entry => entry != null);
             var answer = false;
             using var confirmation = pomodoro.PomodoroStartNewSessionConfirmationDialog.RegisterHandler(context => context.SetOutput(answer));
             await onMain(app, () => pomodoro.StartFocus.Execute());
@@ -297,8 +302,9 @@ namespace Weldeza.Tests
             app.WindowInFront.OnNext(new WindowInfo("devenv.exe", "Program.cs - Visual Studio", null));
             Assert.Equal("Coding", (await running.Until(entry => entry != null)).Description);
 
+            var balloon = main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
             app.WindowInFront.OnNext(new WindowInfo("figma.exe", "Home - Design in Figma", null));
-            var asked = await main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
+            var asked = await balloon;
             Assert.Equal("Design", asked.CreationRequest.Description);
             asked.ReportResult(true);
             Assert.Equal("Design", (await running.Until(entry => entry?.Description == "Design")).Description);
@@ -323,6 +329,10 @@ namespace Weldeza.Tests
             var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
             var shown = new System.Collections.Generic.List<IdleNotificationViewModel>();
             using var notifications = main.ShowIdleNotification.Subscribe(shown.Add);
+            // The platform reports idle time from start-up on; here it starts once the service has the
+            // running entry and the settings.
+            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(true).Execute().Until(entry => entry != null);
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => preferences.IdleDetectionSettings.Enabled);
 
             async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true)
             {
@@ -349,6 +359,174 @@ namespace Weldeza.Tests
                 .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
             Assert.Equal(12 * 60L, entries.Single(entry => entry.Id == report.Id).Duration);
             Assert.Equal(0L, entries.Single(entry => entry.Id == continued.Id).Duration);
+        }
+
+        [Fact]
+        public async Task Job25RemindersToTrackComeWhileNothingRunsWithinTheHours()
+        {
+            // A morning that has passed, so the clock never runs ahead of the server.
+            var morning = DateTime.Today.AddDays(DateTime.Now.Hour < 12 ? -1 : 0).AddHours(10);
+            var clock = new TestScheduler();
+            clock.AdvanceTo(new DateTimeOffset(morning).UtcTicks);
+            using var app = await TestContainer.SignedInOn(clock);
+            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var reminders = new System.Collections.Generic.List<DateTimeOffset>();
+            using var popups = main.TriggerReminderPopup.Subscribe(reminders.Add);
+
+            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using (onMain(app, () => preferences.Activator.Activate()))
+            {
+                await preferences.WhenAnyValue(vm => vm.ReminderFrom).Until(from => !string.IsNullOrEmpty(from));
+                onMain(app, () =>
+                {
+                    preferences.ReminderEnabled = true;
+                    preferences.ReminderInterval = 30;
+                    preferences.ReminderDays = WeekDaysCollection.Parse(morning.DayOfWeek.ToString());
+                    preferences.ReminderFrom = "8:00";
+                    preferences.ReminderTo = "11:70";
+                });
+                Assert.Empty(await onMain(app, () => preferences.Save()));
+                Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).ReminderSettings.Enabled);
+                onMain(app, () => preferences.ReminderTo = "11:00");
+                Assert.Contains(SettingsGroup.Reminder, await onMain(app, () => preferences.Save()));
+            }
+            var settings = (await app.InteractorFactory.Preferences.Get().Execute()).ReminderSettings;
+            Assert.True(settings.Enabled && settings.Interval == 30);
+
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(31).Ticks));
+            await System.Threading.Tasks.Task.Run(async () => { while (reminders.Count == 0) await Task.Delay(50); }).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.Equal(morning.AddMinutes(30), Assert.Single(reminders).LocalDateTime, TimeSpan.FromSeconds(2));
+
+            // Nothing while an entry runs, nor after the hours.
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Plan", clock.Now), TimeEntryStartOrigin.TimerPlayButton).Execute();
+            await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(false).Execute().Until(all => all.Any(entry => entry.Description == "Plan"));
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(40).Ticks));
+            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
+            await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(false).Execute().Until(all => all.All(entry => entry.Duration.HasValue));
+            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(90).Ticks));
+            await Task.Delay(500);
+            Assert.Single(reminders);
+        }
+
+        [Fact]
+        public async Task Job26CalendarLaysOutBlocksAndGapsAndEditsByDragging()
+        {
+            using var app = await TestContainer.SignedIn();
+            var day = DateTime.Today.AddDays(-1);
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            foreach (var (description, at, minutes) in new[] { ("Design", 9.0, 60), ("Review", 9.5, 60), ("Lunch", 12.0, 30) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(at)),
+                    duration: TimeSpan.FromMinutes(minutes)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = onMain(app, () => calendar.Activator.Activate());
+            var edited = new System.Collections.Generic.List<string>();
+            using var editor = calendar.OpenEditDialog.RegisterHandler(context => { edited.Add(context.Input.TimeEntryToEdit.Description); context.SetOutput(Unit.Default); });
+            onMain(app, () => calendar.SelectedDate.Accept(day));
+            var hour = await calendar.HourHeight.Until(_ => true);
+            TimeEntryBlockViewModel block(string description) => onMain(app, () => calendar.TimeEntries.SingleOrDefault(b => b.Description == description));
+            async System.Threading.Tasks.Task<System.Collections.Generic.List<(string, double, double, int)>> blocks(int count)
+                => await observe(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
+                    .Until(list => list.Count == count);
+
+            // The overlapping pair stands side by side; the free stretch before lunch is a gap.
+            Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 0.5, 0) }, await blocks(3));
+            Assert.Equal(2, calendar.TimeEntriesColumnsCount);
+            var gap = (await observe(calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
+            Assert.Equal((10.5 * hour + 1, 1.5 * hour - 2), (gap.VerticalOffset, gap.Height));
+
+            // Review now starts where design ends; lunch is dragged to one o'clock.
+            var review = block("Review");
+            await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(review));
+            await observe(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
+            var lunch = block("Lunch");
+            await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(lunch)); // overlaps nothing: left as it is
+            onMain(app, () => { lunch.DragMove(13 * hour); lunch.SaveDurationChange(TimeEntryChangeElement.StartTime); });
+            await observe(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Lunch" && b.VerticalOffset == 13 * hour));
+
+            // The gap fills, and a drag over the afternoon makes an entry; both open in the editor.
+            var longerGap = (await observe(calendar.Gaps).Until(gaps => gaps.Count == 1 && gaps[0].Height == 2.5 * hour - 2)).Single();
+            await onMain(app, () => longerGap.CreateTimeEntryAndEdit.Execute());
+            onMain(app, () => calendar.DragToCreateTimeEntry.DragCompleted.Accept(new DragActionPositioning(14 * hour, 15.5 * hour)));
+            var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(entries => entries.Count() == 5);
+            Assert.Equal(new[] { ("Design", 9.0, 60.0), ("Review", 10.0, 30.0), ("", 10.5, 150.0), ("Lunch", 13.0, 30.0), ("", 14.0, 90.0) },
+                all.OrderBy(entry => entry.Start).Select(entry => (entry.Description, (entry.Start.LocalDateTime - day).TotalHours, entry.Duration.Value / 60.0)));
+            Assert.Equal(new[] { "", "" }, edited);
+
+            await onMain(app, () => calendar.ZoomInCommand.Execute());
+            Assert.Equal(hour * 4, await calendar.HourHeight.Until(height => height != hour));
+        }
+
+        [Fact]
+        public async Task Job27ExternalCalendarEventsArePulledShownAndTurnedIntoEntries()
+        {
+            using var app = await TestContainer.SignedIn();
+            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = onMain(app, () => calendar.Activator.Activate());
+            var tomorrow = DateTime.Today.AddDays(1);
+            onMain(app, () => { calendar.ShowCalendarEvents = true; calendar.SelectedDate.Accept(tomorrow); });
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => preferences.ShowEventsInCalendar);
+            // As the window does each time it comes to the front.
+            onMain(app, () => calendar.ExternalCalendarsPullTrigger.Accept());
+
+            // The stand-in's calendar has a half-hour meeting every hour.
+            var events = await observe(calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
+            Assert.All(events, block => Assert.True(block.StartTime.LocalDateTime < tomorrow.AddDays(1) && block.EndTime.LocalDateTime >= tomorrow));
+            Assert.All(events, block => Assert.StartsWith("Meeting ", block.Event.Title));
+            // Meetings wholly on that day (one reaching over midnight is copied as the part shown).
+            var whole = events.Where(block => block.StartTime == block.Event.StartTime && block.EndTime == block.Event.EndTime).ToList();
+            var (first, second, third) = (whole[0], whole[1], whole[2]);
+            onMain(app, () => calendar.CreateTimeEntryFromCalendarEventCommand.Execute(first));
+            onMain(app, () => calendar.DropCalendarEventCommand.Execute(second));
+            onMain(app, () => calendar.StartTimeEntryFromCalendarEventCommand.Execute(third));
+
+            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(all => all.Count() == 3);
+            Assert.Equal(new[] { (first.Event.Title, first.StartTime, (long?)1800), (second.Event.Title, second.StartTime, 1800) },
+                entries.Where(entry => entry.Duration.HasValue).OrderBy(entry => entry.Start).Select(entry => (entry.Description, entry.Start, entry.Duration)));
+            Assert.Equal(third.Event.Title, (await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null)).Description);
+
+            // Hidden again, the column empties and the choice is kept.
+            onMain(app, () => calendar.ShowCalendarEvents = false);
+            await observe(calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => !preferences.ShowEventsInCalendar);
+        }
+
+        [Fact]
+        public void DurationTextReadsClockUnitAndMinuteFormsAndRefusesTheRest()
+        {
+            Assert.Equal(new TimeSpan?[] { TimeSpan.FromMinutes(90), TimeSpan.FromMinutes(90), TimeSpan.FromMinutes(25), new TimeSpan(0, 5, 9) },
+                new[] { "1:30", "1h 30m", "25", "0:05:09" }.Select(text => text.TryConvertToTimeSpan()));
+            // Not a duration, or too long for one (a key held down in the duration box).
+            Assert.All(new[] { "", "soon", "1:75", "-5", "99999999999999999999", "9999999999999:00", "99999999999999h" },
+                text => Assert.Null(text.TryConvertToTimeSpan()));
+        }
+
+        [Fact]
+        public async Task CalendarColumnsAreTakenOnlyByEntriesThatOverlap()
+        {
+            using var app = await TestContainer.SignedIn();
+            var day = DateTime.Today.AddDays(-1);
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            // Half-minute calls alone and within a meeting, two entries that touch, three that
+            // overlap one another, and one alone after them.
+            foreach (var (description, start, duration) in new[]
+            {
+                ("Call", day.AddHours(8).AddSeconds(10), TimeSpan.FromSeconds(30)),
+                ("Plan", day.AddHours(9), TimeSpan.FromHours(1)), ("Write", day.AddHours(10), TimeSpan.FromHours(1)),
+                ("Meet", day.AddHours(13), TimeSpan.FromHours(2)), ("Ping", day.AddHours(13).AddMinutes(20).AddSeconds(10), TimeSpan.FromSeconds(30)),
+                ("Notes", day.AddHours(13.5), TimeSpan.FromHours(1)), ("Chat", day.AddHours(14), TimeSpan.FromHours(1)), ("Wrap", day.AddHours(16), TimeSpan.FromHours(1))
+            })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(start), duration: duration),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+
+            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = onMain(app, () => calendar.Activator.Activate());
+            onMain(app, () => calendar.SelectedDate.Accept(day));
+            var blocks = await observe(calendar.TimeEntries).Until(list => list.Count == 8);
+            Assert.Equal(new[] { ("Call", 0, false), ("Plan", 0, false), ("Write", 0, false), ("Meet", 0, true), ("Ping", 1, true), ("Notes", 1, true), ("Chat", 2, true), ("Wrap", 0, false) },
+                blocks.OrderBy(block => block.Start).Select(block => (block.Description, block.ColumnIndex, block.IsOverlapping)));
+            Assert.Equal(3, calendar.TimeEntriesColumnsCount);
         }
 
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
