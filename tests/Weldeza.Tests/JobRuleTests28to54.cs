@@ -8,6 +8,7 @@ using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
+using Weldeza.Core.Services.DataManagement;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Shared;
 using Weldeza.Shared.Models;
@@ -99,6 +100,55 @@ namespace Weldeza.Tests
             while (totals() != expected && DateTime.UtcNow < deadline)
                 await Task.Delay(100);
             Assert.Equal(expected, totals());
+        }
+    
+        [Fact]
+        public async Task CsvExportWritesItsTwelveColumnsAndImportTakesOnlyWhatItCanRead()
+        {
+            using var app = await DesktopUiTests.TestContainer.SignedIn();
+            var factory = app.InteractorFactory;
+            var workspaceId = (await factory.Workspaces.GetDefault().Execute()).Id;
+            var client = await factory.Clients.Create(new CreateClientDto("Acme", workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
+            var project = (await factory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, ClientId = client.Id, Color = "#06aaf5" }).Execute())
+                .Select(p => p.Id, _ => 0L);
+            var tags = new List<long>();
+            foreach (var name in new[] { "deep", "say \"hi\"" })
+                tags.Add((await factory.Tags.Create(new CreateTagDto(name, workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute()).Id);
+            await factory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Fix, then ship", day.AddHours(23), true, project, tagsIds: tags,
+                duration: TimeSpan.FromMinutes(90)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            var directory = System.IO.Directory.CreateTempSubdirectory("weldeza-csv").FullName;
+            var file = System.IO.Path.Combine(directory, "export.csv");
+
+            Assert.True((await factory.DataManagement.Export(file, new ExportOptions(workspaceId, false, false, new DateRange(day, day.AddDays(2)), ExportImportFormat.Csv)).Execute()).IsSuccess);
+            using (var csv = new CsvHelper.CsvReader(System.IO.File.OpenText(file), System.Globalization.CultureInfo.InvariantCulture))
+            {
+                csv.Read();
+                csv.ReadHeader();
+                Assert.Equal(new[] { "Email", "Client", "Project", "Task", "Description", "Billable", "Start date", "Start time", "End date", "End time", "Duration", "Tags" },
+                    csv.HeaderRecord);
+                Assert.True(csv.Read());
+                // The entry runs past midnight: it ends on the next day.
+                Assert.Equal(new[] { (await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString(), "Acme", "Website", "", "Fix, then ship", "Yes",
+                    "2026-03-02", "23:00:00", "2026-03-03", "00:30:00", "01:30:00" }, Enumerable.Range(0, 11).Select(csv.GetField));
+                Assert.Equal(new[] { "deep", "say \"hi\"" }, csv.GetField(11).Split(',').Order());
+                Assert.False(csv.Read());
+            }
+
+            // A file with a header only has nothing to import; "y" and "yes" are billable, other
+            // text is not; tags are split at commas and trimmed.
+            System.IO.File.WriteAllText(file, "Description,Start date,Start time,Duration,Billable,Tags\n");
+            Assert.Equal(ImportFailure.ZeroRecordsFound, (await factory.DataManagement.Import(file, workspaceId).Execute()).Error);
+            System.IO.File.WriteAllLines(file, new[]
+            {
+                "Description,Start date,Start time,Duration,Billable,Tags",
+                "One,2026-03-04,08:00:00,00:15:00,y,\"red, blue\"",
+                "Two,2026-03-04,09:00:00,00:15:00,true,",
+                "",
+            });
+            Assert.True((await factory.DataManagement.Import(file, workspaceId).Execute()).IsSuccess);
+            var imported = (await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).Where(e => e.Start > day.AddDays(2)).OrderBy(e => e.Start).ToList();
+            Assert.Equal(new[] { ("One", true, 900L), ("Two", false, 900L) }, imported.Select(e => (e.Description, e.IsBillable, e.Duration ?? 0)));
+            Assert.Equal(new[] { "blue", "red" }, imported[0].Tags.Select(tag => tag.Name).Order());
         }
     }
 }

@@ -70,6 +70,6 @@ namespace Weldeza.Core.Services.DataManagement
         /// </summary>
         private static string normalize(string[] tags) => tags.None()
             ? ""
-            : tags.Select(tag => tag.Replace("\"", "\"\"")).Join(",");
+            : tags.Join(",");
     }
 }
