@@ -495,6 +495,30 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { ("Plan", day.AddHours(9), (long?)2700), ("Build", day.AddHours(11), 2700), ("Review", day.AddHours(15), 1800) }, imported);
         }
 
+        [Fact]
+        public async Task Job43NewsFeedShowsTheNewsForThisVersionAndChannelAndMarksThemRead()
+        {
+            using var app = await TestContainer.SignedIn();
+            var feed = app.RootViewModel.NewsFeedViewModel;
+
+            // Of the stand-in's news, only these are for a stable 1.0.0 installation today.
+            Assert.Equal(new[] { "Calendar", "Goals" }, (await feed.News.FirstAsync(news => news.Count > 0).Timeout(patience)).Select(item => item.Title));
+            Assert.True(await feed.HasNews.FirstAsync().Timeout(patience));
+            await feed.HasUnreadNews.FirstAsync(unread => unread).Timeout(patience);
+
+            await app.OnMain(() => feed.OpenNewsFeedWindow.Execute()).Timeout(patience);
+            var shown = feed.NewsItem.Replay();
+            using var showing = shown.Connect();
+            Assert.Equal("Calendar", (await shown.FirstAsync().Timeout(patience)).Title);
+            Assert.False(await feed.ShowPreviousItem.CanExecute.FirstAsync());
+            await app.OnMain(() => feed.ShowNextItem.Execute()).Timeout(patience);
+            Assert.Equal("Goals", (await shown.FirstAsync(item => item.Title == "Goals").Timeout(patience)).Title);
+            Assert.Equal(string.Format(Resources.NewsPaging, 2, 2), await feed.CurrentNewsItemLabel.FirstAsync().Timeout(patience));
+
+            await feed.HasUnreadNews.FirstAsync(unread => !unread).Timeout(patience);
+            Assert.True(app.LocalSettings.SeenNews.CurrentValue.IsSeen((await shown.FirstAsync()).Id));
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 

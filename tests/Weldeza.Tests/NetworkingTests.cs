@@ -45,7 +45,12 @@ namespace Weldeza.Tests
         {
             var news = Path.GetTempFileName();
             File.WriteAllText(news, new JArray(
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" }).ToString());
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Calendar", ["url"] = "https://news.example/calendar", ["channels"] = new JArray("stable"), ["start"] = "2020-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Beta features", ["url"] = "https://news.example/beta", ["channels"] = new JArray("beta") },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Old version", ["url"] = "https://news.example/old", ["max_version"] = "0.9.0" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Upcoming", ["url"] = "https://news.example/upcoming", ["start"] = "2100-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Goals", ["url"] = "https://news.example/goals", ["min_version"] = "0.5.0", ["max_version"] = "1.5.0", ["start"] = "2021-01-01T00:00:00Z", ["end"] = "2100-01-01T00:00:00Z" }).ToString());
             var calendar = Path.GetTempFileName();
             File.WriteAllText(calendar, new JObject
             {
@@ -366,7 +371,7 @@ namespace Weldeza.Tests
         {
             _ = WeldezaApiStandIn.Root;
 
-            var item = Assert.Single(await INewsApi.Create(ApiEnvironment.Production).FetchNews());
+            var item = Assert.Single(await INewsApi.Create(ApiEnvironment.Production).FetchNews(), news => news.Title == "Pomodoro");
 
             Assert.True(item.IsActiveForChannel(ReleaseChannel.Stable));
             Assert.False(item.IsActiveForVersion(new Version(1, 9)));
