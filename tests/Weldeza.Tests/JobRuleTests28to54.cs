@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using System.Reactive.Linq;
 using Microsoft.Reactive.Testing;
 using Weldeza.Core;
+using Weldeza.Core.Services;
+using Weldeza.Networking.NewsApi;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Analytics;
@@ -149,6 +152,30 @@ namespace Weldeza.Tests
             var imported = (await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).Where(e => e.Start > day.AddDays(2)).OrderBy(e => e.Start).ToList();
             Assert.Equal(new[] { ("One", true, 900L), ("Two", false, 900L) }, imported.Select(e => (e.Description, e.IsBillable, e.Duration ?? 0)));
             Assert.Equal(new[] { "blue", "red" }, imported[0].Tags.Select(tag => tag.Name).Order());
+        }
+    
+        [Fact]
+        public async Task NewsAreShownInTheirTimeSpanAndUnreadOnlyIfAlreadyOutAtTheLastCheck()
+        {
+            using var app = await DesktopUiTests.TestContainer.SignedIn();
+            var clock = new TestScheduler();
+            clock.AdvanceTo(new DateTimeOffset(2100, 6, 1, 0, 0, 0, TimeSpan.Zero).UtcTicks);
+            var service = new NewsService(app.InteractorFactory, app.NewsApi, new TimeService(clock), app.AppDataSource, app.LocalSettings, app.PlatformInfo);
+            var titles = service.AccessibleNews.Select(news => news.Select(item => item.Title).ToArray()).Replay(1);
+            var unread = service.HasUnreadNews.Replay(1);
+            using var connections = new System.Reactive.Disposables.CompositeDisposable(titles.Connect(), unread.Connect());
+            clock.AdvanceBy(1);
+
+            // In 2100 the goals news has ended and the upcoming one has started.
+            Assert.Equal(new[] { "Calendar", "Upcoming" }, await titles.FirstAsync().Timeout(TimeSpan.FromSeconds(20)));
+            // Only what was already out at the last check (never checked: 2022) counts as unread.
+            Assert.True(await unread.FirstAsync().Timeout(TimeSpan.FromSeconds(20)));
+            service.MarkAsSeen(new NewsItem((await app.NewsApi.FetchNews()).Single(news => news.Title == "Calendar").Id, "Calendar", ""));
+            await unread.FirstAsync(isUnread => !isUnread).Timeout(TimeSpan.FromSeconds(20));
+
+            service.ResetLastNewsCheckTimestamp();
+            clock.AdvanceBy(TimeSpan.FromHours(6.1).Ticks);
+            await unread.FirstAsync(isUnread => isUnread).Timeout(TimeSpan.FromSeconds(20));
         }
     }
 }
