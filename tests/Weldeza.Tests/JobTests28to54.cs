@@ -519,6 +519,32 @@ namespace Weldeza.Tests
             Assert.True(app.LocalSettings.SeenNews.CurrentValue.IsSeen((await shown.FirstAsync()).Id));
         }
 
+        [Fact]
+        public async Task Job44FeedbackWithAScreenshotIsSent()
+        {
+            using var app = await TestContainer.SignedIn();
+            var feedback = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.OpenFeedback.Execute()).Timeout(patience);
+            var screenshot = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory("weldeza-feedback").FullName, "screenshot.png");
+            System.IO.File.WriteAllBytes(screenshot, new byte[2048]);
+            using var picker = feedback.AttachFileDialog.RegisterHandler(context => context.SetOutput(screenshot));
+            using var sent = app.Confirm(feedback.SuccessfullySentMessageDialog);
+            var textFocused = feedback.TriggerFeedbackTextFocus.FirstAsync().Replay();
+            using var focusing = textFocused.Connect();
+            var closed = feedback.TriggerClose.FirstAsync().Replay();
+            using var closing = closed.Connect();
+
+            app.OnMain(() => feedback.Topic = feedback.PossibleTopics[0]);
+            await app.OnMain(() => feedback.Send.Execute()).Timeout(patience);
+            await textFocused.Timeout(patience);
+
+            app.OnMain(() => feedback.FeedbackText = "The timer stops when the laptop sleeps.");
+            await app.OnMain(() => feedback.AttachFile.Execute()).Timeout(patience);
+            Assert.Equal((true, 2048L), app.OnMain(() => (feedback.IsFileAttached, feedback.AttachedFileSize)));
+            await app.OnMain(() => feedback.Send.Execute()).Timeout(patience);
+            await closed.Timeout(patience);
+            Assert.False(app.OnMain(() => feedback.IsSendingError));
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
