@@ -545,6 +545,33 @@ namespace Weldeza.Tests
             Assert.False(app.OnMain(() => feedback.IsSendingError));
         }
 
+        [Fact]
+        public async Task Job45WelcomeOnboardingTakesTheIntentAndThemeThenOpensTheMainView()
+        {
+            using var app = await TestContainer.SignedIn();
+            object screen() => app.OnMain(() => app.RootViewModel.Router.NavigationStack.LastOrDefault());
+            await app.OnMain(() => Observable.FromAsync(app.OnboardingNavigation.NavigateToOnboardingOrProceed)).Timeout(patience);
+            var welcome = Assert.IsType<WelcomeWindowViewModel>(screen());
+            using var activation = app.OnMain(() => welcome.Activator.Activate());
+            Assert.Equal(Resources.Continue, app.OnMain(() => welcome.PrimaryButtonText));
+
+            await app.OnMain(() => welcome.SelectIntentCommand.Execute(TimeTrackingIntent.Freelancing)).Timeout(patience);
+            Assert.Equal(TimeTrackingIntent.Freelancing, app.LocalSettings.TimeTrackingIntent.CurrentValue);
+            Assert.Equal((WelcomeOnboardingStep.ThemeChoice, Resources.Finish), app.OnMain(() => (welcome.CurrentStep, welcome.PrimaryButtonText)));
+
+            var finished = welcome.FinishOnboarding.FirstAsync().Replay();
+            using var finishing = finished.Connect();
+            app.OnMain(() => welcome.Theme = UiMode.Dark);
+            await app.OnMain(() => welcome.PrimaryButtonCommand.Execute()).Timeout(patience);
+            await finished.Timeout(patience);
+            Assert.Equal(UiMode.Dark, (await app.InteractorFactory.Preferences.Get().Execute()).Theme);
+
+            app.OnMain(welcome.NavigateToMainView);
+            await eventually(() => screen() as MainViewModel);
+            await app.OnMain(() => Observable.FromAsync(app.OnboardingNavigation.NavigateToOnboardingOrProceed)).Timeout(patience);
+            Assert.IsType<MainViewModel>(screen());
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 

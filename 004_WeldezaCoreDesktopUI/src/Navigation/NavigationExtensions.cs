@@ -12,11 +12,16 @@ namespace Weldeza.Core.Desktop.UI.Navigation
     {
         /// <summary>
         /// Uses NavigateAndReset, so the navigation stack is cleared and the target becomes its
-        /// only entry.
+        /// only entry. Callers use it as an action, awaited or not, so the navigation starts here
+        /// and the returned observable replays its end.
         /// </summary>
         public static IObservable<Unit> Navigate<TViewModel>(this IScreen hostScreen, TViewModel targetViewModel)
             where TViewModel : IRoutableViewModel
-            => hostScreen.Router.NavigateAndReset.Execute(targetViewModel).SelectUnit();
+        {
+            var navigation = hostScreen.Router.NavigateAndReset.Execute(targetViewModel).SelectUnit().Replay();
+            navigation.Connect();
+            return navigation;
+        }
 
         /// <summary>
         /// Loads the view model through the root and then navigates to it with a reset.

@@ -131,11 +131,19 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .TakeUntil(progress => progress == Weldeza.Core.Sync.SyncProgress.Synced)
                 .ObserveOn(schedulerProvider.MainScheduler);
             
+            this.WhenAnyValue(vm => vm.CurrentStep)
+                .Subscribe(updateDependentProperties);
+
             this.WhenActivated(disposables =>
             {
                 interactorFactory.Preferences.ObserveChanges()
                     .Execute()
                     .Subscribe(initializePreferences)
+                    .DisposeWith(disposables);
+
+                interactorFactory.User.ObserveChanges()
+                    .Execute()
+                    .Subscribe(user.OnNext)
                     .DisposeWith(disposables);
             });
         }
@@ -145,6 +153,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private void initializePreferences(Preferences preferences)
         {
+            this.preferences.OnNext(preferences);
+
             // Any theme other than Dark is shown as Light, so the wizard only ever offers these
             // two choices.
             Theme = preferences.Theme == UiMode.Dark ? UiMode.Dark : UiMode.Light;
