@@ -24,6 +24,7 @@ using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.JumpList;
+using Weldeza.Shared.Models.Onboarding;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
@@ -570,6 +571,26 @@ namespace Weldeza.Tests
             await eventually(() => screen() as MainViewModel);
             await app.OnMain(() => Observable.FromAsync(app.OnboardingNavigation.NavigateToOnboardingOrProceed)).Timeout(patience);
             Assert.IsType<MainViewModel>(screen());
+        }
+
+        [Fact]
+        public async Task Job46OnboardingHintsAreShownSkippedAndDismissed()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var hints = main.TimerViewModel.TimerOnboardingViewModel;
+
+            await hints.ShowDescriptionHint.FirstAsync(show => show).Timeout(patience);
+            await app.OnMain(() => hints.SkipDescriptionHint.Execute()).Timeout(patience);
+            await hints.ShowStartButtonHint.FirstAsync(show => show).Timeout(patience);
+            Assert.False(await hints.ShowDescriptionHint.FirstAsync());
+
+            await app.OnMain(() => hints.DismissBasicOnboarding.Execute()).Timeout(patience);
+            await hints.ShowStartButtonHint.FirstAsync(show => !show).Timeout(patience);
+            var userId = (await app.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
+            Assert.Equal(OnboardingElement.ListViewEntry,
+                (await app.DatabaseQueryFactory.UserOnboarding.GetUserOnboardingForFlow(userId, OnboardingFlowType.Basic).Execute()).LastFinishedStep.Element);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

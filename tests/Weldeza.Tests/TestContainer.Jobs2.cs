@@ -10,6 +10,7 @@ using Weldeza.Core.Desktop.UI.Services.Win32;
 using Weldeza.Shared;
 using Weldeza.Shared.Models.DesktopShortcuts;
 using Weldeza.Core.Services;
+using Weldeza.Core.Services.Onboarding;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Core.Desktop.UI;
 using Task = System.Threading.Tasks.Task;
@@ -33,6 +34,12 @@ namespace Weldeza.Tests
             IDesktopShortcutsService IDependencyContainer.DesktopShortcutsService => Shortcuts;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
+
+            /// <summary>
+            /// As the WPF container: the onboarding hints are on.
+            /// </summary>
+            protected override IOnboardingService CreateOnboardingService()
+                => new OnboardingService(InteractorFactory, AnalyticsService, DatabaseQueryFactory, TimeService, SchedulerProvider);
 
             /// <summary>
             /// Signs in the given account (the stand-in's owner and teammate share one workspace).
