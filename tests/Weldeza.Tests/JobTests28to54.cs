@@ -18,6 +18,9 @@ using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Desktop.UI;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Desktop.UI.ViewModels.Controls;
+using Weldeza.Shared.Models.SetupAssistant;
+using ReactiveUI;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Settings;
@@ -287,7 +290,7 @@ namespace Weldeza.Tests
 
             await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
             var mini = await miniTimers.FirstAsync(vm => vm != null).Timeout(patience);
-            Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer ? mini : null);
             using var activation = app.OnMain(() => new System.Reactive.Disposables.CompositeDisposable(mini.Activator.Activate(), mini.TimerViewModel.Activator.Activate()));
             var draft = await eventually(() => app.OnMain(() => mini.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
             app.OnMain(() => draft.DescriptionUserInput.Accept("Small window"));
@@ -298,7 +301,7 @@ namespace Weldeza.Tests
             Assert.Equal((40, 30), (app.LocalSettings.MiniTimerWindowState.CurrentValue.Left.ValueOr(0), app.LocalSettings.MiniTimerWindowState.CurrentValue.Top.ValueOr(0)));
             await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
             await miniTimers.FirstAsync(vm => vm == null).Timeout(patience);
-            Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer ? null : mini);
         }
 
         [Fact]
@@ -591,6 +594,40 @@ namespace Weldeza.Tests
             var userId = (await app.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
             Assert.Equal(OnboardingElement.ListViewEntry,
                 (await app.DatabaseQueryFactory.UserOnboarding.GetUserOnboardingForFlow(userId, OnboardingFlowType.Basic).Execute()).LastFinishedStep.Element);
+        }
+
+        [Fact]
+        public async Task Job47SetupAssistantCardsActAndSkip()
+        {
+            using var app = await TestContainer.SignedIn();
+            // What the setup assistant service stores when it reveals the cards to a freelancer.
+            app.LocalSettings.TimeTrackingIntent.Save(TimeTrackingIntent.Freelancing);
+            var revealed = SetupItemsStateSettings.Initial;
+            foreach (var type in new[] { SetupAssistantItemType.ManualMode, SetupAssistantItemType.Reports, SetupAssistantItemType.Minitimer })
+                revealed.SetState(type, new SetupAssistantItemState());
+            app.LocalSettings.SetupItemsState.Save(revealed);
+
+            var assistant = app.OnMain(() => app.RootViewModel.Load<SetupAssistantViewModel>());
+            using var activation = app.OnMain(() => assistant.Activator.Activate());
+            SetupAssistantItemType[] types(IEnumerable<SetupAssistantItem> items) => items.Select(item => item.Type).ToArray();
+            await assistant.ActiveSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Reports, SetupAssistantItemType.ManualMode, SetupAssistantItemType.Minitimer }))
+                .Timeout(patience);
+            var urls = assistant.OpenUrl.Replay();
+            using var opening = urls.Connect();
+
+            async Task act(SetupAssistantItem item, ReactiveCommand<Unit, Unit> action)
+            {
+                await app.OnMain(() => assistant.OpenSetupCard.Execute(item)).Timeout(patience);
+                await app.OnMain(() => action.Execute()).Timeout(patience);
+            }
+            await act(SetupAssistantItem.ManualModeGeneric, assistant.CardAction);
+            await act(SetupAssistantItem.ReportsTeam, assistant.CardAction);
+            await act(SetupAssistantItem.MinitimerGeneric, assistant.CardSkip);
+
+            Assert.Equal(TimeEntryStartStopInputMode.Manual, (await app.InteractorFactory.Preferences.Get().Execute()).TimeEntryStartStopInputMode);
+            Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, await urls.FirstAsync().Timeout(patience));
+            await assistant.ActiveSetupItems.FirstAsync(items => !items.Any()).Timeout(patience);
+            await assistant.PreviouslyViewedSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Minitimer })).Timeout(patience);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -477,7 +477,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
         {
             await interactorFactory.Preferences.Update(new EditPreferencesDto
             {
-                TimeEntryStartStopInputMode = TimeEntryStartStopInputMode.Timer
+                TimeEntryStartStopInputMode = TimeEntryStartStopInputMode.Manual
             }).Execute();
         }
 
