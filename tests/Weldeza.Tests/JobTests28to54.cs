@@ -630,6 +630,32 @@ namespace Weldeza.Tests
             await assistant.PreviouslyViewedSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Minitimer })).Timeout(patience);
         }
 
+        [Fact]
+        public async Task Job48TryWeldezaModalIsShownToAnAccountOlderThanAWeekAndRemembered()
+        {
+            using var app = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            var slides = new List<int>();
+            var links = new List<string>();
+            // The dialog as the user goes through it: details, the mobile app page, back, dismiss.
+            using var dialog = main.TryWeldezaModal.RegisterHandler(context =>
+            {
+                var modal = main.TryWeldezaModal.GetViewModel(Unit.Default);
+                using var opening = modal.OpenUrl.Subscribe(links.Add);
+                foreach (var command in new[] { modal.ExploreWeldeza20, modal.OpenMobileAppPage, modal.Back, modal.Dismiss })
+                {
+                    command.Execute().Subscribe();
+                    slides.Add(modal.CurrentSlide);
+                }
+                context.SetOutput(Unit.Default);
+            });
+            using var activation = app.OnMain(() => main.Activator.Activate());
+
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).ShownNativeWeldeza20AwarenessNudge ? main : null);
+            Assert.Equal(new[] { TryWeldezaModalViewModel.DetailsSlide, TryWeldezaModalViewModel.DetailsSlide, TryWeldezaModalViewModel.HookSlide, TryWeldezaModalViewModel.HookSlide }, slides);
+            Assert.Single(links);
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
