@@ -9,6 +9,7 @@ using System.Threading;
 using Microsoft.Reactive.Testing;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
+using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Analytics;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Core.Interactors.UserAccess;
@@ -654,6 +655,27 @@ namespace Weldeza.Tests
             await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).ShownNativeWeldeza20AwarenessNudge ? main : null);
             Assert.Equal(new[] { TryWeldezaModalViewModel.DetailsSlide, TryWeldezaModalViewModel.DetailsSlide, TryWeldezaModalViewModel.HookSlide, TryWeldezaModalViewModel.HookSlide }, slides);
             Assert.Single(links);
+        }
+
+        [Fact]
+        public async Task Job49UpdateIsCheckedDownloadedAndInstalledOnRestart()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            Assert.Equal((0, 0, 1), app.Updates.Asked);
+            Assert.False(await app.RootViewModel.IsUpdateAvailable.FirstAsync());
+
+            var preferences = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.CheckForUpdates.Execute()).Timeout(patience);
+            Assert.Equal(1, app.Updates.Asked.Checks);
+            app.Updates.Status.OnNext(UpdateCheckStatus.InProgress("2.0.0"));
+            Assert.Equal(string.Format(Resources.DownloadingVersion0, "2.0.0"), await preferences.LatestVersionText.FirstAsync().Timeout(patience));
+            Assert.False(await main.UpdateAndRestart.CanExecute.FirstAsync().Timeout(patience));
+
+            app.Updates.Status.OnNext(UpdateCheckStatus.UpdateAvailable("2.0.0"));
+            Assert.True(await app.RootViewModel.IsUpdateAvailable.FirstAsync());
+            await main.UpdateAndRestart.CanExecute.FirstAsync(can => can).Timeout(patience);
+            await app.OnMain(() => main.UpdateAndRestart.Execute()).Timeout(patience);
+            Assert.Equal(1, app.Updates.Asked.Restarts);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
+using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.Services.Win32;
 using Weldeza.Shared;
 using Weldeza.Shared.Models.DesktopShortcuts;
@@ -32,6 +33,8 @@ namespace Weldeza.Tests
             IHotKeyService IDependencyContainer.HotKeyService => HotKeys;
             public RecordingShortcuts Shortcuts { get; } = new RecordingShortcuts();
             IDesktopShortcutsService IDependencyContainer.DesktopShortcutsService => Shortcuts;
+            public RecordingUpdates Updates { get; } = new RecordingUpdates();
+            IUpdateService IDependencyContainer.UpdateService => Updates;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
 
@@ -137,6 +140,22 @@ namespace Weldeza.Tests
         {
             public System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut> Created { get; } = new System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut>();
             public void CreateShortcut(DesktopShortcut shortcut) => Created.Enqueue(shortcut);
+        }
+
+        /// <summary>
+        /// The installer's updates: the status it reports, and the checks and restarts asked of it.
+        /// </summary>
+        internal sealed class RecordingUpdates : IUpdateService
+        {
+            private int checks, restarts, periodic;
+            public BehaviorSubject<UpdateCheckStatus> Status { get; } = new BehaviorSubject<UpdateCheckStatus>(UpdateCheckStatus.NoUpdatesAvailable);
+            public (int Checks, int Restarts, int Periodic) Asked => (checks, restarts, periodic);
+            public bool IsUpdateCheckEnabled => true;
+            public IObservable<UpdateCheckStatus> UpdateStatus => Status;
+            public void CheckForUpdates() => System.Threading.Interlocked.Increment(ref checks);
+            public void RestartAndUpdate() => System.Threading.Interlocked.Increment(ref restarts);
+            public IObservable<Unit> StartPeriodicUpdateChecks()
+                => Observable.Create<Unit>(_ => { System.Threading.Interlocked.Increment(ref periodic); return System.Reactive.Disposables.Disposable.Empty; });
         }
 
         /// <summary>
