@@ -678,6 +678,25 @@ namespace Weldeza.Tests
             Assert.Equal(1, app.Updates.Asked.Restarts);
         }
 
+        [Fact]
+        public async Task Job50LaunchAtStartUpFollowsThePreference()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            // A new account starts with Windows, so the Run entry is written.
+            await app.Startup.Saved.FirstAsync(saved => saved).Timeout(patience);
+
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            await eventually(() => app.OnMain(() => preferences.RunAppOnStartup ? preferences : null));
+            app.OnMain(() => preferences.RunAppOnStartup = false);
+            await app.OnMain(() => Observable.FromAsync(preferences.Save)).Timeout(patience);
+
+            await app.Startup.Saved.FirstAsync(saved => !saved).Timeout(patience);
+            Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).RunAppOnStartup);
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 
