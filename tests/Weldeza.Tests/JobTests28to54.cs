@@ -697,6 +697,29 @@ namespace Weldeza.Tests
             Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).RunAppOnStartup);
         }
 
+        [Fact]
+        public async Task Job51RunningEntryIsStoppedOnShutdownOnlyWhenAsked()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var entry = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Late work", DateTimeOffset.Now.AddMinutes(-30)),
+                TimeEntryStartOrigin.TimerPlayButton).Execute();
+            var timer = app.OnMain(() => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var activation = app.OnMain(() => timer.Activator.Activate());
+            await eventually(() => app.OnMain(() => timer.EditableTimeEntry as EditableTimeEntryViewModel));
+
+            app.Shutdown.SessionEnding.OnNext(Unit.Default);
+            await Task.Delay(1000);
+            Assert.Equal(0, app.Shutdown.Waits);
+            Assert.Null((await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).Duration);
+
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { StopEntryOnShutdown = true }).Execute();
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().FirstAsync(p => p.StopEntryOnShutdown).Timeout(patience);
+            app.Shutdown.SessionEnding.OnNext(Unit.Default);
+            await eventually(async () => (await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).Duration.HasValue ? entry : null);
+            Assert.Equal(1, app.Shutdown.Waits);
+        }
+
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
             => await eventually(() => System.Threading.Tasks.Task.FromResult(read()));
 

@@ -35,6 +35,8 @@ namespace Weldeza.Tests
             IDesktopShortcutsService IDependencyContainer.DesktopShortcutsService => Shortcuts;
             public RecordingUpdates Updates { get; } = new RecordingUpdates();
             IUpdateService IDependencyContainer.UpdateService => Updates;
+            public RecordingShutdown Shutdown { get; } = new RecordingShutdown();
+            IShutdownDetectionService IDependencyContainer.ShutdownDetectionService => Shutdown;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
 
@@ -156,6 +158,17 @@ namespace Weldeza.Tests
             public void RestartAndUpdate() => System.Threading.Interlocked.Increment(ref restarts);
             public IObservable<Unit> StartPeriodicUpdateChecks()
                 => Observable.Create<Unit>(_ => { System.Threading.Interlocked.Increment(ref periodic); return System.Reactive.Disposables.Disposable.Empty; });
+        }
+
+        /// <summary>
+        /// Windows ending the session, and how often shutdown was held back for a stop.
+        /// </summary>
+        internal sealed class RecordingShutdown : IShutdownDetectionService
+        {
+            public Subject<Unit> SessionEnding { get; } = new Subject<Unit>();
+            public int Waits { get; private set; }
+            public IObservable<Unit> ShutdownEvents => SessionEnding;
+            public void WaitWithShutdownUntilTimeEntryIsStopped() => Waits++;
         }
 
         /// <summary>

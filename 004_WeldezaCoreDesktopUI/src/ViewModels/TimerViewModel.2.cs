@@ -212,8 +212,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     .Subscribe(updateEditableTimeEntryViewModel)
                     .DisposeWith(disposables);
 
+                // Only with the stop-on-shutdown preference on is the running entry stopped.
                 shutdownDetectionService
                     .ShutdownEvents
+                    .WithLatestFrom(interactorFactory.Preferences.ObserveChanges().Execute(), (_, p) => p.StopEntryOnShutdown)
+                    .Where(stopEntryOnShutdown => stopEntryOnShutdown)
                     .SubscribeOn(schedulerProvider.MainScheduler)
                     .Subscribe(
                         _ => onShutdown(shutdownDetectionService)
