@@ -25,6 +25,7 @@ using ReactiveUI;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Settings;
+using Weldeza.Shared.Analytics.PostHog;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.JumpList;
@@ -718,6 +719,37 @@ namespace Weldeza.Tests
             app.Shutdown.SessionEnding.OnNext(Unit.Default);
             await eventually(async () => (await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).Duration.HasValue ? entry : null);
             Assert.Equal(1, app.Shutdown.Waits);
+        }
+
+        [Fact]
+        public async Task Job54AnalyticsReachTheBatchEndpointAndUnsentOnesAreSentLater()
+        {
+            using var app = await TestContainer.SignedIn();
+            var userId = (await app.DatabaseQueryFactory.User.Get().Execute()).ServerId;
+            var (sent, kept) = ($"sent_{Guid.NewGuid():N}", $"kept_{Guid.NewGuid():N}");
+            async System.Threading.Tasks.Task<bool> received(string name)
+                => (await new System.Net.Http.HttpClient().GetStringAsync(new Uri(WeldezaApiStandIn.Root, "posthog/batch"))).Contains($"\"{name}\"");
+            // What the PostHog analytics provider hands over for each tracked event.
+            Task track(string name) => app.InteractorFactory.Analytics.SendPostHogMessage(new PostHogEvent(userId, name, DateTimeOffset.UtcNow, new Dictionary<string, string> { ["os"] = "test" })).Execute();
+
+            await track(sent);
+            Assert.True(await received(sent));
+
+            // Offline: the proxy the app is set to use does not answer.
+            var proxy = app.LocalSettings.Proxy.CurrentValue;
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var closedPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            app.LocalSettings.Proxy.Save(new ProxySettings(ProxyMethod.CustomProxy, new ProxyCredentials("127.0.0.1", closedPort, null, null), false));
+            await track(kept);
+            Assert.False(await received(kept));
+            Assert.Contains(await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute(), message => message.Event.Name == kept);
+
+            app.LocalSettings.Proxy.Save(proxy);
+            using var flushing = app.InteractorFactory.Analytics.StartPeriodicPostHogAnalyticsFlush().Execute();
+            await eventually(async () => await received(kept) ? app : null);
+            await eventually(async () => (await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute()).Any(message => message.Event.Name == kept) ? null : app);
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class
