@@ -11,6 +11,7 @@ using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Core.Interactors.UserAccess;
 using Weldeza.Core.Sync;
@@ -750,6 +751,28 @@ namespace Weldeza.Tests
             using var flushing = app.InteractorFactory.Analytics.StartPeriodicPostHogAnalyticsFlush().Execute();
             await eventually(async () => await received(kept) ? app : null);
             await eventually(async () => (await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute()).Any(message => message.Event.Name == kept) ? null : app);
+        }
+
+        [Fact]
+        public async Task Job52QuitFromTheKeyboardIsRecorded()
+        {
+            using var app = await TestContainer.SignedIn();
+
+            app.OnMain(() => app.RootViewModel.OnQuit(false));
+            app.OnMain(() => app.RootViewModel.OnQuit(true));
+
+            var quit = Assert.Single(app.Analytics.Tracked.OfType<KeyboardShortcutEvent>());
+            Assert.Equal(KeyboardShortcut.Quit, quit.Shortcut);
+        }
+
+        [Fact]
+        public async Task Job53AboutShowsTheVersionAndWhetherItIsTheLatest()
+        {
+            using var app = await TestContainer.SignedIn();
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+
+            Assert.Equal($"{app.PlatformInfo.SemanticVersion} {app.PlatformInfo.ProcessBitness}", preferences.VersionText);
+            Assert.Equal(Resources.YouAreUpToDate, await preferences.LatestVersionText.FirstAsync().Timeout(patience));
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

@@ -9,6 +9,7 @@ using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
 using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.Services.Win32;
 using Weldeza.Shared;
+using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Models.DesktopShortcuts;
 using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;
@@ -37,6 +38,8 @@ namespace Weldeza.Tests
             IUpdateService IDependencyContainer.UpdateService => Updates;
             public RecordingShutdown Shutdown { get; } = new RecordingShutdown();
             IShutdownDetectionService IDependencyContainer.ShutdownDetectionService => Shutdown;
+            public RecordingAnalytics Analytics { get; } = new RecordingAnalytics();
+            IAnalyticsService IDependencyContainer.AnalyticsService => Analytics;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
 
@@ -169,6 +172,16 @@ namespace Weldeza.Tests
             public int Waits { get; private set; }
             public IObservable<Unit> ShutdownEvents => SessionEnding;
             public void WaitWithShutdownUntilTimeEntryIsStopped() => Waits++;
+        }
+
+        /// <summary>
+        /// The analytics the view models track.
+        /// </summary>
+        internal sealed class RecordingAnalytics : IAnalyticsService
+        {
+            public System.Collections.Concurrent.ConcurrentQueue<IAnalyticsEvent> Tracked { get; } = new System.Collections.Concurrent.ConcurrentQueue<IAnalyticsEvent>();
+            public void Track(IAnalyticsEvent analyticsEvent) => Tracked.Enqueue(analyticsEvent);
+            public void Track(Exception exception) { }
         }
 
         /// <summary>
