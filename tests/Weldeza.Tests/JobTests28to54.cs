@@ -47,7 +47,7 @@ namespace Weldeza.Tests
         private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
 
         [Fact]
-        public async Task Job28SharedEntrySuggestionIsAcceptedInTheCalendar()
+        public async Task Job28SharedEntrySuggestionIsAcceptedAndCalendarSuggestionDismissed()
         {
             using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
             using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
@@ -70,6 +70,23 @@ namespace Weldeza.Tests
                 return (await owner.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description && !entry.IsDeleted);
             });
             await eventually(() => owner.OnMain(() => calendar.TimeEntries.All(block => block.TimeEntry is not SharedTimeEntrySuggestion s || s.Description != description)) ? calendar : null);
+
+            // A standup of the owner's calendar tracked on two earlier days is suggested in the
+            // list on the day it was not; dismissed, it goes.
+            var ownerWorkspaceId = (await owner.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            foreach (var days in new[] { 4, 3 })
+                await owner.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(ownerWorkspaceId, "Standup", WeldezaApiStandIn.StandupDaysAgo(days),
+                    duration: TimeSpan.FromMinutes(30)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await owner.InteractorFactory.Preferences.Update(new EditPreferencesDto { ShowEventsInCalendar = true }).Execute();
+            await owner.InteractorFactory.ExternalCalendar.PullExternalCalendars(true).Execute();
+            var list = owner.OnMain(() => owner.RootViewModel.Load<ListViewModel>());
+            using var listActivation = owner.OnMain(() => list.Activator.Activate());
+            TimeEntryByPropertiesGroupViewModel suggestedIn(IList<IGroupViewModel> rows)
+                => rows.OfType<TimeEntryByPropertiesGroupViewModel>().SingleOrDefault(row => row.TimeEntry is CalendarEventTimeEntrySuggestion);
+            var suggested = await list.TimeEntries.Select(suggestedIn).FirstAsync(row => row != null).Timeout(patience);
+            Assert.Equal(("Standup", WeldezaApiStandIn.StandupDaysAgo(2)), (suggested.TimeEntry.Description, suggested.TimeEntry.Start));
+            owner.OnMain(() => suggested.DismissTimeEntrySuggestionCommand.Execute(suggested));
+            await list.TimeEntries.FirstAsync(rows => suggestedIn(rows) == null).Timeout(patience);
         }
 
         [Fact]

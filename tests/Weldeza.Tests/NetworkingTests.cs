@@ -41,6 +41,11 @@ namespace Weldeza.Tests
 
         public static Uri Root => root.Value;
 
+        /// <summary>
+        /// The calendar also holds a standup at 10:00 UTC two, three and four days back.
+        /// </summary>
+        public static DateTimeOffset StandupDaysAgo(int days) => new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-days).AddHours(10), TimeSpan.Zero);
+
         private static Uri start()
         {
             var news = Path.GetTempFileName();
@@ -60,7 +65,11 @@ namespace Weldeza.Tests
                 {
                     ["id"] = 100 + i, ["calendar_id"] = 10, ["title"] = $"Meeting {i}",
                     ["start_time"] = DateTimeOffset.UtcNow.AddHours(i).ToString("o"), ["end_time"] = DateTimeOffset.UtcNow.AddHours(i).AddMinutes(30).ToString("o")
-                }).ToArray())
+                }).Concat(Enumerable.Range(2, 3).Select(daysAgo => new JObject
+                {
+                    ["id"] = 900 + daysAgo, ["calendar_id"] = 10, ["title"] = "Standup",
+                    ["start_time"] = StandupDaysAgo(daysAgo).ToString("o"), ["end_time"] = StandupDaysAgo(daysAgo).AddMinutes(30).ToString("o")
+                })).ToArray())
             }.ToString());
 
             var app = WeldezaApiServer.StartAsync("http://127.0.0.1:0", "--users", $"{Owner},{Teammate}", "--news", news, "--calendar", calendar)
