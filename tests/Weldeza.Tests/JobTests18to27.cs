@@ -174,7 +174,7 @@ namespace Weldeza.Tests
         {
             var clock = new TestScheduler();
             clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
-            using var app = await TestContainer.SignedInOn(clock);
+            using var app = await TestContainer.SignedIn(clock);
             await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { PomodoroEnabled = true, PomodoroCountdownTimer = false,
                 PomodoroAutoStartBreak = true, PomodoroTrackBreaksAsTimeEntries = true, PomodoroShowNotifications = true }).Execute();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -282,7 +282,7 @@ namespace Weldeza.Tests
         {
             var clock = new TestScheduler();
             clock.AdvanceTo(DateTimeOffset.Now.Date.AddHours(DateTimeOffset.Now.Hour).ToUniversalTime().Ticks);
-            using var app = await TestContainer.SignedInOn(clock);
+            using var app = await TestContainer.SignedIn(clock);
             var standupAt = clock.Now.ToLocalTime().AddMinutes(10);
             // As the preferences window saves them (job 22).
             await app.InteractorFactory.Autotracking.UpdateAutotrackingRules(new AutotrackingRule[]
@@ -298,12 +298,12 @@ namespace Weldeza.Tests
             await app.AutotrackingService.IsInitialized.Until(_ => true);
             var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
 
-            app.WindowInFront.OnNext(new WindowInfo("outlook.exe", "Inbox - Mail", null));
-            app.WindowInFront.OnNext(new WindowInfo("devenv.exe", "Program.cs - Visual Studio", null));
+            app.ForegroundWindow.OnNext(new WindowInfo("outlook.exe", "Inbox - Mail", null));
+            app.ForegroundWindow.OnNext(new WindowInfo("devenv.exe", "Program.cs - Visual Studio", null));
             Assert.Equal("Coding", (await running.Until(entry => entry != null)).Description);
 
             var balloon = main.TriggerAutotrackingCreateTimeEntryConfirmation.Until(_ => true);
-            app.WindowInFront.OnNext(new WindowInfo("figma.exe", "Home - Design in Figma", null));
+            app.ForegroundWindow.OnNext(new WindowInfo("figma.exe", "Home - Design in Figma", null));
             var asked = await balloon;
             Assert.Equal("Design", asked.CreationRequest.Description);
             asked.ReportResult(true);
@@ -322,7 +322,7 @@ namespace Weldeza.Tests
         {
             var clock = new TestScheduler();
             clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
-            using var app = await TestContainer.SignedInOn(clock);
+            using var app = await TestContainer.SignedIn(clock);
             await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { IdleDetectionEnabled = true, IdleDetectionIntervalInMinutes = 5 }).Execute();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             var report = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Report", clock.Now.AddMinutes(-10)), TimeEntryStartOrigin.TimerPlayButton).Execute();
@@ -338,8 +338,8 @@ namespace Weldeza.Tests
             {
                 var count = shown.Count;
                 onMain(app, () => clock.AdvanceBy(idle.Ticks));
-                app.SecondsIdle.OnNext((long)idle.TotalSeconds);
-                app.SecondsIdle.OnNext(0);
+                app.IdleSeconds.OnNext((long)idle.TotalSeconds);
+                app.IdleSeconds.OnNext(0);
                 for (var waited = 0; shown.Count == count && waited < (expected ? 20000 : 1000); waited += 50)
                     await Task.Delay(50);
                 return shown.Count > count ? shown.Last() : null;
@@ -368,7 +368,7 @@ namespace Weldeza.Tests
             var morning = DateTime.Today.AddDays(DateTime.Now.Hour < 12 ? -1 : 0).AddHours(10);
             var clock = new TestScheduler();
             clock.AdvanceTo(new DateTimeOffset(morning).UtcTicks);
-            using var app = await TestContainer.SignedInOn(clock);
+            using var app = await TestContainer.SignedIn(clock);
             var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
             var reminders = new System.Collections.Generic.List<DateTimeOffset>();
             using var popups = main.TriggerReminderPopup.Subscribe(reminders.Add);

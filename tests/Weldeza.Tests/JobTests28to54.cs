@@ -9,7 +9,9 @@ using System.Threading;
 using Microsoft.Reactive.Testing;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Core.Desktop.UI.DropDowns.TimeEntrySharing;
+using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Services.DataManagement;
 using Weldeza.Core.Interactors.UserAccess;
 using Weldeza.Core.Sync;
@@ -18,12 +20,17 @@ using Weldeza.Shared.Models.Sync;
 using Weldeza.Core.Desktop.UI;
 using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Core.Desktop.UI.ViewModels;
+using Weldeza.Core.Desktop.UI.ViewModels.Controls;
+using Weldeza.Shared.Models.SetupAssistant;
+using ReactiveUI;
 using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Settings;
+using Weldeza.Shared.Analytics.PostHog;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.JumpList;
+using Weldeza.Shared.Models.Onboarding;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
@@ -40,7 +47,7 @@ namespace Weldeza.Tests
         private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
 
         [Fact]
-        public async Task Job28SharedEntrySuggestionIsAcceptedInTheCalendar()
+        public async Task Job28SharedEntrySuggestionIsAcceptedAndCalendarSuggestionDismissed()
         {
             using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
             using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
@@ -63,6 +70,23 @@ namespace Weldeza.Tests
                 return (await owner.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).SingleOrDefault(entry => entry.Description == description && !entry.IsDeleted);
             });
             await eventually(() => owner.OnMain(() => calendar.TimeEntries.All(block => block.TimeEntry is not SharedTimeEntrySuggestion s || s.Description != description)) ? calendar : null);
+
+            // A standup of the owner's calendar tracked on two earlier days is suggested in the
+            // list on the day it was not; dismissed, it goes.
+            var ownerWorkspaceId = (await owner.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            foreach (var days in new[] { 4, 3 })
+                await owner.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(ownerWorkspaceId, "Standup", WeldezaApiStandIn.StandupDaysAgo(days),
+                    duration: TimeSpan.FromMinutes(30)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await owner.InteractorFactory.Preferences.Update(new EditPreferencesDto { ShowEventsInCalendar = true }).Execute();
+            await owner.InteractorFactory.ExternalCalendar.PullExternalCalendars(true).Execute();
+            var list = owner.OnMain(() => owner.RootViewModel.Load<ListViewModel>());
+            using var listActivation = owner.OnMain(() => list.Activator.Activate());
+            TimeEntryByPropertiesGroupViewModel suggestedIn(IList<IGroupViewModel> rows)
+                => rows.OfType<TimeEntryByPropertiesGroupViewModel>().SingleOrDefault(row => row.TimeEntry is CalendarEventTimeEntrySuggestion);
+            var suggested = await list.TimeEntries.Select(suggestedIn).FirstAsync(row => row != null).Timeout(patience);
+            Assert.Equal(("Standup", WeldezaApiStandIn.StandupDaysAgo(2)), (suggested.TimeEntry.Description, suggested.TimeEntry.Start));
+            owner.OnMain(() => suggested.DismissTimeEntrySuggestionCommand.Execute(suggested));
+            await list.TimeEntries.FirstAsync(rows => suggestedIn(rows) == null).Timeout(patience);
         }
 
         [Fact]
@@ -286,7 +310,7 @@ namespace Weldeza.Tests
 
             await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
             var mini = await miniTimers.FirstAsync(vm => vm != null).Timeout(patience);
-            Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer ? mini : null);
             using var activation = app.OnMain(() => new System.Reactive.Disposables.CompositeDisposable(mini.Activator.Activate(), mini.TimerViewModel.Activator.Activate()));
             var draft = await eventually(() => app.OnMain(() => mini.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
             app.OnMain(() => draft.DescriptionUserInput.Accept("Small window"));
@@ -297,7 +321,7 @@ namespace Weldeza.Tests
             Assert.Equal((40, 30), (app.LocalSettings.MiniTimerWindowState.CurrentValue.Left.ValueOr(0), app.LocalSettings.MiniTimerWindowState.CurrentValue.Top.ValueOr(0)));
             await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
             await miniTimers.FirstAsync(vm => vm == null).Timeout(patience);
-            Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer);
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer ? null : mini);
         }
 
         [Fact]
@@ -450,6 +474,322 @@ namespace Weldeza.Tests
             Assert.Equal(1, syncs);
             clock.AdvanceBy(TimeSpan.FromMinutes(1).Ticks);
             await eventually(() => syncs >= 2 ? elsewhere : null);
+        }
+
+        [Fact]
+        public async Task Job42ExportAndImportThroughTheWindow()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var day = DateTime.Today.AddDays(-1);
+            foreach (var (description, hour) in new[] { ("Plan", 9), ("Build", 11) })
+                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, day.AddHours(hour), duration: TimeSpan.FromMinutes(45)),
+                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            var directory = System.IO.Directory.CreateTempSubdirectory("weldeza-export").FullName;
+
+            var window = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute()).Timeout(patience);
+            using var activation = app.OnMain(() => window.Activator.Activate());
+            await eventually(() => app.OnMain(() => window.SelectedWorkspace?.Id == workspaceId && window.FromDate == day ? window : null));
+            var results = new List<string>();
+            using var saveDialog = window.SaveExportDialog.RegisterHandler(context => context.SetOutput(System.IO.Path.Combine(directory, context.Input.FileName)));
+            using var resultDialog = window.ExportImportResultDialog.RegisterHandler(context => { results.Add(context.Input.Item1); context.SetOutput(true); });
+
+            foreach (var format in new[] { ExportImportFormat.Csv, ExportImportFormat.Json })
+            {
+                app.OnMain(() => window.Format = format);
+                await app.OnMain(() => window.Export.Execute()).Timeout(patience);
+            }
+            var csv = System.IO.File.ReadAllLines(System.IO.Path.Combine(directory, "Weldeza Time Entries.csv"));
+            Assert.Equal(3, csv.Length);
+            Assert.Contains(csv, line => line.Contains("\"Build\""));
+
+            var entries = await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute();
+            await app.InteractorFactory.TimeEntries.Delete(entries.Select(entry => entry.Id).ToArray(), TimeEntryDeleteOrigin.EditViewSingle).Execute();
+            app.OnMain(() => window.ImportFileName = System.IO.Path.Combine(directory, "Weldeza Time Entries.json"));
+            await app.OnMain(() => window.Import.Execute()).Timeout(patience);
+
+            var written = System.IO.Path.Combine(directory, "written.csv");
+            System.IO.File.WriteAllLines(written, new[] { "Description,Start date,Start time,Duration,Billable", $"Review,{day:yyyy-MM-dd},15:00:00,00:30:00,No" });
+            app.OnMain(() => window.ImportFileName = written);
+            await app.OnMain(() => window.Import.Execute()).Timeout(patience);
+
+            Assert.Equal(Enumerable.Repeat(Resources.ExportSuccessfulTitle, 2).Concat(Enumerable.Repeat(Resources.ImportSuccessfulTitle, 2)), results);
+            var imported = (await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).Where(entry => !entry.IsDeleted)
+                .Select(entry => (entry.Description, entry.Start.LocalDateTime, entry.Duration)).OrderBy(entry => entry.LocalDateTime);
+            Assert.Equal(new[] { ("Plan", day.AddHours(9), (long?)2700), ("Build", day.AddHours(11), 2700), ("Review", day.AddHours(15), 1800) }, imported);
+        }
+
+        [Fact]
+        public async Task Job43NewsFeedShowsTheNewsForThisVersionAndChannelAndMarksThemRead()
+        {
+            using var app = await TestContainer.SignedIn();
+            var feed = app.RootViewModel.NewsFeedViewModel;
+
+            // Of the stand-in's news, only these are for a stable 1.0.0 installation today.
+            Assert.Equal(new[] { "Calendar", "Goals" }, (await feed.News.FirstAsync(news => news.Count > 0).Timeout(patience)).Select(item => item.Title));
+            Assert.True(await feed.HasNews.FirstAsync().Timeout(patience));
+            await feed.HasUnreadNews.FirstAsync(unread => unread).Timeout(patience);
+
+            await app.OnMain(() => feed.OpenNewsFeedWindow.Execute()).Timeout(patience);
+            var shown = feed.NewsItem.Replay();
+            using var showing = shown.Connect();
+            Assert.Equal("Calendar", (await shown.FirstAsync().Timeout(patience)).Title);
+            Assert.False(await feed.ShowPreviousItem.CanExecute.FirstAsync());
+            await app.OnMain(() => feed.ShowNextItem.Execute()).Timeout(patience);
+            Assert.Equal("Goals", (await shown.FirstAsync(item => item.Title == "Goals").Timeout(patience)).Title);
+            Assert.Equal(string.Format(Resources.NewsPaging, 2, 2), await feed.CurrentNewsItemLabel.FirstAsync().Timeout(patience));
+
+            await feed.HasUnreadNews.FirstAsync(unread => !unread).Timeout(patience);
+            Assert.True(app.LocalSettings.SeenNews.CurrentValue.IsSeen((await shown.FirstAsync()).Id));
+        }
+
+        [Fact]
+        public async Task Job44FeedbackWithAScreenshotIsSent()
+        {
+            using var app = await TestContainer.SignedIn();
+            var feedback = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.OpenFeedback.Execute()).Timeout(patience);
+            var screenshot = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory("weldeza-feedback").FullName, "screenshot.png");
+            System.IO.File.WriteAllBytes(screenshot, new byte[2048]);
+            using var picker = feedback.AttachFileDialog.RegisterHandler(context => context.SetOutput(screenshot));
+            using var sent = app.Confirm(feedback.SuccessfullySentMessageDialog);
+            var textFocused = feedback.TriggerFeedbackTextFocus.FirstAsync().Replay();
+            using var focusing = textFocused.Connect();
+            var closed = feedback.TriggerClose.FirstAsync().Replay();
+            using var closing = closed.Connect();
+
+            app.OnMain(() => feedback.Topic = feedback.PossibleTopics[0]);
+            await app.OnMain(() => feedback.Send.Execute()).Timeout(patience);
+            await textFocused.Timeout(patience);
+
+            app.OnMain(() => feedback.FeedbackText = "The timer stops when the laptop sleeps.");
+            await app.OnMain(() => feedback.AttachFile.Execute()).Timeout(patience);
+            Assert.Equal((true, 2048L), app.OnMain(() => (feedback.IsFileAttached, feedback.AttachedFileSize)));
+            await app.OnMain(() => feedback.Send.Execute()).Timeout(patience);
+            await closed.Timeout(patience);
+            Assert.False(app.OnMain(() => feedback.IsSendingError));
+        }
+
+        [Fact]
+        public async Task Job45WelcomeOnboardingTakesTheIntentAndThemeThenOpensTheMainView()
+        {
+            using var app = await TestContainer.SignedIn();
+            object screen() => app.OnMain(() => app.RootViewModel.Router.NavigationStack.LastOrDefault());
+            await app.OnMain(() => Observable.FromAsync(app.OnboardingNavigation.NavigateToOnboardingOrProceed)).Timeout(patience);
+            var welcome = Assert.IsType<WelcomeWindowViewModel>(screen());
+            using var activation = app.OnMain(() => welcome.Activator.Activate());
+            Assert.Equal(Resources.Continue, app.OnMain(() => welcome.PrimaryButtonText));
+
+            await app.OnMain(() => welcome.SelectIntentCommand.Execute(TimeTrackingIntent.Freelancing)).Timeout(patience);
+            Assert.Equal(TimeTrackingIntent.Freelancing, app.LocalSettings.TimeTrackingIntent.CurrentValue);
+            Assert.Equal((WelcomeOnboardingStep.ThemeChoice, Resources.Finish), app.OnMain(() => (welcome.CurrentStep, welcome.PrimaryButtonText)));
+
+            var finished = welcome.FinishOnboarding.FirstAsync().Replay();
+            using var finishing = finished.Connect();
+            app.OnMain(() => welcome.Theme = UiMode.Dark);
+            await app.OnMain(() => welcome.PrimaryButtonCommand.Execute()).Timeout(patience);
+            await finished.Timeout(patience);
+            Assert.Equal(UiMode.Dark, (await app.InteractorFactory.Preferences.Get().Execute()).Theme);
+
+            app.OnMain(welcome.NavigateToMainView);
+            await eventually(() => screen() as MainViewModel);
+            await app.OnMain(() => Observable.FromAsync(app.OnboardingNavigation.NavigateToOnboardingOrProceed)).Timeout(patience);
+            Assert.IsType<MainViewModel>(screen());
+        }
+
+        [Fact]
+        public async Task Job46OnboardingHintsAreShownSkippedAndDismissed()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            var hints = main.TimerViewModel.TimerOnboardingViewModel;
+
+            await hints.ShowDescriptionHint.FirstAsync(show => show).Timeout(patience);
+            await app.OnMain(() => hints.SkipDescriptionHint.Execute()).Timeout(patience);
+            await hints.ShowStartButtonHint.FirstAsync(show => show).Timeout(patience);
+            Assert.False(await hints.ShowDescriptionHint.FirstAsync());
+
+            await app.OnMain(() => hints.DismissBasicOnboarding.Execute()).Timeout(patience);
+            await hints.ShowStartButtonHint.FirstAsync(show => !show).Timeout(patience);
+            var userId = (await app.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
+            Assert.Equal(OnboardingElement.ListViewEntry,
+                (await app.DatabaseQueryFactory.UserOnboarding.GetUserOnboardingForFlow(userId, OnboardingFlowType.Basic).Execute()).LastFinishedStep.Element);
+        }
+
+        [Fact]
+        public async Task Job47SetupAssistantCardsActAndSkip()
+        {
+            using var app = await TestContainer.SignedIn();
+            // What the setup assistant service stores when it reveals the cards to a freelancer.
+            app.LocalSettings.TimeTrackingIntent.Save(TimeTrackingIntent.Freelancing);
+            var revealed = SetupItemsStateSettings.Initial;
+            foreach (var type in new[] { SetupAssistantItemType.ManualMode, SetupAssistantItemType.Reports, SetupAssistantItemType.Minitimer })
+                revealed.SetState(type, new SetupAssistantItemState());
+            app.LocalSettings.SetupItemsState.Save(revealed);
+
+            var assistant = app.OnMain(() => app.RootViewModel.Load<SetupAssistantViewModel>());
+            using var activation = app.OnMain(() => assistant.Activator.Activate());
+            SetupAssistantItemType[] types(IEnumerable<SetupAssistantItem> items) => items.Select(item => item.Type).ToArray();
+            await assistant.ActiveSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Reports, SetupAssistantItemType.ManualMode, SetupAssistantItemType.Minitimer }))
+                .Timeout(patience);
+            var urls = assistant.OpenUrl.Replay();
+            using var opening = urls.Connect();
+
+            async Task act(SetupAssistantItem item, ReactiveCommand<Unit, Unit> action)
+            {
+                await app.OnMain(() => assistant.OpenSetupCard.Execute(item)).Timeout(patience);
+                await app.OnMain(() => action.Execute()).Timeout(patience);
+            }
+            await act(SetupAssistantItem.ManualModeGeneric, assistant.CardAction);
+            await act(SetupAssistantItem.ReportsTeam, assistant.CardAction);
+            await act(SetupAssistantItem.MinitimerGeneric, assistant.CardSkip);
+
+            Assert.Equal(TimeEntryStartStopInputMode.Manual, (await app.InteractorFactory.Preferences.Get().Execute()).TimeEntryStartStopInputMode);
+            Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, await urls.FirstAsync().Timeout(patience));
+            await assistant.ActiveSetupItems.FirstAsync(items => !items.Any()).Timeout(patience);
+            await assistant.PreviouslyViewedSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Minitimer })).Timeout(patience);
+        }
+
+        [Fact]
+        public async Task Job48TryWeldezaModalIsShownToAnAccountOlderThanAWeekAndRemembered()
+        {
+            using var app = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            var slides = new List<int>();
+            var links = new List<string>();
+            // The dialog as the user goes through it: details, the mobile app page, back, dismiss.
+            using var dialog = main.TryWeldezaModal.RegisterHandler(context =>
+            {
+                var modal = main.TryWeldezaModal.GetViewModel(Unit.Default);
+                using var opening = modal.OpenUrl.Subscribe(links.Add);
+                foreach (var command in new[] { modal.ExploreWeldeza20, modal.OpenMobileAppPage, modal.Back, modal.Dismiss })
+                {
+                    command.Execute().Subscribe();
+                    slides.Add(modal.CurrentSlide);
+                }
+                context.SetOutput(Unit.Default);
+            });
+            using var activation = app.OnMain(() => main.Activator.Activate());
+
+            await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).ShownNativeWeldeza20AwarenessNudge ? main : null);
+            Assert.Equal(new[] { TryWeldezaModalViewModel.DetailsSlide, TryWeldezaModalViewModel.DetailsSlide, TryWeldezaModalViewModel.HookSlide, TryWeldezaModalViewModel.HookSlide }, slides);
+            Assert.Single(links);
+        }
+
+        [Fact]
+        public async Task Job49UpdateIsCheckedDownloadedAndInstalledOnRestart()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            Assert.Equal((0, 0, 1), app.Updates.Asked);
+            Assert.False(await app.RootViewModel.IsUpdateAvailable.FirstAsync());
+
+            var preferences = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.CheckForUpdates.Execute()).Timeout(patience);
+            Assert.Equal(1, app.Updates.Asked.Checks);
+            app.Updates.Status.OnNext(UpdateCheckStatus.InProgress("2.0.0"));
+            Assert.Equal(string.Format(Resources.DownloadingVersion0, "2.0.0"), await preferences.LatestVersionText.FirstAsync().Timeout(patience));
+            Assert.False(await main.UpdateAndRestart.CanExecute.FirstAsync().Timeout(patience));
+
+            app.Updates.Status.OnNext(UpdateCheckStatus.UpdateAvailable("2.0.0"));
+            Assert.True(await app.RootViewModel.IsUpdateAvailable.FirstAsync());
+            await main.UpdateAndRestart.CanExecute.FirstAsync(can => can).Timeout(patience);
+            await app.OnMain(() => main.UpdateAndRestart.Execute()).Timeout(patience);
+            Assert.Equal(1, app.Updates.Asked.Restarts);
+        }
+
+        [Fact]
+        public async Task Job50LaunchAtStartUpFollowsThePreference()
+        {
+            using var app = await TestContainer.SignedIn();
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            // A new account starts with Windows, so the Run entry is written.
+            await app.Startup.Saved.FirstAsync(saved => saved).Timeout(patience);
+
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
+            await eventually(() => app.OnMain(() => preferences.RunAppOnStartup ? preferences : null));
+            app.OnMain(() => preferences.RunAppOnStartup = false);
+            await app.OnMain(() => Observable.FromAsync(preferences.Save)).Timeout(patience);
+
+            await app.Startup.Saved.FirstAsync(saved => !saved).Timeout(patience);
+            Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).RunAppOnStartup);
+        }
+
+        [Fact]
+        public async Task Job51RunningEntryIsStoppedOnShutdownOnlyWhenAsked()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var entry = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Late work", DateTimeOffset.Now.AddMinutes(-30)),
+                TimeEntryStartOrigin.TimerPlayButton).Execute();
+            var timer = app.OnMain(() => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var activation = app.OnMain(() => timer.Activator.Activate());
+            await eventually(() => app.OnMain(() => timer.EditableTimeEntry as EditableTimeEntryViewModel));
+
+            app.Shutdown.SessionEnding.OnNext(Unit.Default);
+            await Task.Delay(1000);
+            Assert.Equal(0, app.Shutdown.Waits);
+            Assert.Null((await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).Duration);
+
+            await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { StopEntryOnShutdown = true }).Execute();
+            await app.InteractorFactory.Preferences.ObserveChanges().Execute().FirstAsync(p => p.StopEntryOnShutdown).Timeout(patience);
+            app.Shutdown.SessionEnding.OnNext(Unit.Default);
+            await eventually(async () => (await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).Duration.HasValue ? entry : null);
+            Assert.Equal(1, app.Shutdown.Waits);
+        }
+
+        [Fact]
+        public async Task Job54AnalyticsReachTheBatchEndpointAndUnsentOnesAreSentLater()
+        {
+            using var app = await TestContainer.SignedIn();
+            var userId = (await app.DatabaseQueryFactory.User.Get().Execute()).ServerId;
+            var (sent, kept) = ($"sent_{Guid.NewGuid():N}", $"kept_{Guid.NewGuid():N}");
+            async System.Threading.Tasks.Task<bool> received(string name)
+                => (await new System.Net.Http.HttpClient().GetStringAsync(new Uri(WeldezaApiStandIn.Root, "posthog/batch"))).Contains($"\"{name}\"");
+            // What the PostHog analytics provider hands over for each tracked event.
+            Task track(string name) => app.InteractorFactory.Analytics.SendPostHogMessage(new PostHogEvent(userId, name, DateTimeOffset.UtcNow, new Dictionary<string, string> { ["os"] = "test" })).Execute();
+
+            await track(sent);
+            Assert.True(await received(sent));
+
+            // Offline: the proxy the app is set to use does not answer.
+            var proxy = app.LocalSettings.Proxy.CurrentValue;
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var closedPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            app.LocalSettings.Proxy.Save(new ProxySettings(ProxyMethod.CustomProxy, new ProxyCredentials("127.0.0.1", closedPort, null, null), false));
+            await track(kept);
+            Assert.False(await received(kept));
+            Assert.Contains(await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute(), message => message.Event.Name == kept);
+
+            app.LocalSettings.Proxy.Save(proxy);
+            using var flushing = app.InteractorFactory.Analytics.StartPeriodicPostHogAnalyticsFlush().Execute();
+            await eventually(async () => await received(kept) ? app : null);
+            await eventually(async () => (await app.DatabaseQueryFactory.Analytics.GetUnsentPostHogMessages().Execute()).Any(message => message.Event.Name == kept) ? null : app);
+        }
+
+        [Fact]
+        public async Task Job52QuitFromTheKeyboardIsRecorded()
+        {
+            using var app = await TestContainer.SignedIn();
+
+            app.OnMain(() => app.RootViewModel.OnQuit(false));
+            app.OnMain(() => app.RootViewModel.OnQuit(true));
+
+            var quit = Assert.Single(app.Analytics.Tracked.OfType<KeyboardShortcutEvent>());
+            Assert.Equal(KeyboardShortcut.Quit, quit.Shortcut);
+        }
+
+        [Fact]
+        public async Task Job53AboutShowsTheVersionAndWhetherItIsTheLatest()
+        {
+            using var app = await TestContainer.SignedIn();
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+
+            Assert.Equal($"{app.PlatformInfo.SemanticVersion} {app.PlatformInfo.ProcessBitness}", preferences.VersionText);
+            Assert.Equal(Resources.YouAreUpToDate, await preferences.LatestVersionText.FirstAsync().Timeout(patience));
         }
 
         private static async System.Threading.Tasks.Task<T> eventually<T>(Func<T> read) where T : class

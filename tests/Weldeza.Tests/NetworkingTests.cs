@@ -41,18 +41,21 @@ namespace Weldeza.Tests
 
         public static Uri Root => root.Value;
 
+        /// <summary>
+        /// The calendar also holds a standup at 10:00 UTC two, three and four days back.
+        /// </summary>
+        public static DateTimeOffset StandupDaysAgo(int days) => new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-days).AddHours(10), TimeSpan.Zero);
+
         private static Uri start()
         {
             var news = Path.GetTempFileName();
             File.WriteAllText(news, new JArray(
                 new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Pomodoro", ["url"] = "https://news.example/pomodoro", ["channels"] = new JArray("stable"), ["min_version"] = "2.0.0", ["start"] = "2026-01-01T00:00:00Z" },
-                // Of these only "Calendar" and "Goals" are for the tests' installation (version 1.0.0, stable channel).
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Calendar", ["url"] = "https://news.example/calendar", ["channels"] = new JArray("Stable"), ["max_version"] = "1.0.0", ["start"] = "2020-01-01T00:00:00Z" },
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Goals", ["url"] = "https://news.example/goals", ["min_version"] = "1.0.0" },
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Beta", ["url"] = "https://news.example/beta", ["channels"] = new JArray("beta") },
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Old", ["url"] = "https://news.example/old", ["max_version"] = "0.9" },
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Ended", ["url"] = "https://news.example/ended", ["end"] = "2021-01-01T00:00:00Z" },
-                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Coming", ["url"] = "https://news.example/coming", ["start"] = "2999-01-01T00:00:00Z" }).ToString());
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Calendar", ["url"] = "https://news.example/calendar", ["channels"] = new JArray("stable"), ["start"] = "2020-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Beta features", ["url"] = "https://news.example/beta", ["channels"] = new JArray("beta") },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Old version", ["url"] = "https://news.example/old", ["max_version"] = "0.9.0" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Upcoming", ["url"] = "https://news.example/upcoming", ["start"] = "2100-01-01T00:00:00Z" },
+                new JObject { ["id"] = Guid.NewGuid(), ["title"] = "Goals", ["url"] = "https://news.example/goals", ["min_version"] = "0.5.0", ["max_version"] = "1.5.0", ["start"] = "2021-01-01T00:00:00Z", ["end"] = "2100-01-01T00:00:00Z" }).ToString());
             var calendar = Path.GetTempFileName();
             File.WriteAllText(calendar, new JObject
             {
@@ -62,7 +65,11 @@ namespace Weldeza.Tests
                 {
                     ["id"] = 100 + i, ["calendar_id"] = 10, ["title"] = $"Meeting {i}",
                     ["start_time"] = DateTimeOffset.UtcNow.AddHours(i).ToString("o"), ["end_time"] = DateTimeOffset.UtcNow.AddHours(i).AddMinutes(30).ToString("o")
-                }).ToArray())
+                }).Concat(Enumerable.Range(2, 3).Select(daysAgo => new JObject
+                {
+                    ["id"] = 900 + daysAgo, ["calendar_id"] = 10, ["title"] = "Standup",
+                    ["start_time"] = StandupDaysAgo(daysAgo).ToString("o"), ["end_time"] = StandupDaysAgo(daysAgo).AddMinutes(30).ToString("o")
+                })).ToArray())
             }.ToString());
 
             var app = WeldezaApiServer.StartAsync("http://127.0.0.1:0", "--users", $"{Owner},{Teammate}", "--news", news, "--calendar", calendar)
@@ -373,7 +380,7 @@ namespace Weldeza.Tests
         {
             _ = WeldezaApiStandIn.Root;
 
-            var item = (await INewsApi.Create(ApiEnvironment.Production).FetchNews()).Single(news => news.Title == "Pomodoro");
+            var item = Assert.Single(await INewsApi.Create(ApiEnvironment.Production).FetchNews(), news => news.Title == "Pomodoro");
 
             Assert.True(item.IsActiveForChannel(ReleaseChannel.Stable));
             Assert.False(item.IsActiveForVersion(new Version(1, 9)));

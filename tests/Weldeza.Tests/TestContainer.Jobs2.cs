@@ -6,10 +6,13 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.Navigation.DialogInteraction;
+using Weldeza.Core.Desktop.UI.Services.AppUpdate;
 using Weldeza.Core.Desktop.UI.Services.Win32;
 using Weldeza.Shared;
+using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Models.DesktopShortcuts;
 using Weldeza.Core.Services;
+using Weldeza.Core.Services.Onboarding;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Core.Desktop.UI;
 using Task = System.Threading.Tasks.Task;
@@ -31,8 +34,20 @@ namespace Weldeza.Tests
             IHotKeyService IDependencyContainer.HotKeyService => HotKeys;
             public RecordingShortcuts Shortcuts { get; } = new RecordingShortcuts();
             IDesktopShortcutsService IDependencyContainer.DesktopShortcutsService => Shortcuts;
+            public RecordingUpdates Updates { get; } = new RecordingUpdates();
+            IUpdateService IDependencyContainer.UpdateService => Updates;
+            public RecordingShutdown Shutdown { get; } = new RecordingShutdown();
+            IShutdownDetectionService IDependencyContainer.ShutdownDetectionService => Shutdown;
+            public RecordingAnalytics Analytics { get; } = new RecordingAnalytics();
+            IAnalyticsService IDependencyContainer.AnalyticsService => Analytics;
             public RecordingStartup Startup { get; } = new RecordingStartup();
             protected override ILaunchOnStartupService CreateLaunchOnStartupService() => Startup;
+
+            /// <summary>
+            /// As the WPF container: the onboarding hints are on.
+            /// </summary>
+            protected override IOnboardingService CreateOnboardingService()
+                => new OnboardingService(InteractorFactory, AnalyticsService, DatabaseQueryFactory, TimeService, SchedulerProvider);
 
             /// <summary>
             /// Signs in the given account (the stand-in's owner and teammate share one workspace).
@@ -130,6 +145,43 @@ namespace Weldeza.Tests
         {
             public System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut> Created { get; } = new System.Collections.Concurrent.ConcurrentQueue<DesktopShortcut>();
             public void CreateShortcut(DesktopShortcut shortcut) => Created.Enqueue(shortcut);
+        }
+
+        /// <summary>
+        /// The installer's updates: the status it reports, and the checks and restarts asked of it.
+        /// </summary>
+        internal sealed class RecordingUpdates : IUpdateService
+        {
+            private int checks, restarts, periodic;
+            public BehaviorSubject<UpdateCheckStatus> Status { get; } = new BehaviorSubject<UpdateCheckStatus>(UpdateCheckStatus.NoUpdatesAvailable);
+            public (int Checks, int Restarts, int Periodic) Asked => (checks, restarts, periodic);
+            public bool IsUpdateCheckEnabled => true;
+            public IObservable<UpdateCheckStatus> UpdateStatus => Status;
+            public void CheckForUpdates() => System.Threading.Interlocked.Increment(ref checks);
+            public void RestartAndUpdate() => System.Threading.Interlocked.Increment(ref restarts);
+            public IObservable<Unit> StartPeriodicUpdateChecks()
+                => Observable.Create<Unit>(_ => { System.Threading.Interlocked.Increment(ref periodic); return System.Reactive.Disposables.Disposable.Empty; });
+        }
+
+        /// <summary>
+        /// Windows ending the session, and how often shutdown was held back for a stop.
+        /// </summary>
+        internal sealed class RecordingShutdown : IShutdownDetectionService
+        {
+            public Subject<Unit> SessionEnding { get; } = new Subject<Unit>();
+            public int Waits { get; private set; }
+            public IObservable<Unit> ShutdownEvents => SessionEnding;
+            public void WaitWithShutdownUntilTimeEntryIsStopped() => Waits++;
+        }
+
+        /// <summary>
+        /// The analytics the view models track.
+        /// </summary>
+        internal sealed class RecordingAnalytics : IAnalyticsService
+        {
+            public System.Collections.Concurrent.ConcurrentQueue<IAnalyticsEvent> Tracked { get; } = new System.Collections.Concurrent.ConcurrentQueue<IAnalyticsEvent>();
+            public void Track(IAnalyticsEvent analyticsEvent) => Tracked.Enqueue(analyticsEvent);
+            public void Track(Exception exception) { }
         }
 
         /// <summary>
