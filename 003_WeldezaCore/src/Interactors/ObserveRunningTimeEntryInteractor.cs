@@ -35,12 +35,12 @@ namespace Weldeza.Core.Interactors
 
         protected override IObservable<TimeEntry?> ExecuteCached()
         {
-            // SelectMany lets overlapping queries finish in any order, so a slower earlier query
-            // may emit after a newer one.
+            // Switch keeps only the newest query, so a slower earlier one cannot emit after it.
             return dataChangeNotificationService
                 .TimeEntries
                 .StartWith(Unit.Default)
-                .SelectMany(_ => databaseQueryFactory.TimeEntries.GetRunningTimeEntry(includeContext).Execute().ToObservable())
+                .Select(_ => Observable.FromAsync(() => databaseQueryFactory.TimeEntries.GetRunningTimeEntry(includeContext).Execute()))
+                .Switch()
                 .ShareReplay();
         }
     }
