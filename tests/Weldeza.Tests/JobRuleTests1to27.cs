@@ -135,9 +135,9 @@ namespace Weldeza.Tests
             using var app = await TestContainer.SignedIn();
             var day = DateTime.Today.AddDays(-1);
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            // A call inside the morning; a sync ending within the minute the writing starts; the
-            // afternoon after a free hour.
-            foreach (var (description, start, end) in new[] { ("Morning", "8:00", "12:00"), ("Call", "9:00", "9:30"),
+            // A call and a half-minute ping inside the morning; a sync ending within the minute the
+            // writing starts; the afternoon after a free hour.
+            foreach (var (description, start, end) in new[] { ("Morning", "8:00", "12:00"), ("Call", "9:00", "9:30"), ("Ping", "10:00:10", "10:00:40"),
                 ("Sync", "13:00", "14:00:40"), ("Write", "14:00:10", "15:00"), ("Late", "16:00", "17:00") })
             {
                 var from = new DateTimeOffset(day + TimeSpan.Parse(start));
@@ -150,8 +150,8 @@ namespace Weldeza.Tests
             app.OnMain(() => calendar.SelectedDate.Accept(day));
             var hour = await app.Seen(calendar.HourHeight, _ => true);
 
-            var blocks = await app.Seen(shown(calendar.TimeEntries), list => list.Count == 5);
-            Assert.Equal(new[] { ("Morning", 0, true), ("Call", 1, true), ("Sync", 0, false), ("Write", 0, false), ("Late", 0, false) },
+            var blocks = await app.Seen(shown(calendar.TimeEntries), list => list.Count == 6);
+            Assert.Equal(new[] { ("Morning", 0, true), ("Call", 1, true), ("Ping", 1, true), ("Sync", 0, false), ("Write", 0, false), ("Late", 0, false) },
                 blocks.OrderBy(b => b.VerticalOffset).Select(b => (b.Description, b.ColumnIndex, b.IsOverlapping)));
             var gaps = await app.Seen(shown(calendar.Gaps), list => list.Count > 0);
             Assert.Equal(new[] { 12.0, 15.0 }, gaps.Select(gap => Math.Round((gap.VerticalOffset - 1) / hour, 2)).OrderBy(at => at));
@@ -181,6 +181,9 @@ namespace Weldeza.Tests
         [InlineData("half an hour", null)]
         [InlineData("h", null)]
         [InlineData("", null)]
+        [InlineData("99999999999999999999", null)]
+        [InlineData("9999999999999:00", null)]
+        [InlineData("99999999999999h", null)]
         public void TypedDurationsAreReadOrRefused(string typed, int? seconds)
             => Assert.Equal(seconds, (int?)typed.TryConvertToTimeSpan()?.TotalSeconds);
     }

@@ -350,7 +350,8 @@ namespace Weldeza.Tests
             var first = await idleFor(TimeSpan.FromMinutes(20));
             Assert.Equal((report.Id, TimeSpan.FromMinutes(20)), (first.RunningEntry.Id, first.IdleTime));
             await onMain(app, () => first.DiscardAndContinue.Execute());
-            var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null && entry.Id != report.Id);
+            // The idle service's own stream of the running entry, so the next idle period meets the continued entry.
+            var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(true).Execute().Until(entry => entry != null && entry.Id != report.Id);
             Assert.Equal(("Report", clock.Now.ToUnixTimeSeconds()), (continued.Description, continued.Start.ToUnixTimeSeconds()));
 
             var second = await idleFor(TimeSpan.FromMinutes(6));
@@ -492,54 +493,23 @@ namespace Weldeza.Tests
             await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => !preferences.ShowEventsInCalendar);
         }
 
-        [Fact]
-        public void DurationTextReadsClockUnitAndMinuteFormsAndRefusesTheRest()
-        {
-            Assert.Equal(new TimeSpan?[] { TimeSpan.FromMinutes(90), TimeSpan.FromMinutes(90), TimeSpan.FromMinutes(25), new TimeSpan(0, 5, 9) },
-                new[] { "1:30", "1h 30m", "25", "0:05:09" }.Select(text => text.TryConvertToTimeSpan()));
-            // Not a duration, or too long for one (a key held down in the duration box).
-            Assert.All(new[] { "", "soon", "1:75", "-5", "99999999999999999999", "9999999999999:00", "99999999999999h" },
-                text => Assert.Null(text.TryConvertToTimeSpan()));
-        }
-
-        [Fact]
-        public async Task CalendarColumnsAreTakenOnlyByEntriesThatOverlap()
-        {
-            using var app = await TestContainer.SignedIn();
-            var day = DateTime.Today.AddDays(-1);
-            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            // Half-minute calls alone and within a meeting, two entries that touch, three that
-            // overlap one another, and one alone after them.
-            foreach (var (description, start, duration) in new[]
-            {
-                ("Call", day.AddHours(8).AddSeconds(10), TimeSpan.FromSeconds(30)),
-                ("Plan", day.AddHours(9), TimeSpan.FromHours(1)), ("Write", day.AddHours(10), TimeSpan.FromHours(1)),
-                ("Meet", day.AddHours(13), TimeSpan.FromHours(2)), ("Ping", day.AddHours(13).AddMinutes(20).AddSeconds(10), TimeSpan.FromSeconds(30)),
-                ("Notes", day.AddHours(13.5), TimeSpan.FromHours(1)), ("Chat", day.AddHours(14), TimeSpan.FromHours(1)), ("Wrap", day.AddHours(16), TimeSpan.FromHours(1))
-            })
-                await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(start), duration: duration),
-                    TimeEntryStartOrigin.ManualModeAddButton).Execute();
-
-            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
-            using var activation = onMain(app, () => calendar.Activator.Activate());
-            onMain(app, () => calendar.SelectedDate.Accept(day));
-            var blocks = await observe(calendar.TimeEntries).Until(list => list.Count == 8);
-            Assert.Equal(new[] { ("Call", 0, false), ("Plan", 0, false), ("Write", 0, false), ("Meet", 0, true), ("Ping", 1, true), ("Notes", 1, true), ("Chat", 2, true), ("Wrap", 0, false) },
-                blocks.OrderBy(block => block.Start).Select(block => (block.Description, block.ColumnIndex, block.IsOverlapping)));
-            Assert.Equal(3, calendar.TimeEntriesColumnsCount);
-        }
-
         /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
         private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
         private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
-        /// <summary>The list each time the bound collection changes.</summary>
+        /// <summary>
+        /// The list now and each time the bound collection changes (listening before the first
+        /// look, so a change in between is not missed).
+        /// </summary>
         private static IObservable<System.Collections.Generic.IReadOnlyList<T>> observe<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
-            => Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
-                    handler => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += handler,
-                    handler => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= handler)
-                .Select(_ => (System.Collections.Generic.IReadOnlyList<T>)list.ToList()).StartWith(list.ToList());
+            => Observable.Create<System.Collections.Generic.IReadOnlyList<T>>(observer =>
+            {
+                System.Collections.Specialized.NotifyCollectionChangedEventHandler changed = (_, _) => observer.OnNext(list.ToList());
+                ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += changed;
+                observer.OnNext(list.ToList());
+                return () => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= changed;
+            });
 
         /// <summary>What the stand-in holds for the signed-in user.</summary>
         private static System.Threading.Tasks.Task<ISyncPullResponse> onServer(TestContainer app)
