@@ -535,6 +535,9 @@ namespace Weldeza.Tests
             app.OnMain(() => alpha.Archive.Execute(alpha));
             app.OnMain(() => projects.IsDropDownOpen.Accept(true));
             app.OnMain(() => alpha.Archive.Execute(alpha));
+            // Opened again once the archive is stored, as the user does.
+            await app.Seen(Observable.Interval(TimeSpan.FromMilliseconds(50))
+                .SelectMany(_ => app.DatabaseQueryFactory.Entities.GetById<Weldeza.Shared.Models.Project>(alpha.Id).Execute()), project => !project.IsActive);
             app.OnMain(() => projects.IsDropDownOpen.Accept(true));
             await app.Seen(shownProjects, names => !names.Contains("Alpha"));
             Assert.Empty(answers);
