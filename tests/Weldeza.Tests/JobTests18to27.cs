@@ -146,7 +146,7 @@ namespace Weldeza.Tests
             Assert.NotNull(await save(add, "Read", 1));
             Assert.NotNull(await save(add, "Exercise", 0.5));
             Assert.Null(await save(add, "  ", 2));
-            await observe(goals.Goals).Until(list => list.Count == 2);
+            await observe(app, goals.Goals).Until(list => list.Count == 2);
             Assert.Equal(new[] { ("Read", "0:00:00 / 1:00:00"), ("Exercise", "0:00:00 / 0:30:00") },
                 goals.Goals.Select(goal => (goal.Name, goal.ProgressText)));
 
@@ -157,7 +157,7 @@ namespace Weldeza.Tests
                 context.SetOutput(Unit.Default);
             });
             Assert.NotNull(await save(async () => await onMain(app, () => read.EditGoal.Execute()), "Read books", 2));
-            await observe(goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
+            await observe(app, goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
 
             await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
             Assert.Equal(new[] { "Exercise", "Read books" }, (await onServer(app)).Goals.Select(goal => goal.Name).OrderBy(name => name));
@@ -166,7 +166,7 @@ namespace Weldeza.Tests
 
             using var deleteHandler = readBooks.DeleteGoalDialog.RegisterHandler(context => context.SetOutput(true));
             await onMain(app, () => readBooks.DeleteGoal.Execute());
-            await observe(goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
+            await observe(app, goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
         }
 
         [Fact]
@@ -428,26 +428,26 @@ namespace Weldeza.Tests
             var hour = await calendar.HourHeight.Until(_ => true);
             TimeEntryBlockViewModel block(string description) => onMain(app, () => calendar.TimeEntries.SingleOrDefault(b => b.Description == description));
             async System.Threading.Tasks.Task<System.Collections.Generic.List<(string, double, double, int)>> blocks(int count)
-                => await observe(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
+                => await observe(app, calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
                     .Until(list => list.Count == count);
 
             // The overlapping pair stands side by side; the free stretch before lunch is a gap.
             Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 0.5, 0) }, await blocks(3));
             Assert.Equal(2, calendar.TimeEntriesColumnsCount);
-            var gap = (await observe(calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
+            var gap = (await observe(app, calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
             Assert.Equal((10.5 * hour + 1, 1.5 * hour - 2), (gap.VerticalOffset, gap.Height));
 
             // Review now starts where design ends; lunch is dragged to one o'clock.
             var review = block("Review");
             await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(review));
-            await observe(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
+            await observe(app, calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
             var lunch = block("Lunch");
             await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(lunch)); // overlaps nothing: left as it is
             onMain(app, () => { lunch.DragMove(13 * hour); lunch.SaveDurationChange(TimeEntryChangeElement.StartTime); });
-            await observe(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Lunch" && b.VerticalOffset == 13 * hour));
+            await observe(app, calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Lunch" && b.VerticalOffset == 13 * hour));
 
             // The gap fills, and a drag over the afternoon makes an entry; both open in the editor.
-            var longerGap = (await observe(calendar.Gaps).Until(gaps => gaps.Count == 1 && gaps[0].Height == 2.5 * hour - 2)).Single();
+            var longerGap = (await observe(app, calendar.Gaps).Until(gaps => gaps.Count == 1 && gaps[0].Height == 2.5 * hour - 2)).Single();
             await onMain(app, () => longerGap.CreateTimeEntryAndEdit.Execute());
             onMain(app, () => calendar.DragToCreateTimeEntry.DragCompleted.Accept(new DragActionPositioning(14 * hour, 15.5 * hour)));
             var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(entries => entries.Count() == 5);
@@ -472,7 +472,7 @@ namespace Weldeza.Tests
             onMain(app, () => calendar.ExternalCalendarsPullTrigger.Accept());
 
             // The stand-in's calendar has a half-hour meeting every hour.
-            var events = await observe(calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
+            var events = await observe(app, calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
             Assert.All(events, block => Assert.True(block.StartTime.LocalDateTime < tomorrow.AddDays(1) && block.EndTime.LocalDateTime >= tomorrow));
             Assert.All(events, block => Assert.StartsWith("Meeting ", block.Event.Title));
             // Meetings wholly on that day (one reaching over midnight is copied as the part shown).
@@ -489,7 +489,7 @@ namespace Weldeza.Tests
 
             // Hidden again, the column empties and the choice is kept.
             onMain(app, () => calendar.ShowCalendarEvents = false);
-            await observe(calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
+            await observe(app, calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
             await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => !preferences.ShowEventsInCalendar);
         }
 
@@ -499,17 +499,17 @@ namespace Weldeza.Tests
         private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
 
         /// <summary>
-        /// The list now and each time the bound collection changes (listening before the first
-        /// look, so a change in between is not missed).
+        /// The list now and each time the bound collection changes, looked at from the main event loop
+        /// where it changes (listening before the first look, so a change in between is not missed).
         /// </summary>
-        private static IObservable<System.Collections.Generic.IReadOnlyList<T>> observe<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
+        private static IObservable<System.Collections.Generic.IReadOnlyList<T>> observe<T>(TestContainer app, System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
             => Observable.Create<System.Collections.Generic.IReadOnlyList<T>>(observer =>
             {
                 System.Collections.Specialized.NotifyCollectionChangedEventHandler changed = (_, _) => observer.OnNext(list.ToList());
                 ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += changed;
                 observer.OnNext(list.ToList());
                 return () => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= changed;
-            });
+            }).SubscribeOn(app.SchedulerProvider.MainScheduler);
 
         /// <summary>What the stand-in holds for the signed-in user.</summary>
         private static System.Threading.Tasks.Task<ISyncPullResponse> onServer(TestContainer app)
