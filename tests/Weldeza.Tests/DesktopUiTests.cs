@@ -206,23 +206,7 @@ namespace Weldeza.Tests
             {
             }
 
-            public static async System.Threading.Tasks.Task<TestContainer> SignedIn()
-            {
-                _ = WeldezaApiStandIn.Root;
-                var container = new TestContainer();
-                _ = container.RootViewModel;
-                var accounts = container.UnauthenticatedWeldezaApiProvider.Accounts;
-                var verifier = accounts.GetCodeVerifier();
-                var redirect = accounts.GetSuccessRedirectUri("weldeza-ui-tests");
-                var login = accounts.GetLoginUri(accounts.GetState(), accounts.GetCodeChallenge(verifier), redirect);
-                var email = $"ui-{Guid.NewGuid():N}@example.com";
-                var response = await browser.GetAsync($"{login.AbsoluteUri}&login_hint={Uri.EscapeDataString(email)}");
-                var code = System.Web.HttpUtility.ParseQueryString(response.Headers.Location.Query)["code"];
-                await container.UserAccessManager.Login(await accounts.GetAccessToken(code, verifier, redirect));
-                await container.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
-                await container.SyncManager.ProgressObservable.FirstAsync(progress => progress != Weldeza.Core.Sync.SyncProgress.Syncing);
-                return container;
-            }
+            public static System.Threading.Tasks.Task<TestContainer> SignedIn() => SignedInAs($"ui-{Guid.NewGuid():N}@example.com");
 
             public void Dispose() => SyncManager.ForceStopSync();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Immutable;
-using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -150,18 +149,12 @@ namespace Weldeza.Tests
             app.OnMain(() => calendar.SelectedDate.Accept(day));
             var hour = await app.Seen(calendar.HourHeight, _ => true);
 
-            var blocks = await app.Seen(shown(calendar.TimeEntries), list => list.Count == 6);
+            var blocks = await app.Seen(app.Shown(calendar.TimeEntries), list => list.Count == 6);
             Assert.Equal(new[] { ("Morning", 0, true), ("Call", 1, true), ("Ping", 1, true), ("Sync", 0, false), ("Write", 0, false), ("Late", 0, false) },
                 blocks.OrderBy(b => b.VerticalOffset).Select(b => (b.Description, b.ColumnIndex, b.IsOverlapping)));
-            var gaps = await app.Seen(shown(calendar.Gaps), list => list.Count > 0);
+            var gaps = await app.Seen(app.Shown(calendar.Gaps), list => list.Count > 0);
             Assert.Equal(new[] { 12.0, 15.0 }, gaps.Select(gap => Math.Round((gap.VerticalOffset - 1) / hour, 2)).OrderBy(at => at));
         }
-
-        /// <summary>What a bound list shows, now and after each change.</summary>
-        private static IObservable<List<T>> shown<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
-            => Observable.Defer(() => Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
-                    handler => ((INotifyCollectionChanged)list).CollectionChanged += handler, handler => ((INotifyCollectionChanged)list).CollectionChanged -= handler)
-                .Select(_ => list.ToList()).StartWith(list.ToList()));
 
         [Theory]
         [InlineData("1:15", 75 * 60)]

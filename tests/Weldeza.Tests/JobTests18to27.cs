@@ -48,33 +48,33 @@ namespace Weldeza.Tests
                 await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-3),
                     projectId: projectId, duration: TimeSpan.FromMinutes(10)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
 
-            var timer = onMain(app, () => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
-            using var timerActivation = onMain(app, () => timer.Activator.Activate());
+            var timer = app.OnMain(() => app.RootViewModel.Load<TimerViewModel, TimerViewModel.Input>(new TimerViewModel.Input(TimerViewModel.VisualMode.Normal)));
+            using var timerActivation = app.OnMain(() => timer.Activator.Activate());
             var draft = Assert.IsType<NonRunningTimerViewModel>(timer.EditableTimeEntry);
             var dropDown = draft.DescriptionDropDown;
-            using var dropDownActivation = onMain(app, () => dropDown.Activator.Activate());
+            using var dropDownActivation = app.OnMain(() => dropDown.Activator.Activate());
 
             // Focus opens the drop-down, typing narrows it.
-            onMain(app, () => dropDown.TryOpeningDropDown.Accept());
-            onMain(app, () => draft.DescriptionUserInput.Accept("Write"));
+            app.OnMain(() => dropDown.TryOpeningDropDown.Accept());
+            app.OnMain(() => draft.DescriptionUserInput.Accept("Write"));
             var suggestions = await dropDown.Results
                 .Select(items => items.OfType<SuggestionsModeTimeEntryViewModel>().Select(item => item.Description).OrderBy(d => d).ToArray())
                 .Until(found => found.Length == 2);
             Assert.Equal(new[] { "Write tests", "Write the report" }, suggestions);
 
             // A text nothing matches closes it.
-            onMain(app, () => draft.DescriptionUserInput.Accept("Zebra"));
+            app.OnMain(() => draft.DescriptionUserInput.Accept("Zebra"));
             await dropDown.IsDropDownOpen.Until(isOpen => !isOpen);
 
-            onMain(app, () => draft.DescriptionUserInput.Accept("Write the"));
-            onMain(app, () => dropDown.TryOpeningDropDown.Accept());
+            app.OnMain(() => draft.DescriptionUserInput.Accept("Write the"));
+            app.OnMain(() => dropDown.TryOpeningDropDown.Accept());
             await dropDown.Results.Until(items => items.OfType<SuggestionsModeTimeEntryViewModel>().Count() == 1);
-            onMain(app, () => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Down));
-            onMain(app, () => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Select));
+            app.OnMain(() => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Down));
+            app.OnMain(() => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Select));
             await draft.WhenAnyValue(vm => vm.ProjectName).Until(name => name == "Website");
             Assert.Equal("Write the report", draft.Description.Value);
 
-            await onMain(app, () => timer.Start.Execute(TimeEntryStartOrigin.TimerPlayButton));
+            await app.OnMain(() => timer.Start.Execute(TimeEntryStartOrigin.TimerPlayButton));
             var running = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
             Assert.Equal(("Write the report", project.Id), (running.Description, running.ProjectId));
         }
@@ -83,8 +83,8 @@ namespace Weldeza.Tests
         public async Task Job19FavouritesArePinnedStartedAndRemoved()
         {
             using var app = await TestContainer.SignedIn();
-            var favorites = onMain(app, () => app.RootViewModel.Load<FavoritesViewModel>());
-            using var activation = onMain(app, () => favorites.Activator.Activate());
+            var favorites = app.OnMain(() => app.RootViewModel.Load<FavoritesViewModel>());
+            using var activation = app.OnMain(() => favorites.Activator.Activate());
             CreateFavoriteViewModel dialog = null;
             using var dialogHandler = favorites.CreateFavoriteDialog.RegisterHandler(context =>
             {
@@ -94,11 +94,11 @@ namespace Weldeza.Tests
 
             async System.Threading.Tasks.Task<(long? id, IValidationState state)> add(string description)
             {
-                await onMain(app, () => favorites.AddFavorite.Execute());
-                using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
-                onMain(app, () => dialog.Description = description);
+                await app.OnMain(() => favorites.AddFavorite.Execute());
+                using var dialogActivation = app.OnMain(() => dialog.Activator.Activate());
+                app.OnMain(() => dialog.Description = description);
                 await dialog.CreateFavorite.CanExecute.Until(can => can);
-                var id = await onMain(app, () => dialog.CreateFavorite.Execute());
+                var id = await app.OnMain(() => dialog.CreateFavorite.Execute());
                 return (id, await dialog.FavoriteValidation.ValidationChanged.Until(_ => true));
             }
             Assert.NotNull((await add("Standup")).id);
@@ -109,23 +109,23 @@ namespace Weldeza.Tests
 
             var pills = await favorites.Favorites.Until(list => list.Count == 2);
             var standup = pills.Single(pill => pill.GetFormattedDescription(new Color(0, 0, 0)) == "Standup");
-            await onMain(app, () => standup.Start.Execute(TimeEntryStartOrigin.FavoriteClick));
+            await app.OnMain(() => standup.Start.Execute(TimeEntryStartOrigin.FavoriteClick));
             var running = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
             Assert.Equal("Standup", running.Description);
 
-            await onMain(app, () => standup.RemoveFavorite.Execute());
+            await app.OnMain(() => standup.RemoveFavorite.Execute());
             var left = await favorites.Favorites.Until(list => list.Count == 1);
             Assert.Equal("Code review", left.Single().GetFormattedDescription(new Color(0, 0, 0)));
             await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
-            Assert.Equal(new[] { "Code review" }, (await onServer(app)).Favorites.Select(favorite => favorite.Description));
+            Assert.Equal(new[] { "Code review" }, (await app.OnServer()).Favorites.Select(favorite => favorite.Description));
         }
 
         [Fact]
         public async Task Job20GoalsAreCreatedEditedReportedAndDeleted()
         {
             using var app = await TestContainer.SignedIn();
-            var goals = onMain(app, () => app.RootViewModel.Load<GoalsViewModel>());
-            using var activation = onMain(app, () => goals.Activator.Activate());
+            var goals = app.OnMain(() => app.RootViewModel.Load<GoalsViewModel>());
+            using var activation = app.OnMain(() => goals.Activator.Activate());
             EditGoalViewModel dialog = null;
             using var createHandler = goals.CreateGoalDialog.RegisterHandler(context =>
             {
@@ -136,17 +136,17 @@ namespace Weldeza.Tests
             async System.Threading.Tasks.Task<long?> save(Func<System.Threading.Tasks.Task> open, string name, double? hours)
             {
                 await open();
-                using var dialogActivation = onMain(app, () => dialog.Activator.Activate());
-                onMain(app, () => { dialog.Name = name; dialog.DurationInHours = hours; });
+                using var dialogActivation = app.OnMain(() => dialog.Activator.Activate());
+                app.OnMain(() => { dialog.Name = name; dialog.DurationInHours = hours; });
                 if (!await dialog.SaveGoal.CanExecute.Until(_ => true))
                     return null;
-                return await onMain(app, () => dialog.SaveGoal.Execute());
+                return await app.OnMain(() => dialog.SaveGoal.Execute());
             }
-            Func<System.Threading.Tasks.Task> add = async () => await onMain(app, () => goals.AddGoal.Execute());
+            Func<System.Threading.Tasks.Task> add = async () => await app.OnMain(() => goals.AddGoal.Execute());
             Assert.NotNull(await save(add, "Read", 1));
             Assert.NotNull(await save(add, "Exercise", 0.5));
             Assert.Null(await save(add, "  ", 2));
-            await observe(app, goals.Goals).Until(list => list.Count == 2);
+            await app.Shown(goals.Goals).Until(list => list.Count == 2);
             Assert.Equal(new[] { ("Read", "0:00:00 / 1:00:00"), ("Exercise", "0:00:00 / 0:30:00") },
                 goals.Goals.Select(goal => (goal.Name, goal.ProgressText)));
 
@@ -156,17 +156,17 @@ namespace Weldeza.Tests
                 dialog = read.EditGoalDialog.GetViewModel(context.Input);
                 context.SetOutput(Unit.Default);
             });
-            Assert.NotNull(await save(async () => await onMain(app, () => read.EditGoal.Execute()), "Read books", 2));
-            await observe(app, goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
+            Assert.NotNull(await save(async () => await app.OnMain(() => read.EditGoal.Execute()), "Read books", 2));
+            await app.Shown(goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
 
             await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
-            Assert.Equal(new[] { "Exercise", "Read books" }, (await onServer(app)).Goals.Select(goal => goal.Name).OrderBy(name => name));
+            Assert.Equal(new[] { "Exercise", "Read books" }, (await app.OnServer()).Goals.Select(goal => goal.Name).OrderBy(name => name));
             var readBooks = goals.Goals.Single(goal => goal.Name == "Read books");
-            Assert.Contains("/reports/", await onMain(app, () => readBooks.ViewReports.Execute()));
+            Assert.Contains("/reports/", await app.OnMain(() => readBooks.ViewReports.Execute()));
 
             using var deleteHandler = readBooks.DeleteGoalDialog.RegisterHandler(context => context.SetOutput(true));
-            await onMain(app, () => readBooks.DeleteGoal.Execute());
-            await observe(app, goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
+            await app.OnMain(() => readBooks.DeleteGoal.Execute());
+            await app.Shown(goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
         }
 
         [Fact]
@@ -180,9 +180,9 @@ namespace Weldeza.Tests
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             var email = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Email", clock.Now.AddMinutes(-5)), TimeEntryStartOrigin.TimerPlayButton).Execute();
 
-            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
             var pomodoro = main.Tabs.OfType<PomodoroViewModel>().Single();
-            using var activation = onMain(app, () => pomodoro.Activator.Activate());
+            using var activation = app.OnMain(() => pomodoro.Activator.Activate());
             await pomodoro.WhenAnyValue(vm => vm.IsHidden).Until(isHidden => !isHidden);
             var notifications = new System.Collections.Generic.List<PomodoroNotificationMessage>();
             using var notified = main.TriggerPomodoroNotification.Subscribe(notifications.Add);
@@ -191,26 +191,26 @@ namespace Weldeza.Tests
             await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(false).Execute().Until(entry => entry != null);
             var answer = false;
             using var confirmation = pomodoro.PomodoroStartNewSessionConfirmationDialog.RegisterHandler(context => context.SetOutput(answer));
-            await onMain(app, () => pomodoro.StartFocus.Execute());
+            await app.OnMain(() => pomodoro.StartFocus.Execute());
             Assert.Equal(PomodoroState.FocusIdle, await pomodoro.CurrentState.Until(_ => true));
             answer = true;
-            await onMain(app, () => pomodoro.StartFocus.Execute());
+            await app.OnMain(() => pomodoro.StartFocus.Execute());
             await pomodoro.CurrentState.Until(state => state == PomodoroState.Focus);
             await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry == null);
 
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks));
             Assert.InRange(await pomodoro.ProgressPercentage.Until(percentage => percentage < 100), 59.5, 60.5);
             Assert.Equal(10, (await pomodoro.ProgressTime.Until(_ => true)).TotalMinutes, 0.05);
 
             // The focus session ends on its own: a balloon, and the break is tracked.
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(15).Ticks + TimeSpan.TicksPerSecond));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(15).Ticks + TimeSpan.TicksPerSecond));
             Assert.Equal(PomodoroState.Break, await pomodoro.CurrentState.Until(_ => true));
             var breakEntry = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
             Assert.Equal((PomodoroBreakTimeEntrySettings.Description, PomodoroBreakTimeEntrySettings.TagName), (breakEntry.Description, breakEntry.Tags.Single().Name));
             Assert.Equal((PomodoroSessionType.Focus, TimeSpan.FromMinutes(25)), (notifications.Single().SessionType, notifications.Single().Duration));
 
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(2).Ticks));
-            Assert.True(await onMain(app, () => pomodoro.StopSession.Execute()));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(2).Ticks));
+            Assert.True(await app.OnMain(() => pomodoro.StopSession.Execute()));
             await pomodoro.CurrentState.Until(state => state == PomodoroState.FocusIdle);
             var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
@@ -222,28 +222,28 @@ namespace Weldeza.Tests
         public async Task Job22AutotrackingRulesAreAddedEditedRemovedAndSaved()
         {
             using var app = await TestContainer.SignedIn();
-            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
-            using var activation = onMain(app, () => preferences.Activator.Activate());
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using var activation = app.OnMain(() => preferences.Activator.Activate());
             var autotracking = preferences.AutotrackingViewModel;
-            onMain(app, () => autotracking.IsEnabled = true);
+            app.OnMain(() => autotracking.IsEnabled = true);
 
             async System.Threading.Tasks.Task<AutotrackingRuleEditorViewModel> open(AutotrackingRuleEditorViewModelInput input, bool edit = false)
             {
-                var editor = await onMain(app, () => (edit ? autotracking.Edit : autotracking.Add).Execute(input));
-                onMain(app, () => editor.Activator.Activate());
+                var editor = await app.OnMain(() => (edit ? autotracking.Edit : autotracking.Add).Execute(input));
+                app.OnMain(() => editor.Activator.Activate());
                 return editor;
             }
 
             var keywordEditor = await open(new AutotrackingRuleEditorViewModelInput());
-            onMain(app, () => keywordEditor.RuleType.Accept(AutotrackingRuleType.AppTitleKeyword));
+            app.OnMain(() => keywordEditor.RuleType.Accept(AutotrackingRuleType.AppTitleKeyword));
             var keyword = (AppTitleKeywordRuleViewModel)await keywordEditor.WhenAnyValue(vm => vm.RuleViewModel).Until(rule => rule is AppTitleKeywordRuleViewModel);
-            onMain(app, () => { keyword.Keyword.Set("Visual Studio"); keywordEditor.Description = "Coding"; });
+            app.OnMain(() => { keyword.Keyword.Set("Visual Studio"); keywordEditor.Description = "Coding"; });
             await keywordEditor.Save.CanExecute.Until(can => can);
-            await onMain(app, () => keywordEditor.Save.Execute());
+            await app.OnMain(() => keywordEditor.Save.Execute());
 
             var timeEditor = await open(new AutotrackingRuleEditorViewModelInput());
             var atTime = (AtSpecificTimeRuleViewModel)await timeEditor.WhenAnyValue(vm => vm.RuleViewModel).Until(rule => rule is AtSpecificTimeRuleViewModel);
-            onMain(app, () =>
+            app.OnMain(() =>
             {
                 atTime.TimeOfDayUserInput.Accept("9:30");
                 atTime.WeekDays.Accept(WeekDaysCollection.Default);
@@ -252,27 +252,27 @@ namespace Weldeza.Tests
                 timeEditor.Description = "Standup";
             });
             Assert.False(await timeEditor.Save.CanExecute.Until(_ => true));
-            onMain(app, () => atTime.DurationUserInput.Accept("15m"));
+            app.OnMain(() => atTime.DurationUserInput.Accept("15m"));
             await timeEditor.Save.CanExecute.Until(can => can);
-            await onMain(app, () => timeEditor.Save.Execute());
+            await app.OnMain(() => timeEditor.Save.Execute());
             Assert.Equal(new[] { "Coding", "Standup" }, autotracking.RulesViewModels.Select(rule => rule.Rule.Description));
 
             var coding = await open(new AutotrackingRuleEditorViewModelInput(autotracking.RulesViewModels[0]), edit: true);
-            onMain(app, () => coding.Description = "Programming");
-            await onMain(app, () => coding.Save.Execute());
+            app.OnMain(() => coding.Description = "Programming");
+            await app.OnMain(() => coding.Save.Execute());
             var standup = await open(new AutotrackingRuleEditorViewModelInput(autotracking.RulesViewModels[1]), edit: true);
             using var confirm = standup.RemoveAutotrackingRuleDialog.RegisterHandler(context => context.SetOutput(true));
-            Assert.True(await onMain(app, () => standup.Remove.Execute()));
+            Assert.True(await app.OnMain(() => standup.Remove.Execute()));
             var shown = Assert.Single(autotracking.RulesViewModels);
             Assert.Equal(("Programming", "Visual Studio"), (shown.Rule.Description, ((AppTitleKeywordRule)shown.Rule).Keyword));
 
-            await onMain(app, () => preferences.Save());
+            await app.OnMain(() => preferences.Save());
             await app.AutotrackingService.RefreshAutotrackingRules();
             var stored = Assert.IsType<AppTitleKeywordRule>(Assert.Single(app.AutotrackingService.Rules));
             Assert.Equal(("Programming", "Visual Studio"), (stored.Description, stored.Keyword));
             Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).AutotrackingEnabled);
             await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
-            var onTheServer = (await onServer(app)).Preferences;
+            var onTheServer = (await app.OnServer()).Preferences;
             Assert.True(onTheServer.AutotrackingEnabled);
             Assert.Equal("Programming", Assert.Single(onTheServer.AutotrackingRules).Description);
         }
@@ -294,7 +294,7 @@ namespace Weldeza.Tests
             }).Execute();
             await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { AutotrackingEnabled = true, AutotrackingRulesUpdated = true }).Execute();
 
-            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
             await app.AutotrackingService.IsInitialized.Until(_ => true);
             var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
 
@@ -309,7 +309,7 @@ namespace Weldeza.Tests
             asked.ReportResult(true);
             Assert.Equal("Design", (await running.Until(entry => entry?.Description == "Design")).Description);
 
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks + TimeSpan.TicksPerSecond));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks + TimeSpan.TicksPerSecond));
             var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Until(entries => entries.Any(entry => entry.Description == "Standup"));
             var standup = all.Single(entry => entry.Description == "Standup");
@@ -326,7 +326,7 @@ namespace Weldeza.Tests
             await app.InteractorFactory.Preferences.Update(new EditPreferencesDto { IdleDetectionEnabled = true, IdleDetectionIntervalInMinutes = 5 }).Execute();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             var report = await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Report", clock.Now.AddMinutes(-10)), TimeEntryStartOrigin.TimerPlayButton).Execute();
-            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
             var shown = new System.Collections.Generic.List<IdleNotificationViewModel>();
             using var notifications = main.ShowIdleNotification.Subscribe(shown.Add);
             // The platform reports idle time from start-up on; here it starts once the service has the
@@ -337,7 +337,7 @@ namespace Weldeza.Tests
             async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true)
             {
                 var count = shown.Count;
-                onMain(app, () => clock.AdvanceBy(idle.Ticks));
+                app.OnMain(() => clock.AdvanceBy(idle.Ticks));
                 app.IdleSeconds.OnNext((long)idle.TotalSeconds);
                 app.IdleSeconds.OnNext(0);
                 for (var waited = 0; shown.Count == count && waited < (expected ? 20000 : 1000); waited += 50)
@@ -349,13 +349,13 @@ namespace Weldeza.Tests
 
             var first = await idleFor(TimeSpan.FromMinutes(20));
             Assert.Equal((report.Id, TimeSpan.FromMinutes(20)), (first.RunningEntry.Id, first.IdleTime));
-            await onMain(app, () => first.DiscardAndContinue.Execute());
+            await app.OnMain(() => first.DiscardAndContinue.Execute());
             // The idle service's own stream of the running entry, so the next idle period meets the continued entry.
             var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(true).Execute().Until(entry => entry != null && entry.Id != report.Id);
             Assert.Equal(("Report", clock.Now.ToUnixTimeSeconds()), (continued.Description, continued.Start.ToUnixTimeSeconds()));
 
             var second = await idleFor(TimeSpan.FromMinutes(6));
-            await onMain(app, () => second.DiscardTime.Execute());
+            await app.OnMain(() => second.DiscardTime.Execute());
             var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
             Assert.Equal(12 * 60L, entries.Single(entry => entry.Id == report.Id).Duration);
@@ -370,15 +370,15 @@ namespace Weldeza.Tests
             var clock = new TestScheduler();
             clock.AdvanceTo(new DateTimeOffset(morning).UtcTicks);
             using var app = await TestContainer.SignedIn(clock);
-            var main = onMain(app, () => app.RootViewModel.Load<MainViewModel>());
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
             var reminders = new System.Collections.Generic.List<DateTimeOffset>();
             using var popups = main.TriggerReminderPopup.Subscribe(reminders.Add);
 
-            var preferences = onMain(app, () => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
-            using (onMain(app, () => preferences.Activator.Activate()))
+            var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
+            using (app.OnMain(() => preferences.Activator.Activate()))
             {
                 await preferences.WhenAnyValue(vm => vm.ReminderFrom).Until(from => !string.IsNullOrEmpty(from));
-                onMain(app, () =>
+                app.OnMain(() =>
                 {
                     preferences.ReminderEnabled = true;
                     preferences.ReminderInterval = 30;
@@ -386,15 +386,15 @@ namespace Weldeza.Tests
                     preferences.ReminderFrom = "8:00";
                     preferences.ReminderTo = "11:70";
                 });
-                Assert.Empty(await onMain(app, () => preferences.Save()));
+                Assert.Empty(await app.OnMain(() => preferences.Save()));
                 Assert.False((await app.InteractorFactory.Preferences.Get().Execute()).ReminderSettings.Enabled);
-                onMain(app, () => preferences.ReminderTo = "11:00");
-                Assert.Contains(SettingsGroup.Reminder, await onMain(app, () => preferences.Save()));
+                app.OnMain(() => preferences.ReminderTo = "11:00");
+                Assert.Contains(SettingsGroup.Reminder, await app.OnMain(() => preferences.Save()));
             }
             var settings = (await app.InteractorFactory.Preferences.Get().Execute()).ReminderSettings;
             Assert.True(settings.Enabled && settings.Interval == 30);
 
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(31).Ticks));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(31).Ticks));
             await System.Threading.Tasks.Task.Run(async () => { while (reminders.Count == 0) await Task.Delay(50); }).WaitAsync(TimeSpan.FromSeconds(20));
             Assert.Equal(morning.AddMinutes(30), Assert.Single(reminders).LocalDateTime, TimeSpan.FromSeconds(2));
 
@@ -402,10 +402,10 @@ namespace Weldeza.Tests
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Plan", clock.Now), TimeEntryStartOrigin.TimerPlayButton).Execute();
             await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(false).Execute().Until(all => all.Any(entry => entry.Description == "Plan"));
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(40).Ticks));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(40).Ticks));
             await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.Manual).Execute();
             await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(false).Execute().Until(all => all.All(entry => entry.Duration.HasValue));
-            onMain(app, () => clock.AdvanceBy(TimeSpan.FromMinutes(90).Ticks));
+            app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(90).Ticks));
             await Task.Delay(500);
             Assert.Single(reminders);
         }
@@ -420,42 +420,42 @@ namespace Weldeza.Tests
                 await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(at)),
                     duration: TimeSpan.FromMinutes(minutes)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
 
-            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
-            using var activation = onMain(app, () => calendar.Activator.Activate());
+            var calendar = app.OnMain(() => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = app.OnMain(() => calendar.Activator.Activate());
             var edited = new System.Collections.Generic.List<string>();
             using var editor = calendar.OpenEditDialog.RegisterHandler(context => { edited.Add(context.Input.TimeEntryToEdit.Description); context.SetOutput(Unit.Default); });
-            onMain(app, () => calendar.SelectedDate.Accept(day));
+            app.OnMain(() => calendar.SelectedDate.Accept(day));
             var hour = await calendar.HourHeight.Until(_ => true);
-            TimeEntryBlockViewModel block(string description) => onMain(app, () => calendar.TimeEntries.SingleOrDefault(b => b.Description == description));
+            TimeEntryBlockViewModel block(string description) => app.OnMain(() => calendar.TimeEntries.SingleOrDefault(b => b.Description == description));
             async System.Threading.Tasks.Task<System.Collections.Generic.List<(string, double, double, int)>> blocks(int count)
-                => await observe(app, calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
+                => await app.Shown(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
                     .Until(list => list.Count == count);
 
             // The overlapping pair stands side by side; the free stretch before lunch is a gap.
             Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 0.5, 0) }, await blocks(3));
             Assert.Equal(2, calendar.TimeEntriesColumnsCount);
-            var gap = (await observe(app, calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
+            var gap = (await app.Shown(calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
             Assert.Equal((10.5 * hour + 1, 1.5 * hour - 2), (gap.VerticalOffset, gap.Height));
 
             // Review now starts where design ends; lunch is dragged to one o'clock.
             var review = block("Review");
-            await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(review));
-            await observe(app, calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
+            await app.OnMain(() => calendar.ChangeLastTimeEntryStartCommand.Execute(review));
+            await app.Shown(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
             var lunch = block("Lunch");
-            await onMain(app, () => calendar.ChangeLastTimeEntryStartCommand.Execute(lunch)); // overlaps nothing: left as it is
-            onMain(app, () => { lunch.DragMove(13 * hour); lunch.SaveDurationChange(TimeEntryChangeElement.StartTime); });
-            await observe(app, calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Lunch" && b.VerticalOffset == 13 * hour));
+            await app.OnMain(() => calendar.ChangeLastTimeEntryStartCommand.Execute(lunch)); // overlaps nothing: left as it is
+            app.OnMain(() => { lunch.DragMove(13 * hour); lunch.SaveDurationChange(TimeEntryChangeElement.StartTime); });
+            await app.Shown(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Lunch" && b.VerticalOffset == 13 * hour));
 
             // The gap fills, and a drag over the afternoon makes an entry; both open in the editor.
-            var longerGap = (await observe(app, calendar.Gaps).Until(gaps => gaps.Count == 1 && gaps[0].Height == 2.5 * hour - 2)).Single();
-            await onMain(app, () => longerGap.CreateTimeEntryAndEdit.Execute());
-            onMain(app, () => calendar.DragToCreateTimeEntry.DragCompleted.Accept(new DragActionPositioning(14 * hour, 15.5 * hour)));
+            var longerGap = (await app.Shown(calendar.Gaps).Until(gaps => gaps.Count == 1 && gaps[0].Height == 2.5 * hour - 2)).Single();
+            await app.OnMain(() => longerGap.CreateTimeEntryAndEdit.Execute());
+            app.OnMain(() => calendar.DragToCreateTimeEntry.DragCompleted.Accept(new DragActionPositioning(14 * hour, 15.5 * hour)));
             var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(entries => entries.Count() == 5);
             Assert.Equal(new[] { ("Design", 9.0, 60.0), ("Review", 10.0, 30.0), ("", 10.5, 150.0), ("Lunch", 13.0, 30.0), ("", 14.0, 90.0) },
                 all.OrderBy(entry => entry.Start).Select(entry => (entry.Description, (entry.Start.LocalDateTime - day).TotalHours, entry.Duration.Value / 60.0)));
             Assert.Equal(new[] { "", "" }, edited);
 
-            await onMain(app, () => calendar.ZoomInCommand.Execute());
+            await app.OnMain(() => calendar.ZoomInCommand.Execute());
             Assert.Equal(hour * 4, await calendar.HourHeight.Until(height => height != hour));
         }
 
@@ -463,24 +463,24 @@ namespace Weldeza.Tests
         public async Task Job27ExternalCalendarEventsArePulledShownAndTurnedIntoEntries()
         {
             using var app = await TestContainer.SignedIn();
-            var calendar = onMain(app, () => app.RootViewModel.Load<CalendarViewModel>());
-            using var activation = onMain(app, () => calendar.Activator.Activate());
+            var calendar = app.OnMain(() => app.RootViewModel.Load<CalendarViewModel>());
+            using var activation = app.OnMain(() => calendar.Activator.Activate());
             var tomorrow = DateTime.Today.AddDays(1);
-            onMain(app, () => { calendar.ShowCalendarEvents = true; calendar.SelectedDate.Accept(tomorrow); });
+            app.OnMain(() => { calendar.ShowCalendarEvents = true; calendar.SelectedDate.Accept(tomorrow); });
             await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => preferences.ShowEventsInCalendar);
             // As the window does each time it comes to the front.
-            onMain(app, () => calendar.ExternalCalendarsPullTrigger.Accept());
+            app.OnMain(() => calendar.ExternalCalendarsPullTrigger.Accept());
 
             // The stand-in's calendar has a half-hour meeting every hour.
-            var events = await observe(app, calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
+            var events = await app.Shown(calendar.ExternalCalendarEvents).Until(list => list.Count >= 20);
             Assert.All(events, block => Assert.True(block.StartTime.LocalDateTime < tomorrow.AddDays(1) && block.EndTime.LocalDateTime >= tomorrow));
             Assert.All(events, block => Assert.StartsWith("Meeting ", block.Event.Title));
             // Meetings wholly on that day (one reaching over midnight is copied as the part shown).
             var whole = events.Where(block => block.StartTime == block.Event.StartTime && block.EndTime == block.Event.EndTime).ToList();
             var (first, second, third) = (whole[0], whole[1], whole[2]);
-            onMain(app, () => calendar.CreateTimeEntryFromCalendarEventCommand.Execute(first));
-            onMain(app, () => calendar.DropCalendarEventCommand.Execute(second));
-            onMain(app, () => calendar.StartTimeEntryFromCalendarEventCommand.Execute(third));
+            app.OnMain(() => calendar.CreateTimeEntryFromCalendarEventCommand.Execute(first));
+            app.OnMain(() => calendar.DropCalendarEventCommand.Execute(second));
+            app.OnMain(() => calendar.StartTimeEntryFromCalendarEventCommand.Execute(third));
 
             var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(all => all.Count() == 3);
             Assert.Equal(new[] { (first.Event.Title, first.StartTime, (long?)1800), (second.Event.Title, second.StartTime, 1800) },
@@ -488,32 +488,10 @@ namespace Weldeza.Tests
             Assert.Equal(third.Event.Title, (await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null)).Description);
 
             // Hidden again, the column empties and the choice is kept.
-            onMain(app, () => calendar.ShowCalendarEvents = false);
-            await observe(app, calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
+            app.OnMain(() => calendar.ShowCalendarEvents = false);
+            await app.Shown(calendar.ExternalCalendarEvents).Until(list => list.Count == 0);
             await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => !preferences.ShowEventsInCalendar);
         }
-
-        /// <summary>Runs on the main event loop, where the views drive their view models.</summary>
-        private static T onMain<T>(TestContainer app, Func<T> action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
-
-        private static void onMain(TestContainer app, Action action) => Observable.Start(action, app.SchedulerProvider.MainScheduler).Wait();
-
-        /// <summary>
-        /// The list now and each time the bound collection changes, looked at from the main event loop
-        /// where it changes (listening before the first look, so a change in between is not missed).
-        /// </summary>
-        private static IObservable<System.Collections.Generic.IReadOnlyList<T>> observe<T>(TestContainer app, System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
-            => Observable.Create<System.Collections.Generic.IReadOnlyList<T>>(observer =>
-            {
-                System.Collections.Specialized.NotifyCollectionChangedEventHandler changed = (_, _) => observer.OnNext(list.ToList());
-                ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += changed;
-                observer.OnNext(list.ToList());
-                return () => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= changed;
-            }).SubscribeOn(app.SchedulerProvider.MainScheduler);
-
-        /// <summary>What the stand-in holds for the signed-in user.</summary>
-        private static System.Threading.Tasks.Task<ISyncPullResponse> onServer(TestContainer app)
-            => app.ApiFactory.CreateApiWith(Credentials.WithAccessToken(app.UserAccessManager.GetSavedAccessToken), app.Log, app.TimeService).SyncApi.Pull();
     }
 
     internal static class JobTestsObservableExtensions

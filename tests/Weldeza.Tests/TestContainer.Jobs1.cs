@@ -60,6 +60,19 @@ namespace Weldeza.Tests
             public async System.Threading.Tasks.Task<T> Seen<T>(IObservable<T> source, Func<T, bool> predicate)
                 => await offMain(source.SubscribeOn(SchedulerProvider.MainScheduler).Where(predicate).FirstAsync());
 
+            /// <summary>
+            /// What a bound list shows now and after each change, looked at from the main event loop
+            /// where it changes (listening before the first look, so a change in between is not missed).
+            /// </summary>
+            public IObservable<System.Collections.Generic.IReadOnlyList<T>> Shown<T>(System.Collections.ObjectModel.ReadOnlyObservableCollection<T> list)
+                => Observable.Create<System.Collections.Generic.IReadOnlyList<T>>(observer =>
+                {
+                    System.Collections.Specialized.NotifyCollectionChangedEventHandler changed = (_, _) => observer.OnNext(System.Linq.Enumerable.ToList(list));
+                    ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged += changed;
+                    observer.OnNext(System.Linq.Enumerable.ToList(list));
+                    return () => ((System.Collections.Specialized.INotifyCollectionChanged)list).CollectionChanged -= changed;
+                }).SubscribeOn(SchedulerProvider.MainScheduler);
+
             // The test goes on off the main event loop, so that it can wait for it.
             private static IObservable<T> offMain<T>(IObservable<T> source)
                 => source.Timeout(TimeSpan.FromSeconds(30)).ObserveOn(TaskPoolScheduler.Default);
