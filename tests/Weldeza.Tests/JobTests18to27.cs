@@ -116,7 +116,7 @@ namespace Weldeza.Tests
             await app.OnMain(() => standup.RemoveFavorite.Execute());
             var left = await favorites.Favorites.Until(list => list.Count == 1);
             Assert.Equal("Code review", left.Single().GetFormattedDescription(new Color(0, 0, 0)));
-            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            await app.Synced();
             Assert.Equal(new[] { "Code review" }, (await app.OnServer()).Favorites.Select(favorite => favorite.Description));
         }
 
@@ -159,7 +159,7 @@ namespace Weldeza.Tests
             Assert.NotNull(await save(async () => await app.OnMain(() => read.EditGoal.Execute()), "Read books", 2));
             await app.Shown(goals.Goals).Until(list => list.Any(goal => goal.Name == "Read books" && goal.ProgressText == "0:00:00 / 2:00:00"));
 
-            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            await app.Synced();
             Assert.Equal(new[] { "Exercise", "Read books" }, (await app.OnServer()).Goals.Select(goal => goal.Name).OrderBy(name => name));
             var readBooks = goals.Goals.Single(goal => goal.Name == "Read books");
             Assert.Contains("/reports/", await app.OnMain(() => readBooks.ViewReports.Execute()));
@@ -271,7 +271,7 @@ namespace Weldeza.Tests
             var stored = Assert.IsType<AppTitleKeywordRule>(Assert.Single(app.AutotrackingService.Rules));
             Assert.Equal(("Programming", "Visual Studio"), (stored.Description, stored.Keyword));
             Assert.True((await app.InteractorFactory.Preferences.Get().Execute()).AutotrackingEnabled);
-            await app.InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
+            await app.Synced();
             var onTheServer = (await app.OnServer()).Preferences;
             Assert.True(onTheServer.AutotrackingEnabled);
             Assert.Equal("Programming", Assert.Single(onTheServer.AutotrackingRules).Description);
@@ -478,11 +478,15 @@ namespace Weldeza.Tests
             // Meetings wholly on that day (one reaching over midnight is copied as the part shown).
             var whole = events.Where(block => block.StartTime == block.Event.StartTime && block.EndTime == block.Event.EndTime).ToList();
             var (first, second, third) = (whole[0], whole[1], whole[2]);
-            app.OnMain(() => calendar.CreateTimeEntryFromCalendarEventCommand.Execute(first));
-            app.OnMain(() => calendar.DropCalendarEventCommand.Execute(second));
-            app.OnMain(() => calendar.StartTimeEntryFromCalendarEventCommand.Execute(third));
-
-            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(all => all.Count() == 3);
+            // One after another, as the user sees each entry appear before the next.
+            var entries = Enumerable.Empty<TimeEntry>();
+            foreach (var (command, block) in new[] { (calendar.CreateTimeEntryFromCalendarEventCommand, first), (calendar.DropCalendarEventCommand, second),
+                (calendar.StartTimeEntryFromCalendarEventCommand, third) })
+            {
+                var count = entries.Count();
+                app.OnMain(() => command.Execute(block));
+                entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(all => all.Count() == count + 1);
+            }
             Assert.Equal(new[] { (first.Event.Title, first.StartTime, (long?)1800), (second.Event.Title, second.StartTime, 1800) },
                 entries.Where(entry => entry.Duration.HasValue).OrderBy(entry => entry.Start).Select(entry => (entry.Description, entry.Start, entry.Duration)));
             Assert.Equal(third.Event.Title, (await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null)).Description);

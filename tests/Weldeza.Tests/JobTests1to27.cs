@@ -122,6 +122,8 @@ namespace Weldeza.Tests
             Assert.False(app.UserAccessManager.CheckIfLoggedIn());
 
             await app.SignInThrough(login, login.Login, email);
+            // The user is stored by the sync that follows the sign-in.
+            await app.Synced();
 
             Assert.Equal("", login.ErrorMessage);
             Assert.True(app.UserAccessManager.CheckIfLoggedIn());
