@@ -167,6 +167,9 @@ namespace Weldeza.WPF
         private void setupAnalytics()
         {
             const string wpfSentryDsn = "<SENTRY_DSN>";
+            // Until a release fills in its DSN, Sentry stays off (it refuses the placeholder).
+            if (!Uri.IsWellFormedUriString(wpfSentryDsn, UriKind.Absolute))
+                return;
             SentrySdk.Init(SentrySettings.GetSentryOptions(wpfSentryDsn));
         }
 
