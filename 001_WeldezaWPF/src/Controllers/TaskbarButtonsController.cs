@@ -31,7 +31,7 @@ namespace Weldeza.WPF.Controllers
             // or not holding an ImageSource, gives a button with no image.
             var iconsResource = new ResourceDictionary
             {
-                Source = new Uri("../Resources/Styles/TaskbarButtonIcons.xaml", UriKind.RelativeOrAbsolute)
+                Source = new Uri("pack://application:,,,/src/Resources/Styles/TaskbarButtonIcons.xaml")
             };
 
             // The buttons are cleared and rebuilt in list order, so stale buttons never remain.
