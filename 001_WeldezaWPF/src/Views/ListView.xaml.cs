@@ -35,6 +35,17 @@ namespace Weldeza.WPF.Views
                 .Subscribe(items => timeEntriesItemControl.ItemsSource = items)
                 .DisposeWith(disposable);
 
+            // The tip row's Shortcuts button returns the preferences window it opens.
+            ViewModel.TimeEntries
+                .Select(items => items.OfType<CallToActionViewModel>().FirstOrDefault())
+                .WhereNotNull()
+                .DistinctUntilChanged()
+                .Select(callToAction => callToAction.OpenShortcutsPreferences)
+                .Switch()
+                .ObserveOnMainThread()
+                .Subscribe(preferences => Window.GetWindow(this).OpenChildWindow(preferences))
+                .DisposeWith(disposable);
+
             ViewModel.WhenAnyValue(vm => vm.SetupAssistantViewModel)
                 .ObserveOnMainThread()
                 .Subscribe(updateSetupAssistant)

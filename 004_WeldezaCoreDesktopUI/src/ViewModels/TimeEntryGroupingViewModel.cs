@@ -149,6 +149,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             this.WhenActivated(disposable =>
             {
+                // The banner and tip rows have no view of their own to activate them, so they
+                // are active while the list is.
+                alertBannerViewModel.Activator.Activate().DisposeWith(disposable);
+                callToActionViewModel.Activator.Activate().DisposeWith(disposable);
+
                 var allTimeEntries = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                     .Select(splitIntoRunningAndNonRunningEntries);
 
