@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels.Controls;
 using Weldeza.Shared.Model.Extensions;
@@ -26,6 +27,12 @@ public partial class TagComboBox
 
     private void setupViewModelSubscriptions(TagComboBoxViewModel vm, CompositeDisposable d)
     {
+        tagsDropDown.ViewModel = vm.TagsDropdownViewModel;
+
+        tagComboBox.Events().Click
+          .Subscribe(_ => vm.TagsDropdownViewModel.IsDropDownOpen.Accept(tagComboBox.IsChecked == true))
+          .DisposeWith(d);
+
         // A missing open state counts as closed, so the toggle shows unchecked until the view
         // model reports otherwise.
         vm.IsOpen
