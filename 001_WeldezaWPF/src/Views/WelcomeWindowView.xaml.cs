@@ -46,6 +46,17 @@ public partial class WelcomeWindowView : ReactiveUserControl<WelcomeWindowViewMo
 
         setupSyncProgress(disposable);
         setupAppearanceSettings(disposable);
+
+        // One step shows at a time: the intent choice, then the theme.
+        disposable.Add(
+            this.OneWayBind(ViewModel, vm => vm.CurrentStep, view => view.timeTrackingIntentGrid.Visibility,
+                step => (step == WelcomeOnboardingStep.GettingToKnowTheApp).CollapseIfFalse())
+        );
+
+        disposable.Add(
+            this.OneWayBind(ViewModel, vm => vm.CurrentStep, view => view.appearanceGrid.Visibility,
+                step => (step == WelcomeOnboardingStep.ThemeChoice).CollapseIfFalse())
+        );
     }
 
     /// <summary>
