@@ -83,6 +83,11 @@ namespace Weldeza.WPF.Views
                     .BindTo(this, view => view.startStopButton.IsChecked)
                     .DisposeWith(d);
 
+                ViewModel.IsRunning
+                    .Select(isRunning => isRunning ? Weldeza.Shared.Resources.Stop : Weldeza.Shared.Resources.Start)
+                    .BindTo(this, view => view.startStopButton.Content)
+                    .DisposeWith(d);
+
                 // Both Activated subscriptions and the Ctrl+E shortcut attach to the hosting
                 // window, not to this control.
                 Window window = Window.GetWindow(this);
