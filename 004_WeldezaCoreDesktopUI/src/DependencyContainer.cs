@@ -24,6 +24,8 @@ using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Logging;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Services;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Storage;
@@ -399,6 +401,17 @@ namespace Weldeza.Core.Desktop.UI
                 new SharedTimeEntrySuggestionsProvider(
                     InteractorFactory)
             });
+
+        /// <summary>
+        /// What the pomodoro timer service starts for a focus session: an empty entry in the
+        /// default workspace.
+        /// </summary>
+        protected async Task StartPomodoroTimeEntry()
+        {
+            var workspace = await InteractorFactory.Workspaces.GetDefault().Execute();
+            var timeEntry = CreateTimeEntryDto.From(workspace.Id, "", TimeService.CurrentDateTime);
+            await InteractorFactory.TimeEntries.Create(timeEntry, TimeEntryStartOrigin.PomodoroService).Execute();
+        }
 
         /// <summary>
         /// Several arguments (syncManager, reminderService, idleNotification, pomodoroTimerService,

@@ -228,7 +228,7 @@ namespace Weldeza.Tests
             protected override IOnboardingNavigation CreateOnboardingNavigation() => new OnboardingNavigationHelper(RootViewModel, DatabaseQueryFactory, AppDataSource);
             protected override IPomodoroTimerService CreatePomodoroTimerService() => new PomodoroTimerService(
                 InteractorFactory, DatabaseQueryFactory, LocalSettings, TimeService, PathProvider, SoundPlayerService, new FileSystem(), SchedulerProvider,
-                () => Task.CompletedTask, () => System.Threading.Tasks.Task.FromResult<bool?>(true),
+                StartPomodoroTimeEntry, () => System.Threading.Tasks.Task.FromResult<bool?>(true),
                 (_, _) => System.Threading.Tasks.Task.FromResult<bool?>(true), () => Task.CompletedTask);
 
             protected override IUpdateService CreateAppUpdateService() => new UpdateService();

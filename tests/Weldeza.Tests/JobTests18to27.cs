@@ -196,7 +196,9 @@ namespace Weldeza.Tests
             answer = true;
             await app.OnMain(() => pomodoro.StartFocus.Execute());
             await pomodoro.CurrentState.Until(state => state == PomodoroState.Focus);
-            await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry == null);
+            // The focus session runs an empty entry in the default workspace, stopped at 25 minutes when the break starts.
+            var focusEntry = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null && entry.Id != email.Id);
+            Assert.Equal((workspaceId, ""), (focusEntry.WorkspaceId, focusEntry.Description));
 
             app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(10).Ticks));
             Assert.InRange(await pomodoro.ProgressPercentage.Until(percentage => percentage < 100), 59.5, 60.5);
@@ -205,7 +207,7 @@ namespace Weldeza.Tests
             // The focus session ends on its own: a balloon, and the break is tracked.
             app.OnMain(() => clock.AdvanceBy(TimeSpan.FromMinutes(15).Ticks + TimeSpan.TicksPerSecond));
             Assert.Equal(PomodoroState.Break, await pomodoro.CurrentState.Until(_ => true));
-            var breakEntry = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null);
+            var breakEntry = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().Until(entry => entry != null && entry.Id != focusEntry.Id);
             Assert.Equal((PomodoroBreakTimeEntrySettings.Description, PomodoroBreakTimeEntrySettings.TagName), (breakEntry.Description, breakEntry.Tags.Single().Name));
             Assert.Equal((PomodoroSessionType.Focus, TimeSpan.FromMinutes(25)), (notifications.Single().SessionType, notifications.Single().Duration));
 
@@ -215,6 +217,7 @@ namespace Weldeza.Tests
             var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
             Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, 1);
+            Assert.Equal(TimeSpan.FromMinutes(25).TotalSeconds, entries.Single(entry => entry.Id == focusEntry.Id).Duration.Value, 1);
             Assert.True(entries.Single(entry => entry.Id == email.Id).Duration.HasValue);
         }
 

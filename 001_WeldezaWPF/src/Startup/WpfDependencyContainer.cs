@@ -127,7 +127,7 @@ namespace Weldeza.WPF.Startup
                 SoundPlayerService,
                 FileSystem,
                 SchedulerProvider,
-                startPomodoroTimeEntry,
+                StartPomodoroTimeEntry,
                 () => RootViewModel.PomodoroStartConfirmationDialog.Handle(Unit.Default).ToTask(),
                 (title, info) => RootViewModel.PomodoroStopConfirmationDialog.Handle((title, info)).ToTask(),
                 () => RootViewModel.PomodoroAutotrackingAndIdleDisclaimerDialog.Handle(Unit.Default).ToTask());
@@ -147,16 +147,6 @@ namespace Weldeza.WPF.Startup
 
         protected override IOnboardingService CreateOnboardingService()
             => new OnboardingService(InteractorFactory, AnalyticsService, DatabaseQueryFactory, TimeService, SchedulerProvider);
-
-        /// <summary>
-        /// A focus session starts an empty entry in the default workspace.
-        /// </summary>
-        private async Task startPomodoroTimeEntry()
-        {
-            var workspace = await InteractorFactory.Workspaces.GetDefault().Execute();
-            var timeEntry = CreateTimeEntryDto.From(workspace.Id, "", TimeService.CurrentDateTime);
-            await InteractorFactory.TimeEntries.Create(timeEntry, TimeEntryStartOrigin.PomodoroService).Execute();
-        }
 
         private sealed class CurrentOnboardingNavigation(Func<IOnboardingNavigation> create) : IOnboardingNavigation
         {
