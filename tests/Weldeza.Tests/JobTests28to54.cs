@@ -174,6 +174,8 @@ namespace Weldeza.Tests
             var days = rows(r => r.OfType<TimeEntryByDateGroupViewModel>().Count() == 2).OfType<TimeEntryByDateGroupViewModel>().ToList();
             var today = days.Single(group => group.Date == now.LocalDateTime.Date);
             Assert.Equal(TimeSpan.FromSeconds(150), today.Duration);
+            var banner = rows(_ => true).OfType<AlertBannerViewModel>().Single();
+            await eventually(() => app.OnMain(() => banner.NumberOfUnsyncedEntitiesThatNeedAttention != "" ? banner : null));
 
             var expandedRows = rows(_ => true).Count;
             app.OnMain(() => today.CollapseExpand.Execute(today));

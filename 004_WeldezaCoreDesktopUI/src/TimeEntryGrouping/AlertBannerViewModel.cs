@@ -48,9 +48,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
 
         private void onActivated(CompositeDisposable disposable)
         {
-            // This subscription is not added to the activation disposable, so each activation adds
-            // another subscriber that is never disposed.
-            activeAlert.Subscribe(updateViewModel);
+            activeAlert.Subscribe(updateViewModel).DisposeWith(disposable);
 
             setUpUnsyncedTimeEntryAlert(disposable);
         }

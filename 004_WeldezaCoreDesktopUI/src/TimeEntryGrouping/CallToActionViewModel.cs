@@ -61,8 +61,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
 
         private void onActivated(CompositeDisposable disposable)
         {
-            // Not added to the activation disposable, so a reactivation subscribes again.
-            activeCallToAction.Subscribe(updateViewModel);
+            activeCallToAction.Subscribe(updateViewModel).DisposeWith(disposable);
 
             // Only true values pass. The tip is therefore never hidden from this stream, only by
             // Hide. DistinctUntilChanged after the filter means that after the first true nothing
