@@ -82,11 +82,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             IsSplitTimeEntryAvailable = isSplitTimeEntryAvailable.AsObservable();
             IsPomodoroTimerRunning = isPomodoroTimerRunning.AsObservable();
 
-            // The preference is read once here, so IsManualInputMode and IsTimerModeVisible do not
-            // follow later changes made through SwitchMode.
-            var isManualMode = interactorFactory.Preferences.Get().Execute()
-                .ToObservable()
-                .Select(preferences => preferences.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual);
+            var isManualMode = interactorFactory.Preferences.ObserveChanges().Execute()
+                .Select(preferences => preferences.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual)
+                .ObserveOn(schedulerProvider.MainScheduler);
 
             IsManualInputMode = isManualMode;
             // The timer mode stays visible whenever nothing is running, and while running only in
