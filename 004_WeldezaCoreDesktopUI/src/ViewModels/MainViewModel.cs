@@ -183,6 +183,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             var preferences = interactorFactory.Preferences.ObserveChanges().Execute().ObserveOn(schedulerProvider.MainScheduler);
 
             GoalAchievementDialog = new ViewModelInteraction<GoalAchievementViewModel, Goal>(getGoalAchievementViewModel);
+            interactorFactory.TimeEntries.RegisterShouldContinueWithoutArchivedProjectDialog(() => ShouldContinueWithoutArchivedProjectDialog.Handle(Unit.Default));
             TryWeldezaModal = new ViewModelInteraction<TryWeldezaModalViewModel>(() => new TryWeldezaModalViewModel(analyticsService));
 
             this.WhenActivated(disposable =>
@@ -281,6 +282,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     .Select(_ => TryWeldezaModal.Handle())
                     .Concat()
                     .Select(_ => Observable.FromAsync(markWeldeza20NudgeAsShown))
+                    .Concat()
+                    .Subscribe()
+                    .DisposedBy(disposable);
+
+                // An achieved goal the user has not acknowledged yet is celebrated, one at a time.
+                interactorFactory.Goals.ObserveGoals().Execute()
+                    .ObserveOn(schedulerProvider.MainScheduler)
+                    .SelectMany(goals => goals.Where(shouldShowAchievementDialog))
+                    .Select(showAchievementDialog)
                     .Concat()
                     .Subscribe()
                     .DisposedBy(disposable);
