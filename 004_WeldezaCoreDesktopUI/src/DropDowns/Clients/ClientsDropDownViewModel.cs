@@ -219,11 +219,6 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
             if (items.Count == 0)
                 return false;
 
-            // A leading placeholder (no clients, no matches) means the list holds no real clients,
-            // so creation from partial match is refused.
-            if (items[0] is not ClientDropDownItemViewModel)
-                return false;
-
             return resultsDoNotContainFullMatch(items);
         }
 

@@ -245,11 +245,6 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Tags
             if (items.Count == 0)
                 return false;
 
-            // A create offer needs at least one tag result; an empty-state first row means there
-            // are no partial matches to extend.
-            if (!(items[0] is TagItemViewModel))
-                return false;
-
             return resultsDoNotContainFullMatch(items);
         }
 
