@@ -73,6 +73,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private readonly IDesktopShortcutsService desktopShortcutsService;
         private readonly IPomodoroTimerService pomodoroTimerService;
         private readonly IUpdateService updateService;
+        private readonly ISyncManager syncManager;
         private readonly RootViewModel rootViewModel;
 
         private readonly Dictionary<HotKey, string> takenHotKeys;
@@ -335,6 +336,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                                           IPathProvider pathProvider,
                                           IPomodoroTimerService pomodoroTimerService,
                                           IPlatformInfo platformInfo,
+                                          ISyncManager syncManager,
                                           Input input)
         {
             Ensure.Argument.IsNotNull(schedulerProvider, nameof(schedulerProvider));
@@ -355,6 +357,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             this.desktopShortcutsService = desktopShortcutsService;
             this.pomodoroTimerService = pomodoroTimerService;
             this.updateService = updateService;
+            this.syncManager = syncManager;
             this.rootViewModel = (RootViewModel)rootViewModel;
             this.isSignedIn = input.IsSignedIn;
             // Builds a new dictionary from the reserved set, so adding and removing this window's
@@ -755,9 +758,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             }
         }
 
+        /// <summary>
+        /// A frozen sync manager (after a 401) drops the job, whose state stream then never ends,
+        /// so the sync is awaited only until the manager is frozen.
+        /// </summary>
         private IObservable<Unit> forceSync(ManualForceSyncOrigin manualForceSyncOrigin)
             => interactorFactory.Sync.TriggerFullSync().Execute()
-                .Do(_ => analyticsService.Track(new ManualForceSyncTriggeredEvent(manualForceSyncOrigin)));
+                .Do(_ => analyticsService.Track(new ManualForceSyncTriggeredEvent(manualForceSyncOrigin)))
+                .TakeUntil(syncManager.IsFrozen.Where(isFrozen => isFrozen))
+                .DefaultIfEmpty();
 
         private async Task signoutAndNavigateToSignin(bool forceSignout = false)
         {

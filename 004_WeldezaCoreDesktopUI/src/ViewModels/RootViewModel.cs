@@ -267,6 +267,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                     dependencyContainer.PathProvider,
                     dependencyContainer.PomodoroTimerService,
                     dependencyContainer.PlatformInfo,
+                    dependencyContainer.SyncManager,
                     input as PreferencesWindowViewModel.Input);
 
             if (type == typeof(AutotrackingRuleEditorViewModel))
