@@ -279,9 +279,10 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
         {
             var actualStart = getActualStart(VerticalOffset, OneHourHeight);
 
-            // A null duration keeps a running entry running. Only its start is changed.
+            // A null duration keeps a running entry running. Only its start is changed. A resize
+            // has set Duration from the new height while dragged; a move keeps the entry's own.
             TimeSpan? actualDuration =
-                IsRunning ? null : getActualDuration(Height, OneHourHeight);
+                IsRunning ? null : Duration.Value;
 
             var dto = new UpdateTimeEntryDto(
                 TimeEntryId,

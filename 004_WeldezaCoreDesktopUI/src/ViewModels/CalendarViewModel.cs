@@ -385,6 +385,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 defaultWorkspaceId.Select(observeHideStartAndEndTimesPreference).Switch(),
                 disposeBag);
 
+            ActivityTimelineViewModel = rootViewModel.Load<ActivityTimelineViewModel, ActivityTimelineViewModel.Input>(
+                new ActivityTimelineViewModel.Input(HourHeight, SelectedDate, input => openEditDialogCommand.Execute(input).Subscribe()));
+
             SelectedDate
                 .CombineLatest(beginningOfWeek, preferences, (date, beginningOfWeek, preferences) =>
                     date.ToFormattedWeekString(timeService.CurrentDateTime.DateTime, beginningOfWeek, preferences.DateFormat))
