@@ -50,7 +50,7 @@ namespace Weldeza.Core.Services
 
             if (!notify) return null;
 
-            var idleDuration = TimeSpan.FromSeconds(idleSeconds);
+            var idleDuration = TimeSpan.FromSeconds(actualIdleInSeconds);
             return new IdleNotificationMessage(runningEntry, timeService.CurrentDateTime - idleDuration);
         }
     }

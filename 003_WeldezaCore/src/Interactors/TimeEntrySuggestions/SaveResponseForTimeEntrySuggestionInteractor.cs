@@ -1,8 +1,11 @@
+using System;
 using System.Threading.Tasks;
 using Weldeza.Core.Analytics.Events;
 using Weldeza.Core.Sync;
 using Weldeza.Shared.Analytics;
 using Weldeza.Shared.Logging;
+using Weldeza.Shared.Models.Analytics;
+using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Sync;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
 using Weldeza.Storage.Queries;
@@ -11,7 +14,8 @@ namespace Weldeza.Core.Interactors.TimeEntrySuggestions
 {
     /// <summary>
     /// Records the user's answer to a suggestion. A calendar suggestion is remembered locally so
-    /// it is not offered again; a shared entry answers its invitation, which the next sync sends.
+    /// it is not offered again, and once accepted becomes an entry; a shared entry answers its
+    /// invitation, which the next sync sends.
     /// </summary>
     internal sealed class SaveResponseForTimeEntrySuggestionInteractor : InteractorBase<Task>
     {
@@ -54,6 +58,15 @@ namespace Weldeza.Core.Interactors.TimeEntrySuggestions
                     timeEntrySuggestion.Duration ?? 0,
                     isAccepted);
                 await databaseQueryFactory.TimeEntrySuggestions.Save(response).Execute();
+                if (isAccepted)
+                {
+                    await databaseQueryFactory.TimeEntries.Create(CreateTimeEntryDto.From(
+                            timeEntrySuggestion.WorkspaceId, timeEntrySuggestion.Description, timeEntrySuggestion.Start,
+                            timeEntrySuggestion.IsBillable, timeEntrySuggestion.ProjectId, timeEntrySuggestion.TaskId, timeEntrySuggestion.TagsIds,
+                            duration: TimeSpan.FromSeconds(timeEntrySuggestion.Duration ?? 0)),
+                        TimeEntryStartOrigin.ExternalCalendarEventSuggestion).Execute();
+                    syncManager.ForceFullSync(SyncRequestOrigin.DataChange);
+                }
             }
 
             analyticsService.Track(isAccepted
