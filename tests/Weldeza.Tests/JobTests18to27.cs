@@ -167,6 +167,27 @@ namespace Weldeza.Tests
             using var deleteHandler = readBooks.DeleteGoalDialog.RegisterHandler(context => context.SetOutput(true));
             await app.OnMain(() => readBooks.DeleteGoal.Execute());
             await app.Shown(goals.Goals).Until(list => list.Count == 1 && list.Single().Name == "Exercise");
+
+            // The server closes a day on which "Exercise" was met: the main screen celebrates it once,
+            // and its Done acknowledges it on the server.
+            var exercise = await Observable.Interval(TimeSpan.FromMilliseconds(100)).SelectMany(_ => app.DatabaseQueryFactory.Goals.Get().Execute())
+                .Select(list => list.SingleOrDefault(goal => goal.Name == "Exercise" && goal.ServerId != null)).Until(goal => goal != null);
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            var celebrated = new System.Collections.Generic.List<string>();
+            using var celebration = main.GoalAchievementDialog.RegisterHandler(async context =>
+            {
+                celebrated.Add(context.Input.Name);
+                await main.GoalAchievementDialog.GetViewModel(context.Input).Done.Execute();
+                context.SetOutput(Unit.Default);
+            });
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
+            await app.ChangeOnServer("goals", exercise.ServerId.Value,
+                new Newtonsoft.Json.Linq.JObject { ["last_completed_recurrence_end_date"] = DateTime.UtcNow.Date.AddDays(-1).ToString("o") });
+            await app.Synced();
+            await Observable.Interval(TimeSpan.FromMilliseconds(200)).SelectMany(_ => app.OnServer())
+                .Until(server => server.Goals.Single(goal => goal.Name == "Exercise").LastNotifiedAt != null);
+            await app.Synced();
+            Assert.Equal(new[] { "Exercise" }, app.OnMain(() => celebrated.ToArray()));
         }
 
         [Fact]
@@ -334,11 +355,11 @@ namespace Weldeza.Tests
             await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(true).Execute().Until(entry => entry != null);
             await app.InteractorFactory.Preferences.ObserveChanges().Execute().Until(preferences => preferences.IdleDetectionSettings.Enabled);
 
-            async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true)
+            async System.Threading.Tasks.Task<IdleNotificationViewModel> idleFor(TimeSpan idle, bool expected = true, TimeSpan idleBefore = default)
             {
                 var count = shown.Count;
                 app.OnMain(() => clock.AdvanceBy(idle.Ticks));
-                app.IdleSeconds.OnNext((long)idle.TotalSeconds);
+                app.IdleSeconds.OnNext((long)(idleBefore + idle).TotalSeconds);
                 app.IdleSeconds.OnNext(0);
                 for (var waited = 0; shown.Count == count && waited < (expected ? 20000 : 1000); waited += 50)
                     await Task.Delay(50);
@@ -354,7 +375,9 @@ namespace Weldeza.Tests
             var continued = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry(true).Execute().Until(entry => entry != null && entry.Id != report.Id);
             Assert.Equal(("Report", clock.Now.ToUnixTimeSeconds()), (continued.Description, continued.Start.ToUnixTimeSeconds()));
 
-            var second = await idleFor(TimeSpan.FromMinutes(6));
+            // Idle since before the continued entry began: the notice counts from the entry's start.
+            var second = await idleFor(TimeSpan.FromMinutes(6), idleBefore: TimeSpan.FromMinutes(3));
+            Assert.Equal(continued.Start.UtcDateTime, second.IdleSince.UtcDateTime, TimeSpan.FromSeconds(1));
             await app.OnMain(() => second.DiscardTime.Execute());
             var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
@@ -416,7 +439,7 @@ namespace Weldeza.Tests
             using var app = await TestContainer.SignedIn();
             var day = DateTime.Today.AddDays(-1);
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            foreach (var (description, at, minutes) in new[] { ("Design", 9.0, 60), ("Review", 9.5, 60), ("Lunch", 12.0, 30) })
+            foreach (var (description, at, minutes) in new[] { ("Design", 9.0, 60), ("Review", 9.5, 60), ("Lunch", 12.0, 45) })
                 await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, new DateTimeOffset(day.AddHours(at)),
                     duration: TimeSpan.FromMinutes(minutes)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
 
@@ -431,13 +454,13 @@ namespace Weldeza.Tests
                 => await app.Shown(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
                     .Until(list => list.Count == count);
 
-            // The overlapping pair stands side by side; the free stretch before lunch is a gap.
-            Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 0.5, 0) }, await blocks(3));
+            // The overlapping pair stands side by side (lunch is 22 pixels high); the free stretch before lunch is a gap.
+            Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 22 / hour, 0) }, await blocks(3));
             Assert.Equal(2, calendar.TimeEntriesColumnsCount);
             var gap = (await app.Shown(calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
             Assert.Equal((10.5 * hour + 1, 1.5 * hour - 2), (gap.VerticalOffset, gap.Height));
 
-            // Review now starts where design ends; lunch is dragged to one o'clock.
+            // Review now starts where design ends; lunch is dragged to one o'clock and keeps its 45 minutes.
             var review = block("Review");
             await app.OnMain(() => calendar.ChangeLastTimeEntryStartCommand.Execute(review));
             await app.Shown(calendar.TimeEntries).Until(list => list.Any(b => b.Description == "Review" && b.VerticalOffset == 10 * hour));
@@ -451,7 +474,7 @@ namespace Weldeza.Tests
             await app.OnMain(() => longerGap.CreateTimeEntryAndEdit.Execute());
             app.OnMain(() => calendar.DragToCreateTimeEntry.DragCompleted.Accept(new DragActionPositioning(14 * hour, 15.5 * hour)));
             var all = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute().Until(entries => entries.Count() == 5);
-            Assert.Equal(new[] { ("Design", 9.0, 60.0), ("Review", 10.0, 30.0), ("", 10.5, 150.0), ("Lunch", 13.0, 30.0), ("", 14.0, 90.0) },
+            Assert.Equal(new[] { ("Design", 9.0, 60.0), ("Review", 10.0, 30.0), ("", 10.5, 150.0), ("Lunch", 13.0, 45.0), ("", 14.0, 90.0) },
                 all.OrderBy(entry => entry.Start).Select(entry => (entry.Description, (entry.Start.LocalDateTime - day).TotalHours, entry.Duration.Value / 60.0)));
             Assert.Equal(new[] { "", "" }, edited);
 

@@ -7,6 +7,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Desktop.UI.DropDowns;
 using Weldeza.Core.Desktop.UI.DropDowns.Clients;
 using Weldeza.Core.Desktop.UI.DropDowns.Project;
 using Weldeza.Core.Desktop.UI.DropDowns.Tags;
@@ -55,10 +56,10 @@ namespace Weldeza.Tests
             return (menu, main.TimerViewModel);
         }
 
-        private static async System.Threading.Tasks.Task<TimeEntry> create(TestContainer app, string description, DateTimeOffset start, TimeSpan? duration = null)
+        private static async System.Threading.Tasks.Task<TimeEntry> create(TestContainer app, string description, DateTimeOffset start, TimeSpan? duration = null, long? projectId = null)
         {
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            return await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, start, duration: duration),
+            return await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, start, projectId: projectId, duration: duration),
                 TimeEntryStartOrigin.TimerPlayButton).Execute();
         }
 
@@ -211,6 +212,13 @@ namespace Weldeza.Tests
             await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Not on the server yet", DateTimeOffset.Now), TimeEntryStartOrigin.TimerPlayButton).Execute();
             await app.Synced();
 
+            // "No, try syncing" in Preferences ends though the sync, frozen by the 401, drops the job.
+            var preferences = app.OnMain(() => app.RootViewModel.PreferencesWindowViewModel);
+            using (app.OnMain(() => preferences.Activator.Activate()))
+            using (app.Confirm(preferences.LogoutConfirmationDialog))
+                await app.Execute(() => preferences.SignOut.Execute());
+            Assert.True(app.UserAccessManager.CheckIfLoggedIn());
+
             var menu = app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel);
             SimpleDialogViewModel asked = null;
             menu.LogoutConfirmationDialog.RegisterHandler(dialog =>
@@ -304,8 +312,16 @@ namespace Weldeza.Tests
         public async Task ContinueAnEntry()
         {
             using var app = await TestContainer.SignedIn();
-            var review = await create(app, "Design review", DateTimeOffset.Now.AddHours(-3), TimeSpan.FromMinutes(20));
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var projectId = (await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Design", Color = "#0B83D9", WorkspaceId = workspaceId })
+                .Execute()).Select(project => project.Id, _ => 0L);
+            var review = await create(app, "Design review", DateTimeOffset.Now.AddHours(-3), TimeSpan.FromMinutes(20), projectId);
+            await app.InteractorFactory.Projects.Archive(projectId).Execute();
             await create(app, "Emails", DateTimeOffset.Now.AddHours(-2), TimeSpan.FromMinutes(10));
+            // The main screen asks whether to continue without the archived project; the user agrees.
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            var asked = 0;
+            main.ShouldContinueWithoutArchivedProjectDialog.RegisterHandler(dialog => { asked++; dialog.SetOutput(true); });
             var list = app.OnMain(() => app.RootViewModel.Load<ListViewModel>());
             using var activation = app.OnMain(() => list.Activator.Activate());
 
@@ -313,7 +329,7 @@ namespace Weldeza.Tests
             app.OnMain(() => row.Continue.Execute(row));
 
             var continued = await running(app, entry => entry != null);
-            Assert.Equal("Design review", continued.Description);
+            Assert.Equal(("Design review", null, 1), (continued.Description, continued.ProjectId, asked));
             Assert.NotEqual(review.Id, continued.Id);
             Assert.InRange(DateTimeOffset.Now - continued.Start, TimeSpan.Zero, TimeSpan.FromMinutes(1));
             Assert.Equal(20 * 60, (await stored(app, review.Id)).Duration);
@@ -368,10 +384,12 @@ namespace Weldeza.Tests
             using var app = await TestContainer.SignedIn();
             var (menu, shown) = mainScreen(app);
             await app.Seen(app.InteractorFactory.Preferences.ObserveChanges().Execute(), p => p != null);
+            // As the timer view binds it from the start: the add button replaces the start button.
+            var shownMode = shown.IsManualInputMode.Replay(1);
+            using var bound = shownMode.Connect();
 
             await app.Execute(() => menu.SwitchMode.Execute(true));
-            await app.Seen(app.InteractorFactory.Preferences.ObserveChanges().Execute(),
-                p => p.TimeEntryStartStopInputMode == TimeEntryStartStopInputMode.Manual);
+            await app.Seen(shownMode, manual => manual);
             Assert.True(app.OnMain(() => menu.IsManualMode));
 
             // In manual mode "New" opens the add dialog on a stopped draft of the last half hour.
@@ -567,9 +585,10 @@ namespace Weldeza.Tests
             using var activation = app.OnMain(() => dialog.Activator.Activate());
             var clients = dialog.ClientsDropDown;
 
+            // The first client: the list shows its empty-state row, and Enter creates the name typed.
             app.OnMain(() => dialog.ClientName = "Acme");
-            await app.Seen(clients.IsClientCreationAllowed, allowed => allowed);
-            await app.Execute(() => clients.CreateNewClient.Execute(EntityCreationAction.ButtonClick));
+            await app.Seen(clients.IsCreateNewClientButtonEnabled, enabled => enabled);
+            app.OnMain(() => clients.KeyPressed.Accept(DropDownKeyboardOperation.Select));
             Assert.Equal("Acme", (await app.Seen(clients.ClientSelected, client => client != null)).Name);
 
             // Another spelling of a client that exists offers no creation.
@@ -598,10 +617,15 @@ namespace Weldeza.Tests
             await app.Seen(tags.HasTagCreationPermission, allowed => allowed);
             app.OnMain(() => tags.IsDropDownOpen.Accept(true));
 
+            // Each name is new, so the list shows its empty-state row; the first is created by Enter.
             foreach (var name in new[] { "urgent", "client work" })
             {
                 app.OnMain(() => tags.SearchTerm = name);
-                await app.Execute(() => tags.CreateNewTag.Execute(EntityCreationAction.ButtonClick));
+                await app.Seen(tags.IsCreateNewTagButtonEnabled, enabled => enabled);
+                if (name == "urgent")
+                    app.OnMain(() => tags.KeyPressed.Accept(DropDownKeyboardOperation.Select));
+                else
+                    await app.Execute(() => tags.CreateNewTag.Execute(EntityCreationAction.ButtonClick));
                 await app.Seen(draft.WhenAnyValue(vm => vm.Tags), chosen => chosen.ContainsValue(name));
             }
 

@@ -47,7 +47,7 @@ namespace Weldeza.Tests
         private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
 
         [Fact]
-        public async Task Job28SharedEntrySuggestionIsAcceptedAndCalendarSuggestionDismissed()
+        public async Task Job28SharedEntryAndCalendarSuggestionsAreAcceptedAsEntries()
         {
             using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
             using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
@@ -72,7 +72,7 @@ namespace Weldeza.Tests
             await eventually(() => owner.OnMain(() => calendar.TimeEntries.All(block => block.TimeEntry is not SharedTimeEntrySuggestion s || s.Description != description)) ? calendar : null);
 
             // A standup of the owner's calendar tracked on two earlier days is suggested in the
-            // list on the day it was not; dismissed, it goes.
+            // list on the day it was not; accepted, it becomes an entry and is synced.
             var ownerWorkspaceId = (await owner.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             foreach (var days in new[] { 4, 3 })
                 await owner.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(ownerWorkspaceId, "Standup", WeldezaApiStandIn.StandupDaysAgo(days),
@@ -85,8 +85,14 @@ namespace Weldeza.Tests
                 => rows.OfType<TimeEntryByPropertiesGroupViewModel>().SingleOrDefault(row => row.TimeEntry is CalendarEventTimeEntrySuggestion);
             var suggested = await list.TimeEntries.Select(suggestedIn).FirstAsync(row => row != null).Timeout(patience);
             Assert.Equal(("Standup", WeldezaApiStandIn.StandupDaysAgo(2)), (suggested.TimeEntry.Description, suggested.TimeEntry.Start));
-            owner.OnMain(() => suggested.DismissTimeEntrySuggestionCommand.Execute(suggested));
+            owner.OnMain(() => suggested.AcceptTimeEntrySuggestionCommand.Execute(suggested));
             await list.TimeEntries.FirstAsync(rows => suggestedIn(rows) == null).Timeout(patience);
+            var accepted = await eventually(async () =>
+            {
+                await owner.Synced();
+                return (await owner.OnServer()).TimeEntries.SingleOrDefault(entry => entry.Start == WeldezaApiStandIn.StandupDaysAgo(2));
+            });
+            Assert.Equal(("Standup", (long?)1800), (accepted.Description, accepted.Duration));
         }
 
         [Fact]
@@ -135,9 +141,11 @@ namespace Weldeza.Tests
             var day = DateTime.Today.AddDays(-1);
             foreach (var (from, to, app_) in new[] { (10.0, 10.2, "editor.exe"), (10.2, 10.4, "editor.exe"), (14.0, 14.1, "browser.exe") })
                 await app.InteractorFactory.TimelineEvents.Create(new CreateTimelineEventDto(day.AddHours(from), day.AddHours(to), "Notes", app_)).Execute();
+            // The calendar's own timeline, on the day shown; a copy opens the calendar's edit dialog.
             var opened = new List<EditTimeEntryDialogViewModelInput>();
-            var timeline = app.OnMain(() => app.RootViewModel.Load<ActivityTimelineViewModel, ActivityTimelineViewModel.Input>(
-                new ActivityTimelineViewModel.Input(Observable.Return(60d), Observable.Return(day), opened.Add)));
+            using var editHandler = calendar.OpenEditDialog.RegisterHandler(context => { opened.Add(context.Input); context.SetOutput(Unit.Default); });
+            app.OnMain(() => calendar.SelectedDate.Accept(day));
+            var timeline = calendar.ActivityTimelineViewModel;
             using var timelineActivation = app.OnMain(() => timeline.Activator.Activate());
             app.Timeline.Recorded.OnNext(Unit.Default);
 
@@ -146,7 +154,7 @@ namespace Weldeza.Tests
             Assert.Equal(TimeSpan.FromMinutes(24), chunks[0].TotalDuration);
 
             await app.OnMain(() => timeline.CopyAsTimeEntryCommand.Execute(chunks[0])).Timeout(patience);
-            var copy = Assert.Single(opened).TimeEntryToEdit;
+            var copy = (await eventually(() => app.OnMain(() => opened.SingleOrDefault()))).TimeEntryToEdit;
             Assert.Equal((day.AddHours(10), 24 * 60L), (copy.Start.LocalDateTime, copy.Duration));
 
             var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));

@@ -116,6 +116,20 @@ namespace Weldeza.Tests
                 (await browser.SendAsync(request)).EnsureSuccessStatusCode();
             }
 
+            /// <summary>
+            /// The server changes one of the user's entities itself, as when it closes a recurrence
+            /// of a goal that was met.
+            /// </summary>
+            public async Task ChangeOnServer(string kind, long serverId, Newtonsoft.Json.Linq.JObject changes)
+            {
+                var push = new Newtonsoft.Json.Linq.JObject { [kind] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject
+                    { ["type"] = "update", ["meta"] = new Newtonsoft.Json.Linq.JObject { ["id"] = serverId }, ["payload"] = changes }) };
+                using var request = new HttpRequestMessage(HttpMethod.Post, new Uri(WeldezaApiStandIn.Root, $"sync/push/{Guid.NewGuid()}"))
+                    { Content = new StringContent(push.ToString(), System.Text.Encoding.UTF8, "application/json") };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", UserAccessManager.GetSavedAccessToken());
+                (await browser.SendAsync(request)).EnsureSuccessStatusCode();
+            }
+
             // Where the storage keeps the file for the container's directory.
             private string databaseFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "Weldeza Track", directory.ToSha256(), "database.sqlite");
