@@ -128,6 +128,31 @@ public partial class TagsDropDown
           .Subscribe(items => results.ItemsSource = items)
           .DisposeWith(d);
 
+        this.Bind(vm, viewModel => viewModel.SearchTerm, view => view.filterTextBox.Text)
+          .DisposeWith(d);
+
+        // The key is swallowed while the list is still open, before the view model may close it.
+        filterTextBox.Events().PreviewKeyDown
+          .Do(preventClosingDialogIfDropDownIsOpen)
+          .Select(getOperationFromKeyEvent)
+          .Where(operation => canPerformKeyboardOperation(operation, IsSelectionEnabled))
+          .Subscribe(vm.KeyPressed.Accept)
+          .DisposeWith(d);
+
+        vm.IsCreateNewTagButtonEnabled
+          .ObserveOnMainThread()
+          .BindTo(this, view => view.createNewTagButton.IsEnabled)
+          .DisposeWith(d);
+
+        vm.HasTagCreationPermission
+          .ObserveOnMainThread()
+          .Subscribe(updateCreateButtonTooltip)
+          .DisposeWith(d);
+
+        this.BindCommand(vm, viewModel => viewModel.CreateNewTag, view => view.createNewTagButton,
+                Observable.Return(Weldeza.Shared.Models.Analytics.EntityCreationAction.ButtonClick))
+          .DisposeWith(d);
+
         // Selecting all of the filter text after a tag is picked lets the next typed name replace
         // it.
         vm.TagSelection
