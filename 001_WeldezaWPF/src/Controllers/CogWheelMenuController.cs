@@ -105,44 +105,49 @@ public partial class CogWheelMenuController : IDisposable
     }
 
     /// <summary>
-    /// Uses viewModel, so SetViewModel must have run before this. Each binding is tied to the
-    /// shared disposable, so all shortcuts are released together on Dispose.
+    /// Uses viewModel, so SetViewModel must have run before this. The bindings are tied to the
+    /// shared disposable, so all shortcuts are released together on Dispose, and to the returned
+    /// one, which releases only these (for a window that rebinds to the next view model).
     /// </summary>
-    public void BindKeyboardShortcuts(Window window)
+    public IDisposable BindKeyboardShortcuts(Window window)
     {
+        var shortcuts = new CompositeDisposable().DisposeWith(disposable);
+
         window
             .BindKeyboardShortcut(viewModel.New, TimeEntryStartOrigin.KeyboardShortcutNew, Key.N, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         window
             .BindKeyboardShortcut(viewModel.Stop, TimeEntryStopOrigin.Keyboard, Key.S, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         window
             .BindKeyboardShortcut(viewModel.Continue, ContinueTimeEntryMode.KeyboardShortcutContinue, Key.O, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         // F5 and Ctrl+R both trigger ForceSync but report different origins, so analytics can tell
         // which key was used.
         window
             .BindKeyboardShortcut(viewModel.ForceSync, ManualForceSyncOrigin.F5Shortcut, Key.F5, ModifierKeys.None)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         window
             .BindKeyboardShortcut(viewModel.ForceSync, ManualForceSyncOrigin.CtrlRShortcut, Key.R, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         window
             .BindKeyboardShortcut(viewModel.OpenPreferences, true, Key.OemComma, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         window
             .BindKeyboardShortcut(viewModel.SwitchMode, true, Key.D, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
 
         window
             .BindKeyboardShortcut(viewModel.SwitchMiniTimerMode, Key.M, ModifierKeys.Control)
-            .DisposeWith(disposable);
+            .DisposeWith(shortcuts);
+
+        return shortcuts;
     }
 
     /// <summary>

@@ -123,6 +123,13 @@ namespace Weldeza.WPF.Windows
                 .Subscribe(cogwheelMenuController.SetViewModel)
                 .DisposeWith(disposable);
 
+            // The cogwheel's shortcuts work here too, bound to its view model of the moment (a new
+            // one comes with each login and logout).
+            var shortcuts = new SerialDisposable().DisposeWith(disposable);
+            ViewModel.WhenAnyValue(vm => vm.CogwheelMenuViewModel)
+                .Subscribe(_ => shortcuts.Disposable = cogwheelMenuController.BindKeyboardShortcuts(this))
+                .DisposeWith(disposable);
+
             cogwheelMenuController.DisposeWith(disposable);
 
             ViewModel.WhenAnyValue(vm => vm.TrayToolTipViewModel)
