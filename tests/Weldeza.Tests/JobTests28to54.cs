@@ -153,7 +153,8 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { "editor.exe" }, chunks[0].Items.Select(item => item.Filename));
             Assert.Equal(TimeSpan.FromMinutes(24), chunks[0].TotalDuration);
 
-            await app.OnMain(() => timeline.CopyAsTimeEntryCommand.Execute(chunks[0])).Timeout(patience);
+            // As the chunk's "Copy as time entry" menu item runs it.
+            await app.OnMain(() => chunks[0].CopyAsTimeEntry.Execute(chunks[0])).Timeout(patience);
             var copy = (await eventually(() => app.OnMain(() => opened.SingleOrDefault()))).TimeEntryToEdit;
             Assert.Equal((day.AddHours(10), 24 * 60L), (copy.Start.LocalDateTime, copy.Duration));
 

@@ -43,6 +43,11 @@ namespace Weldeza.WPF.Controls
             setupDescriptionPanel(viewModel);
             setupDurationPanel(viewModel, disposable);
             setupLimitedHeightVisibility(viewModel);
+
+            acceptButton.Command = viewModel.AcceptTimeEntrySuggestion;
+            acceptButton.CommandParameter = viewModel;
+            dismissButton.Command = viewModel.DismissTimeEntrySuggestion;
+            dismissButton.CommandParameter = viewModel;
         }
 
         private void setupBackground(TimeEntryBlockViewModel viewModel, CompositeDisposable disposable)
