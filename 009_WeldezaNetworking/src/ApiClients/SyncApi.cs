@@ -46,8 +46,8 @@ namespace Weldeza.Networking.ApiClients
             TimeEntries = results<INetworkingTimeEntry>(response, "time_entries"),
             TimeEntryInvitations = results<INetworkingSharedTimeEntryInvitation>(response, "time_entry_invitations"),
             ProjectPins = results<INetworkingProjectPin>(response, "project_pins"),
-            User = response?["user"] is JObject user ? result<INetworkingUser>(user["payload"]) : null,
-            Preferences = response?["preferences"] is JObject preferences ? result<INetworkingPreferences>(preferences["payload"]) : null
+            User = response?["user"] is JObject user ? result<INetworkingUser>(user) : null,
+            Preferences = response?["preferences"] is JObject preferences ? result<INetworkingPreferences>(preferences) : null
         };
 
         private static ImmutableList<IEntityActionResult<T>> results<T>(JToken response, string key)
