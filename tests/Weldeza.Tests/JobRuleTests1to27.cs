@@ -12,6 +12,9 @@ using Weldeza.Shared;
 using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
+using Weldeza.Shared.Models.Goals;
+using Weldeza.Shared.Models.Networking;
+using Weldeza.Shared.Models.Sync;
 using Xunit;
 using Task = System.Threading.Tasks.Task;
 using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
@@ -46,7 +49,6 @@ namespace Weldeza.Tests
             var renamed = update(entry, "Plan the week", 30 * 60);
             var request = await app.InteractorFactory.Sync.PreparePushRequest().Execute();
             update(renamed, "Plan the week", 45 * 60);
-            await app.DatabaseQueryFactory.Sync.MarkEntitiesAsSyncing(request).Execute();
             await app.DatabaseQueryFactory.Sync.ProcessPushResult(await api.SyncApi.Push(Guid.NewGuid(), request)).Execute();
 
             var afterPush = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute();
@@ -56,6 +58,43 @@ namespace Weldeza.Tests
             var onServer = Assert.Single((await api.SyncApi.Pull()).TimeEntries);
             Assert.Equal(("Plan the week", 45L * 60), (onServer.Description, onServer.Duration));
             Assert.Equal(SyncStatus.InSync, (await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(entry.Id).Execute()).SyncStatus);
+        }
+
+        [Fact]
+        public async Task AGoalRenamedAgainWhileThePushOfItsFirstNameIsUnderWayKeepsTheLastName()
+        {
+            using var app = await TestContainer.SignedIn();
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            var goal = await app.InteractorFactory.Goals.Create(new CreateGoalDto("Read", GoalIcon.Radar, TimeSpan.FromHours(1),
+                GoalComparison.MoreThan, GoalRecurrence.Daily, null, null, [], [], [], workspaceId)).Execute();
+            await app.Synced();
+            UpdateGoalDto renamed(string name) => new UpdateGoalDto(goal.Id, name, goal.Icon, goal.Target, goal.Comparison, goal.EndDate);
+
+            // The first rename is stored without a sync of its own, so the push that reads it is the
+            // one Synced asks for; the second rename is made while that push is under way (once its
+            // id is stored, where the push once had yet to mark what it had read as syncing).
+            await app.DatabaseQueryFactory.Goals.Update(renamed("Read books")).Execute();
+            using var underWay = app.AppDataSource.Observe(AppDataKey.PushRequestIdentifier).Where(id => id?.HasValue == true).Take(1)
+                .Subscribe(_ => app.InteractorFactory.Goals.Update(renamed("Read more")).Execute().Wait());
+            await app.Synced();
+
+            Assert.Equal("Read more", Assert.Single((await app.OnServer()).Goals).Name);
+            Assert.Equal(SyncStatus.InSync, Assert.Single(await app.DatabaseQueryFactory.Goals.Get().Execute()).SyncStatus);
+        }
+
+        [Fact]
+        public async Task APreferencePushIsStoredAsSucceededAndReachesTheServer()
+        {
+            using var app = await TestContainer.SignedIn();
+            var api = app.ApiFactory.CreateApiWith(Credentials.WithAccessToken(app.UserAccessManager.GetSavedAccessToken), app.Log, app.TimeService);
+            await app.DatabaseQueryFactory.Preferences.Update(new EditPreferencesDto { UseMiniTimer = true }).Execute();
+            var response = await api.SyncApi.Push(Guid.NewGuid(), await app.InteractorFactory.Sync.PreparePushRequest().Execute());
+            await app.DatabaseQueryFactory.Sync.ProcessPushResult(response).Execute();
+
+            Assert.IsType<SuccessPayloadResult<INetworkingPreferences>>(response.Preferences);
+            var stored = await app.DatabaseQueryFactory.Preferences.Get().Execute();
+            Assert.Equal((SyncStatus.InSync, true), (stored.SyncStatus, stored.UseMiniTimer));
+            Assert.True((await app.OnServer()).Preferences.UseMiniTimer);
         }
 
         [Fact]
@@ -118,7 +157,6 @@ namespace Weldeza.Tests
                 await app.InteractorFactory.TimeEntries.Update(edited(entry, entry.Description + " (final)", 45 * 60), TimeEntryChangeOrigin.SingleTimeEntryEditor,
                     TimeEntryChangeElement.Description, TimeEntryMode.Stopped, forceSync: false).Execute();
             var request = await app.InteractorFactory.Sync.PreparePushRequest().Execute();
-            await app.DatabaseQueryFactory.Sync.MarkEntitiesAsSyncing(request).Execute();
             await app.DatabaseQueryFactory.Sync.ProcessPushResult(await api.SyncApi.Push(Guid.NewGuid(), request)).Execute();
 
             var refused = await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(report.Id).Execute();

@@ -1,3 +1,4 @@
+using System;
 using System.Reactive;
 using System.Threading.Tasks;
 using Weldeza.Shared.Models.Sync;
@@ -10,7 +11,13 @@ namespace Weldeza.Storage.Queries
     /// </summary>
     public interface ISyncDatabaseQueryFactory
     {
-        IQuery<Task<Unit>> MarkEntitiesAsSyncing(ISyncPushRequest pushRequest);
+        /// <summary>
+        /// Reads what waits to be pushed, makes the request of it and marks what the request holds
+        /// as syncing, in one query, so an edit made meanwhile is either in the request or stays
+        /// pending.
+        /// </summary>
+        IQuery<Task<TRequest>> MarkEntitiesAsSyncing<TRequest>(Func<PushRequestEntities, TRequest> prepareRequest)
+            where TRequest : ISyncPushRequest;
         IQuery<Task<PushRequestEntities>> PreparePushRequestEntities();
         IQuery<Task<Unit>> ProcessPushResult(ISyncPushResponse pushResponse);
         IQuery<Task<Unit>> ProcessPullResult(ISyncPullResponse pullResponse, ISyncPullResponse.Origin origin);

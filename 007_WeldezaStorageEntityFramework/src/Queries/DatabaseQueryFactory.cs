@@ -313,8 +313,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
         IQuery<Task<bool>> IProjectsDatabaseQueryFactory.HasTasks(long projectId)
             => new ProjectHasTasksQuery(createContext(), projectId);
 
-        IQuery<Task<Unit>> ISyncDatabaseQueryFactory.MarkEntitiesAsSyncing(ISyncPushRequest pushRequest)
-            => new Weldeza.Storage.EntityFramework.Queries.Sync.MarkEntitiesAsSyncingQuery(createContext(), pushRequest);
+        IQuery<Task<TRequest>> ISyncDatabaseQueryFactory.MarkEntitiesAsSyncing<TRequest>(Func<PushRequestEntities, TRequest> prepareRequest)
+            => new Weldeza.Storage.EntityFramework.Queries.Sync.MarkEntitiesAsSyncingQuery<TRequest>(createContext(), prepareRequest);
 
         IQuery<Task<PushRequestEntities>> ISyncDatabaseQueryFactory.PreparePushRequestEntities()
             => new Weldeza.Storage.EntityFramework.Queries.Sync.PreparePushRequestEntitiesQuery(createContext());

@@ -7,7 +7,9 @@ using Weldeza.Storage.Queries;
 namespace Weldeza.Core.Interactors.Sync
 {
     /// <summary>
-    /// Builds one batched push request from all pending local changes.
+    /// Builds one batched push request from all pending local changes and marks what it holds as
+    /// syncing, in the one query that reads them, so an edit made meanwhile is either in the
+    /// request or stays pending.
     /// </summary>
     public class PreparePushRequestInteractor : InteractorBase<Task<Request>>
     {
@@ -20,13 +22,15 @@ namespace Weldeza.Core.Interactors.Sync
             this.userAgent = userAgent;
         }
 
-        protected override async Task<Request> ExecuteInteractor()
+        protected override Task<Request> ExecuteInteractor()
+            => databaseQueryFactory.Sync.MarkEntitiesAsSyncing(build).Execute();
+
+        private Request build(PushRequestEntities data)
         {
             var builder = new PushRequestBuilder(userAgent);
 
-            // One query returns every pending group. The builder calls below read only this
-            // result.
-            PushRequestEntities data = await databaseQueryFactory.Sync.PreparePushRequestEntities().Execute();
+            // The query hands every pending group in one result. The builder calls below read only
+            // this result.
 
             // Creations are added containers first: workspaces, clients and projects, then tasks,
             // tags and time entries.

@@ -45,15 +45,9 @@ namespace Weldeza.Core.Interactors.Sync
         /// </summary>
         protected override async Task ExecuteInteractor()
         {
-            var request = await interactorFactory.Sync.PreparePushRequest().Execute();
-
-            // When the request is empty, nothing is marked, sent or stored.
-            if (request.IsEmpty)
-                return;
-
             // The id is cleared only after a bad request or a fully processed response. After a
             // timeout, any other API error or a failed result write it stays set. The next run
-            // then stops here with AlreadyRunningPush.
+            // then stops here with AlreadyRunningPush, before anything is marked as syncing.
             var existingRequestId = getRequestId();
 
             if (existingRequestId != null)
@@ -62,13 +56,19 @@ namespace Weldeza.Core.Interactors.Sync
                 throw new InvalidOperationException("The push interactor can be executed only when there is no other outstanding push request.");
             }
 
+            // Preparing the request marks what it holds as syncing in the same query.
+            var request = await interactorFactory.Sync.PreparePushRequest().Execute();
+
+            // When the request is empty, nothing is marked, sent or stored.
+            if (request.IsEmpty)
+                return;
+
             var requestId = Guid.NewGuid();
 
-            // The id is persisted before anything is marked or sent, so the lock already holds if
-            // a later step fails.
+            // The id is persisted before anything is sent, so the lock already holds if a later
+            // step fails.
             setRequestId(requestId);
 
-            await databaseQueryFactory.Sync.MarkEntitiesAsSyncing(request).Execute();
             ISyncPushResponse response;
 
             try

@@ -1,6 +1,6 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reactive;
 using static Weldeza.Shared.Ensure;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Sync;
@@ -10,24 +10,29 @@ using Weldeza.Storage.EntityFramework.Extensions;
 namespace Weldeza.Storage.EntityFramework.Queries.Sync
 {
     /// <summary>
-    /// Marks each stored record named in a push request as syncing, in one save, so the local
-    /// changes can be matched up once the server replies.
+    /// Makes the push request of what waits to be pushed and marks each stored record it names as
+    /// syncing, in one save, so the local changes can be matched up once the server replies. The
+    /// read and the marking are one query, so no edit falls between them.
     /// </summary>
-    internal class MarkEntitiesAsSyncingQuery : DbQuery<Unit>
+    internal class MarkEntitiesAsSyncingQuery<TRequest> : DbQuery<TRequest>
+        where TRequest : ISyncPushRequest
     {
-        private readonly ISyncPushRequest request;
+        private readonly PreparePushRequestEntitiesQuery pending;
+        private readonly Func<PushRequestEntities, TRequest> prepareRequest;
 
-        public MarkEntitiesAsSyncingQuery(DbQueryContext context, ISyncPushRequest request)
+        public MarkEntitiesAsSyncingQuery(DbQueryContext context, Func<PushRequestEntities, TRequest> prepareRequest)
             : base(context)
         {
             Argument.IsNotNull(context, nameof(context));
-            Argument.IsNotNull(request, nameof(request));
+            Argument.IsNotNull(prepareRequest, nameof(prepareRequest));
 
-            this.request = request;
+            pending = new PreparePushRequestEntitiesQuery(context);
+            this.prepareRequest = prepareRequest;
         }
 
-        protected override Unit ExecuteQuery()
+        protected override TRequest ExecuteQuery()
         {
+            var request = prepareRequest(pending.Read());
             using (var db = CreateDbContext())
             {
                 // A null collection means that kind is not in this push and its records stay as
@@ -56,7 +61,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
                 // One save at the end, so nothing is written until every kind has been marked, and
                 // a throw earlier leaves the store unchanged.
                 db.SaveChanges();
-                return Unit.Default;
+                return request;
             }
         }
 

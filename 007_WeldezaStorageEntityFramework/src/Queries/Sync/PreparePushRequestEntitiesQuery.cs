@@ -26,6 +26,11 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
         {
         }
 
+        /// <summary>
+        /// The same read, for the query that marks what is read as syncing under its own lock.
+        /// </summary>
+        internal PushRequestEntities Read() => ExecuteQuery();
+
         protected override PushRequestEntities ExecuteQuery()
         {
             // The context is disposed when ExecuteQuery returns, so every query below is
