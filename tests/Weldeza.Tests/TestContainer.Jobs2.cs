@@ -87,17 +87,24 @@ namespace Weldeza.Tests
                 => dialog.RegisterHandler(context => context.SetOutput(true));
 
             /// <summary>
-            /// A full sync, as the sync button runs it, awaited to its end and until nothing waits to
-            /// be pushed (one asked for while another runs may end before the other's changes are
+            /// A full sync, as the sync button runs it, awaited to its end and until nothing the tests
+            /// read on the server waits to be pushed: entries, projects, tags, goals, favourites and
+            /// preferences (one asked for while another runs may end before the other's changes are
             /// sent). A change the server refuses stays unsynced, so that wait ends after five seconds.
             /// </summary>
             public async Task Synced()
             {
                 await InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
                 await SyncManager.ProgressObservable.FirstAsync(progress => progress != Weldeza.Core.Sync.SyncProgress.Syncing);
-                for (var waited = 0; waited < 5000 && !(await InteractorFactory.Misc.GetUnsyncedEntities().Execute()).IsEmpty; waited += 100)
+                for (var waited = 0; waited < 5000 && await unsynced(); waited += 100)
                     await Task.Delay(100);
             }
+
+            private async System.Threading.Tasks.Task<bool> unsynced()
+                => !(await InteractorFactory.Misc.GetUnsyncedEntities().Execute()).IsEmpty
+                    || (await DatabaseQueryFactory.Goals.Get().Execute()).Any(goal => goal.SyncStatus != SyncStatus.InSync)
+                    || (await DatabaseQueryFactory.Favorites.Get().Execute()).Any(favorite => favorite.SyncStatus != SyncStatus.InSync)
+                    || (await DatabaseQueryFactory.Preferences.Get().Execute()).SyncStatus != SyncStatus.InSync;
         }
     
         /// <summary>
