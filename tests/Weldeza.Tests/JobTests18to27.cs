@@ -355,11 +355,11 @@ namespace Weldeza.Tests
             Assert.Equal(("Report", clock.Now.ToUnixTimeSeconds()), (continued.Description, continued.Start.ToUnixTimeSeconds()));
 
             var second = await idleFor(TimeSpan.FromMinutes(6));
+            // The command ends once the trimmed entry is stored.
             await app.OnMain(() => second.DiscardTime.Execute());
-            var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
-                .Until(all => all.Single(entry => entry.Id == continued.Id).Duration.HasValue);
-            Assert.Equal(12 * 60L, entries.Single(entry => entry.Id == report.Id).Duration);
-            Assert.Equal(0L, entries.Single(entry => entry.Id == continued.Id).Duration);
+            var stored = await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute();
+            Assert.Equal(12 * 60L, stored.Single(entry => entry.Id == report.Id).Duration);
+            Assert.Equal(0L, stored.Single(entry => entry.Id == continued.Id).Duration);
         }
 
         [Fact]

@@ -311,9 +311,6 @@ namespace Weldeza.Tests
             await app.OnMain(() => menu.SwitchMiniTimerMode.Execute()).Timeout(patience);
             var mini = await miniTimers.FirstAsync(vm => vm != null).Timeout(patience);
             await eventually(async () => (await app.InteractorFactory.Preferences.Get().Execute()).UseMiniTimer ? mini : null);
-            // The choice reaches the server before the mini timer is used (a preference changed while
-            // a push is prepared is lost, see the issue note).
-            await app.Synced();
             using var activation = app.OnMain(() => new System.Reactive.Disposables.CompositeDisposable(mini.Activator.Activate(), mini.TimerViewModel.Activator.Activate()));
             var draft = await eventually(() => app.OnMain(() => mini.TimerViewModel.EditableTimeEntry as NonRunningTimerViewModel));
             app.OnMain(() => draft.DescriptionUserInput.Accept("Small window"));
