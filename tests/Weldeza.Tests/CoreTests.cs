@@ -117,6 +117,16 @@ namespace Weldeza.Tests
         }
 
         [Fact]
+        public async Task FullSyncsAskedForTogetherAllEnd()
+        {
+            using var installation = await Installation.SignedIn(standIn, standIn.NewEmail());
+            var syncs = Enumerable.Range(0, 5)
+                .Select(_ => installation.Factory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync().ToTask())
+                .ToArray();
+            await Task.WhenAll(syncs).WaitAsync(TimeSpan.FromSeconds(30));
+        }
+
+        [Fact]
         public async Task SigningInStoresTheUserAndSigningOutClearsTheLocalData()
         {
             var email = standIn.NewEmail();

@@ -250,6 +250,8 @@ namespace Weldeza.Tests
             using var activation = app.OnMain(() => preferences.Activator.Activate());
             var autotracking = preferences.AutotrackingViewModel;
             app.OnMain(() => autotracking.IsEnabled = true);
+            // Turning it on reloads the stored rules; a rule is added once that reload has read them.
+            await app.AutotrackingService.RefreshAutotrackingRules();
 
             async System.Threading.Tasks.Task<AutotrackingRuleEditorViewModel> open(AutotrackingRuleEditorViewModelInput input, bool edit = false)
             {

@@ -87,7 +87,11 @@ namespace Weldeza.Tests
             public static TestContainer Restarted(TestContainer previous)
             {
                 var next = SignedOut();
-                File.Copy(previous.databaseFile, next.databaseFile, true);
+                // Through SQLite, so what still sits in the write-ahead log comes along.
+                using var source = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={previous.databaseFile}");
+                using var target = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={next.databaseFile}");
+                source.Open();
+                source.BackupDatabase(target);
                 return next;
             }
 

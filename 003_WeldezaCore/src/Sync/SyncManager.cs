@@ -136,9 +136,16 @@ namespace Weldeza.Core.Sync
 
         private IObservable<SyncState> enqueueJob()
         {
-            var job = new RegularSyncJob(analyticsService, interactorFactory, schedulerProvider);
-            enqueue(job);
-            return job.SyncState;
+            lock (queue)
+            {
+                // A full sync that still waits brings the same data, so its callers wait for that
+                // one (a new job would replace it, and the replaced job's state would never end).
+                if (queue.Count > 0 && queue.Peek() is RegularSyncJob waiting)
+                    return waiting.SyncState;
+                var job = new RegularSyncJob(analyticsService, interactorFactory, schedulerProvider);
+                enqueue(job);
+                return job.SyncState;
+            }
         }
 
         private void enqueue(ISyncJob job)
