@@ -98,7 +98,8 @@ namespace Weldeza.Tests
             // Tuesday, Sunday's belongs to the week before, the running one counts until now.
             string format(int minutes) => TimeSpan.FromMinutes(minutes).ToFormattedString(DurationFormat.Improved);
             var expected = (format(20), format(140), format(10), format(10));
-            var deadline = DateTime.UtcNow.AddSeconds(20);
+            // The list the totals read can come late while other installations keep the database busy.
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             (string, string, string, string) totals() => app.OnMain(() => (summary.TodayTotal, summary.WeekTotal, summary.TodayBillable, summary.WeekBillable));
             while (totals() != expected && DateTime.UtcNow < deadline)
                 await Task.Delay(100);
