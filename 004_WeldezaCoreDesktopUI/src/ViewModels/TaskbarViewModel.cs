@@ -241,8 +241,8 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             => TimeEntryJumpListItem.From(
                 favorite.Description,
                 favorite.Project?.Name,
-                favorite.Project?.Client?.Name,
                 favorite.Task?.Name,
+                favorite.Project?.Client?.Name,
                 favorite.Workspace?.Name,
                 favorite.Workspace?.Organization?.Name,
                 favorite.Tags.Select(t => t.Name),

@@ -35,7 +35,7 @@ namespace Weldeza.WPF.Services.Win32
             link.Save();
         }
 
-        private static (string Name, ICliOptions Options) describe(DesktopShortcut shortcut)
+        internal static (string Name, ICliOptions Options) describe(DesktopShortcut shortcut)
             => shortcut.Type switch
             {
                 DesktopShortcutType.EmptyTimeEntry => ("Weldeza - Start", new StartOptions()),
@@ -49,7 +49,7 @@ namespace Weldeza.WPF.Services.Win32
                     Client = shortcut.TimeEntry.ClientName,
                     Workspace = shortcut.TimeEntry.Workspace,
                     Organization = shortcut.TimeEntry.Organization,
-                    Tags = shortcut.TimeEntry.TagNames?.Any() == true ? shortcut.TimeEntry.TagNames.ToList() : null,
+                    IndividualTags = shortcut.TimeEntry.TagNames?.Any() == true ? shortcut.TimeEntry.TagNames.ToList() : null,
                     Billable = shortcut.TimeEntry.IsBillable
                 })
             };
