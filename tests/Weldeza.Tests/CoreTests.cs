@@ -37,7 +37,6 @@ using Weldeza.Storage;
 using Weldeza.Storage.Queries;
 using Weldeza.Storage.Settings;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 using Notification = Weldeza.Core.Services.Notification;
 
 namespace Weldeza.Tests

@@ -37,7 +37,6 @@ using Weldeza.Storage;
 using Weldeza.Storage.Queries;
 using Weldeza.Storage.Settings;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
 {
@@ -245,7 +244,9 @@ namespace Weldeza.Tests
             protected override IDesktopShortcutsService CreateDesktopShortcutsService() => new DesktopShortcutsService();
             protected override IDataProtectionService CreateDataProtectionService() => new DataProtectionService();
             protected override ISoundPlayerService CreateSoundPlayerService() => new SoundPlayerService();
-            protected override ISetupAssistantService CreateSetupAssistantService() => new SetupAssistantService();
+            protected override ISetupAssistantService CreateSetupAssistantService()
+                => new Weldeza.WPF.Services.SetupAssistant.SetupAssistantService(InteractorFactory, DatabaseQueryFactory, LocalSettings, AppDataSource,
+                    ForegroundWindowInfoProvider, TimeService, AnalyticsService);
         }
 
         private sealed class UpdateService : IUpdateService
@@ -346,19 +347,6 @@ namespace Weldeza.Tests
         {
             public void PlayLooping(Uri uri) { }
             public void Stop() { }
-        }
-
-        private sealed class SetupAssistantService : ISetupAssistantService
-        {
-            public IObservable<bool> IsSetupAssistantActive => Observable.Return(false);
-            public IObservable<bool> IsNewUser => Observable.Return(false);
-            public IObservable<bool> CanRevealGoals => Observable.Return(false);
-            public IObservable<bool> CanRevealFavorites => Observable.Return(false);
-            public IObservable<bool> IsAutoOpened => Observable.Return(false);
-            public void ReportTimeEntryWasManuallyEdited() { }
-            public void ReportSetupAssistantWasClosed() { }
-            public Task Initialize(bool suppressAutoOpen = false) => Task.CompletedTask;
-            public void Dispose() { }
         }
     }
 }

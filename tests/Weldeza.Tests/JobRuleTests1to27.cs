@@ -13,7 +13,6 @@ using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
 
 namespace Weldeza.Tests

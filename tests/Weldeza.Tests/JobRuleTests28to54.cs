@@ -18,7 +18,6 @@ using Weldeza.Shared.Models;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.TimelineActivity;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
 {

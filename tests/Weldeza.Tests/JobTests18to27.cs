@@ -27,7 +27,6 @@ using Weldeza.Core.Desktop.UI.TimeEntryGrouping;
 using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
 
 namespace Weldeza.Tests

@@ -28,13 +28,14 @@ using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Analytics.PostHog;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Autotracking;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.JumpList;
 using Weldeza.Shared.Models.Onboarding;
 using Weldeza.Shared.Models.TimeEntrySuggestions;
+using CommandLineInterface;
 using Xunit;
 using static Weldeza.Tests.DesktopUiTests;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
 {
@@ -361,7 +362,10 @@ namespace Weldeza.Tests
             foreach (var (description, hoursAgo) in new[] { ("Alpha", 5), ("Alpha", 4), ("Beta", 3) })
                 await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, now.AddHours(-hoursAgo), duration: TimeSpan.FromMinutes(20)),
                     TimeEntryStartOrigin.ManualModeAddButton).Execute();
-            await app.InteractorFactory.Favorites.Create(new CreateFavoriteDto("Gamma", false, false, workspaceId, null, null, Array.Empty<long>(), FavoriteCreationOrigin.AddFavoriteView)).Execute();
+            var client = await app.InteractorFactory.Clients.Create(new CreateClientDto("Acme", workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
+            var project = await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, ClientId = client.Id, Color = "#06aaf5" }).Execute();
+            await app.InteractorFactory.Favorites.Create(new CreateFavoriteDto("Gamma", false, false, workspaceId, project.Select(p => p.Id, _ => 0L), null,
+                Array.Empty<long>(), FavoriteCreationOrigin.AddFavoriteView)).Execute();
             var taskbar = app.RootViewModel.TaskbarViewModel;
             string[] names(IObservable<ImmutableList<TimeEntryJumpListItem>> items, int count)
                 => items.FirstAsync(list => list.Count == count).Timeout(patience).Wait().Select(item => item.Description).ToArray();
@@ -369,7 +373,8 @@ namespace Weldeza.Tests
 
             Assert.Equal(new[] { "Beta", "Alpha" }, names(taskbar.RecentTimeEntries, 2));
             Assert.Equal(new[] { "Alpha", "Beta" }, names(taskbar.FrequentTimeEntries, 2));
-            Assert.Equal(new[] { "Gamma" }, names(taskbar.FavoriteTimeEntries, 1));
+            var favorite = Assert.Single(await taskbar.FavoriteTimeEntries.FirstAsync(list => list.Count == 1).Timeout(patience));
+            Assert.Equal(("Gamma", "Website", "Acme"), (favorite.Description, favorite.ProjectName, favorite.ClientName));
             await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
 
             await app.OnMain(() => taskbar.Continue.Execute()).Timeout(patience);
@@ -383,41 +388,44 @@ namespace Weldeza.Tests
             await app.OnMain(() => taskbar.Stop.Execute()).Timeout(patience);
             await taskbar.Buttons.FirstAsync(buttons => enabled(buttons) == (false, true, true)).Timeout(patience);
             Assert.NotNull((await app.DatabaseQueryFactory.Entities.GetById<TimeEntry>(started.Id).Execute()).Duration);
+
+            // The jump list's favourite task, then its stop task, with the arguments JumpListController gives them.
+            var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
+            app.Run(new StartOptions { Description = favorite.Description, Project = favorite.ProjectName, Client = favorite.ClientName, Task = favorite.TaskName,
+                Workspace = favorite.WorkspaceName, Organization = favorite.OrganizationName, Billable = favorite.IsBillable, IndividualTags = favorite.TagNames,
+                Origin = TimeEntryStartOrigin.JumpListFavorites }.ToCommandText());
+            var fromFavorite = await running.FirstAsync(entry => entry?.Description == "Gamma").Timeout(patience);
+            Assert.Equal(("Website", "Acme"), (fromFavorite.Project?.Name, fromFavorite.Project?.Client?.Name));
+            app.Run(new StopOptions { Origin = TimeEntryStopOrigin.JumpList }.ToCommandText());
+            await running.FirstAsync(entry => entry == null).Timeout(patience);
         }
 
-        /// <summary>
-        /// CommandLineManager (001) parses the verbs into its options and hands their values to
-        /// these interactors; the test hands them the values the commands below parse into.
-        /// </summary>
         [Fact]
         public async Task Job39CommandLineStartStopAndContinue()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
-            await app.InteractorFactory.Tags.Create(new CreateTagDto("red", workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
-            Assert.Equal(AccessLevel.LoggedIn, app.InteractorFactory.User.GetAccessLevel().Execute());
+            var client = await app.InteractorFactory.Clients.Create(new CreateClientDto("Acme", workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
+            await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, ClientId = client.Id, Color = "#06aaf5" }).Execute();
+            foreach (var tag in new[] { "red", "deep work" })
+                await app.InteractorFactory.Tags.Create(new CreateTagDto(tag, workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute();
             var running = app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute();
 
-            // start -d Deploy -p Website -t red -t blue -b
-            await app.InteractorFactory.TimeEntries.CreateFromCli(new CreateCliTimeEntryDto("Deploy", app.TimeService.CurrentDateTime,
-                "Website", null, null, null, null, new[] { "red", "blue" }, true), origin: TimeEntryStartOrigin.CommandLine).Execute();
+            app.Run("start -d Deploy -p Website -c Acme -t red -t \"deep work\" -b true");
             var started = await running.FirstAsync(entry => entry != null).Timeout(patience);
-            Assert.Equal(("Deploy", "Website", true), (started.Description, started.Project?.Name, started.IsBillable));
-            Assert.Equal(new[] { "red" }, started.Tags.Select(tag => tag.Name));
+            Assert.Equal(("Deploy", "Website", "Acme", true), (started.Description, started.Project?.Name, started.Project?.Client?.Name, started.IsBillable));
+            Assert.Equal(new[] { "deep work", "red" }, started.Tags.Select(tag => tag.Name).Order());
 
-            // stop: a full sync first, then the stop
-            var synced = app.SyncManager.ProgressObservable.WherePrevious(p => p == SyncProgress.Syncing).Where(p => p == SyncProgress.Synced).Take(1).Timeout(patience).ToTask();
-            app.SyncManager.ForceFullSync(SyncRequestOrigin.Manual);
-            await synced;
-            await app.InteractorFactory.TimeEntries.StopRunningTimeEntry(TimeEntryStopOrigin.CommandLine).Execute();
+            app.Run("stop");
             await running.FirstAsync(entry => entry == null).Timeout(patience);
-
-            // continue
-            await app.InteractorFactory.TimeEntries.Continue(null, ContinueTimeEntryMode.CommandLine).Execute();
+            app.Run("continue");
             var continued = await running.FirstAsync(entry => entry != null).Timeout(patience);
             Assert.Equal(("Deploy", "Website"), (continued.Description, continued.Project?.Name));
             Assert.NotEqual(started.Id, continued.Id);
+
+            app.Run("strat -d Typo");
+            await eventually(() => app.Analytics.Tracked.OfType<CommandLineInterfaceParsingError>().FirstOrDefault());
+            Assert.Equal(continued.Id, (await running.FirstAsync()).Id);
         }
 
         [Fact]
@@ -426,8 +434,11 @@ namespace Weldeza.Tests
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
             var project = await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
+            var tags = new List<long>();
+            foreach (var tag in new[] { "deep work", "ops" })
+                tags.Add((await app.InteractorFactory.Tags.Create(new CreateTagDto(tag, workspaceId, EntityCreationOrigin.Timer, EntityCreationAction.ButtonClick)).Execute()).Id);
             await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Deploy", DateTimeOffset.Now.AddHours(-1), projectId: project.Select(p => p.Id, _ => 0L),
-                duration: TimeSpan.FromMinutes(10)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
+                tagsIds: tags, duration: TimeSpan.FromMinutes(10)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
 
             var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
             using var preferencesActivation = app.OnMain(() => preferences.Activator.Activate());
@@ -442,8 +453,11 @@ namespace Weldeza.Tests
 
             Assert.Equal(new[] { DesktopShortcutType.EmptyTimeEntry, DesktopShortcutType.StopTimeEntry, DesktopShortcutType.ContinueLatestTimeEntry, DesktopShortcutType.Session },
                 app.Shortcuts.Created.Select(shortcut => shortcut.Type));
-            var session = app.Shortcuts.Created.Last().TimeEntry;
-            Assert.Equal(("Deploy", "Website"), (session.Description, session.ProjectName));
+            // The shortcut runs the app with the arguments the desktop shortcuts service writes into it.
+            app.Run(Weldeza.WPF.Services.Win32.DesktopShortcutsService.describe(app.Shortcuts.Created.Last()).Options.ToCommandText());
+            var started = await app.InteractorFactory.TimeEntries.ObserveRunningTimeEntry().Execute().FirstAsync(entry => entry != null).Timeout(patience);
+            Assert.Equal(("Deploy", "Website"), (started.Description, started.Project?.Name));
+            Assert.Equal(new[] { "deep work", "ops" }, started.Tags.Select(tag => tag.Name).Order());
         }
 
         [Fact]
@@ -488,6 +502,8 @@ namespace Weldeza.Tests
             foreach (var (description, hour) in new[] { ("Plan", 9), ("Build", 11) })
                 await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, day.AddHours(hour), duration: TimeSpan.FromMinutes(45)),
                     TimeEntryStartOrigin.ManualModeAddButton).Execute();
+            await app.InteractorFactory.Autotracking.UpdateAutotrackingRules(new AutotrackingRule[]
+                { new AppTitleKeywordRule(0, "Visual Studio", AutotrackingKeywordMode.Contains) { Description = "Coding" } }).Execute();
             var directory = System.IO.Directory.CreateTempSubdirectory("weldeza-export").FullName;
 
             var window = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.OpenExportImport.Execute()).Timeout(patience);
@@ -499,7 +515,7 @@ namespace Weldeza.Tests
 
             foreach (var format in new[] { ExportImportFormat.Csv, ExportImportFormat.Json })
             {
-                app.OnMain(() => window.Format = format);
+                app.OnMain(() => { window.Format = format; window.IncludeConfigurationData = format == ExportImportFormat.Json; });
                 await app.OnMain(() => window.Export.Execute()).Timeout(patience);
             }
             var csv = System.IO.File.ReadAllLines(System.IO.Path.Combine(directory, "Weldeza Time Entries.csv"));
@@ -510,6 +526,8 @@ namespace Weldeza.Tests
             await app.InteractorFactory.TimeEntries.Delete(entries.Select(entry => entry.Id).ToArray(), TimeEntryDeleteOrigin.EditViewSingle).Execute();
             app.OnMain(() => window.ImportFileName = System.IO.Path.Combine(directory, "Weldeza Time Entries.json"));
             await app.OnMain(() => window.Import.Execute()).Timeout(patience);
+            // The configuration's rules are added to those there are.
+            Assert.Equal(new[] { "Coding", "Coding" }, (await app.DatabaseQueryFactory.Autotracking.GetAutotrackingRules().Execute()).Select(rule => rule.Description));
 
             var written = System.IO.Path.Combine(directory, "written.csv");
             System.IO.File.WriteAllLines(written, new[] { "Description,Start date,Start time,Duration,Billable", $"Review,{day:yyyy-MM-dd},15:00:00,00:30:00,No" });
@@ -623,18 +641,18 @@ namespace Weldeza.Tests
         public async Task Job47SetupAssistantCardsActAndSkip()
         {
             using var app = await TestContainer.SignedIn();
-            // What the setup assistant service stores when it reveals the cards to a freelancer.
             app.LocalSettings.TimeTrackingIntent.Save(TimeTrackingIntent.Freelancing);
-            var revealed = SetupItemsStateSettings.Initial;
-            foreach (var type in new[] { SetupAssistantItemType.ManualMode, SetupAssistantItemType.Reports, SetupAssistantItemType.Minitimer })
-                revealed.SetState(type, new SetupAssistantItemState());
-            app.LocalSettings.SetupItemsState.Save(revealed);
-
+            // The main view starts the setup assistant service, which reveals the cards to a new freelancer.
+            var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
+            using var mainActivation = app.OnMain(() => main.Activator.Activate());
             var assistant = app.OnMain(() => app.RootViewModel.Load<SetupAssistantViewModel>());
             using var activation = app.OnMain(() => assistant.Activator.Activate());
             SetupAssistantItemType[] types(IEnumerable<SetupAssistantItem> items) => items.Select(item => item.Type).ToArray();
-            await assistant.ActiveSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Reports, SetupAssistantItemType.ManualMode, SetupAssistantItemType.Minitimer }))
-                .Timeout(patience);
+            var revealed = types(await assistant.ActiveSetupItems.FirstAsync(items => items.Any()).Timeout(patience));
+            var done = new[] { SetupAssistantItemType.Projects, SetupAssistantItemType.ManualMode, SetupAssistantItemType.Reports, SetupAssistantItemType.Minitimer };
+            Assert.Subset(revealed.ToHashSet(), done.ToHashSet());
+            // Idle detection is on already, so its card stays hidden.
+            Assert.DoesNotContain(SetupAssistantItemType.IdleDetection, revealed);
             var urls = assistant.OpenUrl.Replay();
             using var opening = urls.Connect();
 
@@ -646,10 +664,13 @@ namespace Weldeza.Tests
             await act(SetupAssistantItem.ManualModeGeneric, assistant.CardAction);
             await act(SetupAssistantItem.ReportsTeam, assistant.CardAction);
             await act(SetupAssistantItem.MinitimerGeneric, assistant.CardSkip);
+            // The service completes the projects card once there is a project.
+            var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
+            await app.InteractorFactory.Projects.Create(new CreateProjectDto { Name = "Website", WorkspaceId = workspaceId, Color = "#06aaf5" }).Execute();
 
             Assert.Equal(TimeEntryStartStopInputMode.Manual, (await app.InteractorFactory.Preferences.Get().Execute()).TimeEntryStartStopInputMode);
             Assert.StartsWith(WeldezaApiStandIn.Root.AbsoluteUri, await urls.FirstAsync().Timeout(patience));
-            await assistant.ActiveSetupItems.FirstAsync(items => !items.Any()).Timeout(patience);
+            await assistant.ActiveSetupItems.FirstAsync(items => types(items).SequenceEqual(revealed.Except(done))).Timeout(patience);
             await assistant.PreviouslyViewedSetupItems.FirstAsync(items => types(items).SequenceEqual(new[] { SetupAssistantItemType.Minitimer })).Timeout(patience);
         }
 

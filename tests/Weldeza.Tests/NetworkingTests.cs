@@ -23,7 +23,6 @@ using Weldeza.Shared.Models.Networking;
 using Weldeza.Shared.Models.Settings;
 using Weldeza.Shared.Models.Sync;
 using WeldezaApi;
-using Task = System.Threading.Tasks.Task;
 using Xunit;
 
 namespace Weldeza.Tests

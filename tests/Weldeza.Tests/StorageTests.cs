@@ -20,7 +20,6 @@ using Weldeza.Shared.Models.Sync;
 using Weldeza.Storage.EntityFramework;
 using Weldeza.Storage.Queries;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
 {

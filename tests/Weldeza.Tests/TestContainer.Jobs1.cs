@@ -16,7 +16,6 @@ using Weldeza.Core;
 using Weldeza.Networking.Network;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Sync;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
 {

@@ -15,7 +15,6 @@ using Weldeza.Core.Services;
 using Weldeza.Core.Services.Onboarding;
 using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Core.Desktop.UI;
-using Task = System.Threading.Tasks.Task;
 
 namespace Weldeza.Tests
 {
@@ -79,6 +78,20 @@ namespace Weldeza.Tests
                     : Observable.Start(action, SchedulerProvider.MainScheduler).Wait();
 
             public void OnMain(Action action) => OnMain(() => { action(); return Unit.Default; });
+
+            /// <summary>
+            /// Windows starts the app with this command text (typed, a jump task, a desktop shortcut),
+            /// split into arguments as Windows splits it, and the app's CommandLineManager runs the verb.
+            /// Each run is a first copy of its own: a later copy's hand-over over the named pipe never
+            /// ends on Linux, where the pipe does not report the other end closing.
+            /// </summary>
+            public void Run(string commandText)
+            {
+                var arguments = System.Text.RegularExpressions.Regex.Matches(commandText, "\"([^\"]*)\"|\\S+")
+                    .Select(match => match.Groups[1].Success ? match.Groups[1].Value : match.Value).ToArray();
+                var copy = new Weldeza.WPF.Startup.SingleInstanceAppManager(arguments, System.IO.Path.Combine(directory, Guid.NewGuid().ToString()));
+                _ = new Weldeza.WPF.CommandLineInterface.CommandLineManager(copy, arguments, this);
+            }
 
             /// <summary>
             /// Answers the dialog as the user does by clicking its primary button.
@@ -197,5 +210,27 @@ namespace Weldeza.Tests
             public bool LaunchOnStartup => Saved.Value;
             public void SaveLaunchOnStartupRegistry(bool launchOnStartup, IPathProvider pathProvider) => Saved.OnNext(launchOnStartup);
         }
+    }
+}
+
+namespace Weldeza.WPF.Services.SetupAssistant
+{
+    using Weldeza.Core.Services.SetupAssistant;
+    using Weldeza.Shared.Models.SetupAssistant;
+
+    /// <summary>
+    /// What 001's setup assistant reads from Windows alone (WPF's key presses, user32's last
+    /// input): here the user presses no shortcut and is never idle for an hour.
+    /// </summary>
+    public class ShortcutsRevealStrategy : ISetupItemRevealStrategy
+    {
+        public SetupAssistantItemType ItemType => SetupAssistantItemType.Shortcuts;
+        public IObservable<bool> CanReveal => Observable.Never<bool>();
+    }
+
+    public class IdleDetectionRevealStrategy(Weldeza.Core.Interactors.IInteractorFactory interactorFactory) : ISetupItemRevealStrategy
+    {
+        public SetupAssistantItemType ItemType => SetupAssistantItemType.IdleDetection;
+        public IObservable<bool> CanReveal => Observable.Never<bool>();
     }
 }
