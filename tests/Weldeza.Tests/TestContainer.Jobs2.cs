@@ -228,8 +228,9 @@ namespace Weldeza.WPF.Services.SetupAssistant
         public IObservable<bool> CanReveal => Observable.Never<bool>();
     }
 
-    public class IdleDetectionRevealStrategy(Weldeza.Core.Interactors.IInteractorFactory interactorFactory) : ISetupItemRevealStrategy
+    public class IdleDetectionRevealStrategy : ISetupItemRevealStrategy
     {
+        public IdleDetectionRevealStrategy(Weldeza.Core.Interactors.IInteractorFactory interactorFactory) { }
         public SetupAssistantItemType ItemType => SetupAssistantItemType.IdleDetection;
         public IObservable<bool> CanReveal => Observable.Never<bool>();
     }
