@@ -111,12 +111,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
             IEnumerable<AutotrackingRule> rules)
             => new UpdateAutotrackingRulesQuery(createContext(), rules);
 
-        /// <summary>
-        /// The import query also gets this factory, so it can build further queries through it.
-        /// Each of those queries gets its own context, separate from the one passed here.
-        /// </summary>
         IQuery<Task<ImmutableList<AutotrackingRule>>> IAutotrackingDatabaseQueryFactory.ImportAutotrackingRules(IEnumerable<AutotrackingRuleDto> rules)
-            => new ImportAutotrackingRulesQuery(createContext(), this, rules);
+            => new ImportAutotrackingRulesQuery(createContext(), rules);
 
         /// <summary>
         /// Clients only has Create here, and it takes a workspace id.

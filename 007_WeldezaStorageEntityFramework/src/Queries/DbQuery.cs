@@ -1,6 +1,5 @@
 using System;
 using System.Reactive.Concurrency;
-using System.Threading;
 using System.Threading.Tasks;
 using Weldeza.Shared.Logging;
 using Weldeza.Storage.Exceptions;
@@ -30,9 +29,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
 
             // The task completes only when the scheduled action runs, so awaiting it before that
             // scheduler gets a turn blocks until then.
-            // A query run from inside another (on the thread that holds the lock) runs at once, as
-            // the outer one waits for it; queued, it would wait for the lock the outer one holds.
-            (Monitor.IsEntered(DbQueryContext.Exclusive) ? ImmediateScheduler.Instance : scheduler).Schedule(() =>
+            scheduler.Schedule(() =>
             {
                 try
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Models.Autotracking;
@@ -18,27 +19,24 @@ namespace Weldeza.Storage.EntityFramework.Queries
     /// </summary>
     internal class ImportAutotrackingRulesQuery : DbQuery<ImmutableList<AutotrackingRule>>
     {
-        private readonly IAutotrackingDatabaseQueryFactory autotrackingDatabaseQueryFactory;
         private readonly IEnumerable<AutotrackingRuleDto> rules;
 
         public ImportAutotrackingRulesQuery(
             DbQueryContext context,
-            IAutotrackingDatabaseQueryFactory autotrackingDatabaseQueryFactory,
             IEnumerable<AutotrackingRuleDto> rules)
             : base(context)
         {
-            this.autotrackingDatabaseQueryFactory = autotrackingDatabaseQueryFactory;
             this.rules = rules;
         }
 
         protected override ImmutableList<AutotrackingRule> ExecuteQuery()
         {
             using var db = CreateDbContext();
+            // The rules are read and saved by queries run at once on this thread, in this query's
+            // turn (DbQueryContext.Exclusive): queued, they would wait for the turn this one holds.
+            var inThisTurn = new DbQueryContext(CreateDbContext, ImmediateScheduler.Instance, Log);
 
-            // Blocks on the async query; this method is synchronous, so the result is needed
-            // before the new rules can be merged.
-            var existingRules = autotrackingDatabaseQueryFactory
-                .GetAutotrackingRules()
+            var existingRules = new GetAutotrackingRulesQuery(inThisTurn)
                 .Execute()
                 .ConfigureAwait(false)
                 .GetAwaiter()
@@ -65,8 +63,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
             IEnumerable<AutotrackingRule> allRules = existingRules.Concat(newRules);
             
             // Saves the full list, existing rules first, then the imported ones in input order.
-            return autotrackingDatabaseQueryFactory
-                .UpdateAutotrackingRules(allRules)
+            return new UpdateAutotrackingRulesQuery(inThisTurn, allRules)
                 .Execute()
                 .ConfigureAwait(false)
                 .GetAwaiter()
