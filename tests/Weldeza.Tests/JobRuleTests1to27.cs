@@ -16,7 +16,6 @@ using Weldeza.Shared.Models.Goals;
 using Weldeza.Shared.Models.Networking;
 using Weldeza.Shared.Models.Sync;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
 
 namespace Weldeza.Tests
