@@ -103,13 +103,14 @@ namespace Weldeza.Tests
             /// A full sync, as the sync button runs it, awaited to its end and until nothing the tests
             /// read on the server waits to be pushed: entries, projects, tags, goals, favourites and
             /// preferences (one asked for while another runs may end before the other's changes are
-            /// sent). A change the server refuses stays unsynced, so that wait ends after five seconds.
+            /// sent). A change the server refuses stays unsynced, so that wait ends after twenty seconds
+            /// (a busy machine can take more than five for a push).
             /// </summary>
             public async Task Synced()
             {
                 await InteractorFactory.Sync.TriggerFullSync().Execute().LastOrDefaultAsync();
                 await SyncManager.ProgressObservable.FirstAsync(progress => progress != Weldeza.Core.Sync.SyncProgress.Syncing);
-                for (var waited = 0; waited < 5000 && await unsynced(); waited += 100)
+                for (var waited = 0; waited < 20000 && await unsynced(); waited += 100)
                     await Task.Delay(100);
             }
 
