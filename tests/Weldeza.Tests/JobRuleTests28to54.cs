@@ -79,13 +79,16 @@ namespace Weldeza.Tests
         {
             using var app = await DesktopUiTests.TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            var wednesday = day.AddDays(2);
+            // Last week, as the clean-up after each sync drops entries older than eight weeks.
+            var today = DateTime.Today;
+            var monday = new DateTimeOffset(today.AddDays(-((int)today.DayOfWeek + 6) % 7 - 7));
+            var wednesday = monday.AddDays(2);
             async Task track(DateTimeOffset start, int? minutes, bool billable = false)
                 => await app.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, "Work", start, billable,
                     duration: minutes.HasValue ? TimeSpan.FromMinutes(minutes.Value) : null), TimeEntryStartOrigin.ManualModeAddButton).Execute();
             await track(wednesday.AddHours(-1), 120);
             await track(wednesday.AddMinutes(10), 10, billable: true);
-            await track(day.AddHours(-2), 60);
+            await track(monday.AddHours(-2), 60);
             await track(wednesday.AddMinutes(20), null);
             var clock = new TestScheduler();
             clock.AdvanceTo(wednesday.AddMinutes(30).UtcTicks);
@@ -97,8 +100,7 @@ namespace Weldeza.Tests
             // Tuesday, Sunday's belongs to the week before, the running one counts until now.
             string format(int minutes) => TimeSpan.FromMinutes(minutes).ToFormattedString(DurationFormat.Improved);
             var expected = (format(20), format(140), format(10), format(10));
-            // The list the totals read can come late while other installations keep the database busy.
-            var deadline = DateTime.UtcNow.AddSeconds(60);
+            var deadline = DateTime.UtcNow.AddSeconds(20);
             (string, string, string, string) totals() => app.OnMain(() => (summary.TodayTotal, summary.WeekTotal, summary.TodayBillable, summary.WeekBillable));
             while (totals() != expected && DateTime.UtcNow < deadline)
                 await Task.Delay(100);
