@@ -13,8 +13,6 @@ using Weldeza.Core.Services.TimelineActivity;
 using Weldeza.Networking.Network;
 using Weldeza.Shared;
 using Weldeza.Shared.Analytics;
-using Weldeza.Shared.Models.Analytics;
-using Weldeza.Shared.Models.DTO;
 using Weldeza.Storage;
 using Weldeza.Storage.EntityFramework;
 using Weldeza.Storage.EntityFramework.Utilities;
