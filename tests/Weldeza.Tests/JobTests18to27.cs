@@ -67,8 +67,10 @@ namespace Weldeza.Tests
 
             app.OnMain(() => draft.DescriptionUserInput.Accept("Write the"));
             app.OnMain(() => dropDown.TryOpeningDropDown.Accept());
+            await dropDown.IsDropDownOpen.Until(isOpen => isOpen);
             await dropDown.Results.Until(items => items.OfType<SuggestionsModeTimeEntryViewModel>().Count() == 1);
             app.OnMain(() => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Down));
+            await dropDown.HasFocusedItem.Until(hasFocus => hasFocus);
             app.OnMain(() => dropDown.KeyPressed.Accept(DropDownKeyboardOperation.Select));
             await draft.WhenAnyValue(vm => vm.ProjectName).Until(name => name == "Website");
             Assert.Equal("Write the report", draft.Description.Value);
