@@ -173,8 +173,6 @@ namespace Weldeza.Tests
 
             public Task InitializeAsync()
             {
-                var data = Directory.CreateTempSubdirectory("weldeza-core-tests").FullName;
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
                 _ = WeldezaApiStandIn.Root;
                 return Task.CompletedTask;
             }

@@ -55,13 +55,15 @@ namespace Weldeza.Tests
             var ownerServerId = (await owner.DatabaseQueryFactory.User.Get().Execute()).ServerId.Value;
             var description = $"Pairing {Guid.NewGuid():N}";
             var workspaceId = (await teammate.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
-            await teammate.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, DateTimeOffset.Now.AddHours(-1),
+            var start = DateTimeOffset.Now.AddHours(-1);
+            await teammate.InteractorFactory.TimeEntries.Create(CreateTimeEntryDto.From(workspaceId, description, start,
                 sharedWithUsersServerIds: new[] { ownerServerId }, duration: TimeSpan.FromMinutes(30)), TimeEntryStartOrigin.ManualModeAddButton).Execute();
             await teammate.Synced();
             await owner.Synced();
 
             var calendar = owner.OnMain(() => owner.RootViewModel.Load<CalendarViewModel>());
             using var activation = owner.OnMain(() => calendar.Activator.Activate());
+            owner.OnMain(() => calendar.SelectedDate.Accept(start.LocalDateTime.Date));
             var suggestion = await eventually(() => owner.OnMain(() => calendar.TimeEntries.SingleOrDefault(block => block.TimeEntry is SharedTimeEntrySuggestion s && s.Description == description)));
             owner.OnMain(() => calendar.AcceptTimeEntrySuggestionCommand.Execute(suggestion));
 

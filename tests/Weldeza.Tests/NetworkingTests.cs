@@ -75,6 +75,8 @@ namespace Weldeza.Tests
                 .GetAwaiter().GetResult();
             var url = app.Urls.First();
             Environment.SetEnvironmentVariable("WELDEZA_API_URL", url);
+            // Once, before any installation opens its storage, since the tests read the files where it keeps them.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("weldeza-core-tests").FullName);
             return new Uri(url.TrimEnd('/') + "/");
         }
     }

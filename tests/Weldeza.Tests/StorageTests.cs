@@ -78,7 +78,7 @@ namespace Weldeza.Tests
         {
             var (workspace, project, tags, timeEntry) = await createWorkspaceWithTrackedTime("Tower");
 
-            var entities = await database.Sync.PreparePushRequestEntities().Execute();
+            var entities = await pending();
 
             Assert.Contains(entities.CreatedWorkspaces, w => w.Id == workspace.Id);
             Assert.Contains(entities.Projects.Created, p => p.Id == project.Id);
@@ -97,9 +97,21 @@ namespace Weldeza.Tests
             Assert.Equal(project.Id, syncedEntry.ProjectId);
             Assert.Equal(new long?[] { serverIds.Tag1, serverIds.Tag2 }, syncedEntry.Tags.Select(t => t.ServerId).Order());
 
-            var nextPush = await database.Sync.PreparePushRequestEntities().Execute();
+            var nextPush = await pending();
             Assert.DoesNotContain(nextPush.CreatedWorkspaces, w => w.Id == workspace.Id);
             Assert.DoesNotContain(nextPush.TimeEntries.Created.Concat(nextPush.TimeEntries.Updated), te => te.Id == timeEntry.Id);
+        }
+
+        // What the push reads and marks as syncing.
+        private async Task<PushRequestEntities> pending()
+        {
+            PushRequestEntities entities = null;
+            await database.Sync.MarkEntitiesAsSyncing(read =>
+            {
+                entities = read;
+                return new Weldeza.Networking.Sync.Push.PushRequestBuilder("WeldezaTests/1.0").Build();
+            }).Execute();
+            return entities;
         }
 
         private async Task<(Workspace, Project, Tag[], TimeEntry)> createWorkspaceWithTrackedTime(string name)

@@ -18,7 +18,6 @@ namespace Weldeza.Storage.Queries
         /// </summary>
         IQuery<Task<TRequest>> MarkEntitiesAsSyncing<TRequest>(Func<PushRequestEntities, TRequest> prepareRequest)
             where TRequest : ISyncPushRequest;
-        IQuery<Task<PushRequestEntities>> PreparePushRequestEntities();
         IQuery<Task<Unit>> ProcessPushResult(ISyncPushResponse pushResponse);
         IQuery<Task<Unit>> ProcessPullResult(ISyncPullResponse pullResponse, ISyncPullResponse.Origin origin);
         IQuery<Task<Unit>> ResetLocalState(ISyncPullResponse response);

@@ -312,9 +312,6 @@ namespace Weldeza.Storage.EntityFramework.Queries
         IQuery<Task<TRequest>> ISyncDatabaseQueryFactory.MarkEntitiesAsSyncing<TRequest>(Func<PushRequestEntities, TRequest> prepareRequest)
             => new Weldeza.Storage.EntityFramework.Queries.Sync.MarkEntitiesAsSyncingQuery<TRequest>(createContext(), prepareRequest);
 
-        IQuery<Task<PushRequestEntities>> ISyncDatabaseQueryFactory.PreparePushRequestEntities()
-            => new Weldeza.Storage.EntityFramework.Queries.Sync.PreparePushRequestEntitiesQuery(createContext());
-
         IQuery<Task<Unit>> ISyncDatabaseQueryFactory.ProcessPushResult(ISyncPushResponse pushResponse)
             => new Weldeza.Storage.EntityFramework.Queries.Sync.ProcessPushResultQuery(
                 createContext(), currentTimeProvider, pushResponse);
