@@ -186,9 +186,10 @@ namespace Weldeza.Tests
             app.OnMain(() => calendar.SelectedDate.Accept(day));
             var hour = await app.Seen(calendar.HourHeight, _ => true);
 
-            var blocks = await app.Seen(app.Shown(calendar.TimeEntries), list => list.Count == 6);
-            Assert.Equal(new[] { ("Morning", 0, true), ("Call", 1, true), ("Ping", 1, true), ("Sync", 0, false), ("Write", 0, false), ("Late", 0, false) },
-                blocks.OrderBy(b => b.VerticalOffset).Select(b => (b.Description, b.ColumnIndex, b.IsOverlapping)));
+            // The list may first show a layout of fewer entries, replaced block by block.
+            var expected = new[] { ("Morning", 0, true), ("Call", 1, true), ("Ping", 1, true), ("Sync", 0, false), ("Write", 0, false), ("Late", 0, false) };
+            await app.Seen(app.Shown(calendar.TimeEntries),
+                list => list.OrderBy(b => b.VerticalOffset).Select(b => (b.Description, b.ColumnIndex, b.IsOverlapping)).SequenceEqual(expected));
             var gaps = await app.Seen(app.Shown(calendar.Gaps), list => list.Count > 0);
             Assert.Equal(new[] { 12.0, 15.0 }, gaps.Select(gap => Math.Round((gap.VerticalOffset - 1) / hour, 2)).OrderBy(at => at));
         }

@@ -456,15 +456,14 @@ namespace Weldeza.Tests
             app.OnMain(() => calendar.SelectedDate.Accept(day));
             var hour = await calendar.HourHeight.Until(_ => true);
             TimeEntryBlockViewModel block(string description) => app.OnMain(() => calendar.TimeEntries.SingleOrDefault(b => b.Description == description));
-            async System.Threading.Tasks.Task<System.Collections.Generic.List<(string, double, double, int)>> blocks(int count)
-                => await app.Shown(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2).ToList())
-                    .Until(list => list.Count == count);
 
             // The overlapping pair stands side by side (lunch is 22 pixels high); the free stretch before lunch is a gap.
-            Assert.Equal(new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 22 / hour, 0) }, await blocks(3));
-            Assert.Equal(2, calendar.TimeEntriesColumnsCount);
-            var gap = (await app.Shown(calendar.Gaps).Until(gaps => gaps.Count == 1)).Single();
-            Assert.Equal((10.5 * hour + 1, 1.5 * hour - 2), (gap.VerticalOffset, gap.Height));
+            // The list may first show a layout of fewer entries, replaced block by block.
+            var laidOut = new[] { ("Design", 9.0, 1.0, 0), ("Review", 9.5, 1.0, 1), ("Lunch", 12.0, 22 / hour, 0) };
+            await app.Shown(calendar.TimeEntries).Select(list => list.Select(b => (b.Description, b.VerticalOffset / hour, b.Height / hour, b.ColumnIndex)).OrderBy(b => b.Item2))
+                .Until(list => list.SequenceEqual(laidOut));
+            await calendar.WhenAnyValue(c => c.TimeEntriesColumnsCount).Until(columns => columns == 2);
+            await app.Shown(calendar.Gaps).Until(gaps => gaps.Count == 1 && (gaps[0].VerticalOffset, gaps[0].Height) == (10.5 * hour + 1, 1.5 * hour - 2));
 
             // Review now starts where design ends; lunch is dragged to one o'clock and keeps its 45 minutes.
             var review = block("Review");
