@@ -220,11 +220,15 @@ namespace Weldeza.Tests
 
             var menu = app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel);
             SimpleDialogViewModel asked = null;
+            var answers = new Queue<bool>(new[] { true, false });
             menu.LogoutConfirmationDialog.RegisterHandler(dialog =>
             {
                 asked = menu.LogoutConfirmationDialog.GetViewModel(dialog.Input);
-                dialog.SetOutput(false);
+                dialog.SetOutput(answers.Dequeue());
             });
+            // "Sync first" in the menu ends signed in, though the sync brought nothing before it settled.
+            await app.Execute(() => menu.LogOut.Execute());
+            Assert.True(app.UserAccessManager.CheckIfLoggedIn());
             await app.Execute(() => menu.LogOut.Execute());
 
             Assert.Contains("1 time entry", asked.ContentText);

@@ -39,6 +39,7 @@ namespace Weldeza.WPF.Controls
             // Background colour is set once per view model and is not updated if IsRunning or
             // Color change later.
             setBackgroundColor(viewModel);
+            setContextMenuItemsVisibility(viewModel);
             setDescriptionPanelBindings(viewModel).DisposeWith(disposable);
             setDurationPanelBindings(viewModel).DisposeWith(disposable);
             setupResizing(viewModel).DisposeWith(disposable);
@@ -53,6 +54,14 @@ namespace Weldeza.WPF.Controls
             timeEntryBlockBackgroundBorder.Stroke = viewModel.Color.ToAdjustedColor().ToBrush();
             // A running entry draws its border on three sides only, leaving the bottom edge open.
             timeEntryBlockBackground.BorderThickness = viewModel.IsRunning ? new Thickness(1, 1, 1, 0) : new Thickness(0);
+        }
+
+        private void setContextMenuItemsVisibility(TimeEntryBlockViewModel viewModel)
+        {
+            splitMenuItem.Visibility = viewModel.IsSplitTimeEntryAvailable.CollapseIfFalse();
+            pinAsFavoriteMenuItem.Visibility = viewModel.AreFavoritesAvailable.CollapseIfFalse();
+            changeFirstTimeEntryStopMenuItem.Visibility = viewModel.IsOverlapping.CollapseIfFalse();
+            changeLastTimeEntryStartMenuItem.Visibility = viewModel.IsOverlapping.CollapseIfFalse();
         }
 
         private IDisposable setDescriptionPanelBindings(TimeEntryBlockViewModel viewModel)

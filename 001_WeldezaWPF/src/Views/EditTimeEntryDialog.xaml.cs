@@ -57,6 +57,9 @@ namespace Weldeza.WPF.Views
                 ViewModel.DiscardUnsavedChangesDialog
                          .BindToView(this)
                          .DisposeWith(d);
+                ViewModel.EditableTimeEntry.DeleteTimeEntryDialog
+                         .BindToView(this)
+                         .DisposeWith(d);
 
                 ClickedAway
                     .Subscribe(_ => Hide())

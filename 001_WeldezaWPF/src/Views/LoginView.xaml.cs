@@ -8,6 +8,7 @@ using ReactiveUI;
 using Weldeza.Core.Desktop.UI.ViewModels;
 using Weldeza.Shared.Extensions;
 using static Weldeza.WPF.Extensions.VisibilityConverterExtensions;
+using Weldeza.WPF.Extensions;
 using Weldeza.WPF.Services;
 
 namespace Weldeza.WPF.Views
@@ -40,6 +41,10 @@ namespace Weldeza.WPF.Views
 
                 ViewModel.AccountsUrl
                     .Subscribe(Browser.OpenUrl)
+                    .DisposeWith(d);
+
+                ViewModel.AccountMismatchDialog
+                    .BindToView(this)
                     .DisposeWith(d);
 
                 ViewModel.IsLoggingIn

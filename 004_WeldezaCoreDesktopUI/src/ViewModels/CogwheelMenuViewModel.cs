@@ -337,7 +337,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 case true:
                     // Syncs without logging out afterwards; the user stays signed in once the sync
                     // settles.
-                    await forceSync(LogoutConfirmation);
+                    await forceSync(LogoutConfirmation).DefaultIfEmpty();
                     break;
 
                 case false:

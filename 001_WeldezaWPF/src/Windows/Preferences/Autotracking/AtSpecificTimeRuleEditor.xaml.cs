@@ -45,6 +45,19 @@ namespace Weldeza.WPF.Windows.Preferences.Autotracking
                 .SelectValue(() => durationTextBox.Text.Trim())
                 .BindTo(ViewModel.Duration, disposable);
 
+            this.OneWayBind(ViewModel, vm => vm.BeginningOfWeek, view => view.daysOfWeekSelector.BeginningOfWeek)
+                .DisposeWith(disposable);
+
+            daysOfWeekSelector.Selection = ViewModel.Rule.WeekDays;
+            this.WhenAnyValue(view => view.daysOfWeekSelector.Selection)
+                .Subscribe(ViewModel.WeekDays.Accept)
+                .DisposeWith(disposable);
+
+            createStoppedSwitch.IsOn = !ViewModel.IsRunning;
+            createStoppedSwitch.ToggleStateChanged()
+                .Subscribe(isOn => ViewModel.IsRunning = !isOn)
+                .DisposeWith(disposable);
+
             // Duration label is hidden while the create-stopped switch is on.
             this.WhenAnyValue(view => view.createStoppedSwitch.IsOn)
                 .Subscribe(isOn => durationTextBlock.Visibility = isOn ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible)

@@ -24,6 +24,7 @@ public partial class AutotrackingRuleListItem : ReactiveUserControl<IAutotrackin
         // The switch starts from the stored state before listening, so setting it here happens
         // before the subscription below exists.
         toggleSwitch.IsOn = ViewModel.Rule.Enabled;
+        ruleDescription.FormattedText = ViewModel.FormattedDescription;
 
         toggleSwitch
             .ToggleStateChanged()
