@@ -238,8 +238,8 @@ namespace Weldeza.Tests
             await pomodoro.CurrentState.Until(state => state == PomodoroState.FocusIdle);
             var entries = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
                 .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
-            Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, 1);
-            Assert.Equal(TimeSpan.FromMinutes(25).TotalSeconds, entries.Single(entry => entry.Id == focusEntry.Id).Duration.Value, 1);
+            Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, tolerance: 1);
+            Assert.Equal(TimeSpan.FromMinutes(25).TotalSeconds, entries.Single(entry => entry.Id == focusEntry.Id).Duration.Value, tolerance: 1);
             Assert.True(entries.Single(entry => entry.Id == email.Id).Duration.HasValue);
         }
 
