@@ -33,14 +33,16 @@ namespace Weldeza.WPF.Behaviors
         protected override void OnAttached()
         {
             base.OnAttached();
-            AssociatedObject!.PreviewMouseDown += onMouseDown;
+            // The left-button press runs before PreviewMouseDown's own handlers, and the open-edit
+            // behaviour attached after this one marks it handled.
+            AssociatedObject!.PreviewMouseLeftButtonDown += onMouseDown;
             AssociatedObject!.PreviewMouseMove += onMouseMove;
             AssociatedObject!.PreviewMouseUp += onMouseUp;
         }
 
         protected override void OnDetaching()
         {
-            AssociatedObject!.PreviewMouseDown -= onMouseDown;
+            AssociatedObject!.PreviewMouseLeftButtonDown -= onMouseDown;
             AssociatedObject!.PreviewMouseMove -= onMouseMove;
             AssociatedObject!.PreviewMouseUp -= onMouseUp;
             base.OnDetaching();
