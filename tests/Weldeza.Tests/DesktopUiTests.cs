@@ -168,8 +168,8 @@ namespace Weldeza.Tests
 
             await runningEntry(app, entry => entry == null);
             var stopped = await app.InteractorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser().Execute()
-                .Select(entries => entries.Single(entry => entry.Id == running.Id))
-                .FirstAsync(entry => entry.Duration.HasValue)
+                .Select(entries => entries.SingleOrDefault(entry => entry.Id == running.Id))
+                .FirstAsync(entry => entry?.Duration.HasValue == true)
                 .Timeout(TimeSpan.FromSeconds(20));
             Assert.Equal("Review the pull request", stopped.Description);
         }
