@@ -100,7 +100,7 @@ namespace Weldeza.WPF.Behaviors
             }
 
             // Unparseable text, including an empty box, is left as it is rather than clamped.
-            if (!double.TryParse(AssociatedObject.Text, out var value))
+            if (!double.TryParse(AssociatedObject.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out var value))
             {
                 return;
             }
@@ -117,13 +117,13 @@ namespace Weldeza.WPF.Behaviors
                 value = Math.Min(Max.Value, value);
             }
 
-            AssociatedObject.Text = value.ToString();
+            AssociatedObject.Text = value.ToString(CultureInfo.InvariantCulture);
         }
 
         private static bool isTextAllowed(string text)
         {
-            // Input is checked with invariant culture, while updateValue parses and formats with
-            // the current culture.
+            // Input is checked with invariant culture, as updateValue parses and formats with
+            // invariant culture too.
             return double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out _);
         }
     }
