@@ -59,14 +59,14 @@ namespace Weldeza.WPF.Behaviors
 
             VisualTreeHelper.HitTest(
                 AssociatedObject,
-                dependencyObject =>
+                dependencyObject => HitTestFilterBehavior.Continue,
+                result =>
                 {
-                    // The filter stops at the first element visited, so this checks whether the
-                    // topmost hit is the viewer itself.
-                    isOutside = dependencyObject != AssociatedObject;
-                    return HitTestFilterBehavior.Stop;
+                    // The result callback stops at the first hit reported, so this checks whether the
+                    // topmost hit lies outside the viewer's content.
+                    isOutside = !(AssociatedObject.Content is Visual content && content.IsAncestorOf(result.VisualHit));
+                    return HitTestResultBehavior.Stop;
                 },
-                _ => HitTestResultBehavior.Stop,
                 new PointHitTestParameters(args.GetPosition(AssociatedObject)));
 
             return isOutside;
