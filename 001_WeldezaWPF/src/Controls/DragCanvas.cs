@@ -64,9 +64,11 @@ namespace Weldeza.WPF.Controls
         {
             // Measured against the window because leaving it sideways cancels the drag, while
             // vertical overshoot is only clamped.
+            if (window == null) window = Window.GetWindow(this);
+
             var x = args.GetPosition(window).X;
 
-            if (x < 0 || x > window.ActualWidth)
+            if (window != null && (x < 0 || x > window.ActualWidth))
             {
                 controller.CancelDragging();
             }
