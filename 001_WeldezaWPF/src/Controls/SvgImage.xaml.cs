@@ -101,7 +101,8 @@ namespace Weldeza.WPF.Controls
                 {
                     geometryDrawing.Brush = brush;
                     // Keeps the original stroke thickness and replaces only its colour.
-                    geometryDrawing.Pen = new Pen(brush, geometryDrawing.Pen.Thickness);
+                    if (geometryDrawing.Pen != null)
+                        geometryDrawing.Pen = new Pen(brush, geometryDrawing.Pen.Thickness);
                 }
             }
         }
