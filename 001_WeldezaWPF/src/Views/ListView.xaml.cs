@@ -133,9 +133,9 @@ namespace Weldeza.WPF.Views
             var screenBottomLeft = firstGroupElement
                 .TransformToAncestor(timeEntriesItemControl)
                 .Transform(firstGroupBottomLeftPoint);
-            // Subtracting the second group's height shifts the relative popup upward. For example,
-            // a 120 bottom and a 40 high group give an offset of 80.
-            var verticalOffset = screenBottomLeft.Y - secondGroupElement.ActualHeight;
+            // The relative popup sits at the goals section's bottom. For example,
+            // a 120 bottom gives an offset of 120.
+            var verticalOffset = screenBottomLeft.Y;
             
             onboardingHintTimeEntryList.PopupPlacement = PlacementMode.Relative;
             onboardingHintTimeEntryList.VerticalOffset = verticalOffset;
