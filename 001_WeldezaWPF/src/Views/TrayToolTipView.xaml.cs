@@ -30,7 +30,7 @@ namespace Weldeza.WPF.Views
                     vm.RunningTimeEntryDuration.BindTo(this, view => view.duration.Text).DisposeWith(a);
                     vm.IsRunning.Select(VisibilityConverterExtensions.CollapseIfFalse).BindTo(this, view => view.separator.Visibility).DisposeWith(a);
                     vm.TotalTimeTrackedToday.BindTo(this, view => view.total.Text).DisposeWith(a);
-                }));
+                }).DisposeWith(d));
         }
     }
 }
