@@ -263,6 +263,7 @@ namespace Weldeza.WPF.Windows
             var preferences = await preferencesInteractor.Get().Execute();
             if (!preferences.KeepWindowOnTop)
             {
+                Topmost = false;
                 return;
             }
             // Toggling Topmost off and back on re-asserts the topmost position on each activation;
