@@ -67,15 +67,15 @@ namespace Weldeza.Utils.HierarchicalClustering
             // Proveravamo da li se dva cvora uopste preklapaju ili je razmak izmedju njih. Odnosno jednostavna logika za izracunavanje.
             if (a.StartTime > b.EndTime)
             {
-                distanceInSeconds = (a.EndTime - b.StartTime).TotalSeconds;
+                distanceInSeconds = (a.StartTime - b.EndTime).TotalSeconds;
 
             }
             if (b.StartTime > a.EndTime)
             {
-                distanceInSeconds = (b.EndTime - a.StartTime).TotalSeconds;
+                distanceInSeconds = (b.StartTime - a.EndTime).TotalSeconds;
             }
             // The gap times the file factor times the total span divided by the summed durations.
-            // For a at 0–60s and b at 120–180s with the same files: 180 × 1.5 × (180/120) = 405.
+            // For a at 0–60s and b at 120–180s with the same files: 60 × 1.5 × (180/120) = 135.
             return distanceInSeconds * fileSourceFactor *
                 ((TimeSpan)((a.EndTime > b.EndTime ? a.EndTime : b.EndTime) - (a.StartTime > b.StartTime ? b.StartTime : a.StartTime)) / (a.Duration + b.Duration).TotalSeconds).TotalSeconds;
         }
