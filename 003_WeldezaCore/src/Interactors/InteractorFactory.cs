@@ -856,13 +856,13 @@ namespace Weldeza.Core.Interactors
                 dataChangeNotificationService);
 
         /// <summary>
-        /// The state key holds only the interactor name, not onlyAccessible. The first stored
-        /// stream is shared by later calls.
+        /// onlyAccessible is part of the state key, so each flag value keeps its own stored
+        /// stream, shared by later calls with the same flag.
         /// </summary>
         IInteractor<IObservable<ImmutableList<Workspace>>> IWorkspacesInteractorFactory.ObserveChanges(bool onlyAccessible)
             => new ObserveWorkspaceChangesInteractor(
                 log,
-                stateManager.UseState<IObservable<ImmutableList<Workspace>>>(nameof(ObserveWorkspaceChangesInteractor)),
+                stateManager.UseState<IObservable<ImmutableList<Workspace>>>((nameof(ObserveWorkspaceChangesInteractor), onlyAccessible)),
                 databaseQueryFactory,
                 dataChangeNotificationService,
                 onlyAccessible);
