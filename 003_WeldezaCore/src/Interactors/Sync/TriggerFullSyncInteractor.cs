@@ -33,7 +33,7 @@ namespace Weldeza.Core.Interactors.Sync
 
         protected override IObservable<Unit> ExecuteInteractor()
             => syncManager.ForceFullSync(SyncRequestOrigin.Manual).SelectValue(Unit.Default)
-                .Concat(pullExternalCalendars());
+                .Concat(Observable.Defer(() => pullExternalCalendars()));
 
         private IObservable<Unit> pullExternalCalendars()
             => interactorFactory.ExternalCalendar
