@@ -40,7 +40,7 @@ public class CsvImportMap : ClassMap<ImportedTimeEntryDto>
     }
 
     private string[] convertTags(ConvertFromStringArgs row)
-        => row.Row.GetField<string>("Tags")?.Split(',', StringSplitOptions.TrimEntries)?.ToArray() ?? Array.Empty<string>();
+        => row.Row.GetField<string>("Tags")?.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)?.ToArray() ?? Array.Empty<string>();
 
     private bool? convertBillable(ConvertFromStringArgs row)
     {
