@@ -493,8 +493,7 @@ namespace Weldeza.Core.Services
         private TimeSpan getSessionDuration(TimeEntry timeEntry)
         {
             // Entries that are not Pomodoro sessions get an expected interval of zero in
-            // getSessionInterval, so any positive real duration counts as acceptable here and is
-            // replaced by zero.
+            // getSessionInterval, so they always keep their real duration.
             if (timeEntry == null) return TimeSpan.Zero;
 
             var sessionType = timeEntry.SessionType();
@@ -503,7 +502,8 @@ namespace Weldeza.Core.Services
             // A stop up to one second before the expected end still counts as a full session, so
             // timer jitter does not shorten the entry. Example: a 25-minute focus stopped after
             // 24:59.4 is stored as 25:00, but one stopped after 20:00 keeps its real 20:00.
-            var isInAcceptableRange = (realSessionDuration - expectedSessionDuration).TotalSeconds >= -1.0;
+            var isInAcceptableRange = expectedSessionDuration > TimeSpan.Zero
+                && (realSessionDuration - expectedSessionDuration).TotalSeconds >= -1.0;
 
             // An entry that ran longer than expected is also cut back to the configured interval,
             // because any overrun passes the range check.
