@@ -209,7 +209,10 @@ namespace Weldeza.Core.Sync
                     // A live update that refers to an entity absent locally means local data is
                     // out of step, so a full sync is queued.
                     if (item is WebSocketSyncJob)
+                    {
                         retryRegularSync();
+                        break;
+                    }
                 }
                 catch (Exception e)
                 {
