@@ -366,10 +366,11 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
 
             verticalChange = Height - snappedHeight;
             var newVerticalOffset = VerticalOffset + verticalChange;
+            var bottom = Bottom;
             // The offset is clamped between the top of the day and the block's bottom, and the
             // height to at most one full day.
-            VerticalOffset = newVerticalOffset.Clamp(0, Bottom);
-            Height = snappedHeight.Clamp(0, 24 * OneHourHeight);
+            VerticalOffset = newVerticalOffset.Clamp(0, bottom);
+            Height = (bottom - VerticalOffset).Clamp(0, 24 * OneHourHeight);
         }
 
         public void BottomResize(double verticalChange)
