@@ -59,7 +59,8 @@ namespace Weldeza.Core.Desktop.UI.ControlHelpers
                     else if (reader.NodeType == XmlNodeType.EndElement)
                         formattings.Pop();
 
-                    else if (reader.NodeType == XmlNodeType.Text)
+                    else if (reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.Whitespace
+                             || reader.NodeType == XmlNodeType.SignificantWhitespace)
                         yield return formattings.Peek() with { Text = reader.Value };
                 }
             }
