@@ -547,6 +547,10 @@ namespace Weldeza.Core.Desktop.UI
             dataChangeNotificationsService = new Lazy<IDataChangeNotificationService>(CreateDataChangeService);
             reminderService = new Lazy<IReminderService>(() => CreateReminderService(false));
             setupAssistantService = new Lazy<ISetupAssistantService>(CreateSetupAssistantService);
+            activityRecording = new Lazy<ITimelineRecordingService>(CreateActivityRecordingService);
+            idleDetectionService = new Lazy<IIdleDetectionService>(CreateIdleDetectionService);
+            idleNotification = new Lazy<IIdleNotificationService>(CreateIdleNotificationService);
+            autotrackingService = new Lazy<IAutotrackingService>(CreateAutotrackingService);
             interactorFactory = new Lazy<IInteractorFactory>(CreateInteractorFactory);
             pomodoroTimerService = new Lazy<IPomodoroTimerService>(CreatePomodoroTimerService);
             apiLimiter = new Lazy<IApiLimiter>(() => new ApiLimiter(api.Value as IApiServiceLevelProvider, timeService.Value));
