@@ -36,19 +36,19 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Project
         }
 
         /// <summary>
-        /// Tasks compare by name only, so two tasks with the same name in different projects count
-        /// as equal.
+        /// Tasks compare by id, so two tasks with the same name in different projects stay
+        /// distinct.
         /// </summary>
         public bool Equals(IGroupViewModel other)
-            => other is TaskItemViewModel project && project.Name == Name;
+            => other is TaskItemViewModel project && project.Id == Id;
 
         /// <summary>
         /// Passing a non-task object yields null, which Equals then rejects.
         /// </summary>
         public override bool Equals(object obj) => Equals(obj as TaskItemViewModel);
         /// <summary>
-        /// Hash by Name alone to stay consistent with name-only equality; a null Name throws here.
+        /// Hash by Id alone to stay consistent with id-only equality.
         /// </summary>
-        public override int GetHashCode() => Name.GetHashCode();
+        public override int GetHashCode() => Id.GetHashCode();
     }
 }
