@@ -21,6 +21,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
         /// </summary>
         private readonly AtSpecificTimeRule rule;
         private readonly TimeFormat timeFormat;
+        private TimeSpan? durationBeforeRunning;
         
         public Relay<string> TimeOfDayUserInput { get; } = new();
         public Relay<WeekDaysCollection> WeekDays { get; } = new();
@@ -60,8 +61,18 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
             // stored duration.
             IsRunning = !rule.Duration.HasValue;
             isRunning
-                .Where(Weldeza.Shared.Extensions.CommonFunctions.IsTrue)
-                .Subscribe(_ => rule.Duration = null);
+                .Subscribe(running =>
+                {
+                    if (running)
+                    {
+                        durationBeforeRunning = rule.Duration ?? durationBeforeRunning;
+                        rule.Duration = null;
+                    }
+                    else
+                    {
+                        rule.Duration ??= durationBeforeRunning;
+                    }
+                });
 
             var durationString = rule.Duration?.ToFormattedString() ?? "";
             Duration = new PropertyWithValidation<string, AtSpecificTimeRuleViewModel>(
