@@ -82,7 +82,9 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Autotracking
                 .SelectMany(vm => vm.Output)
                 .Where(output => output.Action == AutotrackingRuleEditorAction.Save)
                 .Select(output => output.Rule)
-                .Subscribe(async rule => await saveAutotrackingRule(rule))
+                .SelectMany(rule => Observable.FromAsync(() => saveAutotrackingRule(rule))
+                    .Catch(Observable.Empty<Unit>()))
+                .Subscribe()
                 .DisposeWith(disposable);
         }
 
