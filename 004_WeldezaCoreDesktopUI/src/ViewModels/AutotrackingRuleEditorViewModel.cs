@@ -54,6 +54,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         private readonly ISchedulerProvider schedulerProvider;
         private readonly IAnalyticsService analyticsService;
         private readonly Subject<bool> isViewModelValid = new Subject<bool>();
+        private readonly SerialDisposable ruleValidationSubscription = new SerialDisposable();
 
         private readonly AutotrackingRuleEditorViewModelInput input;
 
@@ -237,7 +238,15 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
         private async Task setupViewModelForAddMode(AutotrackingRuleType ruleType)
         {
+            var previousRule = Rule;
             RuleViewModel = ruleViewModelFactory.CreateEmptyViewModel(ruleType);
+            // The new rule keeps the values the form already shows.
+            Rule.Description = Description;
+            Rule.IsBillable = IsBillable;
+            Rule.TagsIds = Tags.Keys.ToImmutableList();
+            Rule.ProjectId = previousRule.ProjectId;
+            Rule.TaskId = previousRule.TaskId;
+            Rule.WorkspaceId = previousRule.WorkspaceId;
 
             // Keyword autofill only applies when a keyword was passed in and the chosen kind is
             // the keyword kind; switching to another kind gives a blank rule.
@@ -319,7 +328,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
                 .ValidationChanged
                 .Select(v => v.IsValid);
 
-            ruleViewModel.IsViewModelValid
+            ruleValidationSubscription.Disposable = ruleViewModel.IsViewModelValid
                 .CombineLatest(projectOrDescValidation, (isViewModelValid, isProjectOrDescriptionValid)
                     => isViewModelValid && isProjectOrDescriptionValid)
                 .Subscribe(isViewModelValid);
