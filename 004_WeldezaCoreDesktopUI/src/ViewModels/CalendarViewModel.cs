@@ -632,6 +632,10 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         {
             var timeEntriesObservable = interactorFactory.TimeEntries.ObserveAllTimeEntriesVisibleToUser(true).Execute();
 
+            interactorFactory.TimeEntries.ObserveRunningTimeEntry().Execute()
+                .Subscribe(runningTimeEntry.OnNext)
+                .DisposeWith(disposable);
+
             timeEntriesObservable
                 .CombineLatest(SelectedDate, beginningOfWeek, (timeEntries, selectedDate, beginningOfWeek) =>
                     timeEntries.Where(
@@ -661,7 +665,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
 
             collections
                 .Select(entries => entries.TimeEntries.Where(
-                    timeEntry => timeEntry.Start.LocalDateTime.Date == SelectedDate.Value))
+                    timeEntry => timeEntry.Start.LocalDateTime.Date == SelectedDate.Value && !(timeEntry is SharedTimeEntrySuggestion)))
                 .Select(entries => entries
                     .Sum(timeEntry => timeEntry.TimeSpanDuration() ?? timeService.CurrentDateTime - timeEntry.Start))
                 .CombineLatest(
