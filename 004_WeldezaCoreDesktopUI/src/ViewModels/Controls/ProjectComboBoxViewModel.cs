@@ -77,10 +77,11 @@ namespace Weldeza.Core.Desktop.UI.ViewModels.Controls
         {
             var defaultWorkspaceId = interactorFactory.Workspaces.ObserveDefaultWorkspaceId().Execute();
 
-            // WithLatestFrom only forwards after the default workspace id has emitted, so a
-            // current id pushed earlier waits for it. A null current id falls back to the default.
+            // Each current id waits for the default workspace id to emit, so a current id pushed
+            // earlier is not lost. A null current id falls back to the default.
             currentWorkspaceId
-                .WithLatestFrom(defaultWorkspaceId, (currentId, defaultId) => currentId ?? defaultId)
+                .Select(currentId => defaultWorkspaceId.Take(1).Select(defaultId => currentId ?? defaultId))
+                .Concat()
                 .Subscribe(ProjectDropdownViewModel.SelectWorkspaceById)
                 .DisposeWith(disposable);
 
