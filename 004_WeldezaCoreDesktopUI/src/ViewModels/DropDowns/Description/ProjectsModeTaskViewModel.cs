@@ -8,7 +8,7 @@ using Weldeza.Shared.Models.AutoComplete;
 namespace Weldeza.Core.Desktop.UI.ViewModels.DropDowns.Description;
 
 /// <summary>
-/// Equality is by Name alone, so two tasks with the same name in different projects compare equal.
+/// Equality is by task Id and project Id, so two tasks with the same name in different projects stay distinct.
 /// </summary>
 public class ProjectsModeTaskViewModel : ReactiveObject, IDescriptionDropDownItemViewModel
 {
@@ -42,15 +42,15 @@ public class ProjectsModeTaskViewModel : ReactiveObject, IDescriptionDropDownIte
     }
 
     public bool Equals(IDescriptionDropDownItemViewModel other)
-        => other is ProjectsModeTaskViewModel task && task.Name == Name;
+        => other is ProjectsModeTaskViewModel task && task.Id == Id && task.ProjectId == ProjectId;
     
     public override bool Equals(object obj)
         => Equals(obj as ProjectsModeTaskViewModel);
     
     /// <summary>
-    /// The hash is consistent with the name-only equality.
+    /// The hash is consistent with the Id-based equality.
     /// </summary>
-    public override int GetHashCode() => Name.GetHashCode();
+    public override int GetHashCode() => Id.GetHashCode();
     
     public RelayCommand Select { get; init; }
 }
