@@ -79,5 +79,5 @@ public class SuggestionsModeTimeEntryViewModel : ReactiveObject, IDescriptionDro
         => Equals(obj as SuggestionsModeTimeEntryViewModel);
 
     public override int GetHashCode()
-        => HashCode.Combine(Id, Description, ProjectName, ProjectColor, ClientName, TaskName, Tags);
+        => HashCode.Combine(Id, Description, ProjectName, ProjectColor, ClientName, TaskName, Tags.Count);
 }
