@@ -133,6 +133,8 @@ public class SplitTimeEntryDialogViewModel : ReactiveObject, ILoadableViewModel<
         firstPartDuration = TimeSpan
             .FromMinutes(Duration.TotalMinutes * firstPartRatio)
             .RoundToNearestMinutes((int)SplitStep.TotalMinutes);
+        if (firstPartDuration > Duration)
+            firstPartDuration = Duration;
 
         // Taking the remainder keeps both parts summing exactly to Duration despite rounding.
         var secondPartDuration = Duration - firstPartDuration;
