@@ -125,13 +125,13 @@ namespace Weldeza.Shared.Models
             => other != null && days.SetEquals(other.days);
 
         /// <summary>
-        /// Hash order follows set enumeration order, which for small enum sets matches for equal
-        /// contents.
+        /// Days are added in sorted order, so equal contents always give the same hash.
         /// </summary>
         public override int GetHashCode()
         {
             var hash = new HashCode();
-            days.ForEach(hash.Add);
+            foreach (var day in days.OrderBy(CommonFunctions.Identity))
+                hash.Add(day);
             return hash.ToHashCode();
         }
 
