@@ -95,8 +95,27 @@ public class DataChangeNotifierTransactionInterceptor : DbTransactionInterceptor
         if (sharedTimeEntryInvitationsChanged) dataChangeService?.ReportSharedTimeEntryInvitationsChanges();
         if (goalsChanged) dataChangeService?.ReportGoalsChanges();
 
-        // Reset so the next transaction starts empty; a rollback never reaches this point, so its
-        // flags carry over into the next commit.
+        // Reset so the next transaction starts empty; a rollback clears the flags the same way.
+        resetFlags();
+    }
+
+    public override void TransactionRolledBack(DbTransaction transaction, TransactionEndEventData eventData)
+    {
+        resetFlags();
+    }
+
+    public override System.Threading.Tasks.Task TransactionRolledBackAsync(
+        DbTransaction transaction,
+        TransactionEndEventData eventData,
+        CancellationToken cancellationToken = default
+    )
+    {
+        resetFlags();
+        return System.Threading.Tasks.Task.CompletedTask;
+    }
+
+    private void resetFlags()
+    {
         timeEntriesChanged = false;
         projectsChanged = false;
         tasksChanged = false;
