@@ -44,6 +44,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 .FirstOrDefault(te => te.Id == timeEntryId);
 
             // A time entry that does not exist locally leaves this null.
+            if (timeEntry == null) return null;
             timeEntry.ApplyTimeEntryContext(timeEntryContext);
             db.SaveChanges();
 
