@@ -45,7 +45,7 @@ namespace Weldeza.Storage.EntityFramework.Queries
             {
                 // Single throws unless exactly one user row exists, so the null check below only
                 // matters if that changes.
-                var user = db.Users.Single();
+                var user = db.Users.Include(u => u.DefaultWorkspace).Single();
 
                 if (user == null)
                     return null;
