@@ -293,9 +293,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
 
                 var dateTime = entity.StartDate.Value.ToDateTime(entity.StartTime.Value);
 
-                // This uses the machine's UTC offset at the moment of import, not the offset that
-                // applied on the record's own date.
-                var offset = DateTimeOffset.Now.Offset;
+                // This uses the machine's UTC offset that applied on the record's own date.
+                var offset = TimeZoneInfo.Local.GetUtcOffset(dateTime);
 
                 var taskEntity = new TimeEntry
                 {
