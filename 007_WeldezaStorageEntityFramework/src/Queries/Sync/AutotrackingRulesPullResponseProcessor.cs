@@ -146,7 +146,7 @@ internal class AutotrackingRulesPullResponseProcessor
             dbRule.SkipWhenTimerIsRunning != networkingRule.SkipWhenTimerIsRunning ||
             dbRule.StartWithoutConfirmation != networkingRule.StartWithoutConfirmation ||
             !parametersAreEqual(dbRule.Parameters, getParameters(networkingRule)) ||
-            dbRule.Description != networkingRule.Description;
+            dbRule.Description != (networkingRule.Description ?? "");
 
     private bool parametersAreEqual(List<AutotrackingRuleParameter> dbParams, List<AutotrackingRuleParameter> networkingParams)
     {
