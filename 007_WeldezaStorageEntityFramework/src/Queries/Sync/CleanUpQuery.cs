@@ -202,15 +202,18 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
             // Grouping by name and workspace means the same name in two workspaces is not a
             // duplicate.
             var duplicateGroups = dbset
+                .AsEnumerable()
                 .GroupBy(e => new { e.Name, e.WorkspaceId })
                 .Where(group => group.Count() > 1);
 
             // Within a group sharing a name and workspace, only rows still waiting to sync are
-            // marked. Rows already in sync keep their place.
+            // marked, except one of them when no row of the group is in sync. Rows already in
+            // sync keep their place.
             duplicateGroups.Select(group => group
                 .Where(e => e.SyncStatus == SyncStatus.SyncNeeded)
+                .OrderBy(e => e.Id)
+                .Skip(group.Any(e => e.SyncStatus != SyncStatus.SyncNeeded) ? 0 : 1)
                 .Select(e => e.Id))
-                .AsEnumerable()
                 .Flatten()
                 .MarkForDeletion<TDatabaseEntity>(db);
 
