@@ -53,7 +53,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
 
             var preferences = getPreferences(db);
             // SingleOrDefault throws if more than one dirty user row exists.
-            var user = db.Users.WhereDirty().SingleOrDefault().ProjectTo<User>();
+            var user = db.Users.WhereDirty().SingleOrDefault()?.ProjectTo<User>();
 
             var favorites = db.Favorites
                 .Include(f => f.Workspace)
