@@ -63,28 +63,32 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 // The previous value is kept in the backup so a pending property change can be
                 // compared or restored during sync; unchanged properties keep their old backup and
                 // status.
-                dbProject.NameBackup = dbProject.Name;
+                if (dbProject.NameSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbProject.NameBackup = dbProject.Name;
                 dbProject.Name = projectDto.Name;
                 dbProject.NameSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbProject.IsPrivate != projectDto.IsPrivate)
             {
-                dbProject.IsPrivateBackup = dbProject.IsPrivate;
+                if (dbProject.IsPrivateSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbProject.IsPrivateBackup = dbProject.IsPrivate;
                 dbProject.IsPrivate = projectDto.IsPrivate;
                 dbProject.IsPrivateSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbProject.Color != projectDto.Color)
             {
-                dbProject.ColorBackup = dbProject.Color;
+                if (dbProject.ColorSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbProject.ColorBackup = dbProject.Color;
                 dbProject.Color = projectDto.Color;
                 dbProject.ColorSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbProject.ClientId != projectDto.ClientId)
             {
-                dbProject.ClientIdBackup = dbProject.ClientId;
+                if (dbProject.ClientIdSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbProject.ClientIdBackup = dbProject.ClientId;
                 dbProject.ClientId = projectDto.ClientId;
                 dbProject.ClientIdSyncStatus = PropertySyncStatus.SyncNeeded;
             }
