@@ -67,6 +67,7 @@ namespace Weldeza.Shared.Models.Autotracking
             cloned.Enabled = Enabled;
             cloned.Description = Description;
             cloned.WorkspaceId = WorkspaceId;
+            cloned.WorkspaceName = WorkspaceName;
             cloned.ProjectId = ProjectId;
             cloned.ProjectName = ProjectName;
             cloned.ProjectColor = ProjectColor;
