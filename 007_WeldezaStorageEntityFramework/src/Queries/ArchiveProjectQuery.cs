@@ -26,9 +26,10 @@ namespace Weldeza.Storage.EntityFramework.Queries
                     return;
 
                 // The previous IsActive value is kept as a backup so the server state can be
-                // restored if the upload is rejected. It is overwritten even when the property
-                // already had an unsynced change.
-                project.IsActiveBackup = project.IsActive;
+                // restored if the upload is rejected. A property that already had an unsynced
+                // change keeps its older backup.
+                if (project.IsActiveSyncStatus != PropertySyncStatus.SyncNeeded)
+                    project.IsActiveBackup = project.IsActive;
                 project.IsActive = false;
                 project.IsActiveSyncStatus = PropertySyncStatus.SyncNeeded;
                 project.At = getCurrentTime();

@@ -26,7 +26,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
                 // The backup holds the value from before the flip. Returns false both for a
                 // missing project and for a project that is now unpinned, so callers cannot tell
                 // the two apart.
-                project.IsPinnedBackup = project.IsPinned;
+                if (project.IsPinnedSyncStatus != PropertySyncStatus.SyncNeeded)
+                    project.IsPinnedBackup = project.IsPinned;
                 project.IsPinned = !project.IsPinned;
                 project.IsPinnedSyncStatus = PropertySyncStatus.SyncNeeded;
                 project.At = getCurrentTime();

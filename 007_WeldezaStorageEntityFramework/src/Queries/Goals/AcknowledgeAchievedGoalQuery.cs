@@ -25,7 +25,8 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
 
                 // The previous value is kept as the backup so a later merge with the server has an
                 // original to compare against.
-                goalInDb.LastNotifiedAtBackup = goalInDb.LastNotifiedAt;
+                if (goalInDb.LastNotifiedAtSyncStatus != PropertySyncStatus.SyncNeeded)
+                    goalInDb.LastNotifiedAtBackup = goalInDb.LastNotifiedAt;
                 // Acknowledging means the last completed recurrence end becomes the last notified
                 // point.
                 goalInDb.LastNotifiedAt = goalInDb.LastCompletedRecurrenceEndDate;

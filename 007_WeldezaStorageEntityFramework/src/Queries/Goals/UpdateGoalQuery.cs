@@ -61,14 +61,16 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
         {
             if (dbGoal.Name != goalDto.Name)
             {
-                dbGoal.NameBackup = dbGoal.Name;
+                if (dbGoal.NameSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbGoal.NameBackup = dbGoal.Name;
                 dbGoal.Name = goalDto.Name;
                 dbGoal.NameSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbGoal.Icon != goalDto.Icon)
             {
-                dbGoal.IconBackup = dbGoal.Icon;
+                if (dbGoal.IconSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbGoal.IconBackup = dbGoal.Icon;
                 dbGoal.Icon = goalDto.Icon;
                 dbGoal.IconSyncStatus = PropertySyncStatus.SyncNeeded;
             }
@@ -77,21 +79,24 @@ namespace Weldeza.Storage.EntityFramework.Queries.Goals
             // clamp uses the goal's current recurrence, since the DTO's recurrence is not applied.
             if (dbGoal.Target != goalDto.Target)
             {
-                dbGoal.TargetBackup = dbGoal.Target;
+                if (dbGoal.TargetSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbGoal.TargetBackup = dbGoal.Target;
                 dbGoal.Target = getTargetDuration(dbGoal.Recurrence);
                 dbGoal.TargetSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbGoal.Comparison != goalDto.Comparison)
             {
-                dbGoal.ComparisonBackup = dbGoal.Comparison;
+                if (dbGoal.ComparisonSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbGoal.ComparisonBackup = dbGoal.Comparison;
                 dbGoal.Comparison = goalDto.Comparison;
                 dbGoal.ComparisonSyncStatus = PropertySyncStatus.SyncNeeded;
             }
 
             if (dbGoal.EndDate != goalDto.EndDate)
             {
-                dbGoal.EndDateBackup = dbGoal.EndDate;
+                if (dbGoal.EndDateSyncStatus != PropertySyncStatus.SyncNeeded)
+                    dbGoal.EndDateBackup = dbGoal.EndDate;
                 dbGoal.EndDate = goalDto.EndDate;
                 dbGoal.EndDateSyncStatus = PropertySyncStatus.SyncNeeded;
             }
