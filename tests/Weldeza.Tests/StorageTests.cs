@@ -102,6 +102,19 @@ namespace Weldeza.Tests
             Assert.DoesNotContain(nextPush.TimeEntries.Created.Concat(nextPush.TimeEntries.Updated), te => te.Id == timeEntry.Id);
         }
 
+        [Fact]
+        public async Task CleanUpKeepsOneOfTwoSameNamedTagsThatNeverSynced()
+        {
+            await database.Workspaces.CreateDefault().Execute();
+            var workspace = await database.Workspaces.GetDefault().Execute();
+            await database.Tags.Create("Dock", workspace.Id).Execute();
+            await database.Tags.Create("Dock", workspace.Id).Execute();
+
+            await database.Sync.CleanUp().Execute();
+
+            Assert.Single(await database.Tags.Get().Execute(), tag => tag.Name == "Dock" && tag.WorkspaceId == workspace.Id);
+        }
+
         // What the push reads and marks as syncing.
         private async Task<PushRequestEntities> pending()
         {
