@@ -154,6 +154,7 @@ namespace Weldeza.Tests
             var imported = (await app.DatabaseQueryFactory.TimeEntries.GetAllVisible().Execute()).Where(e => e.Start > day.AddDays(2)).OrderBy(e => e.Start).ToList();
             Assert.Equal(new[] { ("One", true, 900L), ("Two", false, 900L) }, imported.Select(e => (e.Description, e.IsBillable, e.Duration ?? 0)));
             Assert.Equal(new[] { "blue", "red" }, imported[0].Tags.Select(tag => tag.Name).Order());
+            Assert.Empty(imported[1].Tags);
         }
     
         [Fact]

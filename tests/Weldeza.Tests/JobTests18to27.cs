@@ -240,7 +240,8 @@ namespace Weldeza.Tests
                 .Until(all => all.Any(entry => entry.Id == breakEntry.Id && entry.Duration.HasValue));
             Assert.Equal(TimeSpan.FromMinutes(2).TotalSeconds, entries.Single(entry => entry.Id == breakEntry.Id).Duration.Value, tolerance: 1);
             Assert.Equal(TimeSpan.FromMinutes(25).TotalSeconds, entries.Single(entry => entry.Id == focusEntry.Id).Duration.Value, tolerance: 1);
-            Assert.True(entries.Single(entry => entry.Id == email.Id).Duration.HasValue);
+            // The entry that ran before the focus session keeps the five minutes it ran.
+            Assert.Equal(TimeSpan.FromMinutes(5).TotalSeconds, entries.Single(entry => entry.Id == email.Id).Duration.Value, tolerance: 1);
         }
 
         [Fact]
