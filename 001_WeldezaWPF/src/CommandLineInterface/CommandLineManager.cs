@@ -1,102 +1,183 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using CommandLine;
-using Weldeza.Core;
-using Weldeza.Networking.Exceptions;
-using Weldeza.Core.Services;
-using Weldeza.Shared;
-using Weldeza.Shared.Models.Analytics;
-using Weldeza.WPF.Startup;
-using Weldeza.WPF.Services;
+using CommandLineInterface;
 using Weldeza.Core.Analytics;
+using Weldeza.Core.Analytics.Events;
+using Weldeza.Core.Desktop.UI;
+using Weldeza.Core.Interactors;
+using Weldeza.Core.Interactors.UserAccess;
+using Weldeza.Core.Services;
+using Weldeza.Core.Sync;
+using Weldeza.Shared.Analytics;
+using Weldeza.Shared.Extensions;
+using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.DTO;
+using Weldeza.Shared.Models.Sync;
+using Weldeza.WPF.Extensions;
+using Weldeza.WPF.Startup;
 
-/// <summary>
-/// Helpers that share one parser configuration, so text produced for a verb can be parsed back with
-/// the same rules.
-/// </summary>
-internal static class CommandLineManagerExtensions
+namespace Weldeza.WPF.CommandLineInterface
 {
     /// <summary>
-    /// Builds command-line text for a verb. For example, a StartOptions with only Description set
-    /// is written with the short -d name, and defaulted options such as origin are left out.
+    /// Runs stop, continue or start verbs passed on the command line, both at launch and when later
+    /// instances forward their arguments.
     /// </summary>
-    public static string ToCommandText(this CommandLineInterface.ICliOptions options)
-        => new Parser(DefaultParserSettings).FormatCommandLine(options, DefaultUnParserSettings);
-
-    public static void DefaultParserSettings(ParserSettings settings)
+    internal class CommandLineManager
     {
-        settings.CaseSensitive = false;
-        // Lets an option such as -t appear more than once in one command line.
-        settings.AllowMultiInstance = true;
-        settings.AutoHelp = true;
-        settings.CaseInsensitiveEnumValues = true;
-        // An unrecognised option makes parsing fail instead of being dropped.
-        settings.IgnoreUnknownArguments = false;
-    }
+        private readonly SingleInstanceAppManager appInstance;
+        private readonly IDependencyContainer dependencyContainer;
 
-    public static void DefaultUnParserSettings(UnParserSettings settings)
-    {
-        settings.ShowHidden = true;
-        // Options equal to their declared default are omitted from formatted text.
-        settings.SkipDefault = true;
-        settings.PreferShortName = true;
-    }
-}
+        private bool commandActionHasCompleted;
 
-namespace CommandLineInterface
-{
-    [Verb("continue")]
-    public class ContinueOptions : ICliOptions
-    {
-        [Option('o', "origin", Default = ContinueTimeEntryMode.CommandLine, Hidden = true)]
-        public ContinueTimeEntryMode Origin { get; set; }
-    }
+        public CommandLineManager(SingleInstanceAppManager appInstance, string[] arguments, IDependencyContainer dependencyContainer)
+        {
+            this.dependencyContainer = dependencyContainer;
+            this.appInstance = appInstance;
 
-    [Verb("start")]
-    public class StartOptions : ICliOptions
-    {
-        [Option('d', "description", Default = "")]
-        public string Description { get; set; }
+            // this is a mechanism to defer shut down until one command has been handled
+            var result = new Parser(CommandLineManagerExtensions.DefaultParserSettings)
+                .ParseArguments<StopOptions, ContinueOptions, StartOptions>(arguments);
 
-        [Option('p', "project", Default = null)]
-        public string Project { get; set; }
+            // A main instance launched only to run a verb is marked for shutdown, so it closes
+            // once the command and the following sync are done.
+            if (appInstance.IsMainInstance && result.Tag == ParserResultType.Parsed)
+                appInstance.SetForShutDown();
 
-        [Option('c', "client", Default = null)]
-        public string Client { get; set; }
+            // StartWith feeds this instance's own arguments through the same path as forwarded
+            // ones, handled on the main thread.
+            appInstance.ArgumentsReceived
+                .StartWith(arguments)
+                .ObserveOnMainThread()
+                .Subscribe(async c => await handleCommandLineArguments(c));
+        }
 
-        [Option('k', "task", Default = null)]
-        public string Task { get; set; }
+        private async Task handleCommandLineArguments(IEnumerable<string> arguments)
+        {
+            // Cleared first so a sync finishing while this command runs cannot trigger shutdown
+            // early.
+            commandActionHasCompleted = false;
 
-        [Option('w', "workspace", Default = null)]
-        public string Workspace { get; set; }
+            if (arguments == null || arguments.None()) return;
 
-        [Option('g', "organization", Default = null)]
-        public string Organization { get; set; }
+            // Commands are ignored unless the access level already reports LoggedIn; nothing is
+            // queued for later.
+            if (dependencyContainer.InteractorFactory.User.GetAccessLevel().Execute() != AccessLevel.LoggedIn)
+                return;
+
+            var parser = new Parser(CommandLineManagerExtensions.DefaultParserSettings);
+
+            var results = parser
+                .ParseArguments<StopOptions, ContinueOptions, StartOptions>(arguments)
+                .WithNotParsed(handleParseError);
+
+            // Help, version and parse errors were already reported by handleParseError and run no
+            // verb.
+            if (results.Tag != ParserResultType.Parsed)
+                return;
+
+            // If for some reason the user is not logged in to Weldeza - login
+            if (!dependencyContainer.UserAccessManager.CheckIfLoggedIn())
+                await dependencyContainer.UserAccessManager.LoginWithSavedCredentials();
+
+            // Wait until sync finish
+            dependencyContainer.SyncManager.ProgressObservable.WherePrevious(p => p == SyncProgress.Syncing)
+                .Where(p => p == SyncProgress.Synced).Subscribe(initiateShutdownIfNeeded);
+
+            // At most one verb type is parsed, so only one of these three calls does work.
+            await results.WithParsedAsync<StopOptions>(stopTimeEntry);
+            await results.WithParsedAsync<ContinueOptions>(continueTimeEntry);
+            await results.WithParsedAsync<StartOptions>(startTimeEntry);
+
+            // Set only after the verb finishes; a sync completing afterwards is what lets
+            // initiateShutdownIfNeeded close the app.
+            commandActionHasCompleted = true;
+        }
 
         /// <summary>
-        /// The "individual-tags" and "tags-colletion" sets are exclusive, so -t and --tags cannot
-        /// be combined in one command.
+        /// Called on each Syncing to Synced transition; it shuts down only if the instance was
+        /// marked for shutdown and the command has finished.
         /// </summary>
-        [Option('t', "tag", Default = null, SetName = "individual-tags")]
-        public IEnumerable<string> IndividualTags { get; set; }
+        private void initiateShutdownIfNeeded(SyncProgress progress)
+        {
+            if (appInstance.ShouldShutDown && commandActionHasCompleted)
+                appInstance.InitiateShutdown();
+        }
+
+        private async Task stopTimeEntry(StopOptions options)
+        {
+            var pomodoroTimerService = dependencyContainer.PomodoroTimerService;
+            var isDoingPomodoro = await pomodoroTimerService.IsRunning.FirstAsync();
+
+            // While a pomodoro runs, stop skips the current session and leaves the time entry
+            // alone.
+            if (isDoingPomodoro)
+            {
+                await pomodoroTimerService.SkipRunningSession();
+                return;
+            }
+
+            // Forces a full sync and waits for the next Syncing to Synced transition, so the stop
+            // applies to the running entry as synced.
+            dependencyContainer.SyncManager.ForceFullSync(SyncRequestOrigin.Manual);
+            await dependencyContainer.SyncManager.ProgressObservable.WherePrevious(p => p == SyncProgress.Syncing).Where(p => p == SyncProgress.Synced).Take(1);
+
+            await dependencyContainer.InteractorFactory.TimeEntries
+                .StopRunningTimeEntry(TimeEntryStopOrigin.CommandLine)
+                .Execute();
+        }
+
+        private async Task continueTimeEntry(ContinueOptions options)
+        {
+            await dependencyContainer.InteractorFactory.TimeEntries
+                .Continue(null, options.Origin)
+                .Execute();
+        }
+
+        private async Task startTimeEntry(StartOptions options)
+        {
+            var createDto = optionsToTimeEntryDto(options);
+
+            await dependencyContainer.InteractorFactory.TimeEntries
+                .CreateFromCli(createDto, origin: options.Origin)
+                .Execute();
+        }
 
         /// <summary>
-        /// Split on commas, so "--tags a,b" yields the two tags "a" and "b".
+        /// Start time is taken from the time service when the command runs; the Tags list wins over
+        /// IndividualTags when it has any items.
         /// </summary>
-        [Option("tags", Default = null, SetName = "tags-colletion", Separator = ',')]
-        public IEnumerable<string> Tags { get; set; }
+        private CreateCliTimeEntryDto optionsToTimeEntryDto(StartOptions options)
+            => new CreateCliTimeEntryDto(
+                options.Description,
+                dependencyContainer.TimeService.CurrentDateTime,
+                options.Project, options.Task, options.Client, options.Workspace,
+                options.Organization, options.Tags.Any() ? options.Tags : options.IndividualTags, options.Billable);
 
-        [Option('b', "billable", Default = null)]
-        public bool? Billable { get; set; }
+        /// <summary>
+        /// Version and help requests are tracked as their own events, not as parse failures.
+        /// </summary>
+        private void handleParseError(IEnumerable<Error> errs)
+        {
+            if (errs.IsVersion())
+            {
+                dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceEvent(CommandLineInterfaceEventType.VersionRequest));
+                return;
+            }
 
-        [Option('o', "origin", Default = TimeEntryStartOrigin.CommandLine, Hidden = true)]
-        public TimeEntryStartOrigin Origin { get; set; }
-    }
+            if (errs.IsHelp())
+            {
+                dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceEvent(CommandLineInterfaceEventType.HelpRequest));
+                return;
+            }
 
-    [Verb("stop")]
-    public class StopOptions : ICliOptions
-    {
-        [Option('o', "origin", Default = TimeEntryStopOrigin.CommandLine, Hidden = true)]
-        public TimeEntryStopOrigin Origin { get; set; }
+            // Failures are tracked as their tags joined by semicolons, e.g. two errors give
+            // "Parser Failure. TagA;TagB".
+            var errorTags = errs.Select(e => e.Tag).Join(";");
+            dependencyContainer.AnalyticsService.Track(new CommandLineInterfaceParsingError($"Parser Failure. {errorTags}"));
+        }
     }
 }

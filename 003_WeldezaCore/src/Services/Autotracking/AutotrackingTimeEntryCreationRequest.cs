@@ -6,8 +6,10 @@ namespace Weldeza.Core.Services.Autotracking
 {
     /// <summary>
     /// Everything needed to start an entry from one rule; Title holds the rule's text form.
+    /// Carries one rule's settings into an automatic time entry; a null Duration or ProjectId is
+    /// passed through unchanged.
     /// </summary>
-    public partial record AutotrackingTimeEntryCreationRequest(
+    public record AutotrackingTimeEntryCreationRequest(
         long RuleId,
         AutotrackingRuleType RuleType,
         string Description,
