@@ -27,7 +27,7 @@ public partial class FavoritePill : ReactiveUserControl<FavoriteViewModel>
     /// Pills at this index or higher get no Ctrl+digit shortcut or tooltip; ten matches the digit
     /// keys 1 through 9 plus 0.
     /// </summary>
-    private const int maxKeybordShortcutIndex = 10;
+    private const int maxKeyboardShortcutIndex = 10;
 
     public static readonly DependencyProperty IndexProperty =
         DependencyProperty.Register(nameof(Index), typeof(int), typeof(FavoritePill), new PropertyMetadata(0));
@@ -96,11 +96,11 @@ public partial class FavoritePill : ReactiveUserControl<FavoriteViewModel>
     private void setupKeyboardShortcuts(Window window, CompositeDisposable disposable)
     {
         // The guard keeps getKey from throwing NotSupportedException for pills past the tenth.
-        if (Index >= maxKeybordShortcutIndex)
+        if (Index >= maxKeyboardShortcutIndex)
             return;
 
         // The shown number wraps so the tenth pill (index 9) reads 0, matching Key.D0 from getKey.
-        RootGrid.ToolTip = new ToolTip { Content = string.Format(Weldeza.Shared.Resources.FavoriteTooltip, (Index + 1) % maxKeybordShortcutIndex) };
+        RootGrid.ToolTip = new ToolTip { Content = string.Format(Weldeza.Shared.Resources.FavoriteTooltip, (Index + 1) % maxKeyboardShortcutIndex) };
 
         // The shortcut is bound on the window, so it works wherever focus is within that window.
         window.BindKeyboardShortcut(ViewModel.Start, getStartShortcutOrigin(), getKey(), ModifierKeys.Control)

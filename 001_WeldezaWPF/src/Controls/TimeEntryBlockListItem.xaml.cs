@@ -23,7 +23,7 @@ namespace Weldeza.WPF.Controls
 
         public const double BackgroundOpacity = 0.26;
 
-        public const double RunningTeBackgroundOpacity = 0.15;
+        public const double RunningTimeEntryBackgroundOpacity = 0.15;
 
         public TimeEntryBlockListItem()
         {
@@ -186,13 +186,13 @@ namespace Weldeza.WPF.Controls
             {
                 Width = 10,
                 Height = 10,
-                Fill = color.ToBrush(RunningTeBackgroundOpacity)
+                Fill = color.ToBrush(RunningTimeEntryBackgroundOpacity)
             };
 
             var path = new System.Windows.Shapes.Path
             {
                 Data = new LineGeometry(new Point(5, 0), new Point(5, 10)),
-                Stroke = color.ToBrush(RunningTeBackgroundOpacity),
+                Stroke = color.ToBrush(RunningTimeEntryBackgroundOpacity),
                 StrokeStartLineCap = PenLineCap.Round,
                 StrokeEndLineCap = PenLineCap.Round
             };

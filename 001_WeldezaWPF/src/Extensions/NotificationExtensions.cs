@@ -85,7 +85,7 @@ namespace Weldeza.WPF.Extensions
                 _ => ""
             };
 
-            var isContinueButtonVisible = message?.TimeEntryToContinue == null;
+            var isContinueButtonDisabled = message?.TimeEntryToContinue == null;
 
             var weldezaNotification = new PomodoroNotification(
                 taskbarIcon.CloseBalloon,
@@ -101,7 +101,7 @@ namespace Weldeza.WPF.Extensions
                     startAndFocusDescription();
                     bringWindowOnTop();
                 },
-                isContinueButtonVisible
+                isContinueButtonDisabled
             )
             {
                 Title = reminderTitle,

@@ -178,14 +178,14 @@ namespace Weldeza.WPF.Views
             // The separator before the status goes in only when there is a status and at least one
             // of description or project; e.g. description "Write docs", no project, status
             // "Running" gives "Write docs • Running".
-            var prefix1 = (descriptionTitleIsEmpty && projectTitleIsEmpty) || statusTitleIsEmpty ? "" : " • ";
-            mainWindow.statusTitle.Text = prefix1 + statusTitle;
+            var statusSeparator = (descriptionTitleIsEmpty && projectTitleIsEmpty) || statusTitleIsEmpty ? "" : " • ";
+            mainWindow.statusTitle.Text = statusSeparator + statusTitle;
             mainWindow.descriptionTitle.Text = descriptionTitle;
 
             // The project separator needs both description and project present, so a lone project
             // shows without a leading bullet.
-            var prefix2 = descriptionTitleIsEmpty || projectTitleIsEmpty ? "" : " • ";
-            mainWindow.projectTitle.Text = prefix2 + projectTitle;
+            var projectSeparator = descriptionTitleIsEmpty || projectTitleIsEmpty ? "" : " • ";
+            mainWindow.projectTitle.Text = projectSeparator + projectTitle;
 
             // The order here is description, project, status, which is the visible reading order,
             // not the order the fields were assigned above.

@@ -163,12 +163,12 @@ namespace Weldeza.WPF.Views
         /// The two part heights always add up to the 152-pixel drag range, and the thumb is moved
         /// to the boundary between them.
         /// </summary>
-        private void updateSplitHeights(double vericalOffset)
+        private void updateSplitHeights(double verticalOffset)
         {
-            ViewModel.FirstPartHeight = vericalOffset;
-            ViewModel.SecondPartHeight = splitDragAreaHeight - vericalOffset;
+            ViewModel.FirstPartHeight = verticalOffset;
+            ViewModel.SecondPartHeight = splitDragAreaHeight - verticalOffset;
 
-            Canvas.SetTop(SplitThumb, vericalOffset);
+            Canvas.SetTop(SplitThumb, verticalOffset);
         }
 
         private void updateColors(Weldeza.Shared.Color color)

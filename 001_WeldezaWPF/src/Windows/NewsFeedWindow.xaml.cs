@@ -32,7 +32,7 @@ namespace Weldeza.WPF.Windows
 
             // True from the start of a navigation until it completes. It begins as false so that
             // the label shows before the first page loads.
-            var isOverriden = Observable.Merge(
+            var isOverridden = Observable.Merge(
                     webView.OnNavigationStarting().SelectValue(true),
                     webView.OnNavigationCompleted().SelectValue(false))
                 .StartWith(false);
@@ -40,7 +40,7 @@ namespace Weldeza.WPF.Windows
             // While a page is loading, the label shows the loading text instead of the item label,
             // and switches back once navigation has finished.
             ViewModel.CurrentNewsItemLabel
-                .CombineLatest(isOverriden, (label, isOverride) => isOverride ? Weldeza.Shared.Resources.Loading : label)
+                .CombineLatest(isOverridden, (label, isOverride) => isOverride ? Weldeza.Shared.Resources.Loading : label)
                 .Subscribe(label => currentNewsItemLabel.Text = label)
                 .DisposeWith(disposable);
         }

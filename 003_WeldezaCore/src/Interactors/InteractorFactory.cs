@@ -254,7 +254,7 @@ namespace Weldeza.Core.Interactors
         /// autotracking service.
         /// </summary>
         IInteractor<IDisposable> IAnalyticsInteractorFactory.StartPeriodicSettingsSnapshot()
-            => new StartPeriodicSettingsShapshotInteractor(
+            => new StartPeriodicSettingsSnapshotInteractor(
                 log,
                 localSettings,
                 Preferences,

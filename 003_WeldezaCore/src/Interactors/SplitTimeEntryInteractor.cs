@@ -56,7 +56,7 @@ namespace Weldeza.Core.Interactors
             // A running entry keeps running as the second part, so it gets no duration. Example:
             // 90 minutes split at 30 gives 60 minutes starting 30 minutes after the original
             // start.
-            TimeSpan? secontPartDuration = timeEntry.IsRunning
+            TimeSpan? secondPartDuration = timeEntry.IsRunning
                 ? null
                 : TimeSpan.FromSeconds(timeEntry.Duration.Value) - firstPartDuration;
 
@@ -71,7 +71,7 @@ namespace Weldeza.Core.Interactors
                 timeEntry.TaskId,
                 timeEntry.TagsIds,
                 timeEntry.SharedWithServerUserIds,
-                secontPartDuration);
+                secondPartDuration);
 
             // The last argument is passed as true to skip the default-project check, so the second
             // part keeps the original's project rather than a default one.

@@ -32,7 +32,7 @@ namespace Weldeza.Core.Services
         private readonly IPlatformInfo platformInfo;
         private readonly ReleaseChannel releaseChannel;
 
-        private readonly IDisposable accessbileNewsSubscription;
+        private readonly IDisposable accessibleNewsSubscription;
 
         public IObservable<ImmutableList<NewsItem>> AccessibleNews { get; }
 
@@ -51,28 +51,28 @@ namespace Weldeza.Core.Services
 
             // ShareReplay(1) lets AccessibleNews, HasNews and HasUnreadNews share one fetch per
             // tick and hands late subscribers the latest list.
-            var accesibleNewsWithMetadata = timeService
+            var accessibleNewsWithMetadata = timeService
                 .ObserveInterval(TimeSpan.FromHours(6), true)
                 .SelectMany(_ => newsApi.FetchNews())
                 .Do(removeObsoleteLocalNewsItems)
                 .Select(retainAccessibleNews)
                 .ShareReplay(1);
 
-            AccessibleNews = accesibleNewsWithMetadata.Select(convertToNewsItems);
+            AccessibleNews = accessibleNewsWithMetadata.Select(convertToNewsItems);
 
             var seenNews = interactorFactory.LocalSettings.ObserveSeenNewsSettings().Execute();
 
-            HasNews = accesibleNewsWithMetadata
+            HasNews = accessibleNewsWithMetadata
                 .Select(news => news.Any());
 
             // Re-evaluated whenever either the news list or the seen-news settings change, so
             // marking an item seen updates this at once.
-            HasUnreadNews = accesibleNewsWithMetadata
+            HasUnreadNews = accessibleNewsWithMetadata
                 .CombineLatest(seenNews, containsNewAccessibleNews);
 
             // Keeps the shared pipeline running for the service's lifetime, so the interval and
             // fetches run even with no outside subscriber.
-            accessbileNewsSubscription = accesibleNewsWithMetadata.Subscribe();
+            accessibleNewsSubscription = accessibleNewsWithMetadata.Subscribe();
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace Weldeza.Core.Services
 
         public void Dispose()
         {
-            accessbileNewsSubscription.Dispose();
+            accessibleNewsSubscription.Dispose();
         }
     }
 }

@@ -302,12 +302,12 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
         /// An entry that began on an earlier day is drawn from the top of the day. Its offset says
         /// nothing about its real start, so the stored start is kept.
         /// </summary>
-        private DateTimeOffset getActualStart(double verticalOffset, double oneHourHight)
+        private DateTimeOffset getActualStart(double verticalOffset, double oneHourHeight)
         {
             if (!startedOnSelectedDate) {
                 return TimeEntry.Start;
             }
-            var duration = TimeToHeightConversion.GetDuration(verticalOffset, oneHourHight);
+            var duration = TimeToHeightConversion.GetDuration(verticalOffset, oneHourHeight);
             return Start.WithLocalTime(duration);
         }
 
@@ -315,9 +315,9 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
         /// The height only covers the part of the entry on the selected day. When the entry crosses
         /// midnight, the hidden part is added back so the saved duration covers the whole entry.
         /// </summary>
-        private TimeSpan getActualDuration(double height, double oneHourHight)
+        private TimeSpan getActualDuration(double height, double oneHourHeight)
         {
-            var snappedDuration = getSnappedDuration(height, oneHourHight);
+            var snappedDuration = getSnappedDuration(height, oneHourHeight);
             // A running entry's duration is not saved (see SaveDurationChange), so the visible
             // length is enough.
             if (IsRunning) return snappedDuration;

@@ -132,7 +132,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
             // persisted.
             this.ObservePropertyValue(vm => vm.IsExpanded)
                 .WhereLatestFrom(preferences, (isExpanded, p) => isExpanded != p.IsGoalsViewExpanded)
-                .Subscribe(updateGoalsViewExpended)
+                .Subscribe(updateGoalsViewExpanded)
                 .DisposeWith(disposable);
 
             // Created per activation and disposed with it, so each activation binds Goals to a
@@ -175,7 +175,7 @@ namespace Weldeza.Core.Desktop.UI.TimeEntryGrouping
                 .Select(goal => new GoalViewModel(rootViewModel, interactorFactory, goal, durationFormat))
                 .ToImmutableList();
 
-        private void updateGoalsViewExpended(bool isExpanded) =>
+        private void updateGoalsViewExpanded(bool isExpanded) =>
             interactorFactory
                 .Preferences
                 .Update(new EditPreferencesDto { IsGoalsViewExpanded = isExpanded })

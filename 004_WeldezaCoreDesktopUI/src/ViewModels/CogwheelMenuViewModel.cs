@@ -502,7 +502,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // Completes on the first synced, offline or failed progress value, which ends the sync
             // observable below so callers awaiting it never wait past the point the sync manager
             // settles, even when offline.
-            var iddleState = syncManager.ProgressObservable
+            var idleState = syncManager.ProgressObservable
                 .Where(p => p is Synced or OfflineModeDetected or Failed)
                 .SelectValue(Unit.Default)
                 .Take(1);
@@ -511,7 +511,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             // nothing is tracked if the sync emits nothing before the idle state arrives.
             return interactorFactory.Sync.TriggerFullSync().Execute()
                 .Do(_ => trackAnalytics(manualForceSyncOrigin))
-                .TakeUntil(iddleState);
+                .TakeUntil(idleState);
         }
 
         private void trackAnalytics(ManualForceSyncOrigin manualForceSyncOrigin)

@@ -929,14 +929,14 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
             PomodoroFocusIntervalValidation = this.ValidationRule<PreferencesWindowViewModel, int?>(
                 vm => vm.PomodoroFocusInterval,
                 pomodoroFocusIntervalValid,
-                getPomodoroFocusIntervalValidationMassage()
+                getPomodoroFocusIntervalValidationMessage()
             );
             
             var pomodoroBreakIntervalValid = this.WhenAnyValue(vm => vm.PomodoroBreakInterval, isPomodoroBreakIntervalValid);
             PomodoroBreakIntervalValidation = this.ValidationRule<PreferencesWindowViewModel, int?>(
                 vm => vm.PomodoroBreakInterval,
                 pomodoroBreakIntervalValid,
-                getPomodoroBreakIntervalValidationMassage()
+                getPomodoroBreakIntervalValidationMessage()
             );
         }
 
@@ -971,7 +971,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// These bounds must match normalizePomodoroFocusInterval and isPomodoroFocusIntervalValid,
         /// or the message would quote a range the clamp does not apply.
         /// </summary>
-        private static string getPomodoroFocusIntervalValidationMassage() 
+        private static string getPomodoroFocusIntervalValidationMessage() 
             => string.Format(
                 Resources.InvalidPomodoroFocusInterval,
                 5,
@@ -980,7 +980,7 @@ namespace Weldeza.Core.Desktop.UI.ViewModels
         /// <summary>
         /// These bounds must match normalizePomodoroBreakInterval and isPomodoroBreakIntervalValid.
         /// </summary>
-        private static string getPomodoroBreakIntervalValidationMassage() 
+        private static string getPomodoroBreakIntervalValidationMessage() 
             => string.Format(
                 Resources.InvalidPomodoroBreakInterval,
                 1,

@@ -92,8 +92,8 @@ namespace Weldeza.Storage.EntityFramework.Queries
         private void recreateTagsInAnotherWorkspaceIfNeeded(WeldezaDatabase db, Entities.TimeEntry dbTimeEntry)
         {
             // Unlike the group query, the workspace is compared on the single loaded entry itself.
-            var willWithAnotherWorkspace = dbTimeEntry.WorkspaceId != timeEntryDto.WorkspaceId;
-            if (!willWithAnotherWorkspace) return;
+            var isMovedToAnotherWorkspace = dbTimeEntry.WorkspaceId != timeEntryDto.WorkspaceId;
+            if (!isMovedToAnotherWorkspace) return;
 
             var now = getCurrentTime();
             var workspaceId = timeEntryDto.WorkspaceId;

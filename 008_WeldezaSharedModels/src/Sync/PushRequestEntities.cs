@@ -39,7 +39,7 @@ public class PushRequestEntities
         ImmutableList<Tag> createdTags,
         EntityActionCollection<Favorite> favorites,
         EntityActionCollection<TimeEntry> timeEntries,
-        ImmutableList<SharedTimeEntryInvitation> sharedTimEntryInvitations,
+        ImmutableList<SharedTimeEntryInvitation> sharedTimeEntryInvitations,
         EntityActionCollection<Goal> goals,
         ImmutableList<Project> updatedProjectPins,
         PreferencesPushRequest preferences,
@@ -55,7 +55,7 @@ public class PushRequestEntities
         Goals = goals;
         UpdatedProjectPins = updatedProjectPins;
         Preferences = preferences;
-        ResolvedSharedTimeEntriesInvitations = sharedTimEntryInvitations;
+        ResolvedSharedTimeEntriesInvitations = sharedTimeEntryInvitations;
         User = user;
     }
 

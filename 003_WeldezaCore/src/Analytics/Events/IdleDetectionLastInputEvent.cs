@@ -22,7 +22,7 @@ public sealed class IdleDetectionLastInputEvent : IAnalyticsEvent
 
     private readonly int windowSize;
 
-    private readonly Dictionary<string, int> occurences = new();
+    private readonly Dictionary<string, int> occurrences = new();
     private readonly List<string> window = new();
 
     public IdleDetectionLastInputEvent(int windowSize)
@@ -38,9 +38,9 @@ public sealed class IdleDetectionLastInputEvent : IAnalyticsEvent
             return;
 
         var key = window.Join("");
-        if (!occurences.ContainsKey(key))
-            occurences[key] = 0;
-        occurences[key]++;
+        if (!occurrences.ContainsKey(key))
+            occurrences[key] = 0;
+        occurrences[key]++;
         // Dropping the oldest sample slides the window by one, so ticks 0,5,0,0 count "OXO" and
         // then "XOO".
         window.RemoveAt(0);
@@ -49,8 +49,8 @@ public sealed class IdleDetectionLastInputEvent : IAnalyticsEvent
     /// <summary>
     /// Missing keys report "0", and counts are bucketed, so a count of 42 reports "10 - 99".
     /// </summary>
-    private string getFormattedRange(string key) => occurences.ContainsKey(key)
-        ? occurences[key] switch
+    private string getFormattedRange(string key) => occurrences.ContainsKey(key)
+        ? occurrences[key] switch
         {
             <= 0 => "0",
             1 => "1",

@@ -56,7 +56,7 @@ namespace Weldeza.Core.Services.Onboarding
         {
             // Not awaited: until the user query returns, the main calendar hints stay false from
             // the seed value.
-            setUpSingInTimeObservable(databaseQueryFactory, timeService);
+            setUpSignInTimeObservable(databaseQueryFactory, timeService);
 
             ShowCalendarTabHint = CurrentStep.CombineLatest(
                 OnboardingService.PomodoroOnboarding.State,
@@ -120,7 +120,7 @@ namespace Weldeza.Core.Services.Onboarding
         /// CurrentStep is combined in only so the check runs again when the step changes; its value
         /// is discarded.
         /// </summary>
-        private async Task setUpSingInTimeObservable(IDatabaseQueryFactory databaseQueryFactory, ITimeService timeService)
+        private async Task setUpSignInTimeObservable(IDatabaseQueryFactory databaseQueryFactory, ITimeService timeService)
         {
             var user = await databaseQueryFactory.User.Get().Execute();
 

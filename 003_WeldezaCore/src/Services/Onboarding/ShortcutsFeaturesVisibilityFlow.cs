@@ -18,7 +18,7 @@ namespace Weldeza.Core.Services.Onboarding
     /// </summary>
     public class ShortcutsFeaturesVisibilityFlow : OnboardingFlow, IShortcutsFeaturesVisibilityFlow
     {
-        private const int requiredTimeEntiesToShowShortcutsOnboarding = 5;
+        private const int requiredTimeEntriesToShowShortcutsOnboarding = 5;
         private static readonly TimeSpan timeToShowShortcutsOnboarding = TimeSpan.FromDays(2);
 
         public IObservable<bool> ShowShortcutsOnboarding { get; }
@@ -46,9 +46,9 @@ namespace Weldeza.Core.Services.Onboarding
                 schedulerProvider)
         {
             // Runs without being awaited, so the constructor goes on while the user is fetched.
-            setUpSingInTimeObservable(databaseQueryFactory, timeService);
+            setUpSignInTimeObservable(databaseQueryFactory, timeService);
 
-            var timeEnties = interactorFactory
+            var timeEntries = interactorFactory
                 .TimeEntries
                 .ObserveAllTimeEntriesVisibleToUser()
                 .Execute();
@@ -57,7 +57,7 @@ namespace Weldeza.Core.Services.Onboarding
                 CurrentStep,
                 OnboardingService.BasicOnboarding.State,
                 enoughTimeHasPassedForShortcutsOnboarding,
-                timeEnties,
+                timeEntries,
                 shouldShowShortcutsOnboarding);
         }
 
@@ -68,14 +68,14 @@ namespace Weldeza.Core.Services.Onboarding
             OnboardingStep step,
             OnboardingFlowState basicFlowState,
             bool enoughTimePassed,
-            System.Collections.Generic.IEnumerable<TimeEntry> timeEnties)
+            System.Collections.Generic.IEnumerable<TimeEntry> timeEntries)
             => step != null
                && step.Element == OnboardingElement.Shortcuts
                && basicFlowState == OnboardingFlowState.Completed
                && enoughTimePassed
-               && timeEnties.Count() >= requiredTimeEntiesToShowShortcutsOnboarding;
+               && timeEntries.Count() >= requiredTimeEntriesToShowShortcutsOnboarding;
 
-        private async Task setUpSingInTimeObservable(IDatabaseQueryFactory databaseQueryFactory, ITimeService timeService)
+        private async Task setUpSignInTimeObservable(IDatabaseQueryFactory databaseQueryFactory, ITimeService timeService)
         {
             var user = await databaseQueryFactory
                 .User

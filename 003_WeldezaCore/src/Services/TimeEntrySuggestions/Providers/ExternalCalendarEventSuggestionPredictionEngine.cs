@@ -43,14 +43,14 @@ namespace Weldeza.Core.Services.TimeEntrySuggestions.Providers
 
             var eligibleTimeEntries = getStoppedTimeEntriesSinceDateLimit();
             // Only meetings that have already ended can show whether time was logged for them.
-            var eventsIterator = events.Where(e => e.EndTime < currentDateTime);
+            var endedEvents = events.Where(e => e.EndTime < currentDateTime);
 
-            var temp = eventsIterator
+            var blueprintsByEventTitle = endedEvents
                 .SelectMany(@event => timeEntriesMatchingEvent(@event, eligibleTimeEntries, timeTolerance))
                 .GroupBy(pair => pair.Event.Title)
-                .ToDictionary(g => g.Key, g => g.Select(wte => wte.Blueprint).ToList());
+                .ToDictionary(g => g.Key, g => g.Select(pair => pair.Blueprint).ToList());
 
-            foreach (var (eventTitle, timeEntryBlueprints) in temp)
+            foreach (var (eventTitle, timeEntryBlueprints) in blueprintsByEventTitle)
             {
                 // One null entry marks a finished meeting with no matching time entry, so removing
                 // just one keeps the calendar's own missed occurrence out of the count and

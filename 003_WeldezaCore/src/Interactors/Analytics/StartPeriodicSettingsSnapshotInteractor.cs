@@ -13,7 +13,7 @@ namespace Weldeza.Core.Interactors.Analytics;
 /// <summary>
 /// Reports the user's settings once at start and then once a day.
 /// </summary>
-internal sealed class StartPeriodicSettingsShapshotInteractor : InteractorBase<IDisposable>
+internal sealed class StartPeriodicSettingsSnapshotInteractor : InteractorBase<IDisposable>
 {
     private static readonly TimeSpan snapshotInterval = TimeSpan.FromDays(1);
 
@@ -23,7 +23,7 @@ internal sealed class StartPeriodicSettingsShapshotInteractor : InteractorBase<I
     private readonly ISchedulerProvider schedulerProvider;
     private readonly IAutotrackingService autotrackingService;
 
-    public StartPeriodicSettingsShapshotInteractor(
+    public StartPeriodicSettingsSnapshotInteractor(
         ILog log,
         ILocalSettings localSettings,
         IPreferencesInteractorFactory preferencesInteractorFactory,
