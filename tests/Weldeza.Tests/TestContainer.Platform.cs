@@ -21,7 +21,7 @@ namespace Weldeza.Tests
     public sealed partial class DesktopUiTests
     {
         /// <summary>
-        /// What jobs 28-54 need of the test container: signing in a given account, and the
+        /// What the desktop feature tests need of the test container: signing in a given account, and the
         /// platform services whose use the tests assert, as recording stand-ins given through the
         /// container's interface.
         /// </summary>

@@ -21,10 +21,10 @@ using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
 namespace Weldeza.Tests
 {
     /// <summary>
-    /// The rules jobs 1-27 rest on: sync merges and push results, duration parsing, calendar
-    /// placement.
+    /// The rules the account, entry and calendar jobs rest on: sync merges and push results,
+    /// duration parsing, calendar placement.
     /// </summary>
-    public sealed class JobRuleTests1to27
+    public sealed class SyncAndCalendarRuleTests
     {
         private static UpdateTimeEntryDto edited(TimeEntry entry, string description, long duration)
             => new UpdateTimeEntryDto(entry.Id, description, entry.Start, duration, entry.WorkspaceId, entry.ProjectId, entry.TaskId,

@@ -32,13 +32,13 @@ using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
 namespace Weldeza.Tests
 {
     /// <summary>
-    /// Jobs 18-27 of the job list, each driven from the view model its window binds, as
+    /// The tracking aids and the calendar, each driven from the view model its window binds, as
     /// RootViewModel creates it, down to the SQLite file and the API stand-in.
     /// </summary>
-    public sealed class JobTests18to27
+    public sealed class TrackingAidTests
     {
         [Fact]
-        public async Task Job18AutocompleteFillsTheDraftFromAnEarlierEntry()
+        public async Task AutocompleteFillsTheDraftFromAnEarlierEntry()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -81,7 +81,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job19FavouritesArePinnedStartedAndRemoved()
+        public async Task FavouritesArePinnedStartedAndRemoved()
         {
             using var app = await TestContainer.SignedIn();
             var favorites = app.OnMain(() => app.RootViewModel.Load<FavoritesViewModel>());
@@ -122,7 +122,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job20GoalsAreCreatedEditedReportedAndDeleted()
+        public async Task GoalsAreCreatedEditedReportedAndDeleted()
         {
             using var app = await TestContainer.SignedIn();
             var goals = app.OnMain(() => app.RootViewModel.Load<GoalsViewModel>());
@@ -192,7 +192,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job21PomodoroRunsAFocusSessionAndABreak()
+        public async Task PomodoroRunsAFocusSessionAndABreak()
         {
             var clock = new TestScheduler();
             clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
@@ -245,7 +245,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job22AutotrackingRulesAreAddedEditedRemovedAndSaved()
+        public async Task AutotrackingRulesAreAddedEditedRemovedAndSaved()
         {
             using var app = await TestContainer.SignedIn();
             var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
@@ -306,13 +306,13 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job23AutotrackingStartsEntriesWhenAWindowMatchesOrTheTimeComes()
+        public async Task AutotrackingStartsEntriesWhenAWindowMatchesOrTheTimeComes()
         {
             var clock = new TestScheduler();
             clock.AdvanceTo(DateTimeOffset.Now.Date.AddHours(DateTimeOffset.Now.Hour).ToUniversalTime().Ticks);
             using var app = await TestContainer.SignedIn(clock);
             var standupAt = clock.Now.ToLocalTime().AddMinutes(10);
-            // As the preferences window saves them (job 22).
+            // As the preferences window saves them.
             await app.InteractorFactory.Autotracking.UpdateAutotrackingRules(new AutotrackingRule[]
             {
                 new AppTitleKeywordRule(0, "Visual Studio", AutotrackingKeywordMode.Contains) { Description = "Coding", StartWithoutConfirmation = true },
@@ -346,7 +346,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job24IdleTimeIsDiscardedFromTheRunningEntry()
+        public async Task IdleTimeIsDiscardedFromTheRunningEntry()
         {
             var clock = new TestScheduler();
             clock.AdvanceTo(DateTimeOffset.UtcNow.Ticks);
@@ -393,7 +393,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job25RemindersToTrackComeWhileNothingRunsWithinTheHours()
+        public async Task RemindersToTrackComeWhileNothingRunsWithinTheHours()
         {
             // A morning that has passed, so the clock never runs ahead of the server.
             var morning = DateTime.Today.AddDays(DateTime.Now.Hour < 12 ? -1 : 0).AddHours(10);
@@ -441,7 +441,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job26CalendarLaysOutBlocksAndGapsAndEditsByDragging()
+        public async Task CalendarLaysOutBlocksAndGapsAndEditsByDragging()
         {
             using var app = await TestContainer.SignedIn();
             var day = DateTime.Today.AddDays(-1);
@@ -489,7 +489,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job27ExternalCalendarEventsArePulledShownAndTurnedIntoEntries()
+        public async Task ExternalCalendarEventsArePulledShownAndTurnedIntoEntries()
         {
             using var app = await TestContainer.SignedIn();
             var calendar = app.OnMain(() => app.RootViewModel.Load<CalendarViewModel>());
@@ -527,7 +527,7 @@ namespace Weldeza.Tests
         }
     }
 
-    internal static class JobTestsObservableExtensions
+    internal static class ObservableWaitExtensions
     {
         private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
 

@@ -28,10 +28,10 @@ using TestContainer = Weldeza.Tests.DesktopUiTests.TestContainer;
 namespace Weldeza.Tests
 {
     /// <summary>
-    /// Jobs 1-27 of shared/JOBS.md, each driven from the view model its window binds, as
+    /// The account, timer and entry jobs, each driven from the view model its window binds, as
     /// RootViewModel creates it, down to the SQLite file and the API stand-in.
     /// </summary>
-    public sealed class JobTests1to27
+    public sealed class AccountAndEntryTests
     {
         private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
 

@@ -22,10 +22,10 @@ using Xunit;
 namespace Weldeza.Tests
 {
     /// <summary>
-    /// The rules jobs 28-54 rest on where a fault shows to the user: how the timeline groups app
+    /// The rules the desktop features rest on where a fault shows to the user: how the timeline groups app
     /// usage, how the summary totals add up, what the CSV files hold and how news is filtered.
     /// </summary>
-    public sealed class JobRuleTests28to54
+    public sealed class TimelineTotalsExportAndNewsRuleTests
     {
         private static readonly DateTimeOffset day = new DateTimeOffset(2026, 3, 2, 0, 0, 0, TimeZoneInfo.Local.GetUtcOffset(new DateTime(2026, 3, 2)));
 

@@ -22,7 +22,7 @@ namespace Weldeza.Tests
     public sealed partial class DesktopUiTests
     {
         /// <summary>
-        /// What jobs 1-27 need besides the shared body: a clock the test drives, idle periods and
+        /// What the timer, tracking aid and calendar tests need besides the shared body: a clock the test drives, idle periods and
         /// foreground windows the test sets.
         /// </summary>
         internal sealed partial class TestContainer

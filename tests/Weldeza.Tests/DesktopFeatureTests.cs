@@ -40,15 +40,15 @@ using static Weldeza.Tests.DesktopUiTests;
 namespace Weldeza.Tests
 {
     /// <summary>
-    /// Jobs 28-54 of the job list, each through the view model the window binds, down to SQLite and
+    /// The desktop features, each through the view model the window binds, down to SQLite and
     /// the stand-in API, or to the interface of the platform service that ends the job on Windows.
     /// </summary>
-    public sealed class JobTests28to54
+    public sealed class DesktopFeatureTests
     {
         private static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
 
         [Fact]
-        public async Task Job28SharedEntryAndCalendarSuggestionsAreAcceptedAsEntries()
+        public async Task SharedEntryAndCalendarSuggestionsAreAcceptedAsEntries()
         {
             using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
             using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
@@ -99,7 +99,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job29EntryIsSharedWithATeammateFromTheEditDialog()
+        public async Task EntryIsSharedWithATeammateFromTheEditDialog()
         {
             using var owner = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
             using var teammate = await TestContainer.SignedInAs(WeldezaApiStandIn.Teammate);
@@ -130,7 +130,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job30ActivityTimelineIsRecordedGroupedCopiedAsEntryAndDeleted()
+        public async Task ActivityTimelineIsRecordedGroupedCopiedAsEntryAndDeleted()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -170,7 +170,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job31ListGroupsDaysCollapsesAndShowsSummaryTotals()
+        public async Task ListGroupsDaysCollapsesAndShowsSummaryTotals()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -206,7 +206,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job32ReportsWebAppMobileAndPlanLinksOpen()
+        public async Task ReportsWebAppMobileAndPlanLinksOpen()
         {
             using var app = await TestContainer.SignedIn();
             var menu = app.OnMain(() => app.RootViewModel.Load<CogwheelMenuViewModel, bool>(true));
@@ -226,7 +226,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job33PreferencesAreSavedAppliedAndSynced()
+        public async Task PreferencesAreSavedAppliedAndSynced()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -261,7 +261,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job34GlobalHotkeysAreRegisteredAndRunTheirActions()
+        public async Task GlobalHotkeysAreRegisteredAndRunTheirActions()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -287,7 +287,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job35InAppShortcutsRunTheMenuCommands()
+        public async Task InAppShortcutsRunTheMenuCommands()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -315,7 +315,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job36MiniTimerOpensStartsAnEntryKeepsItsPlaceAndCloses()
+        public async Task MiniTimerOpensStartsAnEntryKeepsItsPlaceAndCloses()
         {
             using var app = await TestContainer.SignedIn();
             var menu = app.RootViewModel.CogwheelMenuViewModel;
@@ -339,7 +339,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job37TrayShowsTheRunningEntryAndTheWindowFollowsItsPreferences()
+        public async Task TrayShowsTheRunningEntryAndTheWindowFollowsItsPreferences()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -364,7 +364,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job38TaskbarButtonsAndJumpListFollowTheEntries()
+        public async Task TaskbarButtonsAndJumpListFollowTheEntries()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -411,7 +411,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job39CommandLineStartStopAndContinue()
+        public async Task CommandLineStartStopAndContinue()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -439,7 +439,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job40DesktopShortcutsAreCreatedFromPreferencesAndFromAnEntry()
+        public async Task DesktopShortcutsAreCreatedFromPreferencesAndFromAnEntry()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -471,7 +471,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job41SyncRunsOnDemandOverTheWebsocketAndPeriodically()
+        public async Task SyncRunsOnDemandOverTheWebsocketAndPeriodically()
         {
             using var app = await TestContainer.SignedIn();
             using var elsewhere = await TestContainer.SignedInAs((await app.DatabaseQueryFactory.User.Get().Execute()).Email.ToString());
@@ -504,7 +504,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job42ExportAndImportThroughTheWindow()
+        public async Task ExportAndImportThroughTheWindow()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -551,7 +551,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job43NewsFeedShowsTheNewsForThisVersionAndChannelAndMarksThemRead()
+        public async Task NewsFeedShowsTheNewsForThisVersionAndChannelAndMarksThemRead()
         {
             using var app = await TestContainer.SignedIn();
             var feed = app.RootViewModel.NewsFeedViewModel;
@@ -575,7 +575,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job44FeedbackWithAScreenshotIsSent()
+        public async Task FeedbackWithAScreenshotIsSent()
         {
             using var app = await TestContainer.SignedIn();
             var feedback = await app.OnMain(() => app.RootViewModel.CogwheelMenuViewModel.OpenFeedback.Execute()).Timeout(patience);
@@ -601,7 +601,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job45WelcomeOnboardingTakesTheIntentAndThemeThenOpensTheMainView()
+        public async Task WelcomeOnboardingTakesTheIntentAndThemeThenOpensTheMainView()
         {
             using var app = await TestContainer.SignedIn();
             object screen() => app.OnMain(() => app.RootViewModel.Router.NavigationStack.LastOrDefault());
@@ -628,7 +628,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job46OnboardingHintsAreShownSkippedAndDismissed()
+        public async Task OnboardingHintsAreShownSkippedAndDismissed()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -648,7 +648,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job47SetupAssistantCardsActAndSkip()
+        public async Task SetupAssistantCardsActAndSkip()
         {
             using var app = await TestContainer.SignedIn();
             app.LocalSettings.TimeTrackingIntent.Save(TimeTrackingIntent.Freelancing);
@@ -685,7 +685,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job48TryWeldezaModalIsShownToAnAccountOlderThanAWeekAndRemembered()
+        public async Task TryWeldezaModalIsShownToAnAccountOlderThanAWeekAndRemembered()
         {
             using var app = await TestContainer.SignedInAs(WeldezaApiStandIn.Owner);
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -711,7 +711,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job49UpdateIsCheckedDownloadedAndInstalledOnRestart()
+        public async Task UpdateIsCheckedDownloadedAndInstalledOnRestart()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -732,7 +732,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job50LaunchAtStartUpFollowsThePreference()
+        public async Task LaunchAtStartUpFollowsThePreference()
         {
             using var app = await TestContainer.SignedIn();
             var main = app.OnMain(() => app.RootViewModel.Load<MainViewModel>());
@@ -751,7 +751,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job51RunningEntryIsStoppedOnShutdownOnlyWhenAsked()
+        public async Task RunningEntryIsStoppedOnShutdownOnlyWhenAsked()
         {
             using var app = await TestContainer.SignedIn();
             var workspaceId = (await app.InteractorFactory.Workspaces.GetDefault().Execute()).Id;
@@ -774,7 +774,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job54AnalyticsReachTheBatchEndpointAndUnsentOnesAreSentLater()
+        public async Task AnalyticsReachTheBatchEndpointAndUnsentOnesAreSentLater()
         {
             using var app = await TestContainer.SignedIn();
             var userId = (await app.DatabaseQueryFactory.User.Get().Execute()).ServerId;
@@ -805,7 +805,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job52QuitFromTheKeyboardIsRecorded()
+        public async Task QuitFromTheKeyboardIsRecorded()
         {
             using var app = await TestContainer.SignedIn();
 
@@ -817,7 +817,7 @@ namespace Weldeza.Tests
         }
 
         [Fact]
-        public async Task Job53AboutShowsTheVersionAndWhetherItIsTheLatest()
+        public async Task AboutShowsTheVersionAndWhetherItIsTheLatest()
         {
             using var app = await TestContainer.SignedIn();
             var preferences = app.OnMain(() => app.RootViewModel.Load<PreferencesWindowViewModel, PreferencesWindowViewModel.Input>(new PreferencesWindowViewModel.Input(true)));
