@@ -113,13 +113,13 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
             // Blocks shorter than 8 are grown to 8 and centered on the original span so short
             // events stay visible and clickable. Example: height 4 at top 100 becomes height 8 at
             // top 98.
-            if (height < 8)
+            if (height < CalendarUiConstants.BlockMinHeight)
             {
-                var extra = 8 - height;
+                var extra = CalendarUiConstants.BlockMinHeight - height;
                 top -= extra / 2;
                 // Clamped so a tiny event near midnight does not move above the top of the day.
                 top = Math.Max(0, top);
-                height = 8;
+                height = CalendarUiConstants.BlockMinHeight;
             }
 
             VerticalOffset = top;

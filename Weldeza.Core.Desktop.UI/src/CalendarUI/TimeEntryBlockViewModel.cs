@@ -259,13 +259,13 @@ namespace Weldeza.Core.Desktop.UI.CalendarUI
             // evenly around its real span. A running block moves up the full 5 so its bottom stays
             // at the current time. The offset is clamped at 0 so a block near midnight does not go
             // above the top.
-            if (entryHeight < 8)
+            if (entryHeight < CalendarUiConstants.BlockMinHeight)
             {
-                var deltaHeight = 8 - entryHeight;
+                var deltaHeight = CalendarUiConstants.BlockMinHeight - entryHeight;
                 if (IsRunning) height -= deltaHeight;
                 else height -= (deltaHeight / 2);
                 height = Math.Max(0, height);
-                entryHeight = 8;
+                entryHeight = CalendarUiConstants.BlockMinHeight;
             }
             VerticalOffset = height;
             Height = entryHeight;

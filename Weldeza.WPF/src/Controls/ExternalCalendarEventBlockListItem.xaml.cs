@@ -60,7 +60,6 @@ namespace Weldeza.WPF.Controls
         /// </summary>
         private void updateColors()
         {
-            const double backgroundOpacity = 0.26;
             
             var uiGray900 = ((System.Windows.Media.Color)Application.Current.TryFindResource("Color.UI")).ToWeldezaColor();
             var uiGray050 = ((System.Windows.Media.Color)Application.Current.TryFindResource("Color.UI_050")).ToWeldezaColor();
@@ -69,7 +68,7 @@ namespace Weldeza.WPF.Controls
             
             CalendarEventTitleTextBlock.Foreground = foregroundColor.ToBrush();
             // The background is drawn at 0.26 opacity, so the event colour shows as a tint.
-            blockBackground.Background = backgroundColor.ToBrush(backgroundOpacity);
+            blockBackground.Background = backgroundColor.ToBrush(BackgroundOpacity);
         }
     }
 }

@@ -283,11 +283,10 @@ namespace Weldeza.WPF.Controls
 
         private void updateThumbHeight(double blockHeight)
         {
-            const double maximalHeight = 5;
             // Each handle takes a quarter of the block height, capped at 5, so the two handles
             // never cover more than half of a short block. Example: height 12 gives 3, height 40
             // gives 5.
-            var height = Math.Min(maximalHeight, blockHeight / 4);
+            var height = Math.Min(CalendarUiConstants.MaxThumbHeight, blockHeight / CalendarUiConstants.ThumbHeightFactor);
 
             ThumbTop.Height = height;
             ThumbBottom.Height = height;
