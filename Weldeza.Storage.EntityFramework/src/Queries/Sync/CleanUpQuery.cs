@@ -202,6 +202,7 @@ namespace Weldeza.Storage.EntityFramework.Queries.Sync
             // Grouping by name and workspace means the same name in two workspaces is not a
             // duplicate.
             var duplicateGroups = dbset
+                .AsNoTracking()
                 .AsEnumerable()
                 .GroupBy(e => new { e.Name, e.WorkspaceId })
                 .Where(group => group.Count() > 1);
