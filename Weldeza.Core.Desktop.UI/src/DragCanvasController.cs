@@ -8,7 +8,7 @@ namespace Weldeza.Core.Desktop.UI
 {
     /// <summary>
     /// Tracks a vertical drag from mouse down. Dragging and DragCompleted are only emitted once the
-    /// movement has reached dragThreshold at least once.
+    /// movement has reached DragThreshold at least once.
     /// </summary>
     public class DragCanvasController
     {
@@ -17,7 +17,7 @@ namespace Weldeza.Core.Desktop.UI
         private readonly Subject<DragActionPositioning> dragging = new Subject<DragActionPositioning>();
         private readonly Subject<DragActionPositioning> dragCompleted = new Subject<DragActionPositioning>();
 
-        private readonly double dragThreshold;
+        public double DragThreshold { get; set; }
         private bool isDragging = false;
         private bool mouseMovedEnough;
 
@@ -29,7 +29,7 @@ namespace Weldeza.Core.Desktop.UI
 
         public DragCanvasController(double dragThreshold)
         {
-            this.dragThreshold = dragThreshold;
+            DragThreshold = dragThreshold;
 
             DragStarted = dragStarted.AsObservable();
             Dragging = dragging.AsObservable();
@@ -55,7 +55,7 @@ namespace Weldeza.Core.Desktop.UI
             var positioning = calculatePositioning(yCoordinate);
             // Once the threshold is reached the flag stays set until mouse up, so moving back
             // below it keeps emitting Dragging.
-            if (positioning.Height >= dragThreshold)
+            if (positioning.Height >= DragThreshold)
                 mouseMovedEnough = true;
 
             if (mouseMovedEnough)

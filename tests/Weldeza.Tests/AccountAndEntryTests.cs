@@ -593,6 +593,13 @@ namespace Weldeza.Tests
             await app.Seen(clients.IsCreateNewClientButtonEnabled, enabled => enabled);
             app.OnMain(() => clients.KeyPressed.Accept(DropDownKeyboardOperation.Select));
             Assert.Equal("Acme", (await app.Seen(clients.ClientSelected, client => client != null)).Name);
+            // The list shows it at once, though the term stayed the same, so it is not offered again;
+            // an arrow key then moves the focus once.
+            await app.Seen(clients.Results, items => items.OfType<ClientDropDownItemViewModel>().Any(c => c.Name == "Acme"));
+            Assert.False(await clients.IsCreateNewClientButtonEnabled.FirstAsync());
+            app.OnMain(() => clients.IsOpen = true);
+            app.OnMain(() => clients.KeyPressed.Accept(DropDownKeyboardOperation.Down));
+            Assert.Equal(0, await clients.FocusedIndex.FirstAsync());
 
             // Another spelling of a client that exists offers no creation.
             app.OnMain(() => dialog.ClientName = "acme");

@@ -12,6 +12,7 @@ using Weldeza.Shared;
 using Weldeza.Shared.Extensions;
 using Weldeza.Shared.Logging;
 using Weldeza.Shared.Models;
+using Weldeza.Shared.Models.Analytics;
 using Weldeza.Shared.Models.DTO;
 using Weldeza.Shared.Models.Networking;
 using Weldeza.Shared.Models.Networking.TimeEntriesSharing;
@@ -113,6 +114,27 @@ namespace Weldeza.Tests
             await database.Sync.CleanUp().Execute();
 
             Assert.Single(await database.Tags.Get().Execute(), tag => tag.Name == "Dock" && tag.WorkspaceId == workspace.Id);
+        }
+
+        [Fact]
+        public async Task RowsDeletedBeforeTheSyncCountNeitherAsFavouritesNorAsTheRunningEntry()
+        {
+            await database.Workspaces.CreateDefault().Execute();
+            var workspace = await database.Workspaces.GetDefault().Execute();
+            async Task<Favorite> pin(string description)
+                => (await database.Favorites.Create(new CreateFavoriteDto(description, false, false, workspace.Id, null, null, null, FavoriteCreationOrigin.AddFavoriteView)).Execute())
+                    .Select(created => created, failure => throw new InvalidOperationException(failure.ToString()));
+            var favorites = new List<Favorite>();
+            for (var i = 0; i < 10; i++)
+                favorites.Add(await pin($"Routine {i}"));
+
+            // A removed favourite takes no place among the ten and can be pinned again.
+            await database.Entities.DeleteByIds<Favorite>(new[] { favorites[0].Id }, EntityIdType.Local).Execute();
+            Assert.Equal("Routine 0", (await pin("Routine 0")).Description);
+
+            var deleted = await database.TimeEntries.Create(CreateTimeEntryDto.From(workspace.Id, "Started by mistake", now), null).Execute();
+            await database.Entities.DeleteByIds<TimeEntry>(new[] { deleted.Id }, EntityIdType.Local).Execute();
+            Assert.Null(await database.TimeEntries.StopRunningTimeEntry().Execute());
         }
 
         // What the push reads and marks as syncing.

@@ -72,6 +72,9 @@ namespace Weldeza.Tests
             Assert.Equal(new[] { (600.0, 5.0), (615.0, 15.0), (630.0, 10.0) },
                 fixedClusters.Where(c => c.Duration > TimeSpan.Zero).OrderBy(c => c.Start)
                     .Select(c => (c.Start.TimeOfDay.TotalMinutes, c.Duration.TotalMinutes)));
+            // An idle stretch stays idle in each slice.
+            Assert.All((await grouping.FixedClustering(day, new List<TimelineEvent> { used("editor.exe", 610, 640) with { Idle = true } },
+                ActivityTimelineGroupingInterval.FifteenMinutes)).SelectMany(c => c.Events), e => Assert.True(e.Idle));
         }
 
         [Fact]

@@ -31,10 +31,9 @@ namespace Weldeza.Storage.EntityFramework.Queries
 
             using (var db = CreateDbContext())
             {
-                // Deleted entries are not filtered here, so a deleted entry with a null Duration
-                // is stopped too.
                 var potentiallyRunningTimeEntries = db.TimeEntries
                     .Where(te => te.Duration == null)
+                    .Where(te => !te.IsDeleted)
                     .OrderByDescending(te => te.Start)
                     .ToList();
 

@@ -19,7 +19,11 @@ namespace Weldeza.WPF.Controls
 
         private Window window;
 
-        public double DragThreshold { get; set; }
+        public double DragThreshold
+        {
+            get => controller.DragThreshold;
+            set => controller.DragThreshold = value;
+        }
 
         public IObservable<Unit> DragStarted => controller.DragStarted;
         public IObservable<Unit> DragCancelled => controller.DragCancelled;
@@ -28,9 +32,8 @@ namespace Weldeza.WPF.Controls
 
         public DragCanvas()
         {
-            // DragThreshold is still at its default here, so a value set afterwards is not passed
-            // to the controller.
-            controller = new DragCanvasController(DragThreshold);
+            // Starts at the default threshold; DragThreshold passes a later value to the controller.
+            controller = new DragCanvasController(0);
 
             // Must be focusable to receive the Escape key that cancels a drag.
             Focusable = true;

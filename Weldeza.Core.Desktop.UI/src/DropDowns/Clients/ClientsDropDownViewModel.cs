@@ -111,12 +111,12 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
                 .Replay(1, schedulerProvider.MainScheduler);
 
             // With no focused item, any arrow key is treated as Down from the last index, so the
-            // wrap-around lands on index 0. CombineLatest also re-emits on every change of
-            // focusedIndex or results, replaying the last key press after the first one.
+            // wrap-around lands on index 0. Only a key press emits; the focus and results are read
+            // as they stand.
             var keyboardEventResults =
                 KeyPressed.AsObservable().Where(op => IsOpen)
                     .Where(op => op == Down || op == Up)
-                    .CombineLatest(focusedIndex, results, (op, index, items) => new KeyboardNavigationEvent(
+                    .WithLatestFrom(focusedIndex, results, (op, index, items) => new KeyboardNavigationEvent(
                         index is null ? Down : op,
                         index ?? items.Count - 1,
                         items));
@@ -317,11 +317,13 @@ namespace Weldeza.Core.Desktop.UI.DropDowns.Clients
 
             var clientItemViewModelDto = ClientDropDownItemViewModel.CreateFrom(client);
 
-            // The term is set to the stored name, which may differ from the typed text, and this
-            // triggers a reload that includes the new client.
+            // The term is set to the stored name, which may differ from the typed text. The list is
+            // reloaded to include the new client, also when the term is unchanged and
+            // DistinctUntilChanged drops it.
             SearchTerm.Accept(client.Name);
             clientSelected.OnNext(clientItemViewModelDto);
             IsOpen = false;
+            await updateClientsList(new ClientsListUpdateInfo(client.Name, clientDto.WorkspaceLocalId));
         }
 
         private ImmutableList<IDropDownItemViewModel> groupClients(ClientsDropDownResults results)

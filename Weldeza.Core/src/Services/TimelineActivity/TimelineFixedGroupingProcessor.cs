@@ -56,7 +56,7 @@ public static class TimelineFixedGroupingProcessor
                     timelineEvent.StartTime.Max(iterator),
                     timelineEvent.EndTime.Min(iterator + distribution.Period),
                     timelineEvent.Filename,
-                    timelineEvent.Title, false);
+                    timelineEvent.Title, timelineEvent.Idle);
                 iterator += distribution.Period;
             }
         }

@@ -105,6 +105,7 @@ internal sealed class CreateFavoriteQuery : DbQuery<Result<Favorite, CreateFavor
 
     private static Expression<Func<Weldeza.Storage.EntityFramework.Entities.Favorite, bool>> matches(Weldeza.Storage.EntityFramework.Entities.Favorite favorite)
         => dbFavorite =>
+            !dbFavorite.IsDeleted &&
             dbFavorite.Description == favorite.Description &&
             dbFavorite.ProjectId == favorite.ProjectId &&
             dbFavorite.TaskId == favorite.TaskId &&
@@ -121,7 +122,7 @@ internal sealed class CreateFavoriteQuery : DbQuery<Result<Favorite, CreateFavor
     private static bool isPublicFavoritesLimitExceeded(WeldezaDatabase db, long workspaceId)
     {
         var numberOfFavoritesForWorkspace = db.Favorites
-            .Count(favorite => favorite.IsPublic && favorite.WorkspaceId == workspaceId);
+            .Count(favorite => !favorite.IsDeleted && favorite.IsPublic && favorite.WorkspaceId == workspaceId);
 
         // Ten existing favorites already reach the limit, so the eleventh is refused.
         return numberOfFavoritesForWorkspace >= 10;
@@ -130,7 +131,7 @@ internal sealed class CreateFavoriteQuery : DbQuery<Result<Favorite, CreateFavor
     private static bool isPersonalFavoritesLimitExceeded(WeldezaDatabase db)
     {
         var numberOfFavoritesForWorkspace = db.Favorites
-                                              .Count(favorite => !favorite.IsPublic);
+                                              .Count(favorite => !favorite.IsDeleted && !favorite.IsPublic);
 
         return numberOfFavoritesForWorkspace >= 10;
     }
