@@ -593,8 +593,8 @@ namespace Weldeza.Tests
             await app.Seen(clients.IsCreateNewClientButtonEnabled, enabled => enabled);
             app.OnMain(() => clients.KeyPressed.Accept(DropDownKeyboardOperation.Select));
             Assert.Equal("Acme", (await app.Seen(clients.ClientSelected, client => client != null)).Name);
-            // The list shows it at once, though the term stayed the same, so it is not offered again;
-            // an arrow key then moves the focus once.
+            // The list shows it at once, though the term stayed the same, so it is not offered again.
+            // An arrow key is handled once; with one client the focus stays on it.
             await app.Seen(clients.Results, items => items.OfType<ClientDropDownItemViewModel>().Any(c => c.Name == "Acme"));
             Assert.False(await clients.IsCreateNewClientButtonEnabled.FirstAsync());
             app.OnMain(() => clients.IsOpen = true);
